@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Deprecated bait component with no behaviour.
+/// </summary>
+[System.Obsolete]
+public class BaitHealth : MonoBehaviour
+{
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class CrystalBlock : Block 
+{
+    public Collider2D damageTrigger;
+
+    public override void SetBlock()
+    {
+        base.SetBlock();
+        damageTrigger.enabled = true;
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// Crystal that, on reaching zero HP, hands death over to its InteractiveEnergyCrystal instead of
+/// the base die logic.
+/// </summary>
+public class DestructibleInteractiveExplodeCrystal : DestructibleInteractive, IInteractive
+{
+    public DestructibleInteractiveExplodeCrystal() { }
+
+    protected override void CheckDie()
+    {
+        if (health.currHP <= 0 && !isDie)
+        {
+            InteractiveEnergyCrystal temp = GetComponent<InteractiveEnergyCrystal>();
+            temp.ExternalInteractive();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty subclass; it only takes on Enemy behaviour.
+/// </summary>
+public class EnemyBossSpiderOld : Enemy
+{
+}

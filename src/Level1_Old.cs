@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds an AudioClip field; the shown code never reads it.
+/// </summary>
+public class Level1_Old : Level {
+    public AudioClip a_SavePoint1Music;
+}

@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+using DarkTonic.MasterAudio;
+
+/// <summary>
+/// Type kept only so existing scene references still resolve.
+/// </summary>
+[Obsolete]
+public class Level1_TD1 : Level {
+}

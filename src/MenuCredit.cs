@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.Networking.Types;
+
+/// <summary>
+/// Obsolete, so code referring to this type gets a compiler warning.
+/// </summary>
+[System.Obsolete]
+public class MenuCredit : Menu {
+	public static MenuCredit S;
+}

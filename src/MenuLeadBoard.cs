@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.Networking;
+
+/// <summary>
+/// Obsolete legacy menu, where only S and a constant remain.
+/// </summary>
+[System.Obsolete]
+public class MenuLeadBoard : Menu {
+	
+	public static MenuLeadBoard S;
+	private const int kPlayerCount = 5;
+
+}

@@ -1,0 +1,11 @@
+using Rewired;
+using Rewired.UI;
+using UnityEngine;
+
+//========
+// OBSOLETE
+//========
+
+[System.Obsolete]
+public class MenuPause : Menu
+{}

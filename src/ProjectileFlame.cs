@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Flame projectile with no behaviour beyond Projectile.
+/// </summary>
+public class ProjectileFlame : Projectile {
+   
+}

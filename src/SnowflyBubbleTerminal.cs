@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class SnowflyBubbleTerminal : MonoBehaviour {
+
+  void Start() {
+  }
+
+  void Update() {
+  }
+}
