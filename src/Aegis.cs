@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Ext;
 using UnityEngine;
 
 public class Aegis : MonoBehaviour

@@ -7,7 +7,7 @@ public class BottomBarDisplayOption {
     public string textID;
     public InputActionID[] inputActions;
 
-    public BottomBarDisplayOption(string textID, InputActionID[] inputActions) {
+    public BottomBarDisplayOption(string textID, params InputActionID[] inputActions) {
         this.textID = textID;
         this.inputActions = inputActions;
     }

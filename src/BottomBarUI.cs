@@ -279,7 +279,7 @@ public class BottomBarUI : MonoBehaviour
 
         yield return new WaitForSeconds(duration);
 
-        Color textColor = menuManager.GetResourceTextColor(resourceUI.resourceType);
+        Color textColor = menuManager.GetResourceTextColor(resourceUI.resourceType, false);
         resourceUI.SetCountColor(textColor);
     }
 }

@@ -436,7 +436,7 @@ public class CameraMain : MonoBehaviour {
 
     public void CameraFavor(Directions direction) {
         // Both branches set the speed to zero, so the offset below is always applied instantly.
-        if (direction == Directions.None) {
+        if (direction == Directions.NONE) {
             cameraFavorSpeed = 0;
         } else {
             cameraFavorSpeed = 0;

@@ -11,7 +11,7 @@ public class DestructibleDrill : DestructibleBuilding {
     protected override void Start() {
         base.Start();
         // Stored so leaving a platform can restore the parent object's own parent.
-        originalParent = transform.parent;
+        originalParent = transform.parent.parent;
     }
 
     protected override void OnCollisionEnter2D(Collision2D collision) {

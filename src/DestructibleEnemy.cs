@@ -487,7 +487,7 @@ public class DestructibleEnemy:DestructibleDamage
 	}
 
 	protected int GetCurrentArmorPercentage(){
-		if(_activeDamageElements.ContainsKey(DamageElements.ICE)){
+		if(IsDamageElementActive(DamageElements.ICE)){
 			return 0;
 		}
 		return armorPercentage;
@@ -523,8 +523,6 @@ public class DestructibleEnemy:DestructibleDamage
 		{
 			int currArmorPercent = GetCurrentArmorPercentage();
 			int armorPen = collisionDestruct.armorPen;
-			// The ice check looks only for the ICE key, and TryClearDamageElement sets that entry
-			// to null without removing the key, so armor stays at zero after ice has worn off.
 			armorPercent = (currArmorPercent - armorPen)*0.01f;
 		}
 		armorReduction = armorPercent > 0;
@@ -644,17 +642,17 @@ public class DestructibleEnemy:DestructibleDamage
 		// velocity decides, and a still source pushes away from its own position.
 		if(heroWeapon != null && heroWeapon.controlHero != null){
 			float xDistance = transform.position.x - heroWeapon.controlHero.transform.position.x;
-			return xDistance > 0 ? Directions.EAST : Directions.WEST;
+			return xDistance > 0 ? Directions.RIGHT : Directions.LEFT;
 		}
 
 		Rigidbody2D sourceRigidBody = Destructible.TryGetComponent<Rigidbody2D>(knockbackSource.gameObject);
 		float moveDir = sourceRigidBody != null ? sourceRigidBody.velocity.x : 0;
 		if(moveDir != 0){
-			return moveDir > 0 ? Directions.EAST : Directions.WEST;
+			return moveDir > 0 ? Directions.RIGHT : Directions.LEFT;
 		}
 		
 		float xDistance2 = transform.position.x - knockbackSource.transform.position.x;
-		return xDistance2 > 0 ? Directions.EAST : Directions.WEST;
+		return xDistance2 > 0 ? Directions.RIGHT : Directions.LEFT;
 	}
 
 	public void RedirectDamageToDestructible(EnemyDestructibleShield redirectDestructible){

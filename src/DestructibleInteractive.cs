@@ -252,7 +252,7 @@ public class DestructibleInteractive : DestructibleHealth, IInteractive {
 		
 		while (timeElapsed < shakePeriod)
 		{
-			shakeTransform.localPosition = Random.insideUnitCircle * 0.10f;
+			shakeTransform.localPosition = originalPos + (Vector3)Random.insideUnitCircle * 0.10f;
 			timeElapsed += Time.deltaTime;
 			yield return null;
 		}

@@ -200,7 +200,7 @@ public class DestructibleKobo : DestructibleHealth
 				}
 				else
 				{
-					damageEffectCoroutine = null;
+					damageEffectCoroutine = Frozen(poisonEffect.duration);
 					damageEffectEndTime = Time.time + poisonEffect.duration;
 					if (poisonEffect.targetFxPrefab != null)
 					{

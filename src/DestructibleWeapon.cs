@@ -280,7 +280,7 @@ public class DestructibleWeapon : DestructibleDamage {
         }
     }
 
-    public virtual void SetChargeRate(float chargeRate, bool sweetSpot) {
+    public virtual void SetChargeRate(float chargeRate, bool sweetSpot = false) {
         // Any charge rate of 1 or more counts as full charge and switches to the full-charge
         // damage type.
         isFullCharge = chargeRate >= 1f;

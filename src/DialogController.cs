@@ -378,7 +378,7 @@ public class DialogController : MonoBehaviour
         if (kobo != null)
         {
             // Once the end-game result is set, Kobo is only moved, not put into TD mode.
-            if (GameManager.S.GetEndGameResult() != EndGameResult.NONE)
+            if (GameManager.S.GetEndGameResult() != EndGameType.None)
                 kobo.transform.position = focusPoint.position;
             else
                 kobo.SetTdMode(focusPoint);
@@ -679,7 +679,7 @@ public class DialogController : MonoBehaviour
             return;
         }
         CameraManager cm = CameraManager.S;
-        if (cm.cameraStatus != CameraStatus.NOT_IN_USE)
+        if (cm.cameraStatus != CameraStatuses.NORMAL)
         {
             cm.CancelCameraFocus();
         }
@@ -763,8 +763,7 @@ public class DialogController : MonoBehaviour
         Rigidbody2D rb = component as Rigidbody2D;
         if (rb != null)
         {
-            // Rigidbody2D is always set to not simulated, whatever the enabled argument is.
-            rb.simulated = false;
+            rb.simulated = enabled;
             Debug.Log("Set " + goName + " " + componentName + " enabled: " + enabled);
             return;
         }

@@ -48,7 +48,7 @@ public class DialogEnableTrigger : MonoBehaviour {
     protected virtual IEnumerator DelayDialog(float waitTime) {
 		yield return new WaitForSeconds(waitTime);
 
-		dialogTrigger.enabled = false;
+		dialogTrigger.enabled = true;
 
 		Destroy(gameObject, 1f);
 	}

@@ -79,7 +79,7 @@ public class EndLevelTrigger : MonoBehaviour
         }
         else if (endGameType == EndGameType.Loss)
         {
-            gm.EndGame(lossReason, showScoreCard: true);
+            gm.EndGame(lossReason, true);
         }
     }
 }

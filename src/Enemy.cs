@@ -665,7 +665,7 @@ public class Enemy : MonoBehaviour, IWindEffect, IBubbleEffect, ITornadoEffect
         
         // When the level is ending or loading, the pool and managers may be torn down, so the
         // indicator is destroyed and Die is skipped.
-        bool _isLevelEnded  = gameManager.GetEndGameResult() != EndGameResult.NONE || 
+        bool _isLevelEnded  = gameManager.GetEndGameResult() != EndGameType.None || 
                                     gameManager.IsLoadingLevel();
 
         // Drop arrow indictor.
@@ -774,7 +774,7 @@ public class Enemy : MonoBehaviour, IWindEffect, IBubbleEffect, ITornadoEffect
         isStopMovement = true;
     }
 
-    public virtual void StopMovement(bool freezeX, bool freezeY)
+    public virtual void StopMovement(bool freezeX, bool freezeY = false)
     {
         StopMovement();
 

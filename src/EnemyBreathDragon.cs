@@ -147,7 +147,7 @@ public class EnemyBreathDragon : EnemyGround
         // Reset so a flight request arriving during this attack is noticed; OnTakeDamage sets it
         // to Flying.
         _nextState = BreathDragonState.Walking;
-        StopMovement(freezeDirection: true);
+        StopMovement(true);
 
         Attack();
         _isBreathAttackEnabled = false;

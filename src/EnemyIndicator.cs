@@ -49,7 +49,7 @@ public class EnemyIndicator : MonoBehaviour
 
 		// Hide the arrow in split screen, outside follow mode or outside play, since the edge
 		// maths assumes one following view.
-		if (cam.camera == null || !cam.camera.enabled || camManager.GetIsScreenSplit() || camManager.cameraStatus != CameraStatus.FOLLOW || GameManager.S.currentGameStatus != GameStatuses.IN_GAME)
+		if (cam.camera == null || !cam.camera.enabled || camManager.GetIsScreenSplit() || camManager.cameraStatus != CameraStatuses.NORMAL || GameManager.S.currentGameStatus != GameStatuses.IN_GAME)
 		{
 			arrowRender.enabled = false;
 			return;

@@ -93,7 +93,7 @@ public class EnemyMechPebbleExplodable : EnemyGround
     public override void GetHit(DestructibleDamage collisionDestruct)
     {
         // Melee hits never count towards curling; only other attack types raise the hit counter.
-        if ((collisionDestruct.weaponType & AttackType.MeleeAttack) != 0)
+        if ((collisionDestruct.weaponType & WeaponTypes.MELEE) != 0)
             return;
 
         // While the cooldown from a previous curl is running, hits are ignored and do not add up.

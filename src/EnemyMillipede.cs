@@ -213,7 +213,7 @@ public class EnemyMillipede : EnemyCrawl {
     /// transform.
     /// </summary>
     public override void SetDirectionAbsolute(Directions newDirection) {
-        if (faceDirection != Directions.NULL) {
+        if (faceDirection != Directions.NONE) {
             return;
         }
 

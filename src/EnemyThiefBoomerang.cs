@@ -146,16 +146,16 @@ public class EnemyThiefBoomerang : EnemyGround {
             // While backing up the boomerang is thrown behind, so the sign test on direction is
             // inverted.
             if (-(int)direction < 0) {
-                flyType = grounded ? ProjectileBoomerang.FlyBackType.REVERSE_FORWARD : ProjectileBoomerang.FlyBackType.REVERSE_AIR;
+                flyType = grounded ? ProjectileBoomerang.FlyBackType.UP_RIGHT : ProjectileBoomerang.FlyBackType.DOWN_RIGHT;
             } else {
-                flyType = grounded ? ProjectileBoomerang.FlyBackType.FORWARD : ProjectileBoomerang.FlyBackType.AIR;
+                flyType = grounded ? ProjectileBoomerang.FlyBackType.UP_LEFT : ProjectileBoomerang.FlyBackType.DOWN_LEFT;
             }
             boomerang.SetBoomerang(flyType, DirectionUtil.Flip(direction), bulletSpeed);
         } else {
             if ((int)direction < 0) {
-                flyType = grounded ? ProjectileBoomerang.FlyBackType.REVERSE_FORWARD : ProjectileBoomerang.FlyBackType.REVERSE_AIR;
+                flyType = grounded ? ProjectileBoomerang.FlyBackType.UP_RIGHT : ProjectileBoomerang.FlyBackType.DOWN_RIGHT;
             } else {
-                flyType = grounded ? ProjectileBoomerang.FlyBackType.FORWARD : ProjectileBoomerang.FlyBackType.AIR;
+                flyType = grounded ? ProjectileBoomerang.FlyBackType.UP_LEFT : ProjectileBoomerang.FlyBackType.DOWN_LEFT;
             }
             boomerang.SetBoomerang(flyType, direction, bulletSpeed);
         }

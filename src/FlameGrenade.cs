@@ -7,7 +7,7 @@ using System;
 /// Grenade that lights a flame on impact, attached to the enemy it hit, and drifts with wind fields
 /// and tornadoes.
 /// </summary>
-public class FlameGrenade : DestructibleWeapon 
+public class FlameGrenade : DestructibleWeapon, IWindEffect
 {
 
     public float flameExistTime = 5.0f;

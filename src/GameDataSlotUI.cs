@@ -38,7 +38,7 @@ public class GameDataSlotUI : MonoBehaviour
 
         if (_isEmpty)
         {
-            titleLabel.text = mode == MenuLoadGame.Mode.NEW_GAME ? "New Game" : "Empty";
+            titleLabel.text = mode == MenuLoadGame.Mode.Load ? "New Game" : "Empty";
             timeLabel.text = "--:--";
             difficultyLabel.text = string.Empty;
         }

@@ -1,4 +1,3 @@
-using Player.Inventory;
 using System;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Rewired;
-using DG.Tweening;
-using UnityEngine.EventSystems;
 
 [System.Serializable]
 public class InputKeyXmlPair{

@@ -34,12 +34,12 @@ public class Interactive : MonoBehaviour, IInteractive
                 matchedWeapon = true;
         }
 
-        // The element is tried first; the weapon mask is checked only if it did not match. ANY
+        // The element is tried first; the weapon mask is checked only if it did not match. ALL
         // accepts any weapon.
         if (!matchedWeapon && vulnerableWeapon != 0)
         {
             requiresWeapon = true;
-            if (vulnerableWeapon == WeaponTypes.ANY || (vulnerableWeapon & collisionDestruct.weaponType) != 0)
+            if (vulnerableWeapon == WeaponTypes.ALL || (vulnerableWeapon & collisionDestruct.weaponType) != 0)
                 matchedWeapon = true;
         }
 

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using DarkTonic.MasterAudio;
 
 /// <summary>
 /// Type kept only so existing scene references still resolve.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DarkTonic.MasterAudio;
 
 /// <summary>
 /// Adds an AudioClip field; the shown code never reads it.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Networking.Types;
 
 /// <summary>
 /// Obsolete, so code referring to this type gets a compiler warning.

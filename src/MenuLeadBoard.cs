@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Networking;
 
 /// <summary>
 /// Obsolete legacy menu, where only S and a constant remain.

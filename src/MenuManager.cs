@@ -392,7 +392,7 @@ public class MenuManager : MonoBehaviour {
 		// The top bar comes back only during live gameplay: not on the title screen, with heroes
 		// present, no end result, and no level loading.
 		bool isTopBarActive = !TitleScreen.isTitleScreenActive && HeroManager.S.heroes.Count > 0 &&
-			GameManager.S.GetEndGameResult() == EndGameResults.NONE && !GameManager.S.IsLoadingLevel();
+			GameManager.S.GetEndGameResult() == EndGameType.None && !GameManager.S.IsLoadingLevel();
 		if (_topBar != null) {
 			_topBar.SetVisible(isTopBarActive);
 		}

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 public interface CutsceneCharacter
 {
     void SetSkin (AnimatorOverrideController skin);
+    void ResetSkin ();
 
     void SetAnimation (string animationName, bool animBool = true);
     void ResetAnimations ();

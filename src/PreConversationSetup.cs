@@ -79,7 +79,7 @@ public class PreConversationSetup : MonoBehaviour
 
         foreach (var setup in characterSetups)
         {
-            var character = HeroManager.S.GetHero(setup.type);
+            CutsceneCharacter character = HeroManager.S.GetHero(setup.type);
             // Heroes are looked up first; NPCs are the fallback for the same type.
             if (character == null) character = HeroManager.S.TryGetNPC(setup.type);
             if (character == null)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Pathfinding;
 
 /// <summary>
 /// Holds rail-turret charge and bullet settings only; no behaviour is defined here.

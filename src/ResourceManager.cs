@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using Random = UnityEngine.Random;
 
 /// <summary>
 /// Manages two pools of spawners: exploration spawners grouped by resource type, spawned near the

@@ -57,7 +57,7 @@ public class SnowflyBubbleGenerator : ActiveObject {
 
       // The game result is checked after the wait, so a result reached mid-interval stops the next
       // spawn.
-      if (GameManager.S.GetEndGameResult() != EndGameResults.UNDETERMINED) {
+      if (GameManager.S.GetEndGameResult() != EndGameType.None) {
         Debug.LogWarning(name + " game ended, stopping bubbles");
         break;
       }

@@ -73,11 +73,11 @@ public class SpiderBossController : MonoBehaviour
         _finishCallback = finishCallback;
         _hideHeight = hideHeight;
 
-        if (spawnDirection == Directions.None)
+        if (spawnDirection == Directions.NONE)
         {
             // With no explicit direction, eggs head the way the boss faces: positive x scale gives
             // Right.
-            spawnDirection = Mathf.Sign(transform.localScale.x) > 0 ? Directions.Right : Directions.Left;
+            spawnDirection = Mathf.Sign(transform.localScale.x) > 0 ? Directions.RIGHT : Directions.LEFT;
         }
 
         _weakPointDestructibles = new List<Destructible>(weakPointParent.GetComponentsInChildren<Destructible>());

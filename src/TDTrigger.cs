@@ -1,5 +1,4 @@
 using PixelCrushers.DialogueSystem;
-using PixelCrushers.DialogueSystem.UnityGUI;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -165,7 +164,7 @@ public class TDTrigger : MonoBehaviour
             var gm = GameManager.S;
 
             // Nothing fires once the game has an end result.
-            if (gm.GetEndGameResult() != EndGameResult.NULL)
+            if (gm.GetEndGameResult() != EndGameType.None)
             {
                 return;
             }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DialogueSystem;
 
 /// <summary>
 /// Tag strings must match the names in the project's tag list exactly; comparing against a tag that

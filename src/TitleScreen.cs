@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using RoboRyanTron.Unite2017.Events;
-using RoboRyanTron.SearchableEnumAttribute;
 
 public class TitleScreen : MonoBehaviour
 {
@@ -183,7 +181,7 @@ public class TitleScreen : MonoBehaviour
     }
     else
     {
-      cameraManager.InitializeCameraManager(false, cameraFocusPoint.transform);
+      cameraManager.InitializeCameraManager(false, cameraFocusPoint.transform, false, 0f, false);
       cameraManager.StopCameras();
 
       var cameraPosition = cameraFocusPoint.transform.position;
@@ -520,8 +518,8 @@ public class TitleScreen : MonoBehaviour
   void LoadLevelAndDestroy(string levelToLoad)
   {
     // The touch panel prefab follows the current input device.
-    var touchPanel = InputManager.S.IsUsingKeyboard() ? keyboardUIPrefab : ps4ControllerUIPrefab;
-    GameManager.S.LoadLevel(levelToLoad, touchPanelPrefab: touchPanel);
+    var touchPanel = InputManager.S.IsUsingKeyboard(0) ? keyboardUIPrefab : ps4ControllerUIPrefab;
+    GameManager.S.LoadLevel(levelToLoad, loadingScreenPrefab: touchPanel);
   }
 
   void Cancel()

@@ -1,6 +1,4 @@
 using UnityEngine;
-using RoboRyanTron.SearchableEnumAttribute;
-using RoboRyanTron.Unite2017.Events;
 
 // (NOTE) This script must be placed on the camera that TitleScreen is controlling
 public class TitleScreenCamera : MonoBehaviour {

@@ -87,7 +87,7 @@ public class TowerDefenseBase : MonoBehaviour
 				return;
 			}
 
-			if (GameManager.S.GetEndGameResult() != EndGameResultType.None)
+			if (GameManager.S.GetEndGameResult() != EndGameType.None)
 			{
 				Debug.LogWarning(this.name + " is being attacked by " + collider + " after tower defense has ended");
 				return;

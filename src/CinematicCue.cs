@@ -1,0 +1,7 @@
+/// <summary>
+/// When a tower-defence cinematic plays.
+/// </summary>
+public enum CinematicCue
+{
+    EndOfWave
+}

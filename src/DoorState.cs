@@ -1,0 +1,9 @@
+/// <summary>
+/// Whether a door is still or moving.
+/// </summary>
+public enum DoorState
+{
+    NotMoving,
+    Opening,
+    Closing
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A message handed to GameManager, a game state or a hero; mType says what it is.
+/// </summary>
+public class GameMessage
+{
+    public MessageTypes mType;
+}

@@ -1,0 +1,1 @@
+public class HeroMiddlePoint : UnityEngine.MonoBehaviour {}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Equipment with a setting that can be switched.
+/// </summary>
+public interface IEquipmentSetting
+{
+    void EquipmaneSwitchSetting();
+}

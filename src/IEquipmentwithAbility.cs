@@ -1,0 +1,7 @@
+/// <summary>
+/// Equipment whose ability a trigger or weapon fires.
+/// </summary>
+public interface IEquipmentwithAbility
+{
+    void Attack();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Kinds of attack that pick the impact sound set.
+/// </summary>
+public enum ImpactAttackType
+{
+    Bullet
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// What happens to an item a hero moves.
+/// </summary>
+public enum ItemMoveType
+{
+    DESTRUCT
+}

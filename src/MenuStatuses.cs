@@ -1,0 +1,6 @@
+/// <summary>
+/// The state of a menu.
+/// </summary>
+public enum MenuStatuses
+{
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// How a tower-defence level starts its waves.
+/// </summary>
+public enum TDModes
+{
+    TRIGGER
+}

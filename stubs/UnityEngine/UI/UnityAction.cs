@@ -1,0 +1,6 @@
+// Stand-in for Unity's UnityEngine.Events.UnityAction delegates (the core's SceneManager events use them).
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+}

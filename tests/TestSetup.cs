@@ -1,0 +1,24 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Each test starts from an empty world and its own save folder.</summary>
+public abstract class GameTest : IDisposable {
+    protected readonly string dataPath;
+
+    protected GameTest() {
+        dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dataPath);
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
+        Engine.Reset();
+    }
+
+    public void Dispose() {
+        Engine.Reset();
+        try { Directory.Delete(dataPath, true); } catch (IOException) { }
+    }
+}
