@@ -395,7 +395,7 @@ public class ResourceMagnetAbility : BaseHeroAbility
 }
 
 /// <summary>
-/// Fires the current weapon's ability on input, then calls IncreaseStamina with maxStamina.
+/// Fires the current weapon's ability on input, then spends maxStamina.
 /// </summary>
 public class TriggerWeaponAbility : BaseHeroAbility
 {
@@ -427,7 +427,6 @@ public class TriggerWeaponAbility : BaseHeroAbility
 
 		// and use up her stamina
 		var stamina = _hero.stamina;
-		// Passes the full maxStamina to IncreaseStamina after the attack.
-		stamina.IncreaseStamina(stamina.maxStamina);
+		stamina.SpendStamina(stamina.maxStamina);
 	}
 }

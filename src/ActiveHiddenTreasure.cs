@@ -11,6 +11,7 @@ public class ActiveHiddenTreasure : ActiveObject {
   public float apearSpeed;
 
   public override void ActiveTrigger() {
+    StartCoroutine(ShowHiddenTreasure());
   }
 
   IEnumerator ShowHiddenTreasure() {

@@ -260,7 +260,8 @@ public class AegisDialogueUI : MonoBehaviour, IDialogueUI
 
     /// <summary>
     /// An override is localized through the override name text IDs, or shown as given; otherwise
-    /// the actor's localized name, or its tag.
+    /// the actor's localized name, else the override name text of its tag (so an NPC actor, whose
+    /// ID is no HeroTypes value, is named by an override name entry keyed by its ID), else the tag.
     /// </summary>
     private string GetActorDisplayName(int actorID)
     {
@@ -272,7 +273,7 @@ public class AegisDialogueUI : MonoBehaviour, IDialogueUI
         {
             return dialogController.GetLocalizedOverrideName(nameKey) ?? nameKey;
         }
-        return dialogController.GetLocalizedActorName(actorType) ?? actorTag;
+        return dialogController.GetLocalizedActorName(actorType) ?? dialogController.GetLocalizedOverrideName(actorTag) ?? actorTag;
     }
     #endregion Speech Bubble
 

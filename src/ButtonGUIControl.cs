@@ -19,7 +19,10 @@ public class ButtonGUIControl : MonoBehaviour
 
     void OnEnable()
     {
-        InputManager.S.ControllerChangedEvent += Refresh;
+        if (InputManager.S != null)
+        {
+            InputManager.S.ControllerChangedEvent += Refresh;
+        }
         if (_isActionSet)
         {
             Refresh();

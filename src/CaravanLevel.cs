@@ -47,8 +47,8 @@ public class CaravanLevel : Level
             var dc = DialogController.S;
             if (!dc.IsConversationLoaded(conversationID))
             {
-                // areaIndex appears one-based here, so area 1 maps to areaDatas[0]; zero or below
-                // skips loading the database.
+                // Level.InitLevel loads the current area's database; currentLevel has already moved
+                // on, so a conversation of the area just left needs the previous one (none for 0).
                 var areaIndex = currentGameData.currentLevel.areaIndex - 1;
                 if (areaIndex > -1)
                 {

@@ -104,7 +104,7 @@ public class CoOpPopup : MonoBehaviour
                 {
                     newIndex = 0;
                 }
-                musicManager.PlayShot((input.y > 0) ? musicManager.sfx_cursorDownRight : musicManager.sfx_cursorUpLeft);
+                musicManager.PlayShot((input.y > 0) ? musicManager.sfx_cursorUpLeft : musicManager.sfx_cursorDownRight);
                 SetCurrentButton(newIndex);
             }
         }

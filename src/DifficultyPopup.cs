@@ -154,7 +154,7 @@ public class DifficultyPopup : MonoBehaviour
                         nextIdx = 0;
                     }
 
-                    musicManager.PlayShot(axisRaw.y > 0f ? musicManager.sfx_cursorDownRight : musicManager.sfx_cursorUpLeft);
+                    musicManager.PlayShot(axisRaw.y > 0f ? musicManager.sfx_cursorUpLeft : musicManager.sfx_cursorDownRight);
                     SetCurrentButton(nextIdx);
                 }
             }

@@ -102,10 +102,10 @@ public class EndlessLeaderboardUI : MonoBehaviour
             "\nenemiesKilledPoints: " + (metricSet.tdEnemiesDefeated * enemiesKilledPoints) +
             "\nwaveCompletionPoints: " + (metricSet.wavesCompleted * wavesCompletedPoints) +
             "\nresourcePoints: " + ((metricSet.manaCollect + metricSet.bloomCollect + metricSet.chipCollected) * resourcePoints) +
-            "\nhealthPoints: " + (Mathf.RoundToInt(metricSet.heartsCollected / HeroGUI.kHealthPerHeart) * healthPoints) +
+            "\nhealthPoints: " + (Mathf.RoundToInt(metricSet.heartsCollected / (float)HeroGUI.kHealthPerHeart) * healthPoints) +
             "\nbuildingsPoints: " + (metricSet.structuresFused * buildingsPoints) +
             "\nbuildingsLostPoints: " + (metricSet.structuresDestroyed * buildingsLostPoints) +
-            "\nhealthLostPoints: " + (Mathf.RoundToInt(Mathf.Abs(metricSet.heroHealth) / HeroGUI.kHealthPerHeart) * healthLostPoints);
+            "\nhealthLostPoints: " + (Mathf.RoundToInt(Mathf.Abs(metricSet.heroHealth) / (float)HeroGUI.kHealthPerHeart) * healthLostPoints);
 
         Debug.Log(pointsCalculation);
 
@@ -188,14 +188,14 @@ public class EndlessLeaderboardUI : MonoBehaviour
         retVal += metricSet.tdEnemiesDefeated * enemiesKilledPoints;
         retVal += metricSet.wavesCompleted * wavesCompletedPoints;
         retVal += (metricSet.manaCollect + metricSet.bloomCollect + metricSet.chipCollected) * resourcePoints;
-        // heartsCollected / kHealthPerHeart is rounded to whole hearts before being multiplied, so
-        // partial hearts are lost, as long as that division is not integer division.
-        retVal += Mathf.RoundToInt(metricSet.heartsCollected / HeroGUI.kHealthPerHeart) * healthPoints;
+        // heartsCollected / kHealthPerHeart is rounded to the nearest whole heart before being
+        // multiplied.
+        retVal += Mathf.RoundToInt(metricSet.heartsCollected / (float)HeroGUI.kHealthPerHeart) * healthPoints;
         retVal += (metricSet.structuresFused * buildingsPoints);
         retVal += (metricSet.structuresDestroyed * buildingsLostPoints);
         // The absolute value of heroHealth is used, so any remaining health, not only negative
         // health, lowers the score at healthLostPoints per heart.
-        retVal += Mathf.RoundToInt(Mathf.Abs(metricSet.heroHealth) / HeroGUI.kHealthPerHeart) * healthLostPoints;
+        retVal += Mathf.RoundToInt(Mathf.Abs(metricSet.heroHealth) / (float)HeroGUI.kHealthPerHeart) * healthLostPoints;
         return retVal;
     }    
 

@@ -225,7 +225,7 @@ public class EnemyBlobAnemone1 :MonoBehaviour,IViewField
                     {
                         if (carryObject.layer == Layers.Enemy || carryObject.layer == Layers.Building)
                         {
-                            snowflyBubble.GetDamage();
+                            snowflyBubble.GetDamage(null);
                             LeanTween.move(carryObject, transform.position, 0.5f);
                         }
                     }

@@ -85,7 +85,7 @@ public class EnemyBugFireDrinker1 : Enemy , IViewField
 
 		previousPoint = transform.position;
 		// Only the first target is used; Attack is reached only when the target list is not empty.
-		targetPoint = (targets[0] as UnityEngine.Object).transform.position;
+		targetPoint = targets[0].transform.position;
 		currentState = FireDrinkerState.Dive;
 		flyspeed = diveSpeed * 2f;
 		StartCoroutine( nameof(FlyToward) );
@@ -183,9 +183,6 @@ public class EnemyBugFireDrinker1 : Enemy , IViewField
 		{
 			if( isWithFire )
 			{
-				// Explode runs here, and Die also explodes while isWithFire holds, so this path
-				// calls Explode twice.
-				Explode ();
 				Die ();
 			}
 			else

@@ -73,9 +73,6 @@ public class EnemyDroneCrab1 : EnemyGround, IViewField
 
         // Put my body somewhere
         StopMovement();
-        // The object is deactivated here, so the activeSelf check below fails and the coroutine is
-        // never started.
-        this.gameObject.SetActive(false);
 
         rigidBody2D.isKinematic = true;
         if (this.gameObject.activeSelf)

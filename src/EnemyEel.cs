@@ -77,8 +77,8 @@ public class EnemyEel : EnemyFlying
 
         if (isRandomMove)
         {
-            // The XOR toggles the lock, so it clears FreezePositionX only when it is set here.
-            rigidBody2D.constraints ^= RigidbodyConstraints2D.FreezePositionX;
+            // Clears FreezePositionX, also while the flier still tweens back and the base has not run.
+            rigidBody2D.constraints &= ~RigidbodyConstraints2D.FreezePositionX;
         }
     }
 

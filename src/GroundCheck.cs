@@ -79,7 +79,7 @@ public class GroundCheck : MonoBehaviour
 		// Raycast distance should be hypotenuse of triangle formed by circle radius (adjacent)
 		// and maximum floor angle (angle).
 		float footRadius = _footCollisionInfos[0].collider.bounds.extents.x;
-		_raycastDistance = footRadius / Mathf.Cos(kMaxDiagonalAngle);
+		_raycastDistance = footRadius / Mathf.Cos(kMaxDiagonalAngle * Mathf.Deg2Rad);
 	}
 
 	protected int CompareFootCollisionInfos(FootCollisionInfo a, FootCollisionInfo b)
@@ -287,7 +287,7 @@ public class GroundCheck : MonoBehaviour
 	public FootCollisionInfo GetBackFootInfo()
 	{
 		int size = _footCollisionInfos.Length;
-		int backFootInfoIndex = !_isShiftEnemy || _direction == Directions.LEFT ? size - 1 : 0;
+		int backFootInfoIndex = !_isShiftEnemy || _direction == Directions.RIGHT ? size - 1 : 0;
 		return _footCollisionInfos[backFootInfoIndex];
 	}
 	public bool IsFrontFootBlocked()

@@ -166,11 +166,11 @@ public class Health : MonoBehaviour {
         DamageManager damageManager = Singleton<DamageManager>.Instance;
         if (damageManager.isEquipmentColorEnabled && equipColors != null)
         {
-            _healthBar.fillSprite.color = equipColors.colorType1 != ColorType.None ?
+            _healthBar.fillSprite.color = equipColors.colorType1 != EquipmentColor.ColorType.None ?
                 damageManager.GetTintColor(equipColors.colorType1) : damageManager.defaultHealthBarColor;
 
             // Without a second colour the frame matches the fill.
-            _healthBar.barSprite.color = equipColors.colorType2 != ColorType.None ?
+            _healthBar.barSprite.color = equipColors.colorType2 != EquipmentColor.ColorType.None ?
                 damageManager.GetTintColor(equipColors.colorType2) : _healthBar.fillSprite.color;
         }
         else

@@ -126,7 +126,7 @@ public class HeroGUI : MonoBehaviour
                 : null;
             // A weapon colour overrides the passed colour; the inactive or follower tint is then
             // applied on top.
-            if (cc != null && cc.colorType1 != ColorType.None)
+            if (cc != null && cc.colorType1 != EquipmentColor.ColorType.None)
                 color = Singleton<DamageManager>.Instance.GetTintColor(cc.colorType1);
             
             if (isInactive)

@@ -572,6 +572,7 @@ public class HeroManager : MonoBehaviour {
 				prevHeroMaterial = currHero.heroSprite.sharedMaterial;
 				prevHeroColor = currHero.heroSprite.color;
 				prevSortingOrder = currHero.heroSprite.sortingOrder;
+				prevSortingLayerID = currHero.heroSprite.sortingLayerID;
 
 				currHero.heroSprite.sharedMaterial = highlightHeroMaterial;
 				currHero.heroSprite.color = Color.white;

@@ -65,14 +65,11 @@ public class InventoryManager
     public static List<short> GetUnlockedSkillIDs(HeroTypes heroType)
     {
         // powers for all heros is stored in gameData
-        List<short> unlockedSkills = DataManager.Instance.currentGameData.unlockedSkills;
+        List<short> unlockedSkills = new List<short>(DataManager.Instance.currentGameData.unlockedSkills);
 
         // Add temporary (uncollected) items for last played hero
         if (LevelManager.S != null)
         {
-            // This adds the level's temporary skills into the saved unlockedSkills list itself,
-            // not a copy, so they persist in game data once this runs; the Contains check only
-            // keeps them from being added twice.
             unlockedSkills.AddRange(LevelManager.S.temporarySkills.Where(s => !unlockedSkills.Contains(s)));
         }
 

@@ -11,6 +11,6 @@ public class ItemCardParams
     public Color defaultBgColor = Color.white;
     public Color selectedTextColor = Color.white;
     public Color selectedBgColor = Color.white;
-    public Color lockedTextColor = Color.grey;
-    public Color lockedBgColor = Color.grey;
+    public Color lockedTextColor = Color.gray;
+    public Color lockedBgColor = Color.gray;
 }

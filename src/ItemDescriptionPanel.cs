@@ -59,10 +59,28 @@ public class ItemDescriptionPanel : MonoBehaviour
 
     public void SetShopItem(ShopItem item, List<ItemCost> costs)
     {
-        nameText.text = item.GetDisplayName();
-        descriptionText.text = item.GetDescription();
-        statsText.text = GetStatsText(item.GetItemData());
-        icon.sprite = item.GetSprite();
+        SetItem(item.GetDisplayName(), item.GetDescription(), item.GetItemData(), item.GetSprite(), costs);
+    }
+
+    /// <summary>
+    /// An equipped or owned item: no cost is shown. A null item clears the panel.
+    /// </summary>
+    public void SetEquipment(InventoryItem itemData)
+    {
+        if (itemData == null)
+        {
+            Clear();
+            return;
+        }
+        SetItem(itemData.GetDisplayName(), itemData.GetDescription(), itemData, itemData.sprite, null);
+    }
+
+    void SetItem(string displayName, string description, InventoryItem itemData, Sprite sprite, List<ItemCost> costs)
+    {
+        nameText.text = displayName;
+        descriptionText.text = description;
+        statsText.text = GetStatsText(itemData);
+        icon.sprite = sprite;
         SetCosts(costs);
 
         if (_currMode == Mode.Stats && !HasStatsToToggle())

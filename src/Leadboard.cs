@@ -37,10 +37,6 @@ public class Leadboard : MonoBehaviour {
 		}
 	}
 
-	/// <summary>
-	/// Every call appends to leaderList and never clears it, so repeated fetches add the same
-	/// entries again.
-	/// </summary>
 	IEnumerator GetBestScore()
 	{
 		WWW www = new WWW (uri);
@@ -48,6 +44,7 @@ public class Leadboard : MonoBehaviour {
 		yield return www;
 
 		xmlDoc.LoadXml (www.text);
+		leaderList.Clear();
 		foreach (XmlNode node in xmlDoc.ChildNodes) {
 			if(node.Name == "scores"){
 				foreach(XmlNode node2 in node.ChildNodes){
@@ -103,8 +100,7 @@ public class Leadboard : MonoBehaviour {
 		}
 	}
 	void SortTopScores(){
-		// The float difference is cast to int, so two scores less than 1 apart compare as equal.
-		leaderList.Sort(delegate(leaderboardDataSet c1, leaderboardDataSet c2) {return (int)(c1.score-c2.score);});
+		leaderList.Sort(delegate(leaderboardDataSet c1, leaderboardDataSet c2) {return c1.score.CompareTo(c2.score);});
 	}
 	/// <summary>
 	/// Negates the score again before sending, so the value stored on the server has the opposite

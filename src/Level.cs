@@ -398,7 +398,7 @@ public class Level : MonoBehaviour {
                     LevelCheckpoint chkpt = prev.GetComponent<LevelCheckpoint>();
                     if (chkpt == null || !chkpt.spawnTriggerHeroOnly) {
                         // found a regular checkpoint; Hero spawns here
-                        spawnPoints[i] = chkpt.transform;
+                        spawnPoints[i] = prev;
                         break;
                     }
 

@@ -36,6 +36,8 @@ public class MovingCave : MovingObject
 
     protected override void SetDirection()
     {
+        if (currentPoint + 1 == pointAmount)
+            currentPoint = 0;
         if (isHorizontal)
         {
             // Only the moving axis comes from the points; the other axes stay at the cave's

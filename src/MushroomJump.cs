@@ -79,10 +79,8 @@ public class MushroomJump : MonoBehaviour
 
         onMushroomObject.Remove(bounceObject);
 
-        // && binds tighter than ||, so a body on the PlayerIgnore layer enters here even when the
-        // mushroom is not sinking.
-        if (isSinking && bounceObject.layer == LayerMask.NameToLayer("Player") ||
-            bounceObject.layer == LayerMask.NameToLayer("PlayerIgnore"))
+        if (isSinking && (bounceObject.layer == LayerMask.NameToLayer("Player") ||
+            bounceObject.layer == LayerMask.NameToLayer("PlayerIgnore")))
         {
             Vector2 collisionPoint = collision.contacts[0].point;
 

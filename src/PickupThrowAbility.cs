@@ -31,13 +31,12 @@ public class PickupThrowAbility : BaseHeroAbility {
     void Flip() {
         var triggeredObj = _hero.GetTriggerObject();
 
-        // Turning around while not carrying releases the trigger object; the local assignment
-        // below does not clear the hero's stored reference.
+        // Turning around while not carrying releases the trigger object.
         if (!isPickingObject) {
             if (triggeredObj != null) {
                 triggeredObj.HeroTriggerExit(_hero);
             }
-            triggeredObj = null;
+            _hero.SetTriggerObject(null);
         }
     }
     

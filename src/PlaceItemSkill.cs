@@ -79,7 +79,7 @@ public class PlaceItemSkill : SkillData
                 }
             }
         }
-        else if (itemSkill.fusionRecipe.Length > 0)
+        else if (itemSkill.fusionRecipe.Length > 1)
         {
             // recursion!
             var skillIDToDataMap = InventoryManager.GetSkillIDToDataMap();

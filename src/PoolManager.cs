@@ -27,10 +27,14 @@ public class PoolManager : MonoBehaviour
 
 	[Header("Render textures")]
 	public float renderTexturePixelsPerUnit = 100f;
-	public int renderTextureDepth = 16;
+
+	const int kRenderTextureDepth = 16;
 
 	// prefab instance id -> inactive instances ready to be handed out
 	Dictionary<int, List<GameObject>> _pools = new Dictionary<int, List<GameObject>>();
+	// instance id -> how many times the instance was handed out, so a delayed return is dropped
+	// once the instance has been returned and handed out again in the meantime
+	Dictionary<int, int> _handOutCounts = new Dictionary<int, int>();
 	// texture size -> unused textures of that size
 	Dictionary<int, List<RenderTexture>> _renderTexturePools = new Dictionary<int, List<RenderTexture>>();
 
@@ -88,6 +92,11 @@ public class PoolManager : MonoBehaviour
 			t.localScale = prefab.transform.localScale;
 		}
 
+		int id = go.GetInstanceID();
+		int count;
+		_handOutCounts.TryGetValue(id, out count);
+		_handOutCounts[id] = count + 1;
+
 		go.SetActive(true);
 		return go;
 	}
@@ -114,16 +123,28 @@ public class PoolManager : MonoBehaviour
 		pool.Add(go);
 	}
 
+	/// <summary>
+	/// Returns go after delay seconds, unless by then it was returned and handed out to someone
+	/// else.
+	/// </summary>
 	public void ReturnToPoolAfterDelay(GameObject prefab, GameObject go, float delay)
 	{
-		StartCoroutine(DoReturnToPoolAfterDelay(prefab, go, delay));
+		int count;
+		_handOutCounts.TryGetValue(go.GetInstanceID(), out count);
+		StartCoroutine(DoReturnToPoolAfterDelay(prefab, go, delay, count));
 	}
 
-	IEnumerator DoReturnToPoolAfterDelay(GameObject prefab, GameObject go, float delay)
+	IEnumerator DoReturnToPoolAfterDelay(GameObject prefab, GameObject go, float delay, int handOutCount)
 	{
 		if (delay > 0f)
 		{
 			yield return new WaitForSeconds(delay);
+		}
+
+		int count;
+		if (go != null && _handOutCounts.TryGetValue(go.GetInstanceID(), out count) && count != handOutCount)
+		{
+			yield break;
 		}
 		PutObject(prefab, go);
 	}
@@ -234,7 +255,7 @@ public class PoolManager : MonoBehaviour
 			pool.RemoveAt(pool.Count - 1);
 			return pooled;
 		}
-		return new RenderTexture(size, size, renderTextureDepth);
+		return new RenderTexture(size, size, kRenderTextureDepth);
 	}
 
 	/// <summary>

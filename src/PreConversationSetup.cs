@@ -25,6 +25,9 @@ public class PreConversationSetup : MonoBehaviour
     public bool fadeFromBlack = true;
     public float fadeDuration = 1f;
 
+    // True once the pre-conversation sequence has finished staging.
+    public bool isReady { get; private set; }
+
     [Serializable]
     public struct CharacterSetup
     {
@@ -41,6 +44,7 @@ public class PreConversationSetup : MonoBehaviour
 
     public IEnumerator PreConversationSequence()
     {
+        isReady = false;
         GameManager.S.StartCameraCutScene(null);
 
         var curtain = GUIDisplayManager.S.endCurtain;
@@ -127,6 +131,7 @@ public class PreConversationSetup : MonoBehaviour
         // Without a fade from black this only waits for any running fade to finish.
         if (fadeFromBlack) yield return curtain.DefaultFadeOut();
         else while (curtain.isFading) yield return null;
+        isReady = true;
     }
 
     private void OnConversationEnded()

@@ -275,7 +275,7 @@ public class ResourceManager : Singleton<ResourceManager>
         // Above 100 resources the oldest registered one is destroyed.
         if (_activeResources.Count > kMaxActiveResources) {
             Debug.LogWarning("Reached kMaxActiveResources " + kMaxActiveResources + ", removing oldest");
-            Destroy(_activeResources[0]);
+            Destroy(_activeResources[0].gameObject);
         }
     }
 

@@ -219,6 +219,7 @@ public class SpawnManager : MonoBehaviour
                 // Random.Range with ints excludes the upper bound, so +1 makes maxSpawn reachable.
                 // With min 2 and max 4 it picks 2, 3 or 4.
                 requiredBurst._targetUseCount = Random.Range(requiredBurst.minSpawn, requiredBurst.maxSpawn + 1);
+                requiredBurst._currUseCount = 0;
             }
         }
 

@@ -20,10 +20,7 @@ public class TurretKoboStealth: MonoBehaviour {
 	protected int stealthLayer;
 	protected Material _originalMaterial;
 	protected SpriteRenderer _spriteRenderer;
-	/// <summary>
-	/// Starts at 0, which counts as a live id at first, so the first update calls cancel on it.
-	/// </summary>
-	private int _tweenID;
+	private int _tweenID = -1;
 
 	protected void Awake() {
 		if(turret != null && turret.destructibleBuilding != null && turret.destructibleBuilding.entitySprite != null) {

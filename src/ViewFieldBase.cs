@@ -26,20 +26,20 @@ public class ViewFieldBase : MonoBehaviour {
 
     protected List<Collider2D> _targetsInView = new List<Collider2D>();
     protected Transform _transform;
+
     // Mask the physics queries use: the target layers, plus the blocking layers when blockable,
     // so a wall in front of a target is hit too.
-    protected LayerMask _layerMask;
-    protected bool _queriesHitTriggers;
+    protected LayerMask _layerMask {
+        get { return isBlockable ? (whatIsTarget | Layers.ViewBlockingMask) : (int)whatIsTarget; }
+    }
+
+    // Whether the physics queries see trigger colliders.
+    protected bool _queriesHitTriggers { get { return !ignoreTrigger; } }
 
     public List<Collider2D> targets { get { return _targetsInView; } }
 
     protected virtual void Awake() {
         _transform = transform;
-        _layerMask = whatIsTarget;
-        if (isBlockable) {
-            _layerMask = _layerMask | Layers.ViewBlockingMask;
-        }
-        _queriesHitTriggers = !ignoreTrigger;
     }
 
     /// <summary>

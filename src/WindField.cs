@@ -292,8 +292,8 @@ public class WindField : MonoBehaviour
             else if (windDirection == Directions.UP)
             {
                 endPos.y = _originalBounds.max.y;
-                // The moving coroutine is only restarted here if a reference to it is still held.
-                if (_movingCoroutine != null)
+                // The moving coroutine is (re)started here unless it is already running.
+                if (_movingCoroutine == null)
                 {
                     _movingCoroutine = StartCoroutine(WindFieldMoving());
                 }

@@ -22,7 +22,7 @@ public class WorldMapOverlay : MonoBehaviour
 
     [Header("Rewards")]
     public Color rewardEarnedColor = Color.white;
-    public Color rewardLockedColor = Color.grey;
+    public Color rewardLockedColor = Color.gray;
 
     [FMODUnity.EventRef]
     public string startLevelSFX;
