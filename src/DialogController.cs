@@ -139,7 +139,6 @@ public class DialogController : MonoBehaviour
             return;
         }
         gameManager = GameManager.S;
-        heroManager = HeroManager.S;
         GameObject go = (GameObject)Instantiate(canvasPrefab);
         go.name = canvasPrefab.name;
         go.transform.SetParent(this.transform, false);
@@ -188,6 +187,8 @@ public class DialogController : MonoBehaviour
 
     void Start()
     {
+        // Read here, not in Awake: the HeroManager may wake after this object.
+        heroManager = HeroManager.S;
         gameManager.exitLevelEvent += OnExitLevel;
         gameManager.ReturnToTitleEvent += OnReturnToTitle;
     }

@@ -12,17 +12,10 @@ using System.Collections.Generic;
 /// </summary>
 public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 
+	// Animator state names that code plays directly.
 	public enum AnimatorStateID {
 		Idle,
-		Run,
-		Jump,
-		Fall,
-		GetHit,
-		Faint,
-		FaintIdle,
-		Revive,
-		Kneel,
-		GrabLedge
+		FaintIdle
 	}
 
 	public const string kAnimTrigger_PrepAttack = "PrepAttack";
@@ -203,7 +196,7 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 	public HeroData heroData {
 		get {
 			if (_heroData == null) {
-				_heroData = HeroData.LoadHeroData(thisHeroType);
+				LoadOwnHeroData();
 			}
 			return _heroData;
 		}
@@ -246,13 +239,11 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 
 	protected float _jumpSpeedRate = 1f;
 	protected float _baseRunSpeed;
-	protected float _baseJumpSpeed;
 	protected float _externalForceEndTime;
 	protected float _jumpStartTime;
 	protected bool _canFlipWhileStopped;
 	protected bool _isSlidable;
 	protected bool _isUpHeld;
-	protected bool _isConvoAnimation;
 	protected bool _isInsideDnaDoor;
 	protected bool _isRespawning;
 	protected float _lastSubAbilityTime = -100f;
@@ -308,11 +299,19 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		if (destructibleHero == null) destructibleHero = GetComponent<DestructibleHero>();
 		if (dashImage == null) dashImage = GetComponent<AfterImage>();
 		if (currentWeapon == null) currentWeapon = GetComponentInChildren<HeroWeapon>();
-		if (weaponAnchor == null) weaponAnchor = _transform;
+		if (weaponAnchor == null) {
+			// Weapons hang from their own child so placing them never moves the hero.
+			GameObject anchor = new GameObject("WeaponAnchor");
+			weaponAnchor = anchor.transform;
+			weaponAnchor.SetParent(_transform, false);
+		}
+		// Also set in Start; forced message handling can run before Start.
+		gameManager = GameManager.S;
+		heroManager = HeroManager.S;
+		cameraManager = CameraManager.S;
 		if (anim != null) _originalAnimatorController = anim.runtimeAnimatorController;
 
 		_baseRunSpeed = runSpeed;
-		_baseJumpSpeed = jumpSpeed;
 		direction = _transform.localScale.x < 0 ? Directions.LEFT : Directions.RIGHT;
 
 		if (stamina != null) {
@@ -338,9 +337,7 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		if (whatIsGround == 0) {
 			whatIsGround = Layers.GroundMask;
 		}
-		if (_heroData == null && heroManager != null) {
-			_heroData = HeroData.LoadHeroData(thisHeroType);
-		}
+		LoadOwnHeroData();
 		if (heroManager != null && heroManager.heroes.Contains(this)) {
 			InitializeSkills();
 			InitializeWeapon();
@@ -370,8 +367,11 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 
 		switch (_state) {
 		case PlayerStatus.FAINT:
+			// The stamina bar times the revive; a hero without one gets up at once.
 			if (stamina != null) {
 				stamina.UpdateDying();
+			} else if (isHealed) {
+				Revive();
 			}
 			break;
 		case PlayerStatus.ITEM_MOVE:
@@ -395,15 +395,16 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 			OpenCharacterMenu(CharacterMenu.Mode.SwitchCharacter);
 		}
 
-		if (heroManager != null && IsControlledByPlayer()) {
-			heroManager.TryConstrainHeroPosition(_transform);
-		}
-
 		if (anim != null) {
 			anim.SetFloat(kAnimParam_Speed, isHeroMovementStop ? 0f : Mathf.Abs(_velocity.x));
 			if (rigidBody2D != null) {
 				anim.SetFloat(kAnimParam_VSpeed, rigidBody2D.velocity.y);
 			}
+		}
+
+		// Keeps a player's hero inside the current room while the level asks for it.
+		if (heroManager != null && IsControlledByPlayer() && RoomManager.S != null) {
+			heroManager.TryConstrainHeroPosition(_transform);
 		}
 	}
 
@@ -430,12 +431,12 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		if (!isHeroMovementOverride && Time.time >= _externalForceEndTime && _destination == null) {
 			bool canMove = !isHeroMovementStop && !isStuckbySpiderWeb && _currentBubble == null
 				&& (_state == PlayerStatus.MOVING || _state == PlayerStatus.ACTION);
+			// A wind field pushes on top of the hero's own run speed.
 			if (canMove) {
-				velocity.x = _velocity.x;
+				velocity.x = _velocity.x + GetWindForce().x;
 			} else if (!_isSlidable && (grounded || isStuckbySpiderWeb)) {
 				velocity.x = 0f;
 			}
-			velocity.x += GetWindForce().x;
 		}
 
 		rigidBody2D.velocity = velocity;
@@ -476,7 +477,7 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 			case MessageTypes.INPUT_JUMP_DOWN:
 				if (isStuckbySpiderWeb) {
 					TryBreakSpiderWeb();
-				} else if (!isAttack) {
+				} else if (!isAttack && (gameManager == null || gameManager.characterJumpControll)) {
 					if (_state == PlayerStatus.ACTION) {
 						FinishAim();
 						ResumeMovement();
@@ -589,6 +590,15 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 
 	#region Identity and control
 
+	/// <summary>
+	/// During play hero data comes from HeroManager, so it is only looked up once one exists.
+	/// </summary>
+	protected void LoadOwnHeroData() {
+		if (_heroData == null && thisHeroType != HeroTypes.NONE && (HeroManager.S != null || !Application.isPlaying)) {
+			_heroData = HeroData.LoadHeroData(thisHeroType);
+		}
+	}
+
 	public HeroTypes GetHeroType() {
 		return thisHeroType;
 	}
@@ -597,7 +607,7 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		return _state;
 	}
 
-	public virtual void SetState(PlayerStatus newState) {
+	public void SetState(PlayerStatus newState) {
 		PlayerStatus oldState = _state;
 		if (oldState == newState) {
 			return;
@@ -1139,6 +1149,9 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 			return;
 		}
 		ResetAnimations();
+		if (rigidBody2D != null) {
+			rigidBody2D.velocity = new Vector2(0f, rigidBody2D.velocity.y);
+		}
 		float dx = destination.position.x - _transform.position.x;
 		if (Mathf.Abs(dx) > destinationReachDistance) {
 			FaceDirection(dx < 0 ? Directions.LEFT : Directions.RIGHT);
@@ -1257,7 +1270,8 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		if (isAttack || isStuckbySpiderWeb || isGrabbingLedge || _currentBubble != null) {
 			return false;
 		}
-		if (isHeroMovementStop && !_canFlipWhileStopped) {
+		// An aiming hero turns to aim even while it stands still.
+		if (isHeroMovementStop && !_canFlipWhileStopped && !isAim) {
 			return false;
 		}
 		return _state == PlayerStatus.MOVING || _state == PlayerStatus.ACTION;
@@ -1285,7 +1299,10 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 			ClimbLedge();
 			return;
 		}
-		if (grounded && CanJump()) {
+		if (!CanJump()) {
+			return;
+		}
+		if (grounded) {
 			Jump(jumpSpeed * _jumpSpeedRate);
 		}
 		if (checkJumpEvent != null) {
@@ -1348,11 +1365,15 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		return false;
 	}
 
-	protected virtual void Land() {
+	protected void Land() {
 		UpdateGroundedAnimation();
 		isAccelJump = false;
+		// A down attack ends on the ground, and with it the aim it started from.
 		if (_isDownAttack) {
 			FinishDownAttack();
+			if (!isAttack) {
+				FinishAim();
+			}
 		}
 		LandDust();
 		PlayShot(heroAudio != null ? heroAudio.sfx_land : null);
@@ -1487,7 +1508,7 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 	/// stick does not overwrite it.
 	/// </summary>
 	public void AddVelForce(Vector2 force) {
-		if (rigidBody2D == null) {
+		if (rigidBody2D == null || force == Vector2.zero) {
 			return;
 		}
 		rigidBody2D.velocity += force;
@@ -1558,11 +1579,21 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		TryResumeMovement();
 	}
 
+	/// <summary>
+	/// A hero standing on a sinking switch rides it: it is parented to the switch until it steps
+	/// off.
+	/// </summary>
 	public void SetSinkSwitch(MonoBehaviour sinkSwitch) {
 		_sinkSwitch = sinkSwitch;
+		if (sinkSwitch != null) {
+			_transform.SetParent(sinkSwitch.transform, true);
+		}
 	}
 
 	public void ResetSinkSwitch() {
+		if (_sinkSwitch != null && _transform.parent == _sinkSwitch.transform) {
+			_transform.SetParent(null, true);
+		}
 		_sinkSwitch = null;
 	}
 	protected MonoBehaviour _sinkSwitch;
@@ -1599,9 +1630,11 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		}
 		Bounds bounds = bodyCollider.bounds;
 		Vector2 forward = new Vector2((int)direction, 0f);
-		float reach = bounds.extents.x + 0.2f;
-		Vector2 chest = new Vector2(bounds.center.x, bounds.center.y + bounds.extents.y * 0.5f);
-		Vector2 head = new Vector2(bounds.center.x, bounds.max.y + 0.1f);
+		// The rays start just outside the body so they never hit the hero itself.
+		float reach = 0.2f;
+		float frontX = bounds.center.x + (int)direction * (bounds.extents.x + 0.01f);
+		Vector2 chest = new Vector2(frontX, bounds.center.y + bounds.extents.y * 0.5f);
+		Vector2 head = new Vector2(frontX, bounds.max.y + 0.1f);
 		bool wallAtChest = Physics2D.Raycast(chest, forward, reach, whatIsGround);
 		bool wallAtHead = Physics2D.Raycast(head, forward, reach, whatIsGround);
 		if (wallAtChest && !wallAtHead) {
@@ -1619,7 +1652,7 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 	protected void ClimbLedge() {
 		Bounds bounds = bodyCollider.bounds;
 		Vector3 pos = _transform.position;
-		// Up onto the ledge: a body height up and half a body forward.
+		// Up onto the ledge: a body height up and a body width forward.
 		pos.y += bounds.size.y;
 		pos.x += (int)direction * bounds.size.x;
 		ReleaseLedge();
@@ -1826,7 +1859,10 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 	/// Equips the weapon the save data says this hero has equipped.
 	/// </summary>
 	public void InitializeWeapon() {
-		if (DataManager.Instance == null || DataManager.Instance.currentGameData == null) {
+		DataManager dataManager = DataManager.Instance;
+		if (dataManager == null || dataManager.currentGameData == null
+			|| dataManager.currentGameData.TryGetHeroSaveData(thisHeroType) == null) {
+			// Without save data the hero keeps the weapon it was made with.
 			return;
 		}
 		short weaponID = InventoryManager.GetEquippedWeaponID(thisHeroType);
@@ -1870,6 +1906,8 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		}
 		currentWeapon.weaponData = weaponData;
 		OnWeaponChanged();
+		SetHeroSpriteOrder(heroSprite != null ? heroSprite.sortingOrder : 0);
+		UpdatePortraits();
 	}
 
 	protected void OnWeaponChanged() {
@@ -1888,8 +1926,6 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		if (_healTrigger == null && currentWeapon.ammoPrefab != null) {
 			_healTrigger = currentWeapon.ammoPrefab.GetComponentInChildren<HealTrigger>();
 		}
-		SetHeroSpriteOrder(heroSprite != null ? heroSprite.sortingOrder : 0);
-		UpdatePortraits();
 	}
 
 	/// <summary>
@@ -1960,7 +1996,7 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 			}
 		}
 
-		if (DataManager.Instance != null && DataManager.Instance.currentGameData != null && HeroData.LoadHeroData(thisHeroType) != null) {
+		if (DataManager.Instance != null && DataManager.Instance.currentGameData != null && heroData != null) {
 			Dictionary<short, SkillData> skillMap = InventoryManager.GetSkillIDToDataMap();
 			foreach (short skillID in InventoryManager.GetUnlockedSkillIDs(thisHeroType)) {
 				SkillData skill;
@@ -2042,6 +2078,9 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		}
 
 		StopAllActions(false);
+		if (isAim) {
+			FinishAim();
+		}
 		isGetHit = true;
 		SetState(PlayerStatus.GET_HIT);
 		if (anim != null) {
@@ -2078,7 +2117,10 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 	}
 
 	protected IEnumerator DoInstantDeath(ImpactSet impactSet) {
+		// The impact set may be reused by its sender, so its damage is read now.
+		int damage = impactSet.damage;
 		isInstantDeath = true;
+		_isRespawning = true;
 		StopAllActions(true);
 		StopMovement();
 		if (anim != null) {
@@ -2086,16 +2128,15 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		}
 		yield return new WaitForSeconds(heroManager != null ? heroManager.instantDeathDuration : 1f);
 
-		isInstantDeath = false;
-		_isRespawning = true;
 		if (_revivePoint != null) {
 			SetPosition(_revivePoint.position);
 		}
+		isInstantDeath = false;
 		_isRespawning = false;
 		ResumeMovement();
 		// The damage comes after the respawn, so a hero that faints from it faints at the revive
 		// point.
-		TakeHealth(impactSet.damage);
+		TakeHealth(damage);
 		if (_state != PlayerStatus.FAINT && destructibleHero != null) {
 			destructibleHero.SetTemporaryInvincibility();
 		}
@@ -2303,6 +2344,10 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 	/// </summary>
 	public virtual void OnCutsceneStarted(bool endTriggerObjectControl) {
 		StopAllActions(endTriggerObjectControl);
+		// The aim ends before the state is set, since ending it resumes movement.
+		if (isAim) {
+			FinishAim();
+		}
 		StopMovement();
 		if (endTriggerObjectControl && _state != PlayerStatus.FAINT && _state != PlayerStatus.ITEM_CONTROL) {
 			SetState(PlayerStatus.IN_DIALOG);
@@ -2314,14 +2359,12 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 	}
 
 	public void SetConvoAnimation(bool isConversationAnimation) {
-		_isConvoAnimation = isConversationAnimation;
 		if (anim != null) {
 			anim.SetBool(kAnimParam_Convo, isConversationAnimation);
 		}
 	}
 
 	public void StopConvoAnimations() {
-		_isConvoAnimation = false;
 		if (anim != null) {
 			anim.SetBool(kAnimParam_Convo, false);
 			anim.SetBool("Sit", false);

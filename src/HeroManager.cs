@@ -928,6 +928,7 @@ public class HeroManager : MonoBehaviour {
 
 		Hero newHero = spawnedHero.GetComponent<Hero>();
 		newHero.SetIsNPC(isNPC);
+		nameToHeroMap.Add(a_strName, newHero);
 
 		GUIDebugMenuManager.LogColor("green", "SpawnHero " + a_inHeroType + ", " + spawnedHero.name);
 

@@ -34,11 +34,6 @@ public class TriggeredLeverHold : TriggeredObject
 	{
 		DeactivateSwitch();
 		ResetTrigger();
-		// The hero is still in range, so the input hint comes back for the next press.
-		if (currentHero != null)
-		{
-			HeroTriggerIn(currentHero);
-		}
 	}
 
 	protected override void Update()

@@ -20,7 +20,8 @@ public class LeaderboardTests : GameTest {
     [Fact]
     public void SendingAScoreFetchesTheBestScoresInOrderWithoutRepeatingThem() {
         List<string> asked = new List<string>();
-        using (HttpListener service = Serve(asked)) {
+        try {
+            using HttpListener service = Serve(asked);
             Leadboard board = new GameObject("leaderboard").AddComponent<Leadboard>();
             Engine.RunFrames(1);
 
@@ -35,8 +36,9 @@ public class LeaderboardTests : GameTest {
             Assert.Equal(new[] { "ann", "cy", "bob", "dee", null },
                 Array.ConvertAll(board.topPlayers, p => p.name));
             Assert.Equal(-500f, board.topPlayers[0].score); // kept negated so that ascending order is best first
+        } finally {
+            Environment.SetEnvironmentVariable("GAME_HOST_MAP", null);
         }
-        Environment.SetEnvironmentVariable("GAME_HOST_MAP", null);
     }
 
     /// <summary>Answers createScore with success, the first getBestScores with three players and later ones with four.</summary>

@@ -1,0 +1,199 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// A level scene as its scene file would hold it: a room, the LevelManager with its Level and two
+/// save points, and an end-level trigger. Booted from the title scene, whose HeroManager carries
+/// the hero prefab.
+/// </summary>
+public static class LevelScene {
+    public const string Name = "Bonus_ShovelKnight";
+
+    public static void Boot() {
+        TitleScene.SetUp();
+        Object.DestroyImmediate(HeroManager.S.gameObject);
+        GameObject hm = new GameObject("HeroManager");
+        hm.SetActive(false);
+        HeroManager heroManager = hm.AddComponent<HeroManager>();
+        heroManager.npcInfos = new List<HeroManager.NpcInfo>();
+        heroManager.koboVisibilityRanges = new List<VisibilityRange>();
+        HeroManager.HeroPrefabInfo clu = new HeroManager.HeroPrefabInfo();
+        clu.heroType = HeroTypes.CLU;
+        clu.heroPrefab = HeroPrefab();
+        clu.heroData = Resources.Load<HeroData>("Data/Heroes/CLUData");
+        heroManager.heroPrefabs = new[] { clu };
+        hm.SetActive(true);
+        // The HUD prefab's hearts row (the title scene leaves it empty).
+        HeroGUI health = MenuManager.S.hudCanvasPrefab.GetComponentInChildren<HeroGUI>(true);
+        health.heartsParent = health.transform;
+        health.heart0 = new GameObject("Heart", typeof(RectTransform), typeof(Image));
+        health.heart0.transform.SetParent(health.transform);
+        health.portraitBg = new GameObject("PortraitBg", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        health.portraitBg.transform.SetParent(health.transform);
+        health.portrait = new GameObject("Portrait", typeof(Image)).GetComponent<Image>();
+        health.portrait.transform.SetParent(health.portraitBg.transform);
+        health.portraitLabel = new GameObject("Label", typeof(Text)).GetComponent<Text>();
+        health.portraitLabel.transform.SetParent(health.portraitBg.transform);
+        // The cameras' split-screen masks (the title scene leaves them out).
+        foreach (CameraMain cam in new CameraMain[] { CameraManager.S.cameraMain, CameraManager.S.cameraDiagonal }) {
+            cam.cameraMask = new GameObject("CameraMask");
+            cam.cameraMask.transform.SetParent(cam.transform);
+        }
+        // The end screens and pause tabs of the MenuManager prefab.
+        Transform prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
+        MenuManager.S.menuInfos.Add(Menu(MenuType.WinScreen, WinScreenPrefab(prefabs)));
+        MenuManager.S.menuInfos.Add(Menu(MenuType.LossScreen, LossScreenPrefab(prefabs)));
+        MenuManager.S.pauseMenus = new List<MenuType> { MenuType.Settings, MenuType.SaveLoadMenu };
+        SceneManager.RegisterScene(Name, SetUp);
+    }
+
+    static MenuManager.MenuInfo Menu(MenuType type, GameObject prefab) {
+        MenuManager.MenuInfo info = new MenuManager.MenuInfo();
+        info.menuType = type;
+        info.menuPrefab = prefab;
+        return info;
+    }
+
+    static GameObject WinScreenPrefab(Transform prefabs) {
+        GameObject go = new GameObject("WinScreen", typeof(Canvas));
+        go.transform.SetParent(prefabs);
+        WinScreen win = go.AddComponent<WinScreen>();
+        win.metricPanels = new List<WinScreenPanel>();
+        win.rewardPanels = new List<WinScreenPanel>();
+        win.stars = new List<Image>();
+        win.arrows = new List<Image>();
+        return go;
+    }
+
+    static GameObject LossScreenPrefab(Transform prefabs) {
+        GameObject go = new GameObject("LossScreen", typeof(Canvas));
+        go.transform.SetParent(prefabs);
+        LossScreen loss = go.AddComponent<LossScreen>();
+        loss.descriptionText = go.AddComponent<Text>();
+        loss.gameTips = new[] { "Build turrets." };
+        LossScreen.MenuChoiceType[] types = { LossScreen.MenuChoiceType.Retry, LossScreen.MenuChoiceType.RetryEasier,
+            LossScreen.MenuChoiceType.Caravan, LossScreen.MenuChoiceType.TitleScreen };
+        loss.buttonChoices = new LossScreen.MenuChoiceButton[types.Length];
+        for (int i = 0; i < types.Length; i++) {
+            LossScreen.MenuChoiceButton b = new LossScreen.MenuChoiceButton();
+            b.menuChoiceType = types[i];
+            b.buttonText = new GameObject(types[i].ToString(), typeof(Text)).GetComponent<Text>();
+            b.buttonText.transform.SetParent(go.transform);
+            b.textID = "Menu/" + types[i];
+            loss.buttonChoices[i] = b;
+        }
+        return go;
+    }
+
+    static GameObject HeroPrefab() {
+        GameObject go = new GameObject("Clu");   // under the title scene's inactive prefab holder
+        go.transform.SetParent(MenuManager.S.loadingScreenPrefab.transform.parent);
+        go.tag = "Player";
+        go.AddComponent<Rigidbody2D>();
+        go.AddComponent<BoxCollider2D>();
+        go.AddComponent<SpriteRenderer>();
+        go.AddComponent<Animator>();
+        GameObject right = new GameObject("RightSprite", typeof(SpriteRenderer));
+        right.transform.SetParent(go.transform);
+        go.AddComponent<HeroClu>().thisHeroType = HeroTypes.CLU;
+        return go;
+    }
+
+    public static void SetUp() {
+        GameObject rooms = new GameObject("RoomManager");
+        rooms.AddComponent<RoomManager>();
+
+        GameObject lm = new GameObject("LevelManager");
+        lm.SetActive(false);
+        LevelManager levelManager = lm.AddComponent<LevelManager>();
+        levelManager.selectedHero = new[] { HeroTypes.CLU };
+        levelManager.initialSpawnPointOverrides = new Transform[0];
+        levelManager.temporarySkills = new List<short>();
+        GameObject levelGO = new GameObject("Level");
+        levelGO.transform.SetParent(lm.transform);
+        Level level = levelGO.AddComponent<Level>();
+        level.savePoints = new List<Transform>();
+        level.areaOneTimeObject = new GameObject[0];
+        level.charactersWalkIn = false;
+        GameObject points = new GameObject("SavePoints");
+        points.transform.SetParent(levelGO.transform);
+        for (int i = 0; i < 2; i++) {
+            GameObject p = new GameObject("SavePoint" + i);
+            p.transform.SetParent(points.transform);
+            p.transform.position = new Vector3(10 * i, 1, 0);
+        }
+        GameObject end = new GameObject("EndLevelTrigger");
+        end.transform.SetParent(levelGO.transform);
+        end.AddComponent<BoxCollider2D>().isTrigger = true;
+        EndLevelTrigger trigger = end.AddComponent<EndLevelTrigger>();
+        trigger.acceptedLayers = 1 << Layers.Player;
+        lm.SetActive(true);
+    }
+
+    /// <summary>Title screen, then the level loaded the way a chosen level is.</summary>
+    public static void Play() {
+        Boot();
+        Engine.RunFrames(2);
+        DataManager.Instance.ResetToInitialData(0);   // a new game in slot 1, as the save menu starts it
+        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(Name));
+        Engine.RunFrames(120);
+    }
+}
+
+/// <summary>J5: level flow from the title scene through a level scene, its checkpoints and its end screens.</summary>
+public class LevelFlowTests : GameTest {
+    static Rewired.Player P1 { get { return Rewired.ReInput.players.GetPlayer(0); } }
+
+    static void Press(InputActionID action) {
+        P1.SetButton((int)action, true);
+        Engine.RunFrames(1);
+        P1.SetButton((int)action, false);
+    }
+
+    static Collider2D HeroCollider() { return HeroManager.S.heroes[0].GetComponent<Collider2D>(); }
+
+    [Fact]
+    public void LevelLoadsBehindLoadingScreenRestartsFromCheckpointAndWinsWithRewards() {
+        LevelScene.Boot();
+        Engine.RunFrames(2);
+        DataManager.Instance.ResetToInitialData(0);
+        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
+        Assert.NotNull(Object.FindObjectOfType<LoadingScreenUI>());
+        Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);
+        Engine.RunFrames(120);
+        Assert.Equal(LevelScene.Name, SceneManager.GetActiveScene().name);
+        Assert.Null(Object.FindObjectOfType<LoadingScreenUI>());
+        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+        Assert.Equal(new Vector3(0, 1, 0), HeroManager.S.heroes[0].transform.position);
+
+        GameObject.Find("SavePoint1").SendMessage("OnTriggerEnter2D", HeroCollider());
+        Assert.Equal(1, DataManager.Instance.currentGameData.levelSavePoint);
+        GameManager.S.RestartFromCheckpoint();
+        Engine.RunFrames(120);
+        Assert.Equal(new Vector3(10, 1, 0), HeroManager.S.heroes[0].transform.position);
+
+        int chips = DataManager.Instance.GetResourceAmount(ResourceTypes.Chip);
+        GameObject.Find("EndLevelTrigger").SendMessage("OnTriggerEnter2D", HeroCollider());
+        Engine.RunFrames(120);
+        Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<WinScreen>());
+        Assert.Equal(chips + 100, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
+    }
+
+    [Fact]
+    public void LossScreenRetryReloadsTheLevel() {
+        LevelScene.Play();
+        GameObject oldLevel = GameObject.Find("LevelManager");
+        GameManager.S.EndGame("Base destroyed");
+        Engine.RunFrames(180);              // the curtain closes over two seconds
+        Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<LossScreen>());
+        Press(InputActionID.UISubmit);      // Retry is the first choice
+        Engine.RunFrames(120);
+        Assert.True(oldLevel == null);
+        Assert.NotNull(GameObject.Find("LevelManager"));
+        Assert.Equal(EndGameType.None, GameManager.S.endGameType);
+        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+    }
+}
