@@ -317,7 +317,11 @@ public class CutsceneController : MonoBehaviour
 
     public void HideSubtitle()
     {
-        _subtitleUI.HideSubtitle();
+        // Unset until the first ShowNextSubtitle, e.g. when the cutscene is skipped before it.
+        if (_subtitleUI != null)
+        {
+            _subtitleUI.HideSubtitle();
+        }
     }
 
     public void PlayMusic(string musicPath)

@@ -13,6 +13,10 @@ public class EmoteObject : MonoBehaviour
     {
         public EmoteType(int a_iValue, string a_strName) : base(a_iValue, a_strName)
         { }
+        // An explicit static constructor makes any use of the type, the cast below included,
+        // create (and so register) the values first.
+        static EmoteType()
+        { }
         /// <summary>
         /// Finds a registered value by name; throws InvalidCastException for an unknown name.
         /// </summary>

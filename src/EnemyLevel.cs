@@ -647,8 +647,9 @@ public class EnemyLevel : MonoBehaviour {
 		}
 
 		Debug.Log(Time.frameCount + " " + name + ": " + tdBase.name + " destroyed by " + enemy.name);
-		tdBase.DoExplosion(enemy);
 		gm.EndGame();
+		// the base still blows up with the enemy that destroyed it
+		tdBase.DoExplosion(enemy);
 	}
 
 	/// <summary>

@@ -2356,6 +2356,8 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 
 	public void OnCutsceneEnded(bool wasDialogCutscene) {
 		StopConvoAnimations();
+		// Undoes the stop of OnCutsceneStarted (a fainted hero stays down).
+		TryResumeMovement();
 	}
 
 	public void SetConvoAnimation(bool isConversationAnimation) {

@@ -148,6 +148,11 @@ public class TriggeredObject : MonoBehaviour
 		{
 			SetInstructSpriteVisible(true, targetHero.playerIndex);
 		}
+		// The first hero in range is the one whose trigger press Update listens for.
+		if (currentHero == null)
+		{
+			currentHero = targetHero;
+		}
 		// Guards against duplicate entries and double event subscriptions.
 		if (!inTriggerHero.Contains(targetHero))
 		{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -18,29 +19,35 @@ static class DialogueScene {
     public static Rewired.Player player;
     public static Transform anchor;
     public static EnemyLevel enemyLevel;
+    static Transform prefabs;
 
-    public static void Build(params string[] focusPoints) {
+    /// <summary>
+    /// Boots the title scene's managers, then loads sceneName (built by setUp) in place of the
+    /// title screen, as when that scene is played on its own.
+    /// </summary>
+    public static void Boot(string sceneName, Action setUp) {
+        Program.RegisterScenes();
         TitleScene.SetUp();
-        UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<TitleScreen>().gameObject);
-        UnityEngine.Object.DestroyImmediate(HeroManager.S.gameObject);
         dialog = DialogController.S;
         ui = dialog.dialogUI;
-        // The dialogue canvas prefab's bottom bar options (the title scene leaves them unset).
+        // Parts of the title scene's prefabs that a level uses and the title scene leaves unset:
+        // the dialogue canvas's bottom bar options, the hero prefab, the enemy level HUD, the
+        // tower hearts, the shop and cutscene pause menus and the camera masks.
         ui.bottomBarDisplayOptions = ui.gameObject.AddComponent<BottomBarDisplayOptions>();
         ui.bottomBarDisplayOptions.enabled = false;
-
-        GameObject prefabs = Inactive("LevelPrefabs", null);
-        GameObject skip = Child("SkipPlayerPhaseTrigger", prefabs.transform);
-        skip.AddComponent<SkipPlayerPhaseTrigger>().conversationID = 99;
-        GameObject clu = Child("Clu", prefabs.transform);
-        clu.AddComponent<Rigidbody2D>();
-        clu.AddComponent<BoxCollider2D>();
-        clu.AddComponent<Animator>();
+        prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
+        UnityEngine.Object.DestroyImmediate(HeroManager.S.gameObject);
+        GameObject heroes = Inactive("HeroManager", null);
+        HeroManager hm = heroes.AddComponent<HeroManager>();
+        hm.npcInfos = new List<HeroManager.NpcInfo>();
+        hm.koboVisibilityRanges = new List<VisibilityRange>();
+        GameObject clu = Child("Clu", prefabs, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(Animator));
         Child("RightSprite", clu.transform, typeof(SpriteRenderer));
         clu.AddComponent<HeroClu>().thisHeroType = HeroTypes.CLU;
-        // The prefab parts a level uses that the title scene leaves empty: the enemy level HUD,
-        // the tower hearts and the camera masks.
-        GameObject enemyUI = Child("EnemyLevelUI", prefabs.transform, typeof(Canvas));
+        hm.heroPrefabs = new[] { new HeroManager.HeroPrefabInfo { heroType = HeroTypes.CLU, heroPrefab = clu } };
+        heroes.SetActive(true);
+
+        GameObject enemyUI = Child("EnemyLevelUI", prefabs, typeof(Canvas));
         EnemyLevelUI elui = enemyUI.AddComponent<EnemyLevelUI>();
         elui.enemyIndicator = Child("EnemyIndicator", enemyUI.transform);
         Child("Count", elui.enemyIndicator.transform, typeof(TextMesh));
@@ -53,45 +60,64 @@ static class DialogueScene {
         elui.enemyPhase = Child("EnemyPhase", enemyUI.transform);
         elui.playerPhase = Child("PlayerPhase", enemyUI.transform);
         MenuManager.S.enemyLevelUIPrefab = enemyUI;
-        MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.Shop, menuPrefab = Child("Shop", prefabs.transform) });
         TowerHealthUI tower = MenuManager.S.hudCanvas.GetComponentInChildren<TowerHealthUI>(true);
         tower.towerHeartsParent = tower.transform;
         tower.towerHealthHeart0 = Child("Heart", tower.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
         tower.towerHealthPortrait = Child("Portrait", tower.transform, typeof(Image)).GetComponent<Image>();
+        MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.Shop, menuPrefab = Child("Shop", prefabs) });
+        GameObject pause = Child("PauseCutscene", prefabs, typeof(Canvas));
+        PauseCutsceneUI pauseUI = pause.AddComponent<PauseCutsceneUI>();
+        pauseUI.resumeButton = Child("Resume", pause.transform, typeof(Image)).GetComponent<Image>();
+        pauseUI.skipButton = Child("Skip", pause.transform, typeof(Image)).GetComponent<Image>();
+        MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.PauseCutscene, menuPrefab = pause });
         foreach (CameraMain cam in new[] { CameraManager.S.cameraMain, CameraManager.S.cameraDiagonal }) {
             cam.cameraMask = Child("Mask", cam.transform);
         }
 
-        GameObject heroes = Inactive("HeroManager", null);
-        HeroManager hm = heroes.AddComponent<HeroManager>();
-        hm.npcInfos = new List<HeroManager.NpcInfo>();
-        hm.koboVisibilityRanges = new List<VisibilityRange>();
-        hm.heroPrefabs = new[] { new HeroManager.HeroPrefabInfo { heroType = HeroTypes.CLU, heroPrefab = clu } };
+        SceneManager.RegisterScene(sceneName, setUp);
+        SceneManager.LoadScene(sceneName);
+        player = Rewired.ReInput.players.GetPlayer(0);
+        Engine.RunFrames(2);
+    }
 
+    /// <summary>A level's objects: the PoolManager, the EnemyLevel and the dialogue anchor with its focus points.</summary>
+    public static void Level(params string[] focusPoints) {
         GameObject levelGO = Inactive("Level", null);
-        levelGO.AddComponent<PoolManager>().skipPlayerPhaseTrigger = skip;
+        levelGO.AddComponent<PoolManager>().skipPlayerPhaseTrigger = Child("SkipPlayerPhaseTrigger", prefabs, typeof(SkipPlayerPhaseTrigger));
         levelGO.AddComponent<EnemyLevelManager>().enemyLevel = enemyLevel = levelGO.AddComponent<EnemyLevel>();
         anchor = Child("DialogueAnchor", levelGO.transform).transform;
         for (int i = 0; i < focusPoints.Length; i++) {
             Child(focusPoints[i], anchor).transform.position = new Vector3(4 * i, 0, 0);
         }
-        heroes.SetActive(true);
         levelGO.SetActive(true);
-        player = Rewired.ReInput.players.GetPlayer(0);
-        Engine.RunFrames(2);
     }
 
-    /// <summary>A conversation trigger of the level, registered and enabled as Level does.</summary>
-    public static ConversationTriggerPlus Trigger(int conversationID, DialogueTriggerEvent trigger) {
-        GameObject go = Child("ConversationTrigger", anchor);
+    /// <summary>A conversation trigger of the level.</summary>
+    public static ConversationTriggerPlus Trigger(int conversationID, DialogueTriggerEvent trigger, string alwaysRunSequence = "") {
+        Transform triggers = anchor.Find("ConversationTriggers") ?? Child("ConversationTriggers", anchor).transform;
+        GameObject go = Child("ConversationTrigger", triggers);
         go.AddComponent<BoxCollider2D>().isTrigger = true;
         ConversationTriggerPlus ct = go.AddComponent<ConversationTriggerPlus>();
         ct.conversationID = conversationID;
         ct.trigger = trigger;
-        dialog.RegisterFocusPoints(anchor);
-        dialog.RegisterConversationTriggers(anchor);
-        dialog.StartCoroutine(dialog.EnableConversationTriggers());
+        ct.alwaysRunSequence = alwaysRunSequence;
         return ct;
+    }
+
+    /// <summary>
+    /// The level's LevelDialogueManager registers the anchor's triggers and focus points; the
+    /// triggers are then enabled as Level does once the level has started.
+    /// </summary>
+    public static void StartLevel() {
+        LevelDialogueManager ldm = anchor.GetComponent<LevelDialogueManager>();
+        if (ldm == null) {
+            ldm = anchor.gameObject.AddComponent<LevelDialogueManager>();
+            ldm.focusPointAnchor = anchor;
+            Engine.RunFrames(1);
+        } else {
+            dialog.RegisterConversationTriggers(ldm.conversationTriggerAnchor);
+        }
+        dialog.StartCoroutine(dialog.EnableConversationTriggers());
     }
 
     static GameObject Inactive(string name, Transform parent) {
@@ -102,8 +128,9 @@ static class DialogueScene {
     }
 
     static GameObject Child(string name, Transform parent, params Type[] components) {
-        GameObject go = new GameObject(name, components);
+        GameObject go = new GameObject(name);
         go.transform.SetParent(parent, false);
+        foreach (Type t in components) go.AddComponent(t);
         return go;
     }
 
@@ -120,9 +147,10 @@ static class DialogueScene {
 public class DialogueTests : GameTest {
     [Fact]
     public void TriggeredConversationShowsItsLinesRunsItsCommandsAndHandsTheGameBack() {
-        DialogueScene.Build("Focus_Start", "Focus_Gate", "Focus_Ruin");
+        DialogueScene.Boot("Area1_Level1", () => DialogueScene.Level("Focus_Start", "Focus_Gate", "Focus_Ruin"));
         AegisDialogueUI ui = DialogueScene.ui;
         ConversationTriggerPlus trigger = DialogueScene.Trigger(1, DialogueTriggerEvent.OnTriggerEnter);
+        DialogueScene.StartLevel();
         Engine.RunFrames(1);
         GameObject hero = new GameObject("Bart", typeof(BoxCollider2D));
         trigger.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
@@ -156,5 +184,85 @@ public class DialogueTests : GameTest {
         Assert.False(DialogController.S.IsConversationActive());
         Assert.False(ui.dialogue.panel.activeSelf);
         Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+    }
+
+    static void Level() {
+        DialogueScene.Level("Focus_Start", "Focus_Gate", "Focus_Ruin");
+    }
+
+    [Fact]
+    public void ResponseMenuPicksTheChoiceUnderTheCursorAndFollowsItsBranch() {
+        DialogueScene.Boot("Area1_Level1", Level);
+        AegisDialogueUI ui = DialogueScene.ui;
+        int selected = 0;
+        DialogController.S.ResponseSelectedEvent += () => selected++;
+        DialogController.S.TryStartConversation(2);
+        Engine.RunFrames(60);
+        DialogueScene.Confirm();
+        Assert.True(ui.dialogue.responseMenu.panel.activeSelf);
+        Assert.Equal("Yes, please.", ui.dialogue.responseMenu.buttons[0].text);
+        Assert.Equal("No, let's move.", ui.dialogue.responseMenu.buttons[1].text);
+
+        Engine.RunFrames(60);
+        DialogueScene.player.SetAxis((int)InputActionID.MoveVertical, -1f);
+        Engine.RunFrames(1);
+        DialogueScene.player.SetAxis((int)InputActionID.MoveVertical, 0f);
+        DialogueScene.Confirm();
+        Assert.Equal(1, selected);
+        Assert.False(DialogueLua.GetVariable("heardPlan").AsBool);
+        Assert.Equal("No, let's move.", ui.dialogue.npcSubtitle.line.text);
+        Engine.RunFrames(60);
+        DialogueScene.Confirm();
+        Assert.Equal("Go, I'll keep watch.", ui.dialogue.npcSubtitle.line.text);
+    }
+
+    [Fact]
+    public void WithDialoguesOffATriggerOnlyRunsItsAlwaysRunSequenceAndARunningConversationEnds() {
+        DialogueScene.Boot("Area1_Level1", Level);
+        ConversationTriggerPlus trigger = DialogueScene.Trigger(3, DialogueTriggerEvent.OnTriggerEnter, "AddRP(5)");
+        DialogueScene.StartLevel();
+        Engine.RunFrames(1);
+        Collider2D hero = new GameObject("Bart", typeof(BoxCollider2D)).GetComponent<Collider2D>();
+        trigger.SendMessage("OnTriggerEnter2D", hero);
+        Engine.RunFrames(2);
+        Assert.True(DialogController.S.IsConversationActive());
+
+        DialogController.S.SetDialoguesEnabled(false);   // as the settings do
+        Engine.RunFrames(2);
+        Assert.False(DialogController.S.IsConversationActive());
+        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+        Assert.Equal(5, DataManager.Instance.GetResourceAmount(ResourceTypes.RP));
+
+        trigger.SendMessage("OnTriggerEnter2D", hero);
+        Engine.RunFrames(2);
+        Assert.False(DialogController.S.IsConversationActive());
+        Assert.Equal(10, DataManager.Instance.GetResourceAmount(ResourceTypes.RP));
+    }
+
+    [Fact]
+    public void IntroConversationsPlayInTurnAfterTheDelayAndAreNotReplayed() {
+        DialogueScene.Boot("Area1_Level1", Level);
+        DialogueScene.Trigger(31, DialogueTriggerEvent.OnStart);
+        DialogueScene.Trigger(20, DialogueTriggerEvent.OnStart, "AddRP(5)");
+        DialogueScene.StartLevel();
+        Engine.RunFrames(20);                               // introConversationDelay is 0.5 s
+        Assert.False(DialogController.S.IsConversationActive());
+        Engine.RunFrames(20);
+        Assert.Equal(31, DialogController.S.GetLastConversationID());
+        Engine.RunFrames(40);
+        DialogueScene.Confirm();
+        Engine.RunFrames(40);
+        DialogueScene.Confirm();                            // the first one ends; the second follows
+        Engine.RunFrames(2);
+        Assert.Equal(20, DialogController.S.GetLastConversationID());
+        Assert.True(DialogController.S.IsPlayingIntroConversations());
+        for (int i = 0; i < 3; i++) { Engine.RunFrames(40); DialogueScene.Confirm(); }
+        Engine.RunFrames(2);
+        Assert.False(DialogController.S.IsPlayingIntroConversations());
+        Assert.Equal(5, DataManager.Instance.GetResourceAmount(ResourceTypes.RP));   // its alwaysRunSequence, at its end
+
+        DialogueScene.StartLevel();                           // the level again: both were played
+        Engine.RunFrames(60);
+        Assert.False(DialogController.S.IsConversationActive());
     }
 }

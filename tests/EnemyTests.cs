@@ -2,22 +2,11 @@ using UnityEngine;
 using Xunit;
 
 public class EnemyTests : GameTest {
-    static Hero HeroAt(Vector2 position) {
-        GameObject go = CombatWorld.Inactive("Clu", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer), typeof(Animator));
-        go.layer = Layers.Player;
-        go.tag = "Player";
-        go.transform.position = position;
-        CombatWorld.Child("RightSprite", go.transform, typeof(SpriteRenderer));
-        Hero hero = go.AddComponent<HeroClu>();
-        go.SetActive(true);
-        return hero;
-    }
-
     [Fact]
     public void AnEnemySeeingAHeroBehindItTurnsToItAndAttacks() {
         CombatWorld.Build();
         EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(Vector2.zero, 10);
-        HeroAt(new Vector2(-3f, 0f));
+        CombatWorld.Hero(new Vector2(-3f, 0f));
 
         Engine.RunFrames(6);
 
@@ -26,5 +15,43 @@ public class EnemyTests : GameTest {
         Assert.True(enemy.IsAttacking());
         Assert.True(enemy.anim.GetBool("Attack"));
         Assert.True(enemy.isStopMovement);
+    }
+
+    [Theory]
+    [InlineData(false, true)]
+    [InlineData(true, false)]
+    public void AWallBetweenABlockableViewFieldAndTheHeroHidesTheHero(bool wall, bool attacks) {
+        CombatWorld.Build();
+        EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(Vector2.zero, 10);
+        enemy.frontViewField.isBlockable = true;
+        if (wall) {
+            GameObject go = new GameObject("Wall", typeof(BoxCollider2D));
+            go.layer = Layers.Ground;
+            go.transform.position = new Vector3(2.6f, 0f, 0f);
+            go.GetComponent<BoxCollider2D>().size = new Vector2(0.1f, 3f);
+        }
+        CombatWorld.Hero(new Vector2(3.2f, 0f));
+
+        Engine.RunFrames(6);
+
+        Assert.Equal(Directions.RIGHT, enemy.direction);
+        Assert.Equal(attacks, enemy.IsAttacking());
+    }
+
+    [Theory]
+    [InlineData(-1f, Directions.LEFT)]     // a wall ahead turns it
+    [InlineData(1f, Directions.RIGHT)]     // one behind does not
+    public void AnEnemyThatBumpsIntoAWallAheadTurnsAround(float normalX, Directions facing) {
+        CombatWorld.Build();
+        EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(Vector2.zero, 10);
+        GameObject wall = new GameObject("Wall", typeof(BoxCollider2D));
+        wall.layer = Layers.Ground;
+        Engine.RunFrames(2);
+        Collider2D wallCollider = wall.GetComponent<Collider2D>();
+        ContactPoint2D contact = new ContactPoint2D(new Vector2(-normalX * 0.5f, 0f), new Vector2(normalX, 0f), wallCollider, enemy.bodyCollider);
+
+        enemy.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(wallCollider, enemy.bodyCollider, contact));
+
+        Assert.Equal(facing, enemy.direction);
     }
 }

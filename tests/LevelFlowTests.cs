@@ -13,6 +13,7 @@ public static class LevelScene {
     public const string Name = "Bonus_ShovelKnight";
 
     public static void Boot() {
+        Program.RegisterScenes();   // the program's build list: splash, title, the levels
         TitleScene.SetUp();
         Object.DestroyImmediate(HeroManager.S.gameObject);
         GameObject hm = new GameObject("HeroManager");
@@ -82,7 +83,7 @@ public static class LevelScene {
             b.menuChoiceType = types[i];
             b.buttonText = new GameObject(types[i].ToString(), typeof(Text)).GetComponent<Text>();
             b.buttonText.transform.SetParent(go.transform);
-            b.textID = "Menu/" + types[i];
+            b.textID = "LossScreen/" + types[i];
             loss.buttonChoices[i] = b;
         }
         return go;
@@ -153,6 +154,13 @@ public class LevelFlowTests : GameTest {
         P1.SetButton((int)action, false);
     }
 
+    static void Stick(float y) {
+        P1.SetAxis((int)InputActionID.MoveVertical, y);
+        Engine.RunFrames(1);
+        P1.SetAxis((int)InputActionID.MoveVertical, 0);
+        Engine.RunFrames(1);
+    }
+
     static Collider2D HeroCollider() { return HeroManager.S.heroes[0].GetComponent<Collider2D>(); }
 
     [Fact]
@@ -180,20 +188,68 @@ public class LevelFlowTests : GameTest {
         Engine.RunFrames(120);
         Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<WinScreen>());
         Assert.Equal(chips + 100, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
+        Press(InputActionID.UISubmit);      // a bonus level goes on to the caravan
+        Engine.RunFrames(60);
+        Assert.Equal("Caravan", SceneManager.GetActiveScene().name);
     }
 
-    [Fact]
-    public void LossScreenRetryReloadsTheLevel() {
+    [Theory]
+    [InlineData(false, false, EndGameType.Win)]
+    [InlineData(true, false, EndGameType.None)]     // an NPC hero does not end the level
+    [InlineData(false, true, EndGameType.None)]     // nor does anything outside the accepted layers
+    public void EndLevelTriggerIsTouchedOnlyByAPlayerHeroOnItsLayers(bool npc, bool otherLayer, EndGameType result) {
+        LevelScene.Play();
+        Hero hero = HeroManager.S.heroes[0];
+        hero.SetIsNPC(npc);
+        if (otherLayer) hero.gameObject.layer = Layers.Enemy;
+        GameObject.Find("EndLevelTrigger").SendMessage("OnTriggerEnter2D", HeroCollider());
+        Assert.Equal(result, GameManager.S.endGameType);
+    }
+
+    [Theory]
+    [InlineData(false, false, 1)]
+    [InlineData(true, false, 0)]                    // an NPC hero saves nothing
+    [InlineData(false, true, 0)]                    // nor does a hero during a cutscene
+    public void CheckpointIsSavedOnlyByAPlayerHeroOutsideCutscenes(bool npc, bool cutscene, int savePoint) {
+        LevelScene.Play();
+        HeroManager.S.heroes[0].SetIsNPC(npc);
+        if (cutscene) GameManager.S.StartCutScene();
+        GameObject.Find("SavePoint1").SendMessage("OnTriggerEnter2D", HeroCollider());
+        Assert.Equal(savePoint, DataManager.Instance.currentGameData.levelSavePoint);
+    }
+
+    [Theory]
+    [InlineData(0, LevelScene.Name)]        // Retry reloads the level
+    [InlineData(1, "Caravan")]              // no saved slot to go back to: the caravan scene
+    [InlineData(2, "TitleScreen")]
+    public void LossScreenChoiceLeadsToItsScene(int downs, string scene) {
         LevelScene.Play();
         GameObject oldLevel = GameObject.Find("LevelManager");
         GameManager.S.EndGame("Base destroyed");
         Engine.RunFrames(180);              // the curtain closes over two seconds
         Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<LossScreen>());
-        Press(InputActionID.UISubmit);      // Retry is the first choice
+        for (int i = 0; i < downs; i++) Stick(-1f);
+        Press(InputActionID.UISubmit);
         Engine.RunFrames(120);
         Assert.True(oldLevel == null);
-        Assert.NotNull(GameObject.Find("LevelManager"));
+        Assert.Equal(scene, SceneManager.GetActiveScene().name);
         Assert.Equal(EndGameType.None, GameManager.S.endGameType);
-        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+        Assert.Equal(scene == "TitleScreen", TitleScreen.isTitleScreenActive);
+    }
+
+    [Fact]
+    public void EveryThirdLossOffersRetryOnAnEasierDifficulty() {
+        LevelScene.Play();
+        for (int attempt = 1; attempt <= 3; attempt++) {
+            GameManager.S.EndGame("Base destroyed");
+            Engine.RunFrames(180);
+            LossScreen loss = MenuManager.S.currentMenuGO.GetComponent<LossScreen>();
+            Assert.Equal(attempt == 3, loss.buttonChoices[1].buttonText.gameObject.activeSelf);
+            if (attempt == 3) Stick(-1f);   // Retry easier sits under Retry
+            Press(InputActionID.UISubmit);
+            Engine.RunFrames(120);
+        }
+        Assert.Equal(DifficultyMode.Easy, DataManager.Instance.currentGameData.gameDifficulty);
+        Assert.Equal(LevelScene.Name, SceneManager.GetActiveScene().name);
     }
 }

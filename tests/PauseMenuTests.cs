@@ -19,9 +19,9 @@ public class PauseMenuTests : GameTest {
         Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);
         Assert.Equal(0f, Time.timeScale);
 
-        Press(InputActionID.UIRightTrigger);
+        Press(InputActionID.UILeftTrigger);                  // LB from the first tab wraps to the last
         Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<MenuLoadGame>());
-        Press(InputActionID.UILeftTrigger);
+        Press(InputActionID.UIRightTrigger);
         GameObject settings = MenuManager.S.currentMenuGO;
         Assert.NotNull(settings.GetComponent<SettingsUI>());
 

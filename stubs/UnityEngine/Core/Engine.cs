@@ -157,12 +157,19 @@ namespace UnityEngine {
                 if (go.m_destroyed || !go.activeInHierarchy) continue;
                 foreach (Component c in go.m_components.ToArray()) {
                     Behaviour b = c as Behaviour;
-                    if (b == null || !b.m_enabled || !b.m_awoken || b.m_destroyed || s_started.Contains(b)) continue;
+                    if (b == null || !b.m_enabled || !b.m_awoken || b.m_destroyed || s_started.Contains(b) || DestroyDue(b)) continue;
                     if (!go.activeInHierarchy) break;
                     s_started.Add(b);
                     Call(b, "Start");
                 }
             }
+        }
+
+        /// <summary>As Unity: a behaviour Destroy()ed (itself or its object) for this frame never gets Start.</summary>
+        static bool DestroyDue(Component c) {
+            foreach (KeyValuePair<Object, float> e in s_destroyQueue)
+                if ((ReferenceEquals(e.Key, c) || ReferenceEquals(e.Key, c.m_gameObject)) && e.Value <= Time.time) return true;
+            return false;
         }
 
         static void Broadcast(string message) {

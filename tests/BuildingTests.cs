@@ -1,0 +1,146 @@
+using UnityEngine;
+using Xunit;
+
+public class BuildingTests : GameTest {
+    const short SpikeTrapID = 2;   // Data/Heroes/Skills/SpikeTrap.json: one of Clu's items, costs 8 chips
+
+    static GameObject Sprite(string name, Transform parent) { return CombatWorld.Child(name, parent, typeof(SpriteRenderer)); }
+
+    /// <summary>HeroManager's item menu, build grid and recycle icon prefabs.</summary>
+    static void BuildPrefabs() {
+        HeroManager heroManager = HeroManager.S;
+        GameObject menu = CombatWorld.Prefab("ItemMenu");
+        HeroSelectingMenu itemMenu = CombatWorld.Add<HeroSelectingMenu>(menu);
+        HeroItemDisplay[] slots = new HeroItemDisplay[8];
+        for (int i = 0; i < slots.Length; i++) {
+            GameObject slot = CombatWorld.Child("Slot" + i, menu.transform);
+            foreach (string part in new[] { "ItemSprite", "GUI_NoResource", "SelectIcon" }) Sprite(part, slot.transform);
+            slots[i] = CombatWorld.Add<HeroItemDisplay>(slot);
+        }
+        itemMenu.menuUp = slots[0]; itemMenu.menuRight = slots[1]; itemMenu.menuDown = slots[2]; itemMenu.menuLeft = slots[3];
+        itemMenu.menuUpRight = slots[4]; itemMenu.menuDownRight = slots[5]; itemMenu.menuDownLeft = slots[6]; itemMenu.menuUpLeft = slots[7];
+        itemMenu.itemNameText = CombatWorld.Child("Name", menu.transform, typeof(TextMesh)).GetComponent<TextMesh>();
+        itemMenu.itemCostText = CombatWorld.Child("Cost", menu.transform, typeof(TextMesh)).GetComponent<TextMesh>();
+        itemMenu.itemCostIcon = Sprite("CostIcon", menu.transform).GetComponent<SpriteRenderer>();
+        heroManager.itemMenuPrefab = menu;
+
+        GameObject grid = CombatWorld.Prefab("BuildArea");
+        HeroBuildArea buildArea = CombatWorld.Add<HeroBuildArea>(grid);
+        buildArea.tilePrefab = Sprite("Tile", CombatWorld.prefabs);
+        buildArea.tilePrefab.GetComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null);
+        buildArea.tilesParent = CombatWorld.Child("Tiles", grid.transform).transform;
+        for (int row = 0; row < 3; row++) {
+            for (int col = 0; col < 3; col++) {
+                GameObject tile = Sprite("Tile", buildArea.tilesParent);
+                tile.transform.localPosition = new Vector3(col, row, 0f);
+                tile.GetComponent<SpriteRenderer>().sharedMaterial = buildArea.tilePrefab.GetComponent<SpriteRenderer>().sharedMaterial;
+            }
+        }
+        buildArea.itemPreview = Sprite("Preview", grid.transform).GetComponent<SpriteRenderer>();
+        heroManager.buildAreaPrefab = grid;
+
+        heroManager.destructIcon = Sprite("DestructIcon", CombatWorld.prefabs);
+    }
+
+    static GameObject TrapPrefab() {
+        GameObject go = CombatWorld.Prefab("SpikeTrap", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer));
+        go.layer = Layers.Building;
+        Health health = CombatWorld.Add<Health>(go);
+        health.maxHP = 20;
+        CombatWorld.Add<DestructibleBuilding>(go).health = health;
+        CombatWorld.Add<Trap>(go);
+        return go;
+    }
+
+    static Hero HeroOnGround() {
+        GameObject ground = new GameObject("Ground", typeof(BoxCollider2D));
+        ground.layer = Layers.Ground;
+        ground.GetComponent<BoxCollider2D>().size = new Vector2(40f, 1f);
+        return CombatWorld.Hero(new Vector2(0f, 1f));
+    }
+
+    static void Press(Rewired.Player player, InputActionID action, bool pressed) {
+        player.SetButton((int)action, pressed);
+        Engine.RunFrames(2);
+    }
+
+    /// <summary>Clu, with the spike trap unlocked and the given chips, opens the item menu and takes the trap to the build area.</summary>
+    static Hero TakeTrapToBuildArea(int chips, out Rewired.Player player) {
+        CombatWorld.Build();
+        BuildPrefabs();
+        PlaceItemSkill trap = (PlaceItemSkill)InventoryManager.GetSkillIDToDataMap()[SpikeTrapID];
+        trap.itemPrefab = TrapPrefab();
+        DataManager.Instance.currentGameData.unlockedSkills.Add(SpikeTrapID);
+        DataManager.Instance.SetResourceAmount(ResourceTypes.Chip, chips);
+        Hero hero = HeroOnGround();
+        Engine.RunFrames(2);
+        player = Rewired.ReInput.players.GetPlayer(0);
+
+        Press(player, InputActionID.Build, true);                 // opens the item menu
+        Assert.Equal(PlayerStatus.ITEM_MENU, hero.getStatus());
+        player.SetAxis((int)InputActionID.MoveVertical, 1f);      // picks the top slot
+        Engine.RunFrames(2);
+        player.SetAxis((int)InputActionID.MoveVertical, 0f);
+        Press(player, InputActionID.Build, false);                // takes it to the build area
+        Assert.Equal(PlayerStatus.ITEM_BUILDING, hero.getStatus());
+        return hero;
+    }
+
+    [Fact]
+    public void ABuildablePlacedInTheBuildAreaCostsItsResourcesAndIsRecycledForItsRefund() {
+        Rewired.Player player;
+        Hero hero = TakeTrapToBuildArea(12, out player);
+        DataManager data = DataManager.Instance;
+
+        Press(player, InputActionID.Build, true);                 // places it
+        Press(player, InputActionID.Build, false);
+
+        Buildable built = GameObject.Find("SpikeTrap(Clone)").GetComponent<Buildable>();
+        Assert.Equal(PlayerStatus.MOVING, hero.getStatus());
+        Assert.Equal(4, data.GetResourceAmount(ResourceTypes.Chip));
+        Assert.Equal(1, hero.GetPlacedItemCount(SpikeTrapID));
+        Assert.Contains(built.gameObject, DestructWaitingList.S.GetObjectsInRange(hero.transform.position, 10f));
+
+        // No input action sends the recycle message; it is handed to the game as InputManager hands input.
+        GameManager.S.TranslateMessage(new GameInputMessage { mType = MessageTypes.INPUT_RECYCLE_DOWN, player_id = 0 });
+        Engine.RunFrames(1);
+        Assert.Equal(PlayerStatus.ITEM_MOVE, hero.getStatus());
+        Press(player, InputActionID.Attack, true);                // recycles the picked building
+        Assert.Equal(12, data.GetResourceAmount(ResourceTypes.Chip));
+        Assert.True(built == null);
+        Assert.Equal(0, hero.GetPlacedItemCount(SpikeTrapID));
+        Assert.Equal(PlayerStatus.MOVING, hero.getStatus());
+    }
+
+    [Fact]
+    public void ABuildableThatCannotBePaidForIsNotPlaced() {
+        Rewired.Player player;
+        Hero hero = TakeTrapToBuildArea(5, out player);
+
+        Press(player, InputActionID.Build, true);
+
+        Assert.Null(GameObject.Find("SpikeTrap(Clone)"));
+        Assert.Equal(5, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
+        Assert.Equal(PlayerStatus.ITEM_BUILDING, hero.getStatus());
+    }
+
+    [Theory]
+    [InlineData(20, 8)]
+    [InlineData(19, 7)]
+    [InlineData(15, 5)]
+    [InlineData(2, 0)]
+    public void ADamagedBuildingRefundsOneUnitLessForEachSliceOfHealthItLost(int hp, int refund) {
+        CombatWorld.Build();
+        Hero hero = CombatWorld.Hero(Vector2.zero);
+        Engine.RunFrames(1);
+        GameObject trap = Object.Instantiate(TrapPrefab());
+        trap.GetComponent<Buildable>().Initialize(hero, SpikeTrapID, 1);
+        Engine.RunFrames(1);
+        DestructibleBuilding building = trap.GetComponent<DestructibleBuilding>();
+        building.SetCurrentHP(hp);
+
+        building.Refund();
+
+        Assert.Equal(refund, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
+    }
+}

@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The caravan hub as its scene holds it: the LevelManager with a CaravanLevel and its save point,
+/// the shops shown by level range, and the world map's area and level nodes.
+/// </summary>
+public static class CaravanScene {
+    public static AreaLevelID Lv(int area, int level) { return new AreaLevelID(area, level); }
+
+    public static void SetUp() {
+        new GameObject("RoomManager").AddComponent<RoomManager>();
+        GameObject lm = new GameObject("LevelManager");
+        lm.SetActive(false);
+        LevelManager levelManager = lm.AddComponent<LevelManager>();
+        levelManager.selectedHero = new[] { HeroTypes.CLU };
+        levelManager.initialSpawnPointOverrides = new Transform[0];
+        levelManager.temporarySkills = new List<short>();
+        GameObject levelGO = new GameObject("Caravan");
+        levelGO.transform.SetParent(lm.transform);
+        CaravanLevel caravan = levelGO.AddComponent<CaravanLevel>();
+        caravan.savePoints = new List<Transform>();
+        caravan.areaOneTimeObject = new GameObject[0];
+        caravan.charactersWalkIn = false;
+        caravan.musicOverrides = new List<CaravanLevel.MusicOverride>();
+        caravan.bartControlRange = Range(Lv(9, 0), AreaLevelID.None);   // never in this game's two areas
+        GameObject points = new GameObject("SavePoints");
+        points.transform.SetParent(levelGO.transform);
+        new GameObject("SavePoint0").transform.SetParent(points.transform);
+        caravan.shopsAnchor = new GameObject("Shops");
+        caravan.shopsAnchor.transform.SetParent(levelGO.transform);
+        Shop("Workshop", caravan.shopsAnchor.transform, Range(Lv(0, 0), AreaLevelID.None));
+        Shop("Upgrades", caravan.shopsAnchor.transform, Range(Lv(0, 1), AreaLevelID.None));
+        lm.SetActive(true);
+
+        GameObject map = new GameObject("WorldMap");
+        map.AddComponent<WorldMapOverlay>();
+        Area("Area1", map.transform, Lv(0, 0), Lv(0, 1));
+        Area("Area2", map.transform, Lv(1, 0), Lv(1, 1));
+    }
+
+    static VisibilityRange Range(AreaLevelID show, AreaLevelID hide) {
+        VisibilityRange range = new VisibilityRange();
+        range.showAfterLevel = show;
+        range.hideAfterLevel = hide;
+        return range;
+    }
+
+    static void Shop(string name, Transform parent, VisibilityRange range) {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent);
+        go.SetActive(false);
+        go.AddComponent<CaravanObjectVisibility>().visibilityRanges = new List<VisibilityRange> { range };
+    }
+
+    static void Area(string name, Transform parent, params AreaLevelID[] levels) {
+        GameObject go = new GameObject(name, typeof(SpriteRenderer));
+        go.SetActive(false);
+        go.transform.SetParent(parent);
+        AreaMapNode area = go.AddComponent<AreaMapNode>();
+        area.visual = go.GetComponent<SpriteRenderer>();
+        area.levelNodeOrder = new List<LevelMapNode>();
+        foreach (AreaLevelID id in levels) {
+            GameObject node = new GameObject(name + "_" + id.levelIndex, typeof(SpriteRenderer));
+            node.SetActive(false);
+            node.transform.SetParent(go.transform);
+            LevelMapNode level = node.AddComponent<LevelMapNode>();
+            level.visual = node.GetComponent<SpriteRenderer>();
+            level.levelID = id;
+            level.parentNode = area;
+            area.levelNodeOrder.Add(level);
+            node.SetActive(true);
+        }
+        go.SetActive(true);
+    }
+
+    /// <summary>The map's selection: nodes past the save's furthest level are locked.</summary>
+    public static T Node<T>(string name) where T : MapNode {
+        T node = GameObject.Find(name).GetComponent<T>();
+        LevelMapNode level = node as LevelMapNode;
+        AreaMapNode area = node as AreaMapNode;
+        AreaLevelID first = level != null ? level.levelID : area.levelNodeOrder[0].levelID;
+        node.SetIsLocked(first > DataManager.Instance.currentGameData.nextLevel);
+        return node;
+    }
+
+    /// <summary>A saved game in slot 1 whose furthest level is 1-2, loaded from its slot.</summary>
+    public static void Play() {
+        LevelScene.Boot();
+        SceneManager.RegisterScene("Caravan", SetUp);
+        Engine.RunFrames(2);
+        DataManager data = DataManager.Instance;
+        data.ResetToInitialData(0);
+        data.currentGameData.nextLevel = Lv(0, 1);
+        data.currentGameData.currentLevel = Lv(0, 1);
+        data.SaveCurrentGame();
+        Engine.RunFrames(5);
+        data.TryLoadLevelFromSlot(0);
+        Engine.RunFrames(120);
+    }
+}
+
+/// <summary>J19: the caravan hub, its world map and its save.</summary>
+public class CaravanTests : GameTest {
+    [Fact]
+    public void CaravanShowsItsShopsAndTheMapStartsTheChosenLevelSavingOnTheWay() {
+        CaravanScene.Play();
+        Assert.Equal("Caravan", SceneManager.GetActiveScene().name);
+        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+        Assert.True(GameObject.Find("Workshop") != null);
+        Assert.True(GameObject.Find("Upgrades") == null);   // shown after 1-2 is beaten
+
+        DataManager.Instance.SetResourceAmount(ResourceTypes.Chip, 7);   // chips won in the caravan
+        WorldMapOverlay map = Object.FindObjectOfType<WorldMapOverlay>();
+        MapNode first = CaravanScene.Node<AreaMapNode>("Area1").Confirm(map);
+        Assert.Equal("Area1_0", first.name);
+        MapNode chosen = CaravanScene.Node<LevelMapNode>("Area1_1");
+        Assert.Null(chosen.Confirm(map));
+        Engine.RunFrames(180);
+        Assert.Equal("Area1_Level2", SceneManager.GetActiveScene().name);
+        Assert.Equal(CaravanScene.Lv(0, 1), DataManager.Instance.currentGameData.currentLevel);
+        Assert.Equal(7, DataManager.Instance.savedGames[0].GetResourceSaveData(ResourceTypes.Chip).amount);   // saved on leaving
+    }
+}

@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The level scene of LevelScene played with two heroes, Clu (rifle, dash) and Bart (guard), as
+/// their prefabs hold them, standing on a ground strip. Booted from the title scene and loaded
+/// the way a chosen level is.
+/// </summary>
+public static class HeroWorld {
+    public static Rewired.Player P1 { get { return Rewired.ReInput.players.GetPlayer(0); } }
+    public static Hero Clu { get { return HeroManager.S.GetHero(HeroTypes.CLU); } }
+    public static Hero Bart { get { return HeroManager.S.GetHero(HeroTypes.BART); } }
+    static Transform s_prefabs;
+
+    /// <summary>sharedHealth: one health for the party (HeroManager's default) or each hero its own.</summary>
+    public static void Play(bool sharedHealth) {
+        LevelScene.Boot();
+        UnityEngine.Object.DestroyImmediate(HeroManager.S.gameObject);
+        s_prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
+        GameObject hm = new GameObject("HeroManager");
+        hm.SetActive(false);
+        HeroManager heroManager = hm.AddComponent<HeroManager>();
+        heroManager.npcInfos = new List<HeroManager.NpcInfo>();
+        heroManager.koboVisibilityRanges = new List<VisibilityRange>();
+        heroManager.isHeroHealthShared = sharedHealth;
+        heroManager.isStaminaEnabled = true;
+        heroManager.heroPrefabs = new[] { Info(HeroTypes.CLU, CluPrefab()), Info(HeroTypes.BART, BartPrefab()) };
+        hm.SetActive(true);
+        SceneManager.RegisterScene(LevelScene.Name, SetUp);
+        Engine.RunFrames(2);
+        DataManager.Instance.ResetToInitialData(0);
+        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
+        Engine.RunFrames(120);
+        GameManager.S.characterJumpControll = true;   // the title scene's GameManager leaves it off
+    }
+
+    static void SetUp() {
+        LevelScene.SetUp();
+        LevelManager.S.selectedHero = new[] { HeroTypes.CLU, HeroTypes.BART };
+        GameObject ground = new GameObject("Ground");
+        ground.layer = Layers.Ground;
+        ground.AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
+        GameObject level = new GameObject("LevelManagers");
+        level.SetActive(false);
+        DamageManager damage = level.AddComponent<DamageManager>();
+        damage.fireEffectParams = new FireStatusEffect { element = DamageElements.FIRE, triggerTag = "Fire" };
+        damage.iceEffectParams = new BaseStatusEffect { element = DamageElements.ICE, triggerTag = "Ice" };
+        damage.slowEffectParams = new SlowStatusEffect { element = DamageElements.SLOW, triggerTag = "Slow" };
+        damage.poisonEffectParams = new BaseStatusEffect { element = DamageElements.POISON, triggerTag = "Poison" };
+        damage.equipmentColorTintMappings = new List<EquipmentColor.TintMapping>();
+        GameObject bar = Part("HealthBar", s_prefabs, typeof(ProgressBar), typeof(SpriteRenderer));
+        ProgressBar progress = bar.GetComponent<ProgressBar>();
+        progress.fillTransform = Part("Fill", bar.transform).transform;
+        progress.fillSprite = progress.fillTransform.gameObject.AddComponent<SpriteRenderer>();
+        progress.barSprite = bar.GetComponent<SpriteRenderer>();
+        damage.enemyHealthBarPrefab = bar;
+        level.SetActive(true);
+    }
+
+    static HeroManager.HeroPrefabInfo Info(HeroTypes type, GameObject prefab) {
+        HeroManager.HeroPrefabInfo info = new HeroManager.HeroPrefabInfo();
+        info.heroType = type;
+        info.heroPrefab = prefab;
+        info.heroData = Resources.Load<HeroData>("Data/Heroes/" + type + "Data");
+        return info;
+    }
+
+    public static GameObject Part(string name, Transform parent, params Type[] types) {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        foreach (Type t in types) go.AddComponent(t);
+        return go;
+    }
+
+    /// <summary>Body, sprite, animator, stamina bar and the hero trigger that finds a partner.</summary>
+    static GameObject Body(string name) {
+        GameObject go = Part(name, s_prefabs, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer), typeof(Animator), typeof(HeroAudio));
+        go.tag = "Player";
+        go.layer = Layers.Player;
+        HeroStamina stamina = Part("Stamina", go.transform).AddComponent<HeroStamina>();
+        stamina.guiStaminaBar = Part("Bar", stamina.transform, typeof(SpriteRenderer));
+        stamina.guiStaminaFill = Part("Fill", stamina.transform, typeof(SpriteRenderer));
+        stamina.chargeParticle = Part("Charge", stamina.transform);
+        GameObject trigger = Part("HeroTrigger", go.transform, typeof(BoxCollider2D));
+        trigger.layer = Layers.PlayerTrigger;
+        trigger.GetComponent<BoxCollider2D>().isTrigger = true;
+        trigger.AddComponent<HeroTrigger>().triggerLayer = 1 << Layers.Player;
+        return go;
+    }
+
+    static GameObject CluPrefab() {
+        GameObject go = Body("Clu");
+        Part("RightSprite", go.transform, typeof(SpriteRenderer));
+        go.AddComponent<AfterImage>().sourceSprite = go.GetComponent<SpriteRenderer>();
+        HeroWeaponCluRifle rifle = Part("Rifle", go.transform).AddComponent<HeroWeaponCluRifle>();
+        rifle.ammoPrefab = BulletPrefab();
+        rifle.bulletSpeed = 20f;
+        rifle.bulletExistTime = 1f;
+        rifle.normalFireRate = 0.2f;
+        rifle.staminaAttackCost = 0.5f;
+        rifle.fullChargeTime = 1f;
+        HeroClu clu = go.AddComponent<HeroClu>();
+        clu.thisHeroType = HeroTypes.CLU;
+        clu.fireRateOverridesAnimation = true;
+        clu.defaultAbilities.Add(ScriptableObject.CreateInstance<DashAbility>());
+        return go;
+    }
+
+    static GameObject BulletPrefab() {
+        GameObject go = Part("Bullet", s_prefabs, typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        go.layer = Layers.PlayerWeapon;
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        go.AddComponent<Projectile>().particleFxPrefabs = new GameObject[0];
+        DestructibleWeaponCluRifle damage = go.AddComponent<DestructibleWeaponCluRifle>();
+        damage.collidableSubobjects = new CollisionRelay[0];
+        damage.attackDamage = 3;
+        damage.destroyWhenHit = true;
+        return go;
+    }
+
+    static GameObject BartPrefab() {
+        GameObject go = Body("Bart");
+        Part("Weapon", go.transform).AddComponent<HeroWeapon>().normalFireRate = 0.2f;
+        HeroBart bart = go.AddComponent<HeroBart>();
+        bart.thisHeroType = HeroTypes.BART;
+        bart.fireRateOverridesAnimation = true;
+        bart.blockCollider = Part("Block", go.transform, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
+        bart.blockStunCollider = Part("BlockStun", go.transform, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
+        bart.defaultAbilities.Add(ScriptableObject.CreateInstance<GuardAbility>());
+        return go;
+    }
+
+    /// <summary>Holds a button for one frame, then lets it go for one frame.</summary>
+    public static void Press(InputActionID action) {
+        P1.SetButton((int)action, true);
+        Engine.RunFrames(1);
+        P1.SetButton((int)action, false);
+        Engine.RunFrames(1);
+    }
+}
+
+/// <summary>J6: hero control from Rewired through InputManager and GameManager.TranslateMessage.</summary>
+public class HeroControlTests : GameTest {
+    [Fact]
+    public void InputMovesJumpsFiresAndDashesAndAFaintedHeroIsRevivedByItsPartner() {
+        HeroWorld.Play(false);
+        Hero clu = HeroWorld.Clu, bart = HeroWorld.Bart;
+        Rewired.Player p1 = HeroWorld.P1;
+        Assert.Equal(clu, GameManager.S.GetPlayerInfo(0).currHero);
+        Assert.True(clu.grounded);
+
+        p1.SetAxis((int)InputActionID.Move, -1f);
+        Engine.RunFrames(2);
+        Assert.Equal(-clu.runSpeed, clu.rigidBody2D.velocity.x);
+        Assert.Equal(Directions.LEFT, clu.direction);
+        Assert.Equal(0f, bart.rigidBody2D.velocity.x);     // only the current hero takes the stick
+        p1.SetAxis((int)InputActionID.Move, 0f);
+        Engine.RunFrames(2);
+        Assert.Equal(0f, clu.rigidBody2D.velocity.x);
+
+        HeroWorld.Press(InputActionID.Jump);
+        Assert.True(clu.rigidBody2D.velocity.y >= clu.jumpSpeed);
+        Assert.False(clu.grounded);
+        clu.rigidBody2D.velocity = Vector2.zero;          // no physics: land it by hand
+        Engine.RunFrames(2);
+        Assert.True(clu.grounded);
+
+        HeroWorld.P1.SetButton((int)InputActionID.Attack, true);
+        Engine.RunFrames(10);                            // aim and charge
+        Assert.True(clu.isAim);
+        HeroWorld.P1.SetButton((int)InputActionID.Attack, false);
+        Engine.RunFrames(1);
+        Projectile bullet = UnityEngine.Object.FindObjectOfType<Projectile>();
+        Assert.NotNull(bullet);
+        Assert.True(bullet.GetComponent<Rigidbody2D>().velocity.x < 0f);   // fired the way Clu faces
+        Assert.Equal(clu.stamina.maxStamina - 0.5f, clu.stamina.curStamina);
+        Engine.RunFrames(30);
+        Assert.False(clu.isAttack);
+
+        HeroWorld.Press(InputActionID.SubAbility);        // Clu's dash
+        Assert.True(clu.isHeroMovementOverride);
+        Assert.Equal(7f, clu.rigidBody2D.velocity.y);
+        Engine.RunFrames(60);
+        Assert.False(clu.isHeroMovementOverride);
+
+        ImpactSet hit = new ImpactSet();
+        hit.damage = 100;
+        bart.ApplyDamage(hit);
+        Assert.Equal(PlayerStatus.FAINT, bart.heroStatus);
+        clu.heroTrigger.SendMessage("OnTriggerEnter2D", bart.bodyCollider);   // Bart lies next to Clu
+        HeroWorld.P1.SetButton((int)InputActionID.Attack, true);
+        Engine.RunFrames(40);
+        HeroWorld.P1.SetButton((int)InputActionID.Attack, false);
+        Engine.RunFrames(2);
+        Assert.Equal(PlayerStatus.MOVING, bart.heroStatus);
+        Assert.Equal(HeroGUI.kHealthPerHeart, bart.GetComponent<Health>().currHP);
+        Assert.Equal(PlayerStatus.MOVING, clu.heroStatus);
+    }
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The level of LevelScene with a shopkeeper: the hero prefab carries its hero trigger, the
+/// MenuManager prefab the shop menu, and the level a TriggeredShop selling the Workshop's items.
+/// </summary>
+public static class ShopWorld {
+    public static Rewired.Player P1 { get { return Rewired.ReInput.players.GetPlayer(0); } }
+    public static Hero Clu { get { return HeroManager.S.heroes[0]; } }
+
+    public static GameObject Part(string name, Transform parent, params Type[] types) {
+        GameObject go = new GameObject(name, types);
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    static Text Label(string name, Transform parent) { return Part(name, parent, typeof(Text)).GetComponent<Text>(); }
+
+    public static void Boot() {
+        LevelScene.Boot();
+        HudPrefab.Complete();
+        AegisDialogueUI dialogue = DialogController.S.dialogUI;
+        dialogue.bottomBarDisplayOptions = dialogue.gameObject.AddComponent<BottomBarDisplayOptions>();
+        dialogue.bottomBarDisplayOptions.enabled = false;
+        Transform prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
+        // The game's HeroManager lists every hero; the shop looks up whose weapon an item is.
+        HeroManager.HeroPrefabInfo[] infos = { HeroManager.S.heroPrefabs[0], Info(HeroTypes.BART, typeof(HeroBart), prefabs),
+            Info(HeroTypes.KOBO, typeof(HeroKobo), prefabs) };
+        UnityEngine.Object.DestroyImmediate(HeroManager.S.gameObject);
+        GameObject hm = new GameObject("HeroManager");
+        hm.SetActive(false);
+        HeroManager heroManager = hm.AddComponent<HeroManager>();
+        heroManager.npcInfos = new List<HeroManager.NpcInfo>();
+        heroManager.koboVisibilityRanges = new List<VisibilityRange>();
+        heroManager.heroPrefabs = infos;
+        hm.SetActive(true);
+        GameObject clu = infos[0].heroPrefab;
+        GameObject trigger = Part("HeroTrigger", clu.transform, typeof(BoxCollider2D));
+        trigger.GetComponent<BoxCollider2D>().isTrigger = true;
+        trigger.AddComponent<HeroTrigger>();
+        GameObject hint = Part("InputHint", prefabs, typeof(SpriteRenderer));
+        hint.AddComponent<ButtonGUIControl>().buttonSprite = hint.GetComponent<SpriteRenderer>();
+        PoolManager.S.inputHintPrefab = hint;
+        MenuManager.MenuInfo info = new MenuManager.MenuInfo();
+        info.menuType = MenuType.Shop;
+        info.menuPrefab = ShopPrefab(prefabs);
+        MenuManager.S.menuInfos.Add(info);
+    }
+
+    static HeroManager.HeroPrefabInfo Info(HeroTypes type, Type heroClass, Transform prefabs) {
+        HeroManager.HeroPrefabInfo info = new HeroManager.HeroPrefabInfo();
+        info.heroType = type;
+        info.heroPrefab = Part(type.ToString(), prefabs, heroClass);
+        info.heroData = Resources.Load<HeroData>("Data/Heroes/" + type + "Data");
+        return info;
+    }
+
+    static GameObject ShopPrefab(Transform prefabs) {
+        GameObject go = Part("Shop", prefabs, typeof(Canvas));
+        BottomBarDisplayOptions bar = go.AddComponent<BottomBarDisplayOptions>();
+        bar.leftAlignedOptions = new List<BottomBarDisplayOption>();
+        bar.rightAlignedOptions = new List<BottomBarDisplayOption> {
+            new BottomBarDisplayOption("Menu/Select", new[] { InputActionID.UISubmit }),
+            new BottomBarDisplayOption("Menu/Back", new[] { InputActionID.Cancel }) };
+        bar.showChip = true;
+        GameObject menuGO = Part("ItemMenu", go.transform);
+        ShopItemMenu menu = menuGO.AddComponent<ShopItemMenu>();
+        menu.leftArrow = Part("Left", menuGO.transform, typeof(Image)).GetComponent<Image>();
+        menu.rightArrow = Part("Right", menuGO.transform, typeof(Image)).GetComponent<Image>();
+        menu.cardAnchor = Part("Cards", menuGO.transform).transform;
+        for (int i = 0; i < 4; i++) {
+            GameObject slot = Part("Card" + i, menu.cardAnchor);
+            slot.transform.localPosition = new Vector3(i % 2, -(i / 2), 0);
+            if (i > 0) continue;
+            ShopItemCard card = slot.AddComponent<ShopItemCard>();
+            card.icon = Part("Icon", slot.transform, typeof(Image)).GetComponent<Image>();
+            card.cardBG = slot.AddComponent<Image>();
+            card.labelBackdrop = Part("LabelBg", slot.transform, typeof(Image)).GetComponent<Image>();
+            card.label = Label("Label", slot.transform);
+            menu.itemCard0 = card;
+        }
+        GameObject panelGO = Part("Description", menuGO.transform);
+        ItemDescriptionPanel panel = panelGO.AddComponent<ItemDescriptionPanel>();
+        panel.nameText = Label("Name", panelGO.transform);
+        panel.descriptionText = Label("Text", panelGO.transform);
+        panel.statsText = Label("Stats", panelGO.transform);
+        panel.icon = Part("Icon", panelGO.transform, typeof(Image)).GetComponent<Image>();
+        panel.costIcons = new List<Image>();
+        panel.costTexts = new List<Text>();
+        menu.descriptionPanel = panel;
+        ShopUI ui = go.AddComponent<ShopUI>();
+        ui.shopItemMenu = menu;
+        ui.bottomBarOptions = bar;
+        ui.itemCardParams = new ItemCardParams();
+        ui.dialogueDatabase = Resources.Load<PixelCrushers.DialogueSystem.DialogueDatabase>("Dialogue/DialogueDatabase");
+        ui.chipCostTextID = "Shop/ChipCost";
+        ui.rpCostTextID = "Shop/RPCost";
+        ui.buyTextID = "Shop/Buy";
+        ui.freeTextID = "Shop/Free";
+        ui.soldTextID = "Shop/Sold";
+        ui.lockedTextID = "Shop/Locked";
+        return go;
+    }
+
+    /// <summary>Boots, starts a new game whose furthest level is 1-2, and loads the level with the shopkeeper.</summary>
+    public static TriggeredShop Play(int chips) {
+        Boot();
+        Engine.RunFrames(2);
+        DataManager.Instance.ResetToInitialData(0);
+        DataManager.Instance.currentGameData.nextLevel = new AreaLevelID(0, 1);
+        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
+        Engine.RunFrames(120);
+        DataManager.Instance.SetResourceAmount(ResourceTypes.Chip, chips);
+        GameObject go = new GameObject("Shopkeeper", typeof(BoxCollider2D));
+        go.SetActive(false);
+        go.tag = "HeroTrigger";
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        TriggeredShop shop = go.AddComponent<TriggeredShop>();
+        shop.shopID = 1;
+        shop.conversationOverrides = new List<TriggeredShop.ShopConversation>();
+        shop.tutorials = new List<TriggeredShop.ShopTutorial>();
+        go.SetActive(true);
+        Engine.RunFrames(1);
+        return shop;
+    }
+
+    public static void Press(InputActionID action) {
+        P1.SetButton((int)action, true);
+        Engine.RunFrames(1);
+        P1.SetButton((int)action, false);
+        Engine.RunFrames(1);
+    }
+
+    public static void Stick(float x, float y) {
+        P1.SetAxis((int)InputActionID.Move, x);
+        P1.SetAxis((int)InputActionID.MoveVertical, y);
+        Engine.RunFrames(1);
+        P1.SetAxis((int)InputActionID.Move, 0);
+        P1.SetAxis((int)InputActionID.MoveVertical, 0);
+        Engine.RunFrames(1);
+    }
+
+    /// <summary>The hero walks up to the shopkeeper and presses the trigger button.</summary>
+    public static void Enter(TriggeredShop shop) {
+        Clu.heroTrigger.SendMessage("OnTriggerEnter2D", shop.GetComponent<Collider2D>());
+        Press(InputManager.S.triggerAction);
+        Engine.RunFrames(5);   // the shop's greeting starts
+    }
+
+    public static string Line() { return DialogController.S.dialogUI.dialogue.npcSubtitle.line.text; }
+}
+
+/// <summary>J16: buying from the shop through the shopkeeper and the shop menu.</summary>
+public class ShopTests : GameTest {
+    [Fact]
+    public void ShopkeeperSellsTheSelectedItemForChips() {
+        TriggeredShop shop = ShopWorld.Play(50);
+        ShopWorld.Enter(shop);
+        Assert.True(MenuManager.S.IsShopActive());
+        Assert.Contains(ShopWorld.Line(), new[] { "Welcome! Have a look around.", "Oh, customers! Take your time." });
+        ShopWorld.Stick(1f, 0f);                        // the Heavy Wrench, next to the turret upgrade
+        ShopWorld.Press(InputActionID.UISubmit);        // asks to confirm
+        ShopWorld.Press(InputActionID.UISubmit);        // buys
+        Assert.Equal(10, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
+        Assert.Contains((short)2, DataManager.Instance.currentGameData.unlockedWeapons);
+        Assert.Equal("10", MenuManager.S.GetBottomBarUI().chipGO.GetComponent<ResourceUI>().countText.text);
+        Assert.Contains(ShopWorld.Line(), new[] { "Thanks! Use it well.", "Pleasure doing business." });
+    }
+
+    [Theory]
+    [InlineData(30, false, 0, "You don't have enough chips for that.")]   // the wrench costs 40
+    [InlineData(50, true, 0, "You already own that one.")]
+    [InlineData(50, false, -1, "That one isn't for sale yet.")]          // the Longbow, under it: from area 2 on
+    public void ShopkeeperRefusesWhenChipsAreShortOrTheItemIsOwnedOrLocked(int chips, bool owned, float down, string line) {
+        TriggeredShop shop = ShopWorld.Play(chips);
+        if (owned) DataManager.Instance.currentGameData.unlockedWeapons.Add(2);
+        ShopWorld.Enter(shop);
+        ShopWorld.Stick(1f, 0f);
+        if (down != 0) ShopWorld.Stick(0f, down);
+        ShopWorld.Press(InputActionID.UISubmit);
+        ShopWorld.Press(InputActionID.UISubmit);
+        Assert.Equal(line, ShopWorld.Line());
+        Assert.Equal(chips, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
+        Assert.Equal(owned, DataManager.Instance.currentGameData.unlockedWeapons.Contains(2));
+    }
+}

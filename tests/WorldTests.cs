@@ -1,0 +1,181 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// LevelFlowTests' level scene, loaded as a chosen level is, with the level's DamageManager (its
+/// overlap buffer serves the switches), the Shop entry of the MenuManager prefab (picking up
+/// resources asks whether the shop is open) and the test's own objects.
+/// </summary>
+public static class WorldLevel {
+    public static void Play(System.Action addObjects) {
+        LevelScene.Boot();
+        MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.Shop, menuPrefab = new GameObject("Shop") });
+        SceneManager.RegisterScene(LevelScene.Name, () => { LevelScene.SetUp(); DamageManagerObject(); if (addObjects != null) addObjects(); });
+        Engine.RunFrames(2);
+        DataManager.Instance.ResetToInitialData(0);
+        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
+        Engine.RunFrames(120);
+    }
+
+    static void DamageManagerObject() {
+        GameObject go = new GameObject("DamageManager");
+        go.SetActive(false);
+        DamageManager damage = go.AddComponent<DamageManager>();
+        damage.fireEffectParams = new FireStatusEffect { triggerTag = "Fire" };
+        damage.iceEffectParams = new BaseStatusEffect { triggerTag = "Ice" };
+        damage.slowEffectParams = new SlowStatusEffect { triggerTag = "Slow" };
+        damage.poisonEffectParams = new BaseStatusEffect { triggerTag = "Poison" };
+        damage.equipmentColorTintMappings = new List<EquipmentColor.TintMapping>();
+        go.SetActive(true);
+    }
+}
+
+/// <summary>
+/// J15: switches, doors and pressure switches laid in a running level (LevelFlowTests' LevelScene),
+/// built as their prefabs are; the engine's part is played by calling the trigger callbacks.
+/// </summary>
+public class WorldTests : GameTest {
+    static GameObject Child(string name, Transform parent) {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    /// <summary>A door prefab: its box (1 x 3) sets how far it slides up.</summary>
+    static ActiveDoorControl Door(string name, Vector3 position) {
+        GameObject go = new GameObject(name);
+        go.transform.position = position;
+        go.AddComponent<BoxCollider2D>().size = new Vector2(1, 3);
+        go.AddComponent<SpriteRenderer>();
+        ActiveDoorControl door = go.AddComponent<ActiveDoorControl>();
+        door.doorDirection = DoorSwitchDirections.UP;
+        door.openSpeed = 6f;
+        door.activeIcons = new SpriteRenderer[0];
+        return door;
+    }
+
+    static WeightActiveSwitch Plate(string name, Vector3 position, int layer, params ActiveObject[] targets) {
+        GameObject go = new GameObject(name);
+        go.transform.position = position;
+        go.AddComponent<BoxCollider2D>().isTrigger = true;
+        WeightActiveSwitch plate = go.AddComponent<WeightActiveSwitch>();
+        plate.switchBody = Child("Body", go.transform);
+        plate.interactiveLayer = 1 << layer;
+        plate.activeItems = targets;
+        return plate;
+    }
+
+    static Collider2D Crate(Vector3 position) {
+        GameObject go = new GameObject("Crate");
+        go.layer = Layers.Building;
+        go.transform.position = position;
+        return go.AddComponent<BoxCollider2D>();
+    }
+
+    static Collider2D HeroCollider() { return HeroManager.S.heroes[0].GetComponent<Collider2D>(); }
+
+    [Fact]
+    public void SwitchOpensItsDoorAndPressureSwitchActivatesItsTarget() {
+        WorldLevel.Play(null);
+        ActiveDoorControl door = Door("Door", new Vector3(8, 0, 0));
+        GameObject sw = new GameObject("Switch");
+        sw.transform.position = new Vector3(3, 0, 0);
+        BoxCollider2D swCollider = sw.AddComponent<BoxCollider2D>();
+        InteractiveSwitch button = sw.AddComponent<InteractiveSwitch>();
+        button.interactiveLayer = 1 << Layers.PlayerWeapon;
+        button.activeObjects = new ActiveObject[] { door };
+        button.bindSwitches = new InteractiveSwitch[0];
+        button.isOneTimeSwitch = true;
+        GameObject shot = new GameObject("Shot");
+        shot.SetActive(false);
+        shot.layer = Layers.PlayerWeapon;
+        shot.AddComponent<CircleCollider2D>().isTrigger = true;
+        shot.AddComponent<DestructibleWeapon>().collidableSubobjects = new CollisionRelay[0];
+        shot.SetActive(true);
+        Engine.RunFrames(1);
+
+        shot.SendMessage("OnTriggerEnter2D", swCollider);   // the hero's shot hits the switch
+        Assert.False(swCollider.enabled);
+        Engine.RunFrames(5);
+        Assert.Equal(0f, Time.timeScale);                    // the camera pans to the door
+        Assert.Equal(CameraStatuses.LERPING, CameraManager.S.cameraStatus);
+        Engine.RunFrames(240);
+        Assert.Equal(new Vector3(8, 3, 0), door.transform.position);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(CameraStatuses.NORMAL, CameraManager.S.cameraStatus);
+        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+
+        // A pressure switch holds a door (no camera focus) open while the hero stands on it.
+        ActiveDoorControl gate = Door("Gate", new Vector3(-8, 0, 0));
+        gate.focusCamera = false;
+        WeightActiveSwitch weight = Plate("PressurePlate", new Vector3(20, 0, 0), Layers.Player, gate);
+        GameObject plate = weight.gameObject;
+        Engine.RunFrames(1);
+        Hero hero = HeroManager.S.heroes[0];
+        hero.transform.position = plate.transform.position;
+        plate.SendMessage("OnTriggerEnter2D", HeroCollider());
+        Engine.RunFrames(60);
+        Assert.True(weight.isBeenTriggered);
+        Assert.Equal(new Vector3(-8, 3, 0), gate.transform.position);
+        Assert.Equal(new Vector3(20, -0.4f, 0), weight.switchBody.transform.position);
+        plate.SendMessage("OnTriggerExit2D", HeroCollider());   // still on the plate: kept
+        Assert.True(weight.isBeenTriggered);
+        hero.transform.position = new Vector3(0, 1, 0);
+        plate.SendMessage("OnTriggerExit2D", HeroCollider());
+        Engine.RunFrames(60);
+        Assert.False(weight.isBeenTriggered);
+        Assert.Equal(new Vector3(-8, 0, 0), gate.transform.position);
+    }
+
+    [Fact]
+    public void OneTimeDoorOpensOnItsLastSwitchAndKeepsTheSwitchesDown() {
+        WorldLevel.Play(null);
+        ActiveDoorControl gate = Door("Gate", new Vector3(-8, 0, 0));
+        gate.focusCamera = false;
+        gate.switchNumber = 2;
+        gate.isOneTimeDoor = true;
+        WeightActiveSwitch a = Plate("PlateA", new Vector3(20, 0, 0), Layers.Building, gate);
+        WeightActiveSwitch b = Plate("PlateB", new Vector3(30, 0, 0), Layers.Building, gate);
+        Collider2D crateA = Crate(a.transform.position), crateB = Crate(b.transform.position);
+        Engine.RunFrames(1);
+
+        a.SendMessage("OnTriggerEnter2D", crateA);
+        Engine.RunFrames(60);
+        Assert.Equal(new Vector3(-8, 0, 0), gate.transform.position);
+        b.SendMessage("OnTriggerEnter2D", crateB);
+        Engine.RunFrames(60);
+        Assert.Equal(new Vector3(-8, 3, 0), gate.transform.position);
+
+        crateA.transform.position = new Vector3(0, 20, 0);
+        a.SendMessage("OnTriggerExit2D", crateA);
+        Engine.RunFrames(60);
+        Assert.True(a.isBeenTriggered);
+        Assert.False(a.enabled);
+        Assert.Equal(new Vector3(-8, 3, 0), gate.transform.position);
+    }
+
+    // A mushroom bounces what lands on it up, and what hits its side away, by the contact's place.
+    [Theory]
+    [InlineData(0f, 0.5f, 0f, 20f)]      // on the cap
+    [InlineData(-1f, 0f, -10f, 0f)]      // against its left side
+    [InlineData(0f, -0.5f, 0f, -20f)]    // from below
+    public void MushroomBouncesTheHeroAwayFromWhereItHit(float x, float y, float vx, float vy) {
+        WorldLevel.Play(null);
+        GameObject go = new GameObject("Mushroom");
+        go.transform.position = new Vector3(5, 0, 0);
+        BoxCollider2D box = go.AddComponent<BoxCollider2D>();
+        box.size = new Vector2(2, 1);
+        MushroomBounce mushroom = go.AddComponent<MushroomBounce>();
+        mushroom.mushroom = Child("Cap", go.transform).transform;
+        mushroom.bounceCollider = box;
+        mushroom.bounceLayer = 1 << Layers.Player;
+        Engine.RunFrames(1);
+        Hero hero = HeroManager.S.heroes[0];
+        hero.rigidBody2D.velocity = Vector2.zero;
+        Vector2 contact = new Vector2(5 + x, y);
+        go.SendMessage("OnCollisionEnter2D", new Collision2D(HeroCollider(), box, new ContactPoint2D(contact, Vector2.up, HeroCollider(), box)));
+        Assert.Equal(new Vector2(vx, vy), hero.rigidBody2D.velocity);
+    }
+}
