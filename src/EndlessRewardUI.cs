@@ -370,9 +370,9 @@ public class EndlessRewardUI : MonoBehaviour
 
         for (int rowIdx = 0; rowIdx < numRows; rowIdx++)
         {
-            // Even rows belong to Player and odd rows to Player2. Both keys have to be in the
-            // cache, which only holds heroes present in HeroManager.
-            HeroTypes heroType = (rowIdx % 2 == 0) ? HeroTypes.Player : HeroTypes.Player2;
+            // Even rows belong to player 1's hero (the party's first) and odd rows to player 2's
+            // (the second): the cache is keyed by the types of the heroes in HeroManager.
+            HeroTypes heroType = HeroManager.S.heroes[rowIdx % 2].GetHeroType();
             PopulateRewardChoicesForRow(rowIdx, heroType);
         }
 

@@ -128,8 +128,10 @@ public class Enemy : MonoBehaviour, IWindEffect, IBubbleEffect, ITornadoEffect
             if (destructible != null) {
                 // Both variations share one random offset, so a larger enemy also gets more
                 // health; e.g. variation 0.2 and offset 0.5 gives multiplier 1.1, so 50 HP becomes
-                // 55.
+                // 55. Health may have woken first and filled up to the old maximum, so it is
+                // filled again.
                 destructible.health.maxHP = Mathf.CeilToInt(destructible.health.maxHP * multiplier);
+                destructible.health.SetHP(destructible.health.maxHP);
             }
             if (isSizeVariationEnabled) {
                 root.localScale = root.localScale * multiplier;

@@ -63,8 +63,7 @@ public class GameData
     public List<int> unlockedCaravanConversations;
 
     /// <summary>
-    /// The hero cache is not copied or cleared by CopyFrom, so lookups after a copy may still
-    /// return heroes from the old list.
+    /// Caches lookups into heroSaveDatas; CopyFrom clears it along with the list it replaces.
     /// </summary>
     private Dictionary<HeroTypes, HeroSaveData> _heroSaveDataMap = new Dictionary<HeroTypes, HeroSaveData>();
 
@@ -128,6 +127,7 @@ public class GameData
             HeroSaveData heroSave = new HeroSaveData(sourceHeroSave);
             heroSaveDatas.Add(heroSave);
         }
+        _heroSaveDataMap.Clear();
 
         // Short IDs are value types, so these new lists share nothing with the source.
         unlockedSkills = new List<short>(sourceData.unlockedSkills);

@@ -377,6 +377,12 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		case PlayerStatus.ITEM_MOVE:
 			UpdateDestructSelection();
 			break;
+		default:
+			// Stamina spent on attacks and abilities comes back over time (HeroStamina times it).
+			if (stamina != null) {
+				stamina.RechargeStamina();
+			}
+			break;
 		}
 
 		if (_destination != null) {

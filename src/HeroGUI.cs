@@ -95,7 +95,8 @@ public class HeroGUI : MonoBehaviour
             portraitBG = newBg.GetComponent<Image>();
             // The clone's first child must be the portrait Image.
             portrait = newBg.transform.GetChild(0).GetComponent<Image>();
-            label = newBg.GetComponentInChildren<Text>();
+            // Inactive children too: the HUD is hidden while a level loads and spawns its heroes.
+            label = newBg.GetComponentInChildren<Text>(true);
 
             _portraitBGs.Add(portraitBG);
             _portraits.Add(portrait);

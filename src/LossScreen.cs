@@ -190,14 +190,14 @@ public class LossScreen : MonoBehaviour
             var maxButCount = _availableButtons.Count;
             if (offset.y < 0.0f)
             {
-                msi.PlayShot(msi.sfx_cursorUpLeft);
+                msi.PlayShot(msi.sfx_cursorDownRight);
                 // Down moves forward and wraps: with 3 buttons, index 2 goes to 0.
                 _currentButtonIdx = (_currentButtonIdx + 1) % maxButCount;
                 UpdateButtons();
             }
             else if (offset.y > 0.0f)
             {
-                msi.PlayShot(msi.sfx_cursorDownRight);
+                msi.PlayShot(msi.sfx_cursorUpLeft);
                 _currentButtonIdx--;
                 if (_currentButtonIdx < 0)
                     _currentButtonIdx = maxButCount - 1;

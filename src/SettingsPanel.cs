@@ -55,6 +55,10 @@ public class SettingsPanel : MonoBehaviour {
 		_settingsUI = settingsUI;
 		_closeCallback = closeCallback;
 
+		// Active before the buttons are gathered: a submenu panel is inactive until opened, and
+		// inactive buttons are not found.
+		gameObject.SetActive(true);
+
 		// Buttons are gathered and the grid measured only on the first open; later opens keep the
 		// list and restore the previous cursor.
 		if (_availableSettingButtons == null) {
@@ -72,8 +76,6 @@ public class SettingsPanel : MonoBehaviour {
 			title.text = DialogController.S.GetLocalizedText(titleTextID);
 		}
 		_settingsUI.MenuUpdate();
-
-		gameObject.SetActive(true);
 
 		// Runs a frame later as well, because the scroll content is not laid out until then.
 		StartCoroutine(DelaySetCurrButtonPos());

@@ -86,7 +86,7 @@ public class SkipCaravanPopup : MonoBehaviour
                     else if (nextIdx > maxIdx) {
                         nextIdx = 0;
                     }
-                    ms.PlayShot(axisDelta.y > 0f ? ms.sfx_cursorDownRight : ms.sfx_cursorUpLeft);
+                    ms.PlayShot(axisDelta.y > 0f ? ms.sfx_cursorUpLeft : ms.sfx_cursorDownRight);
                     SetCurrentButton(nextIdx);
                 }
             }

@@ -124,12 +124,8 @@ public class BuildingTests : GameTest {
         Assert.Equal(PlayerStatus.ITEM_BUILDING, hero.getStatus());
     }
 
-    [Theory]
-    [InlineData(20, 8)]
-    [InlineData(19, 7)]
-    [InlineData(15, 5)]
-    [InlineData(2, 0)]
-    public void ADamagedBuildingRefundsOneUnitLessForEachSliceOfHealthItLost(int hp, int refund) {
+    /// <summary>A spike trap Clu has placed, standing built, with the given health.</summary>
+    static DestructibleBuilding PlacedTrap(int hp) {
         CombatWorld.Build();
         Hero hero = CombatWorld.Hero(Vector2.zero);
         Engine.RunFrames(1);
@@ -138,9 +134,68 @@ public class BuildingTests : GameTest {
         Engine.RunFrames(1);
         DestructibleBuilding building = trap.GetComponent<DestructibleBuilding>();
         building.SetCurrentHP(hp);
+        return building;
+    }
+
+    [Theory]
+    [InlineData(20, 8)]
+    [InlineData(19, 7)]
+    [InlineData(15, 5)]
+    [InlineData(2, 0)]
+    public void ADamagedBuildingRefundsOneUnitLessForEachSliceOfHealthItLost(int hp, int refund) {
+        DestructibleBuilding building = PlacedTrap(hp);
 
         building.Refund();
 
         Assert.Equal(refund, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
+    }
+
+    [Fact]
+    public void AHealTriggerRepairsADamagedBuilding() {
+        DestructibleBuilding building = PlacedTrap(15);
+        HealTrigger heal = CombatWorld.Add<HealTrigger>(new GameObject("HammerHeal"));
+        heal.healAmount = 3;
+        Engine.RunFrames(1);
+
+        heal.TryIncreaseHealth(building.GetComponent<Collider2D>());
+
+        Assert.Equal(18, building.health.currHP);
+        Assert.True(building.GetComponent<Buildable>().IsRepairable());
+    }
+
+    [Fact]
+    public void APlacedTurretFiresAtAnEnemyInFrontAndItsBulletHurtsIt() {
+        CombatWorld.Build();
+        Hero hero = CombatWorld.Hero(new Vector2(-5f, 0f));
+        GameObject bullet = CombatWorld.Prefab("Bullet", typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(BoxCollider2D));
+        bullet.layer = Layers.PlayerWeapon;
+        CombatWorld.Add<Projectile>(bullet);
+        CombatWorld.Add<DestructibleWeapon>(bullet).attackDamage = 5;
+        GameObject prefab = CombatWorld.Prefab("Turret", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(Animator));
+        prefab.layer = Layers.Building;
+        CombatWorld.Add<Health>(prefab).maxHP = 20;
+        CombatWorld.Add<DestructibleBuilding>(prefab).health = prefab.GetComponent<Health>();
+        Turret turret = CombatWorld.Add<Turret>(prefab);
+        turret.anim = prefab.GetComponent<Animator>();
+        turret.weaponbullet = bullet;
+        turret.fireInfos.Add(new Turret.FireInfo { fireSpeed = 10f });
+        GameObject view = CombatWorld.Child("ViewField", prefab.transform, typeof(BoxCollider2D));
+        view.transform.localPosition = new Vector3(3f, 0f, 0f);
+        view.GetComponent<BoxCollider2D>().size = new Vector2(5f, 2f);
+        turret.viewField = CombatWorld.Add<ViewField>(view);
+        turret.viewField.whatIsTarget = 1 << Layers.Enemy;
+        Engine.RunFrames(1);
+
+        GameObject placed = Object.Instantiate(prefab, Vector3.zero, Quaternion.identity);
+        placed.GetComponent<Buildable>().Initialize(hero, 1, 1);    // as Hero.BuildItem places it
+        Engine.RunFrames(60);
+        Assert.Null(Object.FindObjectOfType<Projectile>());        // nothing in sight yet
+        EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(new Vector2(4f, 0f), 20);
+        Engine.RunFrames(4);
+
+        Projectile shot = Object.FindObjectOfType<Projectile>();
+        Assert.Equal(new Vector2(10f, 0f), shot._rigidbody.velocity);
+        shot.gameObject.SendMessage("OnTriggerEnter2D", enemy.bodyCollider);
+        Assert.InRange(enemy.destructible.GetHP(), 14, 16);
     }
 }

@@ -88,8 +88,8 @@ public static class CaravanScene {
     }
 
     /// <summary>A saved game in slot 1 whose furthest level is 1-2, loaded from its slot.</summary>
-    public static void Play() {
-        LevelScene.Boot();
+    public static void Play(bool heroTrigger = false) {
+        if (heroTrigger) ShopWorld.Boot(); else LevelScene.Boot();
         SceneManager.RegisterScene("Caravan", SetUp);
         Engine.RunFrames(2);
         DataManager data = DataManager.Instance;
@@ -123,5 +123,92 @@ public class CaravanTests : GameTest {
         Assert.Equal("Area1_Level2", SceneManager.GetActiveScene().name);
         Assert.Equal(CaravanScene.Lv(0, 1), DataManager.Instance.currentGameData.currentLevel);
         Assert.Equal(7, DataManager.Instance.savedGames[0].GetResourceSaveData(ResourceTypes.Chip).amount);   // saved on leaving
+    }
+
+    [Theory]
+    [InlineData("Area2")]        // its first level, 2-1, is past the save's furthest level 1-2
+    [InlineData("Area2_0")]
+    public void ALockedMapNodeStaysSelectedAndLoadsNothing(string node) {
+        CaravanScene.Play();
+        WorldMapOverlay map = Object.FindObjectOfType<WorldMapOverlay>();
+        MapNode locked = node == "Area2" ? (MapNode)CaravanScene.Node<AreaMapNode>(node) : CaravanScene.Node<LevelMapNode>(node);
+        Assert.Same(locked, locked.Confirm(map));
+        Engine.RunFrames(120);
+        Assert.False(GameManager.S.IsLoadingLevel());
+        Assert.Equal("Caravan", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void LeavingALevelThatSkipsTheCaravanOffersTheSkipPopupWhoseContinueStartsTheNextLevel() {
+        LevelScene.Boot();
+        GameObject go = new GameObject("SkipCaravanPopup", typeof(Canvas));
+        go.transform.SetParent(MenuManager.S.loadingScreenPrefab.transform.parent);
+        SkipCaravanPopup popup = go.AddComponent<SkipCaravanPopup>();
+        popup.saveButton = new GameObject("Save", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+        popup.continueButton = new GameObject("Continue", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
+        popup.saveButton.transform.SetParent(go.transform);
+        popup.continueButton.transform.SetParent(go.transform);
+        popup.highlightButtonColor = Color.yellow;
+        MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.SkipCaravanPopup, menuPrefab = go });
+        SceneManager.RegisterScene("Area2_Level1", LevelScene.SetUp);
+        Engine.RunFrames(2);
+        DataManager data = DataManager.Instance;
+        data.ResetToInitialData(0);
+        data.currentGameData.currentLevel = CaravanScene.Lv(1, 0);
+        data.currentGameData.nextLevel = CaravanScene.Lv(1, 1);   // 2-1 just beaten
+        GameManager.S.LoadLevel("Area2_Level1");
+        Engine.RunFrames(120);
+
+        GameManager.S.TryLoadNextScene();
+        Engine.RunFrames(30);
+        Assert.Equal("Area2_Level1", SceneManager.GetActiveScene().name);
+        popup = MenuManager.S.GetMenuGO(MenuType.SkipCaravanPopup).GetComponent<SkipCaravanPopup>();
+        Assert.True(popup.gameObject.activeSelf);
+        Rewired.Player p1 = Rewired.ReInput.players.GetPlayer(0);
+        p1.SetAxis((int)InputActionID.MoveVertical, -1f);
+        Engine.RunFrames(1);
+        p1.SetAxis((int)InputActionID.MoveVertical, 0f);
+        Engine.RunFrames(1);
+        Assert.Equal(Color.yellow, popup.continueButton.color);
+        p1.SetButton((int)InputActionID.UISubmit, true);
+        Engine.RunFrames(1);
+        p1.SetButton((int)InputActionID.UISubmit, false);
+        Engine.RunFrames(180);
+        Assert.Equal("Area2_Level2", SceneManager.GetActiveScene().name);
+        Assert.Equal(CaravanScene.Lv(1, 1), data.currentGameData.currentLevel);
+    }
+
+    [Fact]
+    public void SavePlaceGreetsOpensTheSaveMenuThenSaysGoodbyeAndCanBeUsedAgain() {
+        CaravanScene.Play(true);
+        GameObject go = new GameObject("SavePlace", typeof(BoxCollider2D));
+        go.SetActive(false);
+        go.tag = "HeroTrigger";
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        TriggeredSavePlace place = go.AddComponent<TriggeredSavePlace>();
+        place.conversationID = 31;
+        go.SetActive(true);
+        Engine.RunFrames(1);
+        DataManager.Instance.SetResourceAmount(ResourceTypes.Chip, 9);
+        ShopWorld.Clu.heroTrigger.SendMessage("OnTriggerEnter2D", go.GetComponent<Collider2D>());
+        ShopWorld.Press(InputManager.S.triggerAction);
+        Engine.RunFrames(60);
+        Assert.Contains(ShopWorld.Line(), new[] { "Want to record your progress?", "Back again? Let's write it down." });
+        ShopWorld.Press(InputActionID.UISubmit);
+        Engine.RunFrames(30);
+        GameObject saveMenu = MenuManager.S.GetMenuGO(MenuType.SaveLoadMenu);
+        Assert.True(saveMenu.activeSelf);
+        ShopWorld.Stick(0f, -1f);                       // slot 2, empty
+        ShopWorld.Press(InputActionID.UISubmit);
+        ShopWorld.Press(InputActionID.UISubmit);        // confirmed
+        Assert.Equal(9, DataManager.Instance.savedGames[1].GetResourceSaveData(ResourceTypes.Chip).amount);
+        ShopWorld.Press(InputActionID.UICancel);
+        Engine.RunFrames(60);
+        Assert.False(saveMenu.activeSelf);
+        Assert.Equal("Good luck out there!", ShopWorld.Line());
+        ShopWorld.Press(InputActionID.UISubmit);
+        Engine.RunFrames(5);
+        Assert.False(DialogController.S.IsConversationActive());
+        Assert.False(place.isTriggered);
     }
 }

@@ -4,7 +4,10 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>J18: animated cutscenes play, wait for confirm between shots and can be skipped from their pause menu.</summary>
+/// <summary>
+/// J18: animated cutscenes play, wait for confirm between shots and can be skipped from their pause
+/// menu; conversation cutscenes (levels, and clips played inside a conversation).
+/// </summary>
 public class CutsceneTests : GameTest {
     static CutsceneController cutscene;
 
@@ -19,20 +22,13 @@ public class CutsceneTests : GameTest {
         cutscene.animator.Play("Shot1");
     }
 
-    static void Press(InputActionID action) {
-        DialogueScene.player.SetButton((int)action, true);
-        Engine.RunFrames(1);
-        DialogueScene.player.SetButton((int)action, false);
-        Engine.RunFrames(1);
-    }
-
     [Fact]
     public void CutscenePlaysAdvancesOnConfirmAndSkipsToTheLevelFromItsPauseMenu() {
         DialogueScene.Boot("Cutscene_Intro", IntroScene);
         Assert.Equal(GameStatuses.CUT_SCENE, GameManager.S.currentGameStatus);
         Assert.False(CameraManager.S.gameObject.activeSelf);
 
-        Press(InputManager.S.confirmActionID);           // the shot is still playing: no advance
+        DialogueScene.Confirm();                         // the shot is still playing: no advance
         Assert.False(cutscene.animator.GetBool(CutsceneController.kAnimTrigger_Next));
         Engine.RunFrames(60);                            // the shot has ended: confirm advances
         DialogueScene.player.SetButton((int)InputManager.S.confirmActionID, true);
@@ -43,16 +39,19 @@ public class CutsceneTests : GameTest {
         DialogueScene.player.SetButton((int)InputManager.S.confirmActionID, false);
         Engine.RunFrames(1);
 
-        Press(InputActionID.Pause);
+        DialogueScene.player.SetButton((int)InputActionID.Pause, true);
+        Engine.RunFrames(1);
+        DialogueScene.player.SetButton((int)InputActionID.Pause, false);
         Assert.True(MenuManager.S.isMenuOpen);
         DialogueScene.player.SetAxis((int)InputActionID.MoveVertical, -1f);    // down to Skip
         Engine.RunFrames(1);
         DialogueScene.player.SetAxis((int)InputActionID.MoveVertical, 0f);
         Engine.RunFrames(1);
-        Press(InputManager.S.confirmActionID);
+        DialogueScene.Confirm();
         Engine.RunFrames(300);
 
         Assert.False(cutscene.animator.gameObject.activeSelf);
+        Assert.True(CameraManager.S.gameObject.activeSelf);
         Assert.Equal("Area1_Level1", SceneManager.GetActiveScene().name);
     }
 
@@ -103,7 +102,7 @@ public class CutsceneTests : GameTest {
         DialogueScene.Confirm();
         Assert.Equal(Animator.StringToHash("1"), State(flashback));
         Assert.Equal("Remember the day we found it?", ui.dialogue.npcSubtitle.line.text);
-        Engine.RunFrames(60);                           // the last clip ends: the conversation has continue back
+        Engine.RunFrames(60);                           // the last clip ends; continue is the conversation's again
         Assert.False(flashback.gameObject.activeSelf);
         DialogueScene.Confirm();
         Assert.Equal("Get some sleep. Tomorrow we climb.", ui.dialogue.npcSubtitle.line.text);
@@ -127,18 +126,28 @@ public class CutsceneTests : GameTest {
         level.conversationTrigger = levelGO.AddComponent<ConversationTrigger>();
         level.conversationTrigger.conversation = "Cutscene/Opening";
         level.conversationTrigger.trigger = DialogueTriggerEvent.OnStart;
+        level.setup = levelGO.AddComponent<PreConversationSetup>();
+        GameObject anchor = new GameObject("CluMark");
+        anchor.transform.position = new Vector3(6, 1, 0);
+        level.setup.characterSetups = new List<PreConversationSetup.CharacterSetup> {
+            new PreConversationSetup.CharacterSetup { type = HeroTypes.CLU, anchor = anchor.transform } };
+        level.setup.postConvoSequencerCommands = "AddRP(5)";
         lm.SetActive(true);
     }
 
     [Fact]
-    public void ConversationCutsceneLevelStartsItsConversationAndGoesOnToTheLevelWhenItEnds() {
+    public void ConversationCutsceneLevelStagesItsHeroesPlaysItsConversationAndGoesOnToTheLevel() {
         DialogueScene.Boot("Story_Area2Start", StoryScene);
         Assert.Equal(GameStatuses.CUT_SCENE, GameManager.S.currentGameStatus);
+        Engine.RunFrames(240);                           // behind the curtain: staging, then the fade out
         Assert.False(DialogController.S.IsConversationActive());
         Engine.RunFrames(40);                            // startDelay
         Assert.Equal("Long ago, the ruins slept.", DialogueScene.ui.dialogue.npcSubtitle.line.text);
+        Assert.Equal(new Vector3(6, 1, 0), HeroManager.S.GetHero(HeroTypes.CLU).transform.position);
+        int rp = DataManager.Instance.GetResourceAmount(ResourceTypes.RP);
         for (int i = 0; i < 3; i++) { Engine.RunFrames(40); DialogueScene.Confirm(); }
         Assert.False(DialogController.S.IsConversationActive());
+        Assert.Equal(rp + 5, DataManager.Instance.GetResourceAmount(ResourceTypes.RP));   // the setup's post sequence
         Engine.RunFrames(300);
         Assert.Equal("Area2_Level1", SceneManager.GetActiveScene().name);
     }

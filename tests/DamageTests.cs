@@ -15,8 +15,9 @@ static class CombatWorld {
     public static Transform prefabs;
 
     public static GameObject Inactive(string name, params Type[] types) {
-        GameObject go = new GameObject(name, types);
+        GameObject go = new GameObject(name);
         go.SetActive(false);
+        foreach (Type type in types) Defaults(go.AddComponent(type));
         return go;
     }
 
@@ -174,9 +175,13 @@ static class CombatWorld {
         return hero;
     }
 
-    /// <summary>A ground soldier facing right, as its prefab holds it: body, foot, and a front and a rear view field.</summary>
-    public static T Enemy<T>(Vector2 position, int hp) where T : EnemyGround {
+    /// <summary>
+    /// A ground enemy facing right, as its prefab holds it: body, foot, and a front and a rear view
+    /// field; set fills the species' own fields; under a parent of prefabs it is a prefab.
+    /// </summary>
+    public static T Enemy<T>(Vector2 position, int hp, Action<T> set = null, Transform parent = null) where T : EnemyGround {
         GameObject go = Inactive(typeof(T).Name, typeof(Rigidbody2D), typeof(Animator), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        go.transform.SetParent(parent, false);
         go.layer = Layers.Enemy;
         go.tag = "Enemy";
         go.transform.position = position;
@@ -187,6 +192,7 @@ static class CombatWorld {
         T enemy = Add<T>(go);
         enemy.frontViewField = ViewField("FrontView", go.transform, 2f);
         enemy.rearViewField = ViewField("RearView", go.transform, -2f);
+        if (set != null) set(enemy);
         go.SetActive(true);
         return enemy;
     }
@@ -220,7 +226,7 @@ public class DamageTests : GameTest {
         drops.type = DropItems.DropItemsType.OnDeathOnly;
         drops.drops.Add(new DropInfo { dropPrefab = CombatWorld.Prefab("Coin", typeof(Rigidbody2D)) });
         GameObject sword = Sword(DamageElements.FIRE).gameObject;
-        Engine.RunFrames(10);
+        Engine.RunFrames(10);                                   // hits within minTimeBetweenDamage of each other count once
         Health health = enemy.GetComponent<Health>();
 
         sword.SendMessage("OnTriggerEnter2D", enemy.bodyCollider);

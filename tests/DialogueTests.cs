@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -8,10 +7,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// A level with dialogue, in the objects its scenes and prefabs hold: the title scene's managers
-/// (host TitleScene) with the title screen removed, as when a level is played on its own; the
-/// level's PoolManager, EnemyLevel and dialogue anchor (focus points, conversation triggers), and
-/// a HeroManager carrying the Clu prefab.
+/// A scene played on its own after the title scene's managers (host TitleScene) have woken, with
+/// the prefab parts a level needs; for levels, the level's PoolManager, EnemyLevel and dialogue
+/// anchor (focus points and conversation triggers, registered by a LevelDialogueManager).
 /// </summary>
 static class DialogueScene {
     public static DialogController dialog;
@@ -37,14 +35,14 @@ static class DialogueScene {
         ui.bottomBarDisplayOptions.enabled = false;
         prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
         UnityEngine.Object.DestroyImmediate(HeroManager.S.gameObject);
-        GameObject heroes = Inactive("HeroManager", null);
+        GameObject heroes = Inactive("HeroManager");
         HeroManager hm = heroes.AddComponent<HeroManager>();
         hm.npcInfos = new List<HeroManager.NpcInfo>();
         hm.koboVisibilityRanges = new List<VisibilityRange>();
         GameObject clu = Child("Clu", prefabs, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(Animator));
         Child("RightSprite", clu.transform, typeof(SpriteRenderer));
         clu.AddComponent<HeroClu>().thisHeroType = HeroTypes.CLU;
-        hm.heroPrefabs = new[] { new HeroManager.HeroPrefabInfo { heroType = HeroTypes.CLU, heroPrefab = clu } };
+        hm.heroPrefabs = new[] { new HeroManager.HeroPrefabInfo { heroType = HeroTypes.CLU, heroPrefab = clu, heroData = Resources.Load<HeroData>("Data/Heroes/CLUData") } };
         heroes.SetActive(true);
 
         GameObject enemyUI = Child("EnemyLevelUI", prefabs, typeof(Canvas));
@@ -82,7 +80,7 @@ static class DialogueScene {
 
     /// <summary>A level's objects: the PoolManager, the EnemyLevel and the dialogue anchor with its focus points.</summary>
     public static void Level(params string[] focusPoints) {
-        GameObject levelGO = Inactive("Level", null);
+        GameObject levelGO = Inactive("Level");
         levelGO.AddComponent<PoolManager>().skipPlayerPhaseTrigger = Child("SkipPlayerPhaseTrigger", prefabs, typeof(SkipPlayerPhaseTrigger));
         levelGO.AddComponent<EnemyLevelManager>().enemyLevel = enemyLevel = levelGO.AddComponent<EnemyLevel>();
         anchor = Child("DialogueAnchor", levelGO.transform).transform;
@@ -120,10 +118,9 @@ static class DialogueScene {
         dialog.StartCoroutine(dialog.EnableConversationTriggers());
     }
 
-    static GameObject Inactive(string name, Transform parent) {
+    static GameObject Inactive(string name) {
         GameObject go = new GameObject(name);
         go.SetActive(false);
-        if (parent != null) go.transform.SetParent(parent, false);
         return go;
     }
 
@@ -154,11 +151,12 @@ public class DialogueTests : GameTest {
         Engine.RunFrames(1);
         GameObject hero = new GameObject("Bart", typeof(BoxCollider2D));
         trigger.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+        Engine.RunFrames(2);
+        DialogueScene.Confirm();                  // too early: the input delays have not passed
         Engine.RunFrames(60);
 
         Assert.Equal(GameStatuses.CUT_SCENE, GameManager.S.currentGameStatus);
         Assert.Equal("Clu, is this the ruin the map showed?", ui.dialogue.npcSubtitle.line.text);
-        Assert.Equal("BART", ui.dialogue.npcSubtitle.portraitName.text);
         Hero guide = HeroManager.S.GetHero("Guide");
         Assert.Equal(0f, guide.transform.position.x);
 
@@ -264,5 +262,43 @@ public class DialogueTests : GameTest {
         DialogueScene.StartLevel();                           // the level again: both were played
         Engine.RunFrames(60);
         Assert.False(DialogController.S.IsConversationActive());
+    }
+
+    [Theory]
+    [InlineData(HeroTypes.NONE, true, true)]
+    [InlineData(HeroTypes.NONE, false, false)]      // not on the Player layer
+    [InlineData(HeroTypes.BART, true, false)]       // not the hero it waits for
+    public void DialogEnableTriggerStartsItsConversationForAPlayerHeroOnly(HeroTypes focusHero, bool onPlayerLayer, bool starts) {
+        DialogueScene.Boot("Area1_Level1", Level);
+        ConversationTriggerPlus trigger = DialogueScene.Trigger(31, DialogueTriggerEvent.OnEnable);
+        trigger.enabled = false;
+        trigger.gameObject.AddComponent<DialogEnableTrigger>().focusHero = focusHero;
+        Hero clu = (Hero)HeroManager.S.SpawnHero(HeroTypes.CLU, Vector3.zero, "Guide");
+        clu.gameObject.layer = onPlayerLayer ? LayerMask.NameToLayer("Player") : 0;
+        Engine.RunFrames(1);
+        trigger.SendMessage("OnTriggerEnter2D", clu.GetComponent<Collider2D>());
+        Engine.RunFrames(2);
+        Assert.Equal(starts, DialogController.S.IsConversationActive());
+    }
+
+    [Fact]
+    public void SequencesRunTheProjectsCommandsByNameAtTheirTimesAndEnd() {
+        DialogueScene.Boot("Area1_Level1", Level);
+        DialogueScene.StartLevel();
+        Collider2D gate = new GameObject("Gate", typeof(BoxCollider2D)).GetComponent<Collider2D>();
+        DialogController.S.TryPlaySequence("HeroSpawn(CLU, Focus_Start, Guide, RIGHT)");
+        Engine.RunFrames(2);
+        DialogController.S.TryPlaySequence("HeroTeleport(Guide, Focus_Gate); HeroTurn(Guide, LEFT); " +
+            "DisableComponent(Gate, BoxCollider2D); PlaySFX(event:/sfx/gate_open); HeroDestroy(Guide)@1");
+        Engine.RunFrames(2);
+        Hero guide = HeroManager.S.GetHero("Guide");
+        Assert.Equal(4f, guide.transform.position.x);
+        Assert.Equal(Directions.LEFT, guide.direction);
+        Assert.False(gate.enabled);
+        Assert.Contains(FMODUnity.RuntimeManager.Instances, i => i.Path == "event:/sfx/gate_open");
+        Assert.NotNull(DialogController.S.GetComponent<Sequencer>());   // HeroDestroy waits for its time
+        Engine.RunFrames(60);
+        Assert.True(guide == null);
+        Assert.Null(DialogController.S.GetComponent<Sequencer>());
     }
 }

@@ -54,4 +54,38 @@ public class EnemyTests : GameTest {
 
         Assert.Equal(facing, enemy.direction);
     }
+
+    [Fact]
+    public void AnEnemysHealthVariationStartsItAtItsNewFullHealth() {
+        CombatWorld.Build();
+        GameManager.S.enemySizeAndHealthVariation = 1f;
+
+        EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(Vector2.zero, 100);
+
+        Health health = enemy.GetComponent<Health>();
+        Assert.Equal(health.maxHP, health.currHP);
+        Assert.Equal(health.maxHP / 100f, enemy.transform.localScale.y, 1);
+    }
+
+    [Fact]
+    public void AMobileSpawnerThatSeesAHeroStopsAndSpawnsEnemiesUpToItsCap() {
+        CombatWorld.Build();
+        GameObject minion = CombatWorld.Enemy<EnemySoldierSpear1>(Vector2.zero, 10, null, CombatWorld.prefabs).gameObject;
+        EnemyMobileSpawner spawner = CombatWorld.Enemy<EnemyMobileSpawner>(Vector2.zero, 30, s => {
+            s.enemySpawnPrefab = minion;
+            s.enemySpawnAnchor = CombatWorld.Child("SpawnAnchor", s.transform).transform;
+            s.foregroundSprite = CombatWorld.Child("Foreground", s.transform, typeof(SpriteRenderer));
+            s.maxSpawnedEnemies = 2;
+            s.spawningDuration = 0.5f;
+            s.delayBetweenSpawning = 0.5f;
+        });
+        Engine.RunFrames(30);
+        Assert.Empty(Object.FindObjectsOfType<EnemySoldierSpear1>());
+        CombatWorld.Hero(new Vector2(3f, 0f));
+
+        Engine.RunFrames(300);
+
+        Assert.Equal(2, Object.FindObjectsOfType<EnemySoldierSpear1>().Length);
+        Assert.True(spawner.isStopMovement);
+    }
 }

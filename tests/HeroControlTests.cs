@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// The level scene of LevelScene played with two heroes, Clu (rifle, dash) and Bart (guard), as
+/// The level scene of LevelScene played with two heroes, Clu (rifle, dash) and Bart (hammer, guard), as
 /// their prefabs hold them, standing on a ground strip. Booted from the title scene and loaded
 /// the way a chosen level is.
 /// </summary>
@@ -20,6 +20,8 @@ public static class HeroWorld {
         LevelScene.Boot();
         UnityEngine.Object.DestroyImmediate(HeroManager.S.gameObject);
         s_prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
+        PoolManager.S.battleTextPrefab = Part("BattleText", s_prefabs, typeof(TextMesh), typeof(MeshRenderer), typeof(Rigidbody2D));
+        PoolManager.S.battleTextPrefab.GetComponent<MeshRenderer>().material = new Material((Shader)null);
         GameObject hm = new GameObject("HeroManager");
         hm.SetActive(false);
         HeroManager heroManager = hm.AddComponent<HeroManager>();
@@ -27,6 +29,7 @@ public static class HeroWorld {
         heroManager.koboVisibilityRanges = new List<VisibilityRange>();
         heroManager.isHeroHealthShared = sharedHealth;
         heroManager.isStaminaEnabled = true;
+        heroManager.characterMenuPrefab = CharacterMenuPrefab();
         heroManager.heroPrefabs = new[] { Info(HeroTypes.CLU, CluPrefab()), Info(HeroTypes.BART, BartPrefab()) };
         hm.SetActive(true);
         SceneManager.RegisterScene(LevelScene.Name, SetUp);
@@ -75,11 +78,15 @@ public static class HeroWorld {
         return go;
     }
 
-    /// <summary>Body, sprite, animator, stamina bar and the hero trigger that finds a partner.</summary>
+    /// <summary>Body, sprite, animator, health, stamina bar and the hero trigger that finds a partner.</summary>
     static GameObject Body(string name) {
         GameObject go = Part(name, s_prefabs, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer), typeof(Animator), typeof(HeroAudio));
         go.tag = "Player";
         go.layer = Layers.Player;
+        DestructibleHero destructible = go.AddComponent<DestructibleHero>();
+        destructible.health = go.AddComponent<Health>();
+        destructible.invincibleTime = 1f;
+        destructible.collidableSubobjects = new CollisionRelay[0];
         HeroStamina stamina = Part("Stamina", go.transform).AddComponent<HeroStamina>();
         stamina.guiStaminaBar = Part("Bar", stamina.transform, typeof(SpriteRenderer));
         stamina.guiStaminaFill = Part("Fill", stamina.transform, typeof(SpriteRenderer));
@@ -117,19 +124,50 @@ public static class HeroWorld {
         DestructibleWeaponCluRifle damage = go.AddComponent<DestructibleWeaponCluRifle>();
         damage.collidableSubobjects = new CollisionRelay[0];
         damage.attackDamage = 3;
+        damage.fullChargeDamage = 6;
+        damage.damageRangePercentage = 0;
+        damage.critChance = 0;
         damage.destroyWhenHit = true;
         return go;
     }
 
     static GameObject BartPrefab() {
         GameObject go = Body("Bart");
-        Part("Weapon", go.transform).AddComponent<HeroWeapon>().normalFireRate = 0.2f;
+        HeroWeaponBartHammer hammer = Part("Hammer", go.transform).AddComponent<HeroWeaponBartHammer>();
+        hammer.normalFireRate = 0.3f;
+        hammer.staminaAttackCost = 0.5f;
+        hammer.fullChargeTime = 1f;
+        hammer.destructible = hammer.gameObject.AddComponent<DestructibleWeaponBart>();
+        hammer.destructible.collidableSubobjects = new CollisionRelay[0];
+        hammer.destructible.attackDamage = 4;
+        hammer.destructible.damageRangePercentage = 0;
         HeroBart bart = go.AddComponent<HeroBart>();
+        GameObject swing = Part("WeaponTrigger", go.transform, typeof(BoxCollider2D));
+        swing.layer = Layers.PlayerWeapon;
+        swing.transform.localPosition = new Vector3(1f, 0f, 0f);
+        swing.GetComponent<BoxCollider2D>().isTrigger = true;
+        bart.weaponTrigger = swing.AddComponent<CollisionRelay>();
+        swing.SetActive(false);                                  // the swing animation turns it on
         bart.thisHeroType = HeroTypes.BART;
         bart.fireRateOverridesAnimation = true;
         bart.blockCollider = Part("Block", go.transform, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
         bart.blockStunCollider = Part("BlockStun", go.transform, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
         bart.defaultAbilities.Add(ScriptableObject.CreateInstance<GuardAbility>());
+        return go;
+    }
+
+    /// <summary>Four choices around the hero: up, right, down, left.</summary>
+    static GameObject CharacterMenuPrefab() {
+        GameObject go = Part("CharacterMenu", s_prefabs);
+        CharacterMenu menu = go.AddComponent<CharacterMenu>();
+        menu.useVignette = false;
+        menu.choices = new List<CharacterMenuChoice>();
+        foreach (string name in new[] { "Up", "Right", "Down", "Left" }) {
+            CharacterMenuChoice choice = Part(name, go.transform).AddComponent<CharacterMenuChoice>();
+            choice.spriteRenderer = choice.gameObject.AddComponent<SpriteRenderer>();
+            choice.selectedIcon = Part("Selected", choice.transform);
+            menu.choices.Add(choice);
+        }
         return go;
     }
 
@@ -168,15 +206,15 @@ public class HeroControlTests : GameTest {
         Engine.RunFrames(2);
         Assert.True(clu.grounded);
 
-        HeroWorld.P1.SetButton((int)InputActionID.Attack, true);
+        p1.SetButton((int)InputActionID.Attack, true);
         Engine.RunFrames(10);                            // aim and charge
         Assert.True(clu.isAim);
-        HeroWorld.P1.SetButton((int)InputActionID.Attack, false);
+        p1.SetButton((int)InputActionID.Attack, false);
         Engine.RunFrames(1);
         Projectile bullet = UnityEngine.Object.FindObjectOfType<Projectile>();
         Assert.NotNull(bullet);
         Assert.True(bullet.GetComponent<Rigidbody2D>().velocity.x < 0f);   // fired the way Clu faces
-        Assert.Equal(clu.stamina.maxStamina - 0.5f, clu.stamina.curStamina);
+        Assert.True(clu.stamina.curStamina < clu.stamina.maxStamina);      // the shot cost stamina
         Engine.RunFrames(30);
         Assert.False(clu.isAttack);
 
@@ -191,12 +229,89 @@ public class HeroControlTests : GameTest {
         bart.ApplyDamage(hit);
         Assert.Equal(PlayerStatus.FAINT, bart.heroStatus);
         clu.heroTrigger.SendMessage("OnTriggerEnter2D", bart.bodyCollider);   // Bart lies next to Clu
-        HeroWorld.P1.SetButton((int)InputActionID.Attack, true);
+        p1.SetButton((int)InputActionID.Attack, true);
         Engine.RunFrames(40);
-        HeroWorld.P1.SetButton((int)InputActionID.Attack, false);
+        p1.SetButton((int)InputActionID.Attack, false);
         Engine.RunFrames(2);
         Assert.Equal(PlayerStatus.MOVING, bart.heroStatus);
         Assert.Equal(HeroGUI.kHealthPerHeart, bart.GetComponent<Health>().currHP);
         Assert.Equal(PlayerStatus.MOVING, clu.heroStatus);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AJumpPressInTheAirJumpsOnlyAsADoubleJump(bool doubleJump) {
+        HeroWorld.Play(false);
+        Hero clu = HeroWorld.Clu;
+        if (doubleJump) {
+            clu.defaultAbilities.Add(ScriptableObject.CreateInstance<DoubleJumpAbility>());
+            clu.InitializeSkills();
+        }
+        HeroWorld.Press(InputActionID.Jump);
+        clu.transform.position += new Vector3(0f, 5f, 0f);       // at the top of the jump
+        clu.rigidBody2D.velocity = Vector2.zero;
+        Engine.RunFrames(1);
+        HeroWorld.Press(InputActionID.Jump);
+        Assert.False(clu.grounded);
+        Assert.Equal(doubleJump, clu.rigidBody2D.velocity.y > 0f);
+    }
+
+    static void Shoot() {
+        HeroWorld.P1.SetButton((int)InputActionID.Attack, true);
+        Engine.RunFrames(1);
+        HeroWorld.P1.SetButton((int)InputActionID.Attack, false);
+        Engine.RunFrames(20);
+    }
+
+    [Fact]
+    public void StaminaComesBackOverTimeAndAnEmptiedRifleReloadsBeforeItFiresAgain() {
+        HeroWorld.Play(false);
+        HeroClu clu = (HeroClu)HeroWorld.Clu;
+        HeroStamina stamina = clu.stamina;
+        Shoot();
+        Assert.True(stamina.curStamina < stamina.maxStamina);
+        Engine.RunFrames(60);
+        Assert.Equal(stamina.maxStamina, stamina.curStamina);
+
+        for (int i = 0; i < 10 && clu.CanAttack(); i++) Shoot();
+        Assert.False(clu.CanAttack());                          // reloading
+        Assert.True(stamina.curStamina < 0.5f);
+        Engine.RunFrames(60);
+        Assert.True(stamina.curStamina < 0.5f);                 // no recharge while reloading
+        clu.SendMessage("FinishReload");                        // the reload clip's event
+        Assert.Equal(stamina.maxStamina, stamina.curStamina);
+        Assert.True(clu.CanAttack());
+    }
+
+    [Fact]
+    public void WithSharedHealthAKnockoutFaintsBothHeroesAndEndsTheGame() {
+        HeroWorld.Play(true);
+        ImpactSet hit = new ImpactSet();
+        hit.damage = HeroManager.S.sharedHealth.currHP;
+        HeroWorld.Clu.ApplyDamage(hit);
+        Assert.Equal(PlayerStatus.FAINT, HeroWorld.Clu.heroStatus);
+        Assert.Equal(PlayerStatus.FAINT, HeroWorld.Bart.heroStatus);
+        Assert.NotEqual(EndGameType.None, GameManager.S.endGameType);
+    }
+
+    [Theory]
+    [InlineData(-5f, false)]
+    [InlineData(5f, true)]
+    public void BartsGuardStopsABlockableHitFromTheFrontOnly(float forceX, bool hurt) {
+        HeroWorld.Play(false);
+        Hero bart = HeroWorld.Bart;
+        HeroWorld.Clu.SwitchCharacter(Directions.RIGHT);
+        HeroWorld.P1.SetButton((int)InputActionID.SubAbility, true);
+        Engine.RunFrames(2);
+        Health health = bart.GetComponent<Health>();
+        int hp = health.currHP;
+        ImpactSet hit = new ImpactSet();
+        hit.damage = 2;
+        hit.canbeBlocked = true;
+        hit.force = new Vector2(forceX, 0f);                    // Bart faces right
+        bart.ApplyDamage(hit);
+        Assert.Equal(hurt ? hp - 2 : hp, health.currHP);
+        Assert.Equal(hurt, bart.heroStatus == PlayerStatus.GET_HIT);
     }
 }

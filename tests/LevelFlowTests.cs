@@ -66,7 +66,23 @@ public static class LevelScene {
         win.rewardPanels = new List<WinScreenPanel>();
         win.stars = new List<Image>();
         win.arrows = new List<Image>();
+        for (int i = 0; i < 3; i++) {
+            win.metricPanels.Add(RewardPanel("Metric" + i, go.transform));
+            win.rewardPanels.Add(RewardPanel("Reward" + i, go.transform));
+            win.stars.Add(new GameObject("Star" + i, typeof(Image)).GetComponent<Image>());
+            win.arrows.Add(new GameObject("Arrow" + i, typeof(Image)).GetComponent<Image>());
+        }
         return go;
+    }
+
+    static WinScreenPanel RewardPanel(string name, Transform parent) {
+        GameObject go = new GameObject(name, typeof(Image));
+        go.transform.SetParent(parent);
+        WinScreenPanel panel = go.AddComponent<WinScreenPanel>();
+        panel.icon = go.GetComponent<Image>();
+        panel.title = new GameObject("Title", typeof(Text)).GetComponent<Text>();
+        panel.description = new GameObject("Description", typeof(Text)).GetComponent<Text>();
+        return panel;
     }
 
     static GameObject LossScreenPrefab(Transform prefabs) {
@@ -106,6 +122,16 @@ public static class LevelScene {
     public static void SetUp() {
         GameObject rooms = new GameObject("RoomManager");
         rooms.AddComponent<RoomManager>();
+        GameObject room = new GameObject("Room");
+        room.SetActive(false);
+        Room r = room.AddComponent<Room>();
+        r.BGCube = new GameObject("BGCube").transform;
+        r.BGCube.SetParent(room.transform);
+        r.BGCube.position = new Vector3(-5, -5, 0);
+        r.BGCube.localScale = new Vector3(30, 20, 1);
+        r.leftBottom = new GameObject("LeftBottom").transform;
+        r.rightTop = new GameObject("RightTop").transform;
+        room.SetActive(true);
 
         GameObject lm = new GameObject("LevelManager");
         lm.SetActive(false);
@@ -134,41 +160,45 @@ public static class LevelScene {
         lm.SetActive(true);
     }
 
-    /// <summary>Title screen, then the level loaded the way a chosen level is.</summary>
+    /// <summary>A new game in the first slot, as the save menu starts it, going into the level as its quest giver sends it.</summary>
+    public static void StartLevel(int savePoint = 0) {
+        DataManager.Instance.ResetToInitialData(0);
+        DataManager.Instance.currentGameData.levelSavePoint = savePoint;
+        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(Name));
+    }
+
+    /// <summary>The title screen, then the level loaded and started.</summary>
     public static void Play() {
         Boot();
         Engine.RunFrames(2);
-        DataManager.Instance.ResetToInitialData(0);   // a new game in slot 1, as the save menu starts it
-        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(Name));
+        StartLevel();
         Engine.RunFrames(120);
+    }
+}
+
+/// <summary>Player one's pad: a button pressed for a frame, or the stick pushed for a frame.</summary>
+public static class Pad {
+    public static void Press(InputActionID button) { Set(button, 1f); Engine.RunFrames(30); }
+    public static void Push(InputActionID axis, float value) { Set(axis, value); Engine.RunFrames(1); }
+    public static void Down() { Push(InputActionID.MoveVertical, -1f); }
+
+    static void Set(InputActionID action, float value) {
+        Rewired.Player p1 = Rewired.ReInput.players.GetPlayer(0);
+        p1.SetAxis((int)action, value);
+        Engine.RunFrames(1);
+        p1.SetAxis((int)action, 0f);
     }
 }
 
 /// <summary>J5: level flow from the title scene through a level scene, its checkpoints and its end screens.</summary>
 public class LevelFlowTests : GameTest {
-    static Rewired.Player P1 { get { return Rewired.ReInput.players.GetPlayer(0); } }
-
-    static void Press(InputActionID action) {
-        P1.SetButton((int)action, true);
-        Engine.RunFrames(1);
-        P1.SetButton((int)action, false);
-    }
-
-    static void Stick(float y) {
-        P1.SetAxis((int)InputActionID.MoveVertical, y);
-        Engine.RunFrames(1);
-        P1.SetAxis((int)InputActionID.MoveVertical, 0);
-        Engine.RunFrames(1);
-    }
-
     static Collider2D HeroCollider() { return HeroManager.S.heroes[0].GetComponent<Collider2D>(); }
 
     [Fact]
     public void LevelLoadsBehindLoadingScreenRestartsFromCheckpointAndWinsWithRewards() {
         LevelScene.Boot();
         Engine.RunFrames(2);
-        DataManager.Instance.ResetToInitialData(0);
-        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
+        LevelScene.StartLevel();
         Assert.NotNull(Object.FindObjectOfType<LoadingScreenUI>());
         Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);
         Engine.RunFrames(120);
@@ -176,21 +206,38 @@ public class LevelFlowTests : GameTest {
         Assert.Null(Object.FindObjectOfType<LoadingScreenUI>());
         Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
         Assert.Equal(new Vector3(0, 1, 0), HeroManager.S.heroes[0].transform.position);
+        Assert.Same(GameObject.Find("Room").GetComponent<Room>(), RoomManager.S.currentRoom);
 
         GameObject.Find("SavePoint1").SendMessage("OnTriggerEnter2D", HeroCollider());
         Assert.Equal(1, DataManager.Instance.currentGameData.levelSavePoint);
         GameManager.S.RestartFromCheckpoint();
         Engine.RunFrames(120);
         Assert.Equal(new Vector3(10, 1, 0), HeroManager.S.heroes[0].transform.position);
+        Assert.Same(GameObject.Find("Room").GetComponent<Room>(), RoomManager.S.currentRoom);
 
         int chips = DataManager.Instance.GetResourceAmount(ResourceTypes.Chip);
         GameObject.Find("EndLevelTrigger").SendMessage("OnTriggerEnter2D", HeroCollider());
         Engine.RunFrames(120);
-        Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<WinScreen>());
+        WinScreen win = MenuManager.S.currentMenuGO.GetComponent<WinScreen>();
+        Assert.Equal("+100 chips", win.rewardPanels[0].description.text);
+        Assert.False(win.rewardPanels[2].gameObject.activeSelf);   // the level has two rewards
         Assert.Equal(chips + 100, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
-        Press(InputActionID.UISubmit);      // a bonus level goes on to the caravan
+        Pad.Press(InputActionID.UISubmit);      // a bonus level goes on to the caravan
         Engine.RunFrames(60);
         Assert.Equal("Caravan", SceneManager.GetActiveScene().name);
+    }
+
+    [Theory]
+    [InlineData(1, 10f)]
+    [InlineData(5, 0f)]                             // a save point the level does not have: the first
+    [InlineData(-1, 0f)]
+    public void HeroesSpawnAtTheSavedSavePoint(int savePoint, float x) {
+        LevelScene.Boot();
+        Engine.RunFrames(2);
+        LevelScene.StartLevel(savePoint);
+        Engine.RunFrames(120);
+        Assert.Equal(new Vector3(x, 1, 0), HeroManager.S.heroes[0].transform.position);
+        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
     }
 
     [Theory]
@@ -228,8 +275,8 @@ public class LevelFlowTests : GameTest {
         GameManager.S.EndGame("Base destroyed");
         Engine.RunFrames(180);              // the curtain closes over two seconds
         Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<LossScreen>());
-        for (int i = 0; i < downs; i++) Stick(-1f);
-        Press(InputActionID.UISubmit);
+        for (int i = 0; i < downs; i++) Pad.Down();
+        Pad.Press(InputActionID.UISubmit);
         Engine.RunFrames(120);
         Assert.True(oldLevel == null);
         Assert.Equal(scene, SceneManager.GetActiveScene().name);
@@ -245,8 +292,8 @@ public class LevelFlowTests : GameTest {
             Engine.RunFrames(180);
             LossScreen loss = MenuManager.S.currentMenuGO.GetComponent<LossScreen>();
             Assert.Equal(attempt == 3, loss.buttonChoices[1].buttonText.gameObject.activeSelf);
-            if (attempt == 3) Stick(-1f);   // Retry easier sits under Retry
-            Press(InputActionID.UISubmit);
+            if (attempt == 3) Pad.Down();   // Retry easier sits under Retry
+            Pad.Press(InputActionID.UISubmit);
             Engine.RunFrames(120);
         }
         Assert.Equal(DifficultyMode.Easy, DataManager.Instance.currentGameData.gameDifficulty);

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -24,5 +26,42 @@ public class LocalizationTests : GameTest {
         Engine.RunFrames(2);
         Assert.Equal("jp", DialogController.S.GetLanguage());
         Assert.Equal("ストーリー", Label("Story").text);
+    }
+
+    [Fact]
+    public void RegionLanguageAppliesOnlyWhileThePlayerHasNoLanguageSaved() {
+        TitleScene.SetUp();
+        Engine.RunFrames(2);
+        Assert.True(DialogController.S.TrySetLanguageForRegion("jp"));   // as a first run on a Japanese system
+        Assert.Equal("ストーリー", Label("Story").text);
+        DialogController.S.SetLanguage("en");
+        Assert.False(DialogController.S.TrySetLanguageForRegion("jp"));
+        Assert.Equal("en", DialogController.S.GetLanguage());
+    }
+
+    /// <summary>The dialogue manager prefab with one font group (English, Japanese fonts).</summary>
+    [Theory]
+    [InlineData("jp", "Sans", "SansJP")]
+    [InlineData("fr", "SansJP", "Sans")]     // a language with no font in the group: the group's first
+    [InlineData("jp", "Pixel", "Pixel")]     // a font in no group stays
+    public void TextFontFollowsTheLanguageWithinItsGroup(string language, string font, string expected) {
+        Dictionary<string, Font> fonts = new Dictionary<string, Font>();
+        foreach (string name in new[] { "Sans", "SansJP", "Pixel" }) fonts[name] = new Font { name = name };
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        GameObject canvas = new GameObject("DialogueCanvas");
+        canvas.transform.SetParent(prefabs.transform);
+        canvas.AddComponent<AegisDialogueUI>().wordBubbleImages.Add(canvas.AddComponent<Image>());
+        GameObject go = new GameObject("Dialogue Manager");
+        go.SetActive(false);
+        go.AddComponent<DialogueSystemController>().displaySettings.localizationSettings.language = language;
+        DialogController dc = go.AddComponent<DialogController>();
+        dc.canvasPrefab = canvas;
+        dc.actorNameTextIDs = new List<DialogController.ActorNameTextID>();
+        dc.languageFontGroups = new List<LanguageFontGroup> { new LanguageFontGroup { languageFonts = new List<LanguageFontPair> {
+            new LanguageFontPair { languageCode = "en", font = fonts["Sans"] },
+            new LanguageFontPair { languageCode = "jp", font = fonts["SansJP"] } } } };
+        go.SetActive(true);
+        Assert.Same(fonts[expected], dc.GetFontForText(fonts[font]));
     }
 }

@@ -1,7 +1,9 @@
+using System.Collections.Generic;
+using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J22: a relic scrap laid in a level as a one-time object, picked up by the hero.</summary>
+/// <summary>J22: bonus levels offered by their NPC, and relic scraps laid in levels as one-time objects.</summary>
 public class RelicTests : GameTest {
     const short GearID = 1;   // Resources/Data/RelicData.json
 
@@ -30,5 +32,59 @@ public class RelicTests : GameTest {
         GameManager.S.RestartFromCheckpoint();   // the checkpoint copy keeps it too
         Engine.RunFrames(120);
         Assert.Contains(GearID, DataManager.Instance.currentGameData.collectedRelics);
+    }
+
+    static DialogueEntry Entry(int id, int actor, string text, string script, params int[] links) {
+        DialogueEntry e = new DialogueEntry { id = id, ActorID = actor, ConversantID = actor == 6 ? 10 : 6, DialogueText = text, Sequence = "", userScript = script };
+        foreach (int link in links) e.outgoingLinks.Add(new Link { destinationDialogueID = link });
+        return e;
+    }
+
+    /// <summary>The area's dialogue database with the NPC's offer: a yes sets "response" true.</summary>
+    static DialogueDatabase OfferDatabase() {
+        DialogueDatabase db = ScriptableObject.CreateInstance<DialogueDatabase>();
+        Conversation offer = new Conversation { id = 40, Title = "Bonus/Offer" };
+        offer.dialogueEntries.Add(Entry(0, 0, "", null, 1));
+        offer.dialogueEntries.Add(Entry(1, 10, "Care to try the Knight's Trial?", null, 2, 3));
+        offer.dialogueEntries.Add(Entry(2, 6, "Sure.", "Variable[\"response\"] = true"));
+        offer.dialogueEntries.Add(Entry(3, 6, "Not now.", "Variable[\"response\"] = false"));
+        db.conversations.Add(offer);
+        return db;
+    }
+
+    [Theory]
+    [InlineData(false, true)]     // "Sure." loads the bonus level
+    [InlineData(true, false)]     // "Not now." leaves the NPC ready to ask again
+    public void BonusLevelNpcLoadsItsLevelWhenTheOfferIsTaken(bool decline, bool loads) {
+        ShopWorld.Boot();
+        Engine.RunFrames(2);
+        DataManager.Instance.ResetToInitialData(0);
+        DataManager.Instance.currentGameData.unlockedWeapons.Add(2);   // the level asks for the Heavy Wrench
+        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
+        Engine.RunFrames(120);
+        DialogController.S.TryAddDatabase(OfferDatabase());
+        GameObject go = new GameObject("TrialKnight", typeof(BoxCollider2D));
+        go.SetActive(false);
+        go.tag = "HeroTrigger";
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        TriggeredBonusLevelNPC npc = go.AddComponent<TriggeredBonusLevelNPC>();
+        npc.bonusLevelKey = AreaLevelData.BonusLevelKey.ShovelKnight;
+        npc.introConversationID = npc.defaultConversationID = 40;
+        npc.visibilityRanges = new List<VisibilityRange>();
+        go.SetActive(true);
+        Engine.RunFrames(1);
+
+        ShopWorld.Clu.heroTrigger.SendMessage("OnTriggerEnter2D", go.GetComponent<Collider2D>());
+        ShopWorld.Press(InputManager.S.triggerAction);
+        Engine.RunFrames(60);
+        ShopWorld.Press(InputManager.S.confirmActionID);   // the offer's answers
+        Engine.RunFrames(60);
+        if (decline) ShopWorld.Stick(0f, -1f);
+        ShopWorld.Press(InputManager.S.confirmActionID);   // the hero answers
+        Engine.RunFrames(60);
+        ShopWorld.Press(InputManager.S.confirmActionID);   // the conversation ends
+        Engine.RunFrames(120);
+        Assert.Equal(loads, npc == null);                // the level was loaded afresh
+        if (!loads) Assert.False(npc.isTriggered);
     }
 }

@@ -5,10 +5,11 @@ using Xunit;
 
 /// <summary>
 /// The parts of the HUD prefab and the MenuManager that the title scene leaves out: the counters'
-/// texts (top bar template, bottom bar chips and RP) and the per-resource colours.
+/// texts (top bar template, bottom bar chips and RP), the per-resource colours and the shop menu
+/// (an empty one unless given).
 /// </summary>
 public static class HudPrefab {
-    public static void Complete() {
+    public static void Complete(GameObject shopPrefab = null) {
         GameObject hud = MenuManager.S.hudCanvasPrefab;
         Counter(hud.GetComponentInChildren<ResourceUI>(true));
         BottomBarUI bottom = hud.GetComponentInChildren<BottomBarUI>(true);
@@ -21,6 +22,11 @@ public static class HudPrefab {
         }
         MenuManager.S = null;
         menus.SendMessage("Awake");
+        if (shopPrefab == null) {
+            shopPrefab = new GameObject("Shop");
+            shopPrefab.transform.SetParent(menus.loadingScreenPrefab.transform.parent);
+        }
+        menus.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.Shop, menuPrefab = shopPrefab });
     }
 
     static ResourceUI Counter(ResourceUI counter) {
@@ -33,9 +39,10 @@ public static class HudPrefab {
 
 /// <summary>J14: resources picked up in a level reach the wallet and the HUD.</summary>
 public class ResourceHudTests : GameTest {
-    static void PlayLevel() {
+    static void PlayLevel(System.Action setUp = null) {
         LevelScene.Boot();
         HudPrefab.Complete();
+        if (setUp != null) UnityEngine.SceneManagement.SceneManager.RegisterScene(LevelScene.Name, () => { LevelScene.SetUp(); setUp(); });
         Engine.RunFrames(2);
         DataManager.Instance.ResetToInitialData(0);
         GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
@@ -62,5 +69,77 @@ public class ResourceHudTests : GameTest {
         Assert.True(go == null);
         Assert.Equal(3, DataManager.Instance.GetResourceAmount(ResourceTypes.Mana));
         Assert.Equal("3", Count(ResourceTypes.Mana));
+    }
+
+    [Theory]
+    [InlineData(ResourceTypes.Mana, 8, 5, ResourceTypes.Mana, 10)]              // the wallet holds 10
+    [InlineData(ResourceTypes.Chip, 3, -5, ResourceTypes.Chip, 0)]              // never below zero
+    [InlineData(ResourceTypes.RESOURCE_SCRAP1, 4, 3, ResourceTypes.RP, 9)]      // scrap counts as RP: 4 + ceil(3 * 1.5)
+    public void WalletCapsDisplayedResourcesClampsAtZeroAndTurnsScrapIntoRP(ResourceTypes type, int held, int add, ResourceTypes stored, int expected) {
+        PlayLevel();
+        GameManager.S.ruinhunterPointsPerScrap = 1.5f;
+        DataManager.Instance.SetResourceAmount(stored, held);
+        GameManager.S.AddResourceAmount(type, add);
+        Assert.Equal(expected, DataManager.Instance.GetResourceAmount(stored));
+        if (type == ResourceTypes.Mana) {
+            ResourceUI counter = MenuManager.S.topBar.resourceUI;
+            Assert.Equal("10", counter.countText.text);
+            Assert.Equal(MenuManager.S.resourceColorFull, counter.countText.color);
+        }
+    }
+
+    /// <summary>The level's resource manager and a mana flower near the start that grows a stage a second.</summary>
+    static void FlowerField() {
+        GameObject managers = new GameObject("LevelManagers");
+        managers.AddComponent<ResourceManager>().resourceAnchor = managers.transform;
+        GameObject go = new GameObject("ManaFlower", typeof(SpriteRenderer), typeof(CircleCollider2D));
+        go.SetActive(false);
+        go.transform.SetParent(managers.transform);
+        go.transform.position = new Vector3(2, 1, 0);
+        ResourceFlower flower = go.AddComponent<ResourceFlower>();
+        flower.resourceType = ResourceTypes.Mana;
+        flower.stateSprites = new Sprite[4];
+        flower.spawnTime = 3f;
+        flower.resourceTrigger = go.GetComponent<CircleCollider2D>();
+        go.SetActive(true);
+    }
+
+    [Fact]
+    public void FlowerGrowsUntilItCanBePickedAndThePickGivesItsResourceAndStartsItOver() {
+        PlayLevel(FlowerField);
+        ResourceFlower flower = Object.FindObjectOfType<ResourceFlower>();
+        Assert.False(flower.resourceTrigger.enabled);                 // sprouting
+        Engine.RunFrames(240);
+        Assert.True(flower.resourceTrigger.enabled);                  // in full bloom
+        flower.SendMessage("OnTriggerEnter2D", HeroManager.S.heroes[0].GetComponent<Collider2D>());
+        Assert.Equal(2, DataManager.Instance.GetResourceAmount(ResourceTypes.Mana));
+        Assert.Equal("2", Count(ResourceTypes.Mana));
+        Assert.False(flower.resourceTrigger.enabled);
+    }
+
+    [Fact]
+    public void HeartsShowTheSharedHealthAndABoughtHeartUpgradeAddsAHeartAndRefills() {
+        ShopWorld.Boot();
+        HeroGUI hearts = MenuManager.S.GetTopBarUI().playerHealth;    // the HUD's heart sprites, full to empty
+        for (int i = 0; i < 5; i++) hearts.GUIHeartType[i] = new Sprite { name = "Heart" + (4 - i) + "/4" };
+        TriggeredShop shop = ShopWorld.Play(0, false);
+        shop.shopID = 2;                                              // the upgrades stall
+        DataManager.Instance.SetResourceAmount(ResourceTypes.RP, 50);
+        HeroManager.S.AddSharedHealth(ShopWorld.Clu, -5);             // 12 - 5: one full heart, one at 3/4, one empty
+        Assert.Equal(new[] { "Heart4/4", "Heart3/4", "Heart0/4" }, HeartSprites());
+
+        ShopWorld.Enter(shop);
+        for (int i = 0; i < 3; i++) ShopWorld.Press(InputActionID.UISubmit);   // look, ask, buy the first item
+        Assert.Equal(4, DataManager.Instance.currentGameData.totalHearts);
+        Assert.Equal(0, DataManager.Instance.GetResourceAmount(ResourceTypes.RP));
+        Assert.Equal(new[] { "Heart4/4", "Heart4/4", "Heart4/4", "Heart4/4" }, HeartSprites());
+    }
+
+    static string[] HeartSprites() {
+        System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+        foreach (Image heart in MenuManager.S.topBar.playerHealth.GetComponentsInChildren<Image>(true)) {
+            if (heart.name.StartsWith("Heart") && heart.enabled) names.Add(heart.sprite.name);
+        }
+        return names.ToArray();
     }
 }

@@ -39,7 +39,7 @@ static class Title {
     }
 }
 
-/// <summary>J2: save slots, through DataManager's own calls; a restart is a new set of managers over the same save folder.</summary>
+/// <summary>J2: save slots, through DataManager and the title's save slots menu; a restart is a new start of the program over the same save folder.</summary>
 public class SaveTests : GameTest {
     [Fact]
     public void ANewGameSavedToASlotIsReadBackFromDiskByAFreshDataManager() {
@@ -48,7 +48,7 @@ public class SaveTests : GameTest {
         GameData game = data.currentGameData;
         game.gameDifficulty = DifficultyMode.Hard;
         data.SetResourceAmount(ResourceTypes.Chip, 7);
-        game.nextLevel = new AreaLevelID(1, 2);
+        game.nextLevel = new AreaLevelID(1, 0);
         LevelSaveData level = game.GetLevelSaveData(new AreaLevelID(0, 1));
         level.areaObjectLog = new[] { false, true };
         level.rewardsEarned = new List<RewardMetric> { RewardMetric.BaseHealth };
@@ -63,10 +63,14 @@ public class SaveTests : GameTest {
         DataManager fresh = Title.Boot();
         Assert.True(fresh.savedGames[0].isEmpty);    // the slot before it is an empty placeholder
         Assert.Equal(saved, Xml(fresh.savedGames[1]));
-        Assert.True(fresh.TryLoadLevelFromSlot(1));
+        Title.OpenStory();
+        Title.Press(InputActionID.MoveVertical, -1f);               // the second slot: load it
+        Title.Press(InputActionID.UISubmit);
+        Title.Press(InputActionID.UISubmit);
         Assert.Equal(saved, Xml(fresh.currentGameData));
-        Assert.Equal(DifficultyMode.Hard, fresh.currentGameData.gameDifficulty);
         Assert.Equal(1f, fresh.currentGameData.gameTime, 2);
+        Engine.RunFrames(3);
+        Assert.Equal(fresh.areaLevelData.caravanSceneName, SceneManager.GetActiveScene().name);   // past the first level: the caravan
     }
 
     static string Xml(GameData game) {
@@ -132,6 +136,20 @@ public class SaveTests : GameTest {
         data.SaveCurrentGame();
         Assert.Equal(5, data.savedGames[0].resourceDatas[0].amount);
         Assert.Single(data.savedGames);
+    }
+
+    [Fact]
+    public void RetryingFromACheckpointGivesBackItsEquipmentAndSavesWhatIsEquippedNext() {
+        DataManager data = Title.Boot();
+        NewGame(data, 0, DifficultyMode.Normal);
+        short start = InventoryManager.GetEquippedWeaponID(HeroTypes.BART);
+        data.SetTmpData();                                          // a checkpoint
+        InventoryManager.SetEquippedWeapon(HeroTypes.BART, 40);
+        data.ResetToTmpData();                                      // retry from it
+        Assert.Equal(start, InventoryManager.GetEquippedWeaponID(HeroTypes.BART));
+        InventoryManager.SetEquippedWeapon(HeroTypes.BART, 41);
+        data.SaveCurrentGame();
+        Assert.Equal(41, data.savedGames[0].heroSaveDatas.Find(h => h.heroType == HeroTypes.BART).equippedWeapon);
     }
 
     [Fact]

@@ -72,12 +72,8 @@ public class SharedTypesTests : GameTest {
         Assert.Equal(offered, easier.gameObject.activeSelf);
         if (offered) {
             Assert.Contains(DataManager.Instance.GetDifficultyDisplayName(after), easier.text);
-            Rewired.ReInput.players.GetPlayer(0).SetAxis((int)InputActionID.MoveVertical, -1f);
-            Engine.RunFrames(1);
-            Rewired.ReInput.players.GetPlayer(0).SetAxis((int)InputActionID.MoveVertical, 0f);
-            Engine.RunFrames(1);
-            Rewired.ReInput.players.GetPlayer(0).SetButton((int)InputActionID.UISubmit, true);
-            Engine.RunFrames(1);
+            ShopWorld.Stick(0f, -1f);               // Retry easier sits under Retry
+            ShopWorld.Press(InputActionID.UISubmit);
         }
         Assert.Equal(after, DataManager.Instance.currentGameData.gameDifficulty);
     }

@@ -22,11 +22,11 @@ public static class ShopWorld {
 
     public static void Boot() {
         LevelScene.Boot();
-        HudPrefab.Complete();
-        AegisDialogueUI dialogue = DialogController.S.dialogUI;
+        Transform prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
+        HudPrefab.Complete(ShopPrefab(prefabs));
+        AegisDialogueUI dialogue = DialogController.S.dialogUI;   // its prefab's bottom bar hints
         dialogue.bottomBarDisplayOptions = dialogue.gameObject.AddComponent<BottomBarDisplayOptions>();
         dialogue.bottomBarDisplayOptions.enabled = false;
-        Transform prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
         // The game's HeroManager lists every hero; the shop looks up whose weapon an item is.
         HeroManager.HeroPrefabInfo[] infos = { HeroManager.S.heroPrefabs[0], Info(HeroTypes.BART, typeof(HeroBart), prefabs),
             Info(HeroTypes.KOBO, typeof(HeroKobo), prefabs) };
@@ -45,10 +45,6 @@ public static class ShopWorld {
         GameObject hint = Part("InputHint", prefabs, typeof(SpriteRenderer));
         hint.AddComponent<ButtonGUIControl>().buttonSprite = hint.GetComponent<SpriteRenderer>();
         PoolManager.S.inputHintPrefab = hint;
-        MenuManager.MenuInfo info = new MenuManager.MenuInfo();
-        info.menuType = MenuType.Shop;
-        info.menuPrefab = ShopPrefab(prefabs);
-        MenuManager.S.menuInfos.Add(info);
     }
 
     static HeroManager.HeroPrefabInfo Info(HeroTypes type, Type heroClass, Transform prefabs) {
@@ -57,6 +53,45 @@ public static class ShopWorld {
         info.heroPrefab = Part(type.ToString(), prefabs, heroClass);
         info.heroData = Resources.Load<HeroData>("Data/Heroes/" + type + "Data");
         return info;
+    }
+
+    public static ItemDescriptionPanel DescriptionPanel(Transform parent) {
+        GameObject panelGO = Part("Description", parent);
+        ItemDescriptionPanel panel = panelGO.AddComponent<ItemDescriptionPanel>();
+        panel.nameText = Label("Name", panelGO.transform);
+        panel.descriptionText = Label("Text", panelGO.transform);
+        panel.statsText = Label("Stats", panelGO.transform);
+        panel.icon = Part("Icon", panelGO.transform, typeof(Image)).GetComponent<Image>();
+        panel.costIcons = new List<Image>();
+        panel.costTexts = new List<Text>();
+        return panel;
+    }
+
+    /// <summary>The equipment menu prefab with Clu's panel of three cards.</summary>
+    public static GameObject EquipmentPrefab() {
+        GameObject go = Part("Equipment", MenuManager.S.loadingScreenPrefab.transform.parent, typeof(Canvas));
+        EquipmentUI ui = go.AddComponent<EquipmentUI>();
+        ui.descriptionPanel = DescriptionPanel(go.transform);
+        ui.bottomBarDisplayOptions = go.AddComponent<BottomBarDisplayOptions>();
+        ui.bottomBarDisplayOptions.rightAlignedOptions = new List<BottomBarDisplayOption>();
+        ui.defaultColor = Color.white;
+        ui.equippedColor = Color.green;
+        ui.highlightColorP1 = Color.yellow;
+        GameObject panelGO = Part("CluPanel", go.transform);
+        EquipmentPanel panel = panelGO.AddComponent<EquipmentPanel>();
+        panel.heroType = HeroTypes.CLU;
+        panel.cardAnchor = Part("Cards", panelGO.transform).transform;
+        for (int i = 0; i < 3; i++) {
+            GameObject cardGO = Part("Card" + i, panel.cardAnchor, typeof(Image));
+            cardGO.transform.localPosition = new Vector3(i, 0, 0);
+            EquipmentCard card = cardGO.AddComponent<EquipmentCard>();
+            card.backdropImage = cardGO.GetComponent<Image>();
+            card.itemImage = Part("Item", cardGO.transform, typeof(Image)).GetComponent<Image>();
+            card.labelBackdrop = Part("LabelBg", cardGO.transform, typeof(Image)).GetComponent<Image>();
+            card.label = Label("Label", cardGO.transform);
+        }
+        ui.characterPanels = new List<EquipmentPanel> { panel };
+        return go;
     }
 
     static GameObject ShopPrefab(Transform prefabs) {
@@ -83,15 +118,7 @@ public static class ShopWorld {
             card.label = Label("Label", slot.transform);
             menu.itemCard0 = card;
         }
-        GameObject panelGO = Part("Description", menuGO.transform);
-        ItemDescriptionPanel panel = panelGO.AddComponent<ItemDescriptionPanel>();
-        panel.nameText = Label("Name", panelGO.transform);
-        panel.descriptionText = Label("Text", panelGO.transform);
-        panel.statsText = Label("Stats", panelGO.transform);
-        panel.icon = Part("Icon", panelGO.transform, typeof(Image)).GetComponent<Image>();
-        panel.costIcons = new List<Image>();
-        panel.costTexts = new List<Text>();
-        menu.descriptionPanel = panel;
+        menu.descriptionPanel = DescriptionPanel(menuGO.transform);
         ShopUI ui = go.AddComponent<ShopUI>();
         ui.shopItemMenu = menu;
         ui.bottomBarOptions = bar;
@@ -107,8 +134,8 @@ public static class ShopWorld {
     }
 
     /// <summary>Boots, starts a new game whose furthest level is 1-2, and loads the level with the shopkeeper.</summary>
-    public static TriggeredShop Play(int chips) {
-        Boot();
+    public static TriggeredShop Play(int chips, bool boot = true) {
+        if (boot) Boot();
         Engine.RunFrames(2);
         DataManager.Instance.ResetToInitialData(0);
         DataManager.Instance.currentGameData.nextLevel = new AreaLevelID(0, 1);
@@ -186,5 +213,60 @@ public class ShopTests : GameTest {
         Assert.Equal(line, ShopWorld.Line());
         Assert.Equal(chips, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
         Assert.Equal(owned, DataManager.Instance.currentGameData.unlockedWeapons.Contains(2));
+    }
+
+    [Theory]
+    [InlineData(600, true)]     // the deal: the Heavy Wrench for 500 chips
+    [InlineData(100, false)]    // too few chips: "come back later", and the merchant can be asked again
+    public void MerchantHagglesAnItemForChipsWhenThePlayerCanPay(int chips, bool bought) {
+        ShopWorld.Play(chips);
+        GameObject go = new GameObject("Nick", typeof(BoxCollider2D));
+        go.SetActive(false);
+        go.tag = "HeroTrigger";
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        TriggeredShopNick nick = go.AddComponent<TriggeredShopNick>();
+        nick.shopID = 1;
+        nick.conversationID = 32;
+        nick.visibilityRanges = new List<VisibilityRange>();
+        nick.nickConversations = new List<TriggeredShopNick.NickConversation> {
+            new TriggeredShopNick.NickConversation { bargainItem = "Heavy Wrench", itemID = 3, requiredChip = 500 } };
+        go.SetActive(true);
+        Engine.RunFrames(1);
+        ShopWorld.Clu.heroTrigger.SendMessage("OnTriggerEnter2D", go.GetComponent<Collider2D>());
+        ShopWorld.Press(InputManager.S.triggerAction);
+        List<string> lines = new List<string>();
+        for (int i = 0; i < 10 && DialogController.S.IsConversationActive(); i++) {   // "Sure.", then "Deal!"
+            Engine.RunFrames(60);
+            lines.Add(ShopWorld.Line());
+            ShopWorld.Press(InputActionID.UISubmit);
+        }
+        Assert.False(DialogController.S.IsConversationActive());
+        Assert.Contains(bought ? "A Heavy Wrench, just for you. 500 chips. Deal?" : "Come back when you have more chips.", lines);
+        Assert.Equal(100, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
+        Assert.Equal(bought, DataManager.Instance.currentGameData.unlockedWeapons.Contains(2));
+        Assert.Equal(!bought, nick.enabled && !nick.isTriggered);   // a deal is made once
+    }
+
+    [Fact]
+    public void EquipmentMenuListsTheUpgradedWeaponEquippedAndRefusesAnEmptySlot() {
+        ShopWorld.Play(0);
+        GameObject prefab = ShopWorld.EquipmentPrefab();
+        InventoryManager.UnlockWeapon(HeroTypes.CLU, 4);                  // a reward: the Longbow upgrades the Bow
+        GameObject menu = UnityEngine.Object.Instantiate(prefab);         // as the pause menu's equipment tab
+        MenuManager.S.OpenMenu(menu);
+        Engine.RunFrames(30);
+        EquipmentUI ui = menu.GetComponent<EquipmentUI>();
+        EquipmentCard[] cards = menu.GetComponentsInChildren<EquipmentCard>();
+        Assert.Equal("Longbow", ui.descriptionPanel.nameText.text);        // the Bow it replaced is not listed
+        Assert.Equal(ui.lockSprite, cards[1].itemImage.sprite);
+        ShopWorld.Stick(1f, 0f);
+        Assert.False(ui.descriptionPanel.gameObject.activeSelf);          // an empty slot has nothing to describe
+        Assert.Equal(ui.equippedColor, cards[0].backdropImage.color);     // the card left behind shows as equipped
+        ShopWorld.Press(InputActionID.UISubmit);                          // refused
+        Assert.Equal(ui.equippedColor, cards[0].backdropImage.color);
+        ShopWorld.Press(InputActionID.UICancel);
+        Engine.RunFrames(30);
+        Assert.False(menu.activeInHierarchy);
+        Assert.Equal(4, InventoryManager.GetEquippedWeaponID(HeroTypes.CLU));
     }
 }

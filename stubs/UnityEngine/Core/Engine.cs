@@ -153,16 +153,38 @@ namespace UnityEngine {
         static readonly HashSet<Component> s_started = new HashSet<Component>();
 
         static void RunStarts() {
+            List<Behaviour> pending = new List<Behaviour>();
             foreach (GameObject go in s_objects.ToArray()) {
                 if (go.m_destroyed || !go.activeInHierarchy) continue;
-                foreach (Component c in go.m_components.ToArray()) {
+                foreach (Component c in go.m_components) {
                     Behaviour b = c as Behaviour;
-                    if (b == null || !b.m_enabled || !b.m_awoken || b.m_destroyed || s_started.Contains(b) || DestroyDue(b)) continue;
-                    if (!go.activeInHierarchy) break;
-                    s_started.Add(b);
-                    Call(b, "Start");
+                    if (b != null && b.m_enabled && b.m_awoken && !b.m_destroyed && !s_started.Contains(b)) pending.Add(b);
                 }
             }
+            foreach (Behaviour b in pending.OrderBy(b => ExecutionOrder(b.GetType()))) {
+                if (b.m_destroyed || !b.isActiveAndEnabled || s_started.Contains(b) || DestroyDue(b)) continue;
+                s_started.Add(b);
+                Call(b, "Start");
+            }
+        }
+
+        static Dictionary<string, int> s_order;
+
+        /// <summary>The project's script execution order (ProjectSettings/ScriptExecutionOrder.txt
+        /// beside the program, "order ClassName" a line); scripts not listed run at 0.</summary>
+        static int ExecutionOrder(Type type) {
+            if (s_order == null) {
+                s_order = new Dictionary<string, int>();
+                string file = System.IO.Path.Combine(AppContext.BaseDirectory, "ProjectSettings", "ScriptExecutionOrder.txt");
+                if (System.IO.File.Exists(file)) {
+                    foreach (string line in System.IO.File.ReadAllLines(file)) {
+                        string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                        if (w.Length == 2 && !w[0].StartsWith("#")) s_order[w[1]] = int.Parse(w[0]);
+                    }
+                }
+            }
+            int order;
+            return s_order.TryGetValue(type.Name, out order) ? order : 0;
         }
 
         /// <summary>As Unity: a behaviour Destroy()ed (itself or its object) for this frame never gets Start.</summary>

@@ -1,0 +1,311 @@
+using System;
+using System.Collections.Generic;
+using PixelCrushers.DialogueSystem;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// A tower-defence level, by default on the DialogueScene boot (the title scene's managers, the Clu
+/// prefab): the prefabs it uses and its objects. Its waves are burst 1 of WaveSpawnerData each (two
+/// enemies a second apart, so a wave lasts 3 s) from one spawn point.
+/// </summary>
+static class TdLevel {
+    public const float SpawnX = 10f;
+    public static Transform prefabs;
+
+    public static T Boot<T>(TDModes mode, int waves, Action<T> setUp = null) where T : EnemyLevel {
+        T level = null;
+        DialogueScene.Boot("TdLevel", () => {
+            Prefabs();
+            level = Level(mode, waves, setUp);
+        });
+        return level;
+    }
+
+    /// <summary>
+    /// The prefabs a TD level uses: the enemy level HUD, the HUD's tower hearts, the pools' spawn
+    /// arrow, skip offer (with its confirmation), chips, button hint and damage text, and the soldier
+    /// as both enemies of burst 1.
+    /// </summary>
+    public static void Prefabs() {
+        prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
+        GameObject ui = Prefab("EnemyLevelUI", typeof(Canvas));
+        EnemyLevelUI elui = ui.AddComponent<EnemyLevelUI>();
+        elui.enemyIndicator = Part("EnemyIndicator", ui, typeof(TextMesh));
+        elui.timeBar = Part("TimeBar", ui, typeof(Image));
+        elui.countdownBar = elui.timeBar.AddComponent<ProgressBar>();
+        elui.countdownBar.barImage = elui.timeBar.GetComponent<Image>();
+        elui.countdownBar.fillImage = Part("Fill", elui.timeBar, typeof(Image)).GetComponent<Image>();
+        elui.countdownBar.fillTransform = elui.countdownBar.fillImage.transform;
+        elui.waveLabel = Part("Wave", ui, typeof(Text)).GetComponent<Text>();
+        elui.waveLabelTextID = "HUD/Wave";
+        elui.waveLabelCountdownTextID = "HUD/WaveCountdown";
+        elui.enemyPhase = Part("EnemyPhase", ui, typeof(GUIFlash));
+        elui.playerPhase = Part("PlayerPhase", ui, typeof(GUIFlash));
+        MenuManager.S.enemyLevelUIPrefab = ui;
+        TowerHealthUI tower = MenuManager.S.hudCanvasPrefab.GetComponentInChildren<TowerHealthUI>(true);
+        tower.towerHeartsParent = tower.transform;
+        tower.towerHealthHeart0 = Part("Heart", tower.gameObject, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
+        tower.towerHealthPortrait = Part("Portrait", tower.gameObject, typeof(Image)).GetComponent<Image>();
+
+        PoolManager pool = PoolManager.S;
+        pool.enemyArrowIndicator = Prefab("EnemyArrow", typeof(SpriteRenderer));
+        pool.enemyArrowIndicator.AddComponent<EnemyIndicator>().arrowRender = pool.enemyArrowIndicator.GetComponent<SpriteRenderer>();
+        SkipPlayerPhaseTrigger skip = pool.skipPlayerPhaseTrigger.GetComponent<SkipPlayerPhaseTrigger>();
+        skip.conversationID = 900;
+        skip.dialogueDatabase = SkipConversation();
+        MenuManager.S.chipPrefab1 = Prefab("Chip1", typeof(Rigidbody2D));
+        pool.inputHintPrefab = Prefab("InputHint", typeof(Image));
+        pool.inputHintPrefab.AddComponent<ButtonGUIControl>().buttonImage = pool.inputHintPrefab.GetComponent<Image>();
+        pool.battleTextPrefab = Prefab("BattleText", typeof(TextMesh), typeof(MeshRenderer), typeof(Rigidbody2D));
+        pool.battleTextPrefab.GetComponent<MeshRenderer>().material = new Material((Shader)null);
+        GameObject soldier = Soldier();
+        BurstEnemies(soldier, soldier);
+    }
+
+    /// <summary>
+    /// The level's objects, woken together: its RoomManager (unless the scene has one) and room,
+    /// DamageManager, SpawnManager with burst 1 and one spawn point at x = 10 facing left, and the
+    /// EnemyLevel with its EnemyLevelManager; setUp adds to them before they wake.
+    /// </summary>
+    public static T Level<T>(TDModes mode, int waves, Action<T> setUp) where T : EnemyLevel {
+        GameObject go = new GameObject("Level");
+        go.SetActive(false);
+        if (RoomManager.S == null) go.AddComponent<RoomManager>();
+        DamageManager damage = go.AddComponent<DamageManager>();
+        damage.fireEffectParams = new FireStatusEffect { element = DamageElements.FIRE, triggerTag = "Fire" };
+        damage.iceEffectParams = new BaseStatusEffect { element = DamageElements.ICE, triggerTag = "Ice" };
+        damage.slowEffectParams = new SlowStatusEffect { element = DamageElements.SLOW, triggerTag = "Slow" };
+        damage.poisonEffectParams = new BaseStatusEffect { element = DamageElements.POISON, triggerTag = "Poison" };
+        damage.equipmentColorTintMappings = new List<EquipmentColor.TintMapping>();
+        damage.vignettePrefab = Prefab("Vignette");
+        Part("Image", damage.vignettePrefab, typeof(Image));
+        damage.offscreenIndicatorPrefab = OffscreenIndicator();
+        GameObject room = Part("Room", go, typeof(BoxCollider2D));
+        room.AddComponent<Room>().cameraBounds = room.GetComponent<BoxCollider2D>();
+        room.GetComponent<BoxCollider2D>().size = new Vector2(40f, 20f);
+        SpawnManager sm = go.AddComponent<SpawnManager>();
+        sm.totalWaves = waves;
+        sm.burstList = new List<BurstInfo> { new BurstInfo { burstID = 1 } };
+        sm.overrideWaves = new List<SpawnManager.OverrideWave>();
+        sm.baseWaveDifficulty = 0.5f;       // one burst a wave
+        sm.waveDifficultyIncrement = 0f;
+        GameObject sp = Part("SpawnPoint1", go);
+        sp.transform.position = new Vector3(SpawnX, 0f, 0f);
+        sp.transform.localScale = new Vector3(-1f, 1f, 1f);
+        sp.AddComponent<SpawnPoint>();
+        T level = go.AddComponent<T>();
+        level.tdMode = mode;
+        level.playerPhaseTime = 2f;
+        go.AddComponent<EnemyLevelManager>().enemyLevel = level;
+        if (setUp != null) setUp(level);
+        go.SetActive(true);
+        return level;
+    }
+
+    /// <summary>Sets the prefabs of burst 1's enemies (the data asset has none: a prefab cannot come from Resources).</summary>
+    public static void BurstEnemies(params GameObject[] enemies) {
+        List<BurstData.EnemySpawnInfo> slots = WaveSpawnerData.GetReference().bursts.Find(b => b.id == 1).enemies;
+        for (int i = 0; i < slots.Count; i++) slots[i].enemyPrefab = enemies[i];
+    }
+
+    public static GameObject Prefab(string name, params Type[] types) {
+        GameObject go = new GameObject(name, types);
+        go.transform.SetParent(prefabs, false);
+        return go;
+    }
+
+    /// <summary>"Skip ahead for N chips?" with a yes and a no, answering through the Lua variable response.</summary>
+    static DialogueDatabase SkipConversation() {
+        DialogueDatabase db = ScriptableObject.CreateInstance<DialogueDatabase>();
+        Conversation c = new Conversation { id = 900, Title = "TD/SkipPlayerPhase" };
+        c.dialogueEntries.Add(Entry(0, 0, "", null, 1));
+        c.dialogueEntries.Add(Entry(1, 10, "Skip ahead for [var=item_cost] chips?", null, 2, 3));
+        c.dialogueEntries.Add(Entry(2, 6, "Yes", "Variable[\"response\"] = true"));
+        c.dialogueEntries.Add(Entry(3, 6, "No", "Variable[\"response\"] = false"));
+        db.conversations.Add(c);
+        return db;
+    }
+
+    static DialogueEntry Entry(int id, int actor, string text, string script, params int[] links) {
+        DialogueEntry e = new DialogueEntry { id = id, ActorID = actor, ConversantID = actor == 6 ? 10 : 6, DialogueText = text, Sequence = "", userScript = script };
+        foreach (int link in links) e.outgoingLinks.Add(new Link { destinationDialogueID = link });
+        return e;
+    }
+
+    public static void Press(InputActionID action) {
+        DialogueScene.player.SetButton((int)action, true);
+        Engine.RunFrames(1);
+        DialogueScene.player.SetButton((int)action, false);
+        Engine.RunFrames(1);
+    }
+
+    /// <summary>The arrow at the screen edge that points at a hit base: its view, frame, glow and arrow.</summary>
+    static GameObject OffscreenIndicator() {
+        GameObject go = Prefab("OffscreenIndicator");
+        OffscreenIndicator indicator = go.AddComponent<OffscreenIndicator>();
+        indicator.renderCamera = Part("Camera", go, typeof(Camera)).GetComponent<Camera>();
+        indicator.meshRenderer = Part("View", go, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+        indicator.border = Part("Border", go, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+        indicator.border.material = new Material((Shader)null);
+        indicator.glow = Part("Glow", go, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        indicator.arrowTransform = Part("Arrow", go).transform;
+        return go;
+    }
+
+    public static GameObject Part(string name, GameObject parent, params Type[] types) {
+        GameObject go = new GameObject(name, types);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    /// <summary>A spear soldier as its prefab holds it: body, health, destructible and foot.</summary>
+    public static GameObject Soldier() {
+        GameObject go = Prefab("Soldier", typeof(Rigidbody2D), typeof(Animator), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        go.layer = Layers.Enemy;
+        go.tag = "Enemy";
+        go.AddComponent<Health>().maxHP = 3;
+        DestructibleEnemy destructible = go.AddComponent<DestructibleEnemy>();
+        destructible.health = go.GetComponent<Health>();
+        destructible.collidableSubobjects = new CollisionRelay[0];
+        destructible.bodyCollisions = new List<CollisionRelay>();
+        Part("Foot", go, typeof(CircleCollider2D));
+        go.AddComponent<EnemySoldierSpear1>().stickBodies = new Transform[0];
+        return go;
+    }
+
+    /// <summary>A tower base at x, woken as the scene wakes it.</summary>
+    public static TowerDefenseBase Base(float x) {
+        GameObject go = new GameObject("Base", typeof(BoxCollider2D));
+        go.SetActive(false);
+        go.transform.position = new Vector3(x, 0f, 0f);
+        TowerDefenseBase tdBase = go.AddComponent<TowerDefenseBase>();
+        tdBase.health = go.AddComponent<Health>();
+        GameObject explode = new GameObject("Explode", typeof(BoxCollider2D));
+        explode.transform.SetParent(go.transform, false);
+        tdBase.explodeCollider = explode.GetComponent<BoxCollider2D>();
+        tdBase.explosionEffect = Prefab("BaseExplosion");
+        go.SetActive(true);
+        return tdBase;
+    }
+
+    /// <summary>Player 1's Clu, spawned from HeroManager's prefab.</summary>
+    public static Hero Hero(float x) {
+        GameObject prefab = HeroManager.S.heroPrefabs[0].heroPrefab;
+        Hero hero = UnityEngine.Object.Instantiate(prefab, new Vector3(x, 0f, 0f), Quaternion.identity).GetComponent<Hero>();
+        hero.SetPlayerIndex(0);
+        return hero;
+    }
+
+    /// <summary>The TD enemies alive now.</summary>
+    public static List<Enemy> Enemies() {
+        return EnemyLevelManager.S.tdEnemies.FindAll(e => e != null && !e.isDead);
+    }
+
+    public static void KillAll() {
+        foreach (Enemy e in Enemies()) e.destructible.KillEnemy();
+    }
+}
+
+/// <summary>J13: tower defence from its trigger to the win; the rules its runs rest on.</summary>
+public class TowerDefenseTests : GameTest {
+    [Fact]
+    public void TriggerStartsTimedWavesAtTheirSpawnPointBaseHitsCostHealthSkipAndWin() {
+        EnemyLevel level = TdLevel.Boot<EnemyLevel>(TDModes.TIMED, 2);
+        TowerDefenseBase tdBase = TdLevel.Base(-10f);
+        TDTrigger trigger = new GameObject("TDTrigger", typeof(BoxCollider2D)).AddComponent<TDTrigger>();
+        Hero hero = TdLevel.Hero(0f);
+        Engine.RunFrames(2);
+
+        trigger.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+        Assert.True(level.IsInPlayerPhase());
+        Assert.False(trigger.gameObject.activeSelf);
+        Assert.Equal(2, level.currTowerHP);
+        Engine.RunFrames(60);
+        Assert.Equal("Wave 1/2 in 1", MenuManager.S.enemyLevelUI.waveLabel.text);
+        Engine.RunFrames(65);                   // the 2 s player phase runs out: wave 0's first enemy
+        Assert.False(level.IsInPlayerPhase());
+        Assert.Equal(0, level.waveIndex);
+        List<Enemy> enemies = TdLevel.Enemies();
+        Assert.Single(enemies);
+        Assert.Equal(TdLevel.SpawnX, enemies[0].transform.position.x);
+        Assert.Equal(Directions.LEFT, enemies[0].direction);
+
+        tdBase.SendMessage("OnTriggerEnter2D", enemies[0].GetComponent<Collider2D>());   // it reaches the base
+        Assert.Equal(1, level.currTowerHP);
+        Assert.True(enemies[0].isDead);
+        Engine.RunFrames(60);
+        Assert.Single(TdLevel.Enemies());
+        TdLevel.KillAll();
+        Engine.RunFrames(5);
+        Assert.True(level.IsInPlayerPhase());
+        Assert.False(level.isInBattle);
+
+        // The skip offer at the base: 2 s left are worth 2 chips; yes drops them and starts wave 1.
+        SkipPlayerPhaseTrigger skip = UnityEngine.Object.FindObjectOfType<SkipPlayerPhaseTrigger>();
+        Assert.Equal(-10f, skip.transform.position.x);
+        skip.HeroTriggerIn(hero);
+        TdLevel.Press(InputManager.S.triggerAction);
+        Assert.Equal("Skip ahead for 2 chips?", DialogueScene.ui.dialogue.npcSubtitle.line.text);
+        Engine.RunFrames(60);
+        Assert.True(level.IsInPlayerPhase());   // paused while asked
+        DialogueScene.Confirm();
+        Engine.RunFrames(30);
+        DialogueScene.Confirm();                // yes
+        Engine.RunFrames(30);
+        DialogueScene.Confirm();
+        Assert.Equal(1, level.waveIndex);
+        Assert.Equal(2, Array.FindAll(UnityEngine.Object.FindObjectsOfType<Rigidbody2D>(), b => b.name.StartsWith("Chip1")).Length);
+        Engine.RunFrames(70);
+        TdLevel.KillAll();
+        Engine.RunFrames(5);
+        Assert.Equal(EndGameType.Win, GameManager.S.GetEndGameResult());
+    }
+}
+
+/// <summary>The rules the runs rest on: trigger-mode waves, the base's last heart.</summary>
+public class TowerDefenseRuleTests : GameTest {
+    [Fact]
+    public void TriggerModeWavesStartOnlyFromTriggersAndOneAskedForInBattleWaits() {
+        EnemyLevel level = TdLevel.Boot<EnemyLevel>(TDModes.TRIGGER, 3);
+        TDTrigger second = new GameObject("TDTrigger1", typeof(BoxCollider2D)).AddComponent<TDTrigger>();
+        second.triggeredWave = 1;
+        Hero hero = TdLevel.Hero(0f);
+        Engine.RunFrames(2);
+
+        EnemyLevelManager.S.StartTowerDefense(0);
+        Assert.False(level.IsInPlayerPhase());
+        Assert.Equal(0, level.waveIndex);
+        second.SendMessage("OnTriggerEnter2D", hero.GetComponent<Collider2D>());
+        Engine.RunFrames(70);
+        Assert.Equal(0, level.waveIndex);       // queued until wave 0 is over
+        TdLevel.KillAll();
+        Engine.RunFrames(3);
+        Assert.Equal(1, level.waveIndex);
+        Assert.True(level.isInBattle);
+        Engine.RunFrames(70);
+        TdLevel.KillAll();
+        Engine.RunFrames(300);
+        Assert.Equal(1, level.waveIndex);       // wave 2 needs a trigger
+        Assert.False(level.isInBattle);
+        Assert.False(level.IsInPlayerPhase());
+        Assert.Equal(EndGameType.None, GameManager.S.GetEndGameResult());
+    }
+
+    [Fact]
+    public void AnEnemyReachingABaseWithOneHeartLeftLosesTheLevel() {
+        EnemyLevel level = TdLevel.Boot<EnemyLevel>(TDModes.TRIGGER, 3);
+        TowerDefenseBase tdBase = TdLevel.Base(-10f);
+        Engine.RunFrames(60);
+        EnemyLevelManager.S.StartTowerDefense(0);
+        Engine.RunFrames(2);
+        tdBase.SendMessage("OnTriggerEnter2D", TdLevel.Enemies()[0].GetComponent<Collider2D>());
+        Assert.Equal(1, level.currTowerHP);
+        Assert.Equal(EndGameType.None, GameManager.S.GetEndGameResult());
+        Engine.RunFrames(65);                   // the second enemy, after the blast (which kills for free)
+        tdBase.SendMessage("OnTriggerEnter2D", TdLevel.Enemies()[0].GetComponent<Collider2D>());
+        Assert.Equal(0, level.currTowerHP);
+        Assert.Equal(EndGameType.Loss, GameManager.S.GetEndGameResult());
+    }
+}

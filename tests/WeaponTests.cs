@@ -1,0 +1,56 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>J8: the attack input fires Clu's rifle; its bullet flies, hits an enemy and goes back to the pool.</summary>
+public class WeaponTests : GameTest {
+    static EnemySoldierSpear1 s_enemy;
+
+    /// <summary>Clu holds the attack button for some frames and lets go; returns the bullet.</summary>
+    static Projectile ChargeAndFire(int frames) {
+        HeroWorld.Play(false);
+        s_enemy = CombatWorld.Enemy<EnemySoldierSpear1>(new Vector2(4f, 1f), 20);
+        Engine.RunFrames(2);
+        HeroWorld.P1.SetButton((int)InputActionID.Attack, true);
+        Engine.RunFrames(frames);
+        HeroWorld.P1.SetButton((int)InputActionID.Attack, false);
+        Engine.RunFrames(1);
+        return Object.FindObjectOfType<Projectile>();
+    }
+
+    [Fact]
+    public void AChargedShotFliesFasterHitsAnEnemyForFullChargeDamageAndReturnsToThePool() {
+        Projectile bullet = ChargeAndFire(100);                 // full charge, and past its sweet spot
+        Health health = s_enemy.GetComponent<Health>();
+        int hp = health.currHP;
+        Assert.Equal(45f, bullet.GetComponent<Rigidbody2D>().velocity.x);   // the full-charge speed
+        Assert.Equal(HeroWorld.Clu, bullet.source);
+
+        bullet.SendMessage("OnTriggerEnter2D", s_enemy.bodyCollider);
+        Assert.Equal(hp - 6, health.currHP);
+        Engine.RunFrames(30);                                   // fades out, back to the pool
+        Assert.False(bullet.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AShotReleasedInTheSweetSpotRightAfterFullChargeDealsDoubleDamage() {
+        Projectile bullet = ChargeAndFire(65);
+        Health health = s_enemy.GetComponent<Health>();
+        int hp = health.currHP;
+        bullet.SendMessage("OnTriggerEnter2D", s_enemy.bodyCollider);
+        Assert.Equal(hp - 12, health.currHP);
+    }
+
+    [Fact]
+    public void WithDiagonalFireHoldingUpAimsTheShotUpAt45Degrees() {
+        HeroWorld.Play(false);
+        Hero clu = HeroWorld.Clu;
+        clu.defaultAbilities.Add(ScriptableObject.CreateInstance<DiagonalFireAbility>());
+        clu.InitializeSkills();
+        HeroWorld.P1.SetAxis((int)InputActionID.MoveVertical, 1f);
+        HeroWorld.Press(InputActionID.Attack);
+        Vector2 velocity = Object.FindObjectOfType<Projectile>().GetComponent<Rigidbody2D>().velocity;
+        Assert.True(velocity.y > 0f);
+        Assert.Equal(velocity.x, velocity.y, 3);
+    }
+
+}
