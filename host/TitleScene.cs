@@ -53,6 +53,7 @@ public static class TitleScene {
         ui.ReplaceOrCreateElementMap(new Rewired.ElementAssignment((int)KeyCode.Tab, (int)InputActionID.UIToggle, Rewired.Pole.Positive));
         rewired.userData.defaultMaps.Add(ui);
         GameManager gm = Add<GameManager>(go);
+        gm.characterJumpControll = true; // as the prefab sets it: the heroes may jump
         foreach (DifficultyMode mode in new[] { DifficultyMode.Normal, DifficultyMode.Hard, DifficultyMode.Insane }) {
             DifficultySettings settings = new DifficultySettings();
             settings.difficulty = mode;
@@ -189,6 +190,8 @@ public static class TitleScene {
         go.transform.position = new Vector3(0f, 0f, -20f);
         T cam = Add<T>(go);
         cam.camera = go.GetComponent<Camera>();
+        cam.maxZ = -20f;   // the zoom range the camera moves in, as the prefab sets it
+        cam.minZ = -30f;
         cam.blackBG = Add<SpriteRenderer>(Child("BlackBG", go.transform));
         return cam;
     }

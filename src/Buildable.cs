@@ -95,6 +95,10 @@ public class Buildable : MonoBehaviour
                 }
                 destructibleBuilding.SetCurrentHP(hp);
             }
+        } else if (_state == BuildableState.GHOST) {
+            // A hero-built item waits as a ghost until here, so subclasses read its placement
+            // first (a turret takes its facing from its scale).
+            SetState(BuildableState.Built);
         }
     }
 

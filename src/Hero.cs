@@ -272,6 +272,8 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 	protected HeroSelectingMenu _itemMenu;
 	protected HeroBuildArea _buildArea;
 	protected PlaceItemSkill _buildItem;
+	protected PlaceItemSkill _fusionItem;		// what the previewed item fuses into with _fusionTarget
+	protected GameObject _fusionTarget;
 	protected Dictionary<short, int> _placedItemCounts = new Dictionary<short, int>();
 	protected int _destructIndex;
 	protected GameObject _destructIcon;
@@ -2493,6 +2495,15 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		}
 	}
 
+	/// <summary>
+	/// Event of the throw clip (HeroBart sets its Throw trigger on attack): lets the carried object fly.
+	/// </summary>
+	public void ThrowObject() {
+		if (IsCarryingObject()) {
+			pickupThrowAbility.ThrowObject();
+		}
+	}
+
 	#endregion
 
 	#region Spider web, bubbles and wind
@@ -2685,6 +2696,7 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 
 		_buildArea.Show(this, direction);
 		_buildArea.SetItem(item, item.requiredItems, false, true);
+		_fusionItem = null;
 		CheckBuildArea(false);
 	}
 
@@ -2695,7 +2707,37 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		List<ItemCost> costs = _buildItem.requiredItems;
 		_buildArea.UpdateCanAffordItem(costs);
 		_buildArea.UpdateValidTilePositions(false, ignoreCantBuildAreas, whatIsGround);
-		_buildArea.UpdateBuildAreaSubtitle(_buildArea.GetTilePositionState(), _buildItem, costs);
+		// Previewed over a placed item it fuses with, the preview shows the fusion result.
+		PlaceItemSkill fusionItem = FindFusionAtPreview(out _fusionTarget);
+		if (fusionItem != _fusionItem) {
+			_fusionItem = fusionItem;
+			_buildArea.SetItem(fusionItem != null ? fusionItem : _buildItem, costs, fusionItem != null, true);
+		}
+		_buildArea.UpdateBuildAreaSubtitle(_buildArea.GetTilePositionState(), fusionItem != null ? fusionItem : _buildItem, costs);
+	}
+
+	/// <summary>
+	/// The fusion result of the build item with a built item registered for recycling or fusion
+	/// on the previewed tile, or null.
+	/// </summary>
+	protected PlaceItemSkill FindFusionAtPreview(out GameObject target) {
+		target = null;
+		if (!DataManager.isFusionEnabled || DestructWaitingList.S == null) {
+			return null;
+		}
+		Dictionary<short, SkillData> idToDataMap = InventoryManager.GetSkillIDToDataMap();
+		foreach (GameObject placed in DestructWaitingList.S.GetObjectsInRange(_buildArea.GetItemPosition(), 0.5f)) {
+			Buildable buildable = placed.GetComponent<Buildable>();
+			SkillData placedSkill;
+			if (buildable != null && buildable.state == BuildableState.Built && idToDataMap.TryGetValue(buildable.skillID, out placedSkill)) {
+				PlaceItemSkill result = heroManager.GetFusionResult(_buildItem, placedSkill);
+				if (result != null) {
+					target = placed;
+					return result;
+				}
+			}
+		}
+		return null;
 	}
 
 	/// <summary>
@@ -2706,8 +2748,11 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 		if (_state != PlayerStatus.ITEM_BUILDING || _buildArea == null || _buildItem == null) {
 			return;
 		}
-		PlaceItemSkill item = _buildItem;
-		List<ItemCost> costs = item.requiredItems;
+		// Over a placed item it fuses with, the fusion result is built from the two; only the build
+		// item is paid, as the placed one was paid already (recycling refunds both).
+		GameObject fusionTarget = _fusionItem != null ? _fusionTarget : null;
+		PlaceItemSkill item = fusionTarget != null ? _fusionItem : _buildItem;
+		List<ItemCost> costs = _buildItem.requiredItems;
 		bool underLimit = item.itemLimit <= 0 || GetPlacedItemCount(item.id) < item.itemLimit;
 		if (!_buildArea.IsItemInValidPosition() || !underLimit || !_buildArea.CheckBuildItemCost(costs, true)) {
 			if (MusicManager.S != null) {
@@ -2731,8 +2776,16 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 			Buildable buildable = built.GetComponent<Buildable>();
 			if (buildable != null) {
 				buildable.Initialize(this, item.id, item.GetItemLevel());
+				// A state before Start tells it from an item placed in the level; Start makes it Built.
+				buildable.SetState(BuildableState.GHOST);
 			}
 			IncrementPlacedItem(item.id);
+			Singleton<MetricsManager>.Instance.metricSet.structuresBuilt++;
+			if (fusionTarget != null) {
+				fusionTarget.GetComponent<Buildable>().SetState(BuildableState.Fusion);
+				StartCoroutine(_buildArea.DoFusionSequence(built, fusionTarget, item.fusionDuration));
+				Singleton<MetricsManager>.Instance.metricSet.structuresFused++;
+			}
 		}
 
 		SetState(PlayerStatus.MOVING);
@@ -2805,6 +2858,7 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 			} else {
 				Destroy(target);
 			}
+			Singleton<MetricsManager>.Instance.metricSet.structuresRecycled++;
 			SetState(PlayerStatus.MOVING);
 			ResumeMovement();
 			return;

@@ -181,7 +181,9 @@ public class WinScreen : MonoBehaviour
 
         if (isNew && !isLocked)
         {
-          gameData.TryUnlockReward(rewardsEarned, rewardData);
+          // A bonus level's rewards all share its one metric, so each is unlocked against a list
+          // of its own; one shared list would let only the first through.
+          gameData.TryUnlockReward(isBonusLevel ? new List<RewardMetric>() : rewardsEarned, rewardData);
         }
 
         metricPanel.SetMetric(rewardData);

@@ -63,4 +63,43 @@ public class BossTests : GameTest {
         Engine.RunFrames(3);
         Assert.Equal(EndGameType.Win, GameManager.S.GetEndGameResult());
     }
+
+    [Fact]
+    public void TheGlubBossCrossesOverTheRunsPlannedTimeThrowingAtTheHeroesAndIsKnockedBackByDamage() {
+        GlubBossController boss = null;
+        EnemyLevelGlubBoss level = TdLevel.Play<EnemyLevelGlubBoss>(TDModes.TIMED, 1, l => {
+            GameObject pivot = TdLevel.Part("GlubPivot", l.gameObject);
+            GameObject body = TdLevel.Part("Glub", pivot, typeof(BoxCollider2D), typeof(SpriteRenderer));
+            body.AddComponent<Health>().maxHP = 500;
+            DestructibleEnemyGlubBoss destructible = body.AddComponent<DestructibleEnemyGlubBoss>();
+            destructible.health = body.GetComponent<Health>();
+            destructible.collidableSubobjects = new CollisionRelay[0];
+            destructible.bodyCollisions = new System.Collections.Generic.List<CollisionRelay>();
+            boss = body.AddComponent<GlubBossController>();
+            destructible.glubglubBoss = boss;
+            boss.startTransform = TdLevel.Part("Start", l.gameObject).transform;
+            boss.endTransform = TdLevel.Part("End", l.gameObject).transform;
+            boss.endTransform.position = new Vector3(10f, 0f, 0f);
+            boss.attackAnchor = body.transform;
+            boss.glubglub = TdLevel.Prefab("GlubGlub", typeof(Rigidbody2D));
+            boss.attackFrequency = 1f;
+            boss.hitTargetTime = 1f;
+            boss.knockbackDistance = 2f;
+            boss.knockbackTime = 0.5f;
+            l.glubBoss = boss;
+        });
+        Transform pivotT = boss.transform.parent;
+        EnemyLevelManager.S.StartTowerDefense(0);   // the run plans 5 s: a 2 s player phase and a 3 s wave
+        Engine.RunFrames(150);
+        Assert.Equal(5f, pivotT.position.x, 0);
+        Rigidbody2D[] throws = System.Array.FindAll(Object.FindObjectsOfType<Rigidbody2D>(), b => b.name.StartsWith("GlubGlub"));
+        Assert.Equal(2, throws.Length);
+        Assert.True(throws[0].velocity.x < 0);          // at Clu, who stands at x 0
+
+        boss.GetComponent<DestructibleEnemyGlubBoss>().TakeDamage(100);
+        Engine.RunFrames(30);
+        Assert.Equal(3f, pivotT.position.x, 0);
+        Engine.RunFrames(180);
+        Assert.Equal(10f, pivotT.position.x, 0);     // at its end point when the run's time is up
+    }
 }

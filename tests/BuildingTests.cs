@@ -3,6 +3,7 @@ using Xunit;
 
 public class BuildingTests : GameTest {
     const short SpikeTrapID = 2;   // Data/Heroes/Skills/SpikeTrap.json: one of Clu's items, costs 8 chips
+    const short TurretID = 1, SpikeTurretID = 4;   // a turret (10 chips) and a spike trap fuse into a spike turret
 
     static GameObject Sprite(string name, Transform parent) { return CombatWorld.Child(name, parent, typeof(SpriteRenderer)); }
 
@@ -37,6 +38,8 @@ public class BuildingTests : GameTest {
             }
         }
         buildArea.itemPreview = Sprite("Preview", grid.transform).GetComponent<SpriteRenderer>();
+        buildArea.fusionProgressBarPrefab = Singleton<DamageManager>.Instance.enemyHealthBarPrefab;
+        buildArea.fusionEffectPrefab = CombatWorld.Prefab("FusionEffect");
         heroManager.buildAreaPrefab = grid;
 
         heroManager.destructIcon = Sprite("DestructIcon", CombatWorld.prefabs);
@@ -45,6 +48,7 @@ public class BuildingTests : GameTest {
     static GameObject TrapPrefab() {
         GameObject go = CombatWorld.Prefab("SpikeTrap", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer));
         go.layer = Layers.Building;
+        go.GetComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null);   // a sprite's default material
         Health health = CombatWorld.Add<Health>(go);
         health.maxHP = 20;
         CombatWorld.Add<DestructibleBuilding>(go).health = health;
@@ -65,12 +69,14 @@ public class BuildingTests : GameTest {
     }
 
     /// <summary>Clu, with the spike trap unlocked and the given chips, opens the item menu and takes the trap to the build area.</summary>
-    static Hero TakeTrapToBuildArea(int chips, out Rewired.Player player) {
+    static Hero TakeTrapToBuildArea(int chips, out Rewired.Player player, params short[] alsoUnlocked) {
         CombatWorld.Build();
         BuildPrefabs();
         PlaceItemSkill trap = (PlaceItemSkill)InventoryManager.GetSkillIDToDataMap()[SpikeTrapID];
         trap.itemPrefab = TrapPrefab();
         DataManager.Instance.currentGameData.unlockedSkills.Add(SpikeTrapID);
+        DataManager.Instance.currentGameData.unlockedSkills.AddRange(alsoUnlocked);
+        HeroManager.S.UpdateFusionRecipes();
         DataManager.Instance.SetResourceAmount(ResourceTypes.Chip, chips);
         Hero hero = HeroOnGround();
         Engine.RunFrames(2);
@@ -110,6 +116,53 @@ public class BuildingTests : GameTest {
         Assert.True(built == null);
         Assert.Equal(0, hero.GetPlacedItemCount(SpikeTrapID));
         Assert.Equal(PlayerStatus.MOVING, hero.getStatus());
+    }
+
+    [Fact]
+    public void AnItemBuiltOntoAPlacedItemItFusesWithBecomesTheFusionResult() {
+        Rewired.Player player;
+        Hero hero = TakeTrapToBuildArea(12, out player, TurretID, SpikeTurretID);
+        PlaceItemSkill spikeTurret = (PlaceItemSkill)InventoryManager.GetSkillIDToDataMap()[SpikeTurretID];
+        spikeTurret.itemPrefab = TrapPrefab();
+        spikeTurret.itemPrefab.name = "SpikeTurret";
+        // A turret placed (by Bart) on the previewed tile.
+        GameObject turret = Object.Instantiate(TrapPrefab(), Object.FindObjectOfType<HeroBuildArea>().GetItemPosition(), Quaternion.identity);
+        turret.GetComponent<Buildable>().Initialize(hero, TurretID, 1);
+        Engine.RunFrames(1);
+
+        Press(player, InputActionID.Build, true);                 // builds the trap onto it
+        Press(player, InputActionID.Build, false);
+
+        Assert.Equal(4, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));   // only the trap is paid
+        Assert.Equal(BuildableState.Fusion, turret.GetComponent<Buildable>().state);
+        Engine.RunFrames(90);
+        Assert.True(turret == null);
+        Buildable fused = GameObject.Find("SpikeTurret(Clone)").GetComponent<Buildable>();
+        Assert.True(fused.gameObject.activeSelf);
+        Assert.Equal(BuildableState.Built, fused.state);
+        Assert.False(fused.isPreplacedItem);
+        Assert.Equal(1, hero.GetPlacedItemCount(SpikeTurretID));
+        Assert.Equal(0, hero.GetPlacedItemCount(SpikeTrapID));
+    }
+
+    [Fact]
+    public void BuildsCountTowardTheBuildTrophyWhenTheLevelIsCompleted() {
+        UnityEngine.SceneManagement.SceneManager.RegisterScene("Area1_Level1", null);   // the level's scene, its objects built below
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Area1_Level1");
+        Engine.RunFrames(1);
+        Rewired.Player player;
+        TakeTrapToBuildArea(12, out player);
+        MetricsManager metrics = Singleton<MetricsManager>.Instance;
+        metrics.trophyRequirements.Add(new TrophyRequirement { achievementName = AchievementName.UNLOCK_CHARACTER_CLU, statName = StatName.stat_build_count, requiredStat = 5 });
+        Level level = CombatWorld.Add<Level>(CombatWorld.Inactive("Level"));   // its set-up is not played
+        CombatWorld.Add<LevelManager>(new GameObject("LevelManager")).level = level;
+        metrics.OnLevelStart(level);
+
+        Press(player, InputActionID.Build, true);                 // places the trap
+        metrics.OnLevelComplete();
+
+        TrophyData trophy = DataManager.Instance.playerData.trophyProgress.Find(t => t.achievementName == AchievementName.UNLOCK_CHARACTER_CLU);
+        Assert.Equal(1, trophy.statProgress);
     }
 
     [Fact]
@@ -188,6 +241,7 @@ public class BuildingTests : GameTest {
 
         GameObject placed = Object.Instantiate(prefab, Vector3.zero, Quaternion.identity);
         placed.GetComponent<Buildable>().Initialize(hero, 1, 1);    // as Hero.BuildItem places it
+        placed.GetComponent<Buildable>().SetState(BuildableState.GHOST);
         Engine.RunFrames(60);
         Assert.Null(Object.FindObjectOfType<Projectile>());        // nothing in sight yet
         EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(new Vector2(4f, 0f), 20);

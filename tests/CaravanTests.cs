@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -88,14 +88,15 @@ public static class CaravanScene {
     }
 
     /// <summary>A saved game in slot 1 whose furthest level is 1-2, loaded from its slot.</summary>
-    public static void Play(bool heroTrigger = false) {
-        if (heroTrigger) ShopWorld.Boot(); else LevelScene.Boot();
+    public static void Play(bool shopWorld = false, int caravanConversation = 0) {
+        if (shopWorld) ShopWorld.Boot(); else LevelScene.Boot();   // ShopWorld's prefabs: hero trigger, dialogue hints
         SceneManager.RegisterScene("Caravan", SetUp);
         Engine.RunFrames(2);
         DataManager data = DataManager.Instance;
         data.ResetToInitialData(0);
         data.currentGameData.nextLevel = Lv(0, 1);
         data.currentGameData.currentLevel = Lv(0, 1);
+        if (caravanConversation > 0) data.currentGameData.unlockedCaravanConversations.Add(caravanConversation);
         data.SaveCurrentGame();
         Engine.RunFrames(5);
         data.TryLoadLevelFromSlot(0);
@@ -112,6 +113,7 @@ public class CaravanTests : GameTest {
         Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
         Assert.True(GameObject.Find("Workshop") != null);
         Assert.True(GameObject.Find("Upgrades") == null);   // shown after 1-2 is beaten
+        Assert.True(MenuManager.S.topBar.resourcesPanel.activeSelf);
 
         DataManager.Instance.SetResourceAmount(ResourceTypes.Chip, 7);   // chips won in the caravan
         WorldMapOverlay map = Object.FindObjectOfType<WorldMapOverlay>();
@@ -141,13 +143,10 @@ public class CaravanTests : GameTest {
     [Fact]
     public void LeavingALevelThatSkipsTheCaravanOffersTheSkipPopupWhoseContinueStartsTheNextLevel() {
         LevelScene.Boot();
-        GameObject go = new GameObject("SkipCaravanPopup", typeof(Canvas));
-        go.transform.SetParent(MenuManager.S.loadingScreenPrefab.transform.parent);
+        GameObject go = ShopWorld.Part("SkipCaravanPopup", MenuManager.S.loadingScreenPrefab.transform.parent, typeof(Canvas));
         SkipCaravanPopup popup = go.AddComponent<SkipCaravanPopup>();
-        popup.saveButton = new GameObject("Save", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
-        popup.continueButton = new GameObject("Continue", typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>();
-        popup.saveButton.transform.SetParent(go.transform);
-        popup.continueButton.transform.SetParent(go.transform);
+        popup.saveButton = ShopWorld.Part("Save", go.transform, typeof(Image)).GetComponent<Image>();
+        popup.continueButton = ShopWorld.Part("Continue", go.transform, typeof(Image)).GetComponent<Image>();
         popup.highlightButtonColor = Color.yellow;
         MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.SkipCaravanPopup, menuPrefab = go });
         SceneManager.RegisterScene("Area2_Level1", LevelScene.SetUp);
@@ -164,15 +163,9 @@ public class CaravanTests : GameTest {
         Assert.Equal("Area2_Level1", SceneManager.GetActiveScene().name);
         popup = MenuManager.S.GetMenuGO(MenuType.SkipCaravanPopup).GetComponent<SkipCaravanPopup>();
         Assert.True(popup.gameObject.activeSelf);
-        Rewired.Player p1 = Rewired.ReInput.players.GetPlayer(0);
-        p1.SetAxis((int)InputActionID.MoveVertical, -1f);
-        Engine.RunFrames(1);
-        p1.SetAxis((int)InputActionID.MoveVertical, 0f);
-        Engine.RunFrames(1);
+        ShopWorld.Stick(0f, -1f);
         Assert.Equal(Color.yellow, popup.continueButton.color);
-        p1.SetButton((int)InputActionID.UISubmit, true);
-        Engine.RunFrames(1);
-        p1.SetButton((int)InputActionID.UISubmit, false);
+        ShopWorld.Press(InputActionID.UISubmit);        // Continue, without saving
         Engine.RunFrames(180);
         Assert.Equal("Area2_Level2", SceneManager.GetActiveScene().name);
         Assert.Equal(CaravanScene.Lv(1, 1), data.currentGameData.currentLevel);
@@ -210,5 +203,14 @@ public class CaravanTests : GameTest {
         Engine.RunFrames(5);
         Assert.False(DialogController.S.IsConversationActive());
         Assert.False(place.isTriggered);
+    }
+
+    [Fact]
+    public void AConversationUnlockedForTheCaravanPlaysOnceOnArrivalWithTheTopBarHidden() {
+        CaravanScene.Play(true, 31);
+        Assert.True(DialogController.S.IsConversationActive());
+        Assert.Contains(ShopWorld.Line(), new[] { "Want to record your progress?", "Back again? Let's write it down." });
+        Assert.Empty(DataManager.Instance.currentGameData.unlockedCaravanConversations);
+        Assert.False(MenuManager.S.topBar.resourcesPanel.activeSelf);
     }
 }

@@ -6,13 +6,6 @@ using Xunit;
 
 /// <summary>The credits scene as its scene file holds it: the scrolling staff credits, the final card and the run summary.</summary>
 public static class CreditsScene {
-    public static GameObject Part(string name, Transform parent, params System.Type[] types) {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        foreach (System.Type t in types) go.AddComponent(t);
-        return go;
-    }
-
     public static void SetUp() {
         GameObject go = new GameObject("CreditsCanvas", typeof(RectTransform), typeof(Canvas));
         go.SetActive(false);
@@ -21,17 +14,17 @@ public static class CreditsScene {
         CreditsUI credits = go.AddComponent<CreditsUI>();
         credits.rootTransform = root;
         credits.scrollSpeed = 120;
-        credits.textPrefab = Part("CreditText", go.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        credits.textPrefab = ShopWorld.Part("CreditText", go.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
         credits.textPrefab.GetComponent<RectTransform>().sizeDelta = new Vector2(320, 60);
         credits.staffCredits = new List<CreditsUI.StaffData>();
         foreach (string title in new[] { "Design", "Programming", "Art", "Music" }) {
             credits.staffCredits.Add(new CreditsUI.StaffData { title = title, name = title + " Person" });
         }
-        credits.finalCredit = Part("TheEnd", go.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
-        credits.finalResultsRoot = Part("Results", go.transform);
+        credits.finalCredit = ShopWorld.Part("TheEnd", go.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+        credits.finalResultsRoot = ShopWorld.Part("Results", go.transform);
         credits.finalResultsRoot.SetActive(false);
-        credits.finalResultsTextLeft = Part("Left", credits.finalResultsRoot.transform, typeof(Text)).GetComponent<Text>();
-        credits.finalResultsTextRight = Part("Right", credits.finalResultsRoot.transform, typeof(Text)).GetComponent<Text>();
+        credits.finalResultsTextLeft = ShopWorld.Part("Left", credits.finalResultsRoot.transform, typeof(Text)).GetComponent<Text>();
+        credits.finalResultsTextRight = ShopWorld.Part("Right", credits.finalResultsRoot.transform, typeof(Text)).GetComponent<Text>();
         credits.finalResultsTextLeftID = "Credits/Results";
         go.SetActive(true);
     }
@@ -65,28 +58,28 @@ public static class MinigameScene {
         GameObject go = new GameObject("Minigame");
         go.SetActive(false);
         CreditsMinigame game = go.AddComponent<CreditsMinigame>();
-        game.canvas = CreditsScene.Part("Canvas", go.transform, typeof(Canvas)).GetComponent<Canvas>();
-        game.scoreText = CreditsScene.Part("Score", game.canvas.transform, typeof(Text)).GetComponent<Text>();
+        game.canvas = ShopWorld.Part("Canvas", go.transform, typeof(Canvas)).GetComponent<Canvas>();
+        game.scoreText = ShopWorld.Part("Score", game.canvas.transform, typeof(Text)).GetComponent<Text>();
         game.nameAnchors = new List<Transform>();
         for (int i = 0; i < 2; i++) {
-            GameObject anchor = CreditsScene.Part("Anchor" + i, go.transform);
+            GameObject anchor = ShopWorld.Part("Anchor" + i, go.transform);
             anchor.transform.position = new Vector3(4 * i, -3, 0);
             game.nameAnchors.Add(anchor.transform);
         }
-        GameObject name = CreditsScene.Part("Name", go.transform, typeof(TextMesh), typeof(BoxCollider2D), typeof(Destructible));
+        GameObject name = ShopWorld.Part("Name", go.transform, typeof(TextMesh), typeof(BoxCollider2D), typeof(Destructible));
         CreditTarget target = name.AddComponent<CreditTarget>();
         target.textMesh = name.GetComponent<TextMesh>();
         target.boxCollider = name.GetComponent<BoxCollider2D>();
         target.destructible = name.GetComponent<Destructible>();
         target.destructible.collidableSubobjects = new CollisionRelay[0];
         game.namePrefab = name;
-        GameObject chip = CreditsScene.Part("Chip", Prefabs, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(SpriteRenderer));
+        GameObject chip = ShopWorld.Part("Chip", Prefabs, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(SpriteRenderer));
         Resource resource = chip.AddComponent<Resource>();
         resource.resource = ResourceTypes.Chip;
         resource.resourceAmount = 5;
         game.pointColorThresholds = new List<CreditsMinigame.PointColorThreshold> { new CreditsMinigame.PointColorThreshold {
             pointThreshold = 0, color = Color.white, drops = new List<DropInfo> { new DropInfo { dropPrefab = chip } } } };
-        GameObject tdBase = CreditsScene.Part("TowerBase", go.transform, typeof(BoxCollider2D));
+        GameObject tdBase = ShopWorld.Part("TowerBase", go.transform, typeof(BoxCollider2D));
         game.tdBase = tdBase.AddComponent<TowerDefenseBase>();
         game.tdBase.explodeCollider = tdBase.GetComponent<BoxCollider2D>();
         game.tdBaseCollisionRelay = tdBase.AddComponent<CollisionRelay>();
@@ -95,18 +88,18 @@ public static class MinigameScene {
     }
 
     static MinigameResultsUI Results(Transform parent) {
-        GameObject go = CreditsScene.Part("Results", parent, typeof(Canvas));
+        GameObject go = ShopWorld.Part("Results", parent, typeof(Canvas));
         go.SetActive(false);
         MinigameResultsUI ui = go.AddComponent<MinigameResultsUI>();
-        ui.finalScore = CreditsScene.Part("Score", go.transform, typeof(Text)).GetComponent<Text>();
-        ui.highScoreLabel = CreditsScene.Part("HighScoreLabel", go.transform);
-        ui.highScoreText = CreditsScene.Part("HighScore", go.transform, typeof(Text)).GetComponent<Text>();
+        ui.finalScore = ShopWorld.Part("Score", go.transform, typeof(Text)).GetComponent<Text>();
+        ui.highScoreLabel = ShopWorld.Part("HighScoreLabel", go.transform);
+        ui.highScoreText = ShopWorld.Part("HighScore", go.transform, typeof(Text)).GetComponent<Text>();
         ui.prizes = new List<MinigameResultsUI.MinigamePrizeInfo>();
         foreach (int points in new[] { 5, 100 }) {
-            GameObject prize = CreditsScene.Part("Prize" + points, go.transform, typeof(Image));
+            GameObject prize = ShopWorld.Part("Prize" + points, go.transform, typeof(Image));
             ui.prizes.Add(new MinigameResultsUI.MinigamePrizeInfo {
-                pointLabel = CreditsScene.Part("Points", prize.transform, typeof(Text)).GetComponent<Text>(),
-                chipLabel = CreditsScene.Part("Chips", prize.transform, typeof(Text)).GetComponent<Text>(),
+                pointLabel = ShopWorld.Part("Points", prize.transform, typeof(Text)).GetComponent<Text>(),
+                chipLabel = ShopWorld.Part("Chips", prize.transform, typeof(Text)).GetComponent<Text>(),
                 icon = prize.GetComponent<Image>(), pointThreshold = points, chipAmount = points * 4 });
         }
         ui.pointTextID = "Minigame/Points";
@@ -117,15 +110,6 @@ public static class MinigameScene {
 
 /// <summary>J21: the end of the game: credits, the run summary, and the backer minigame.</summary>
 public class CreditsTests : GameTest {
-    static Rewired.Player P1 { get { return Rewired.ReInput.players.GetPlayer(0); } }
-
-    static void Press(InputActionID action) {
-        P1.SetButton((int)action, true);
-        Engine.RunFrames(1);
-        P1.SetButton((int)action, false);
-        Engine.RunFrames(1);
-    }
-
     [Fact]
     public void CreditsRollThenTheRunSummaryWaitsForConfirmAndReturnsToTheTitle() {
         LevelScene.Boot();
@@ -144,19 +128,24 @@ public class CreditsTests : GameTest {
         Engine.RunFrames(600);
         Assert.True(credits.finalResultsRoot.activeSelf);
         Assert.Equal(new[] { "Insane", "00:00", "0", "0", "42", "0" }, credits.finalResultsTextRight.text.Split('\n')[..6]);
-        Press(InputActionID.UISubmit);
+        ShopWorld.Press(InputActionID.UISubmit);
         Engine.RunFrames(120);
         Assert.Equal("TitleScreen", SceneManager.GetActiveScene().name);
         Assert.True(Object.FindObjectOfType<TitleScreen>().bonusArt.activeSelf);   // the title shows its after-credits art
     }
 
-    [Fact]
-    public void MinigameNamesShotDropChipsThatScoreAndTheResultsPayThePrizeThenGoToTheCaravan() {
+    /// <summary>The minigame loaded as a level; Clu shoots "Abby Allen" and picks up the chip it drops.</summary>
+    static CreditsMinigame PlayAndScoreOneChip(int highScore) {
         LevelScene.Boot();
         HudPrefab.Complete();
+        GameObject text = ShopWorld.Part("BattleText", MenuManager.S.loadingScreenPrefab.transform.parent,
+            typeof(TextMesh), typeof(MeshRenderer), typeof(Rigidbody2D));
+        text.GetComponent<MeshRenderer>().material = new Material((Shader)null);
+        PoolManager.S.battleTextPrefab = text;                // the penalty's floating number
         SceneManager.RegisterScene(MinigameScene.Name, MinigameScene.SetUp);
         Engine.RunFrames(2);
         DataManager.Instance.ResetToInitialData(0);
+        DataManager.Instance.currentGameData.minigameHighScore = highScore;
         GameManager.S.LoadLevel(MinigameScene.Name);
         Engine.RunFrames(150);                          // names fade in as they rise from the anchors
         CreditTarget first = null;
@@ -173,16 +162,35 @@ public class CreditsTests : GameTest {
         Engine.RunFrames(1);
         Resource chip = Object.FindObjectOfType<Resource>();
         chip.SendMessage("OnTriggerEnter2D", HeroManager.S.heroes[0].GetComponent<Collider2D>());
-        CreditsMinigame game = Object.FindObjectOfType<CreditsMinigame>();
+        return Object.FindObjectOfType<CreditsMinigame>();
+    }
+
+    [Theory]
+    [InlineData(-1, 20)]    // first play: the 5-point prize pays 20 chips
+    [InlineData(5, 0)]      // that prize was already won
+    public void MinigameNamesShotDropChipsThatScoreAndTheResultsPayANewPrizeThenGoToTheCaravan(int highScore, int prizeChips) {
+        CreditsMinigame game = PlayAndScoreOneChip(highScore);
         Assert.Equal("5", game.scoreText.text);
         Assert.Equal(0, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));   // chips score, not pay
 
         Engine.RunFrames(900);                          // the rest of the names leave the room
         Assert.True(game.resultsUI.gameObject.activeSelf);
-        Assert.Equal(20, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));  // the 5-point prize only
+        Assert.Equal(prizeChips, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));   // never the 100-point one
         Assert.Equal(5, DataManager.Instance.currentGameData.minigameHighScore);
-        Press(InputActionID.UISubmit);
+        ShopWorld.Press(InputActionID.UISubmit);
         Engine.RunFrames(120);
         Assert.Equal("Caravan", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void MinigameHeroesFaintingHalveTheScoreAndGetUpAtTheSavePoint() {
+        CreditsMinigame game = PlayAndScoreOneChip(-1);
+        Hero clu = HeroManager.S.heroes[0];
+        clu.transform.position = new Vector3(5, 5, 0);
+        HeroManager.S.AddSharedHealth(clu, -12);
+        Assert.Equal("3", game.scoreText.text);          // 5 - round(2.5)
+        Engine.RunFrames(40);
+        Assert.Equal(new Vector3(0, 1, 0), clu.transform.position);
+        Assert.NotEqual(PlayerStatus.FAINT, clu.heroStatus);
     }
 }

@@ -5,9 +5,9 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// The level scene of LevelScene played with two heroes, Clu (rifle, dash) and Bart (hammer, guard), as
-/// their prefabs hold them, standing on a ground strip. Booted from the title scene and loaded
-/// the way a chosen level is.
+/// The level scene of LevelScene played with two heroes as their prefabs hold them, Clu (rifle,
+/// dash) and Bart (grenade hammer, guard, pick-up), standing on a ground strip. Booted from the
+/// title scene and loaded the way a chosen level is.
 /// </summary>
 public static class HeroWorld {
     public static Rewired.Player P1 { get { return Rewired.ReInput.players.GetPlayer(0); } }
@@ -22,6 +22,7 @@ public static class HeroWorld {
         s_prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
         PoolManager.S.battleTextPrefab = Part("BattleText", s_prefabs, typeof(TextMesh), typeof(MeshRenderer), typeof(Rigidbody2D));
         PoolManager.S.battleTextPrefab.GetComponent<MeshRenderer>().material = new Material((Shader)null);
+        PoolManager.S.inputHintPrefab = Part("InputHint", s_prefabs, typeof(ButtonGUIControl));
         GameObject hm = new GameObject("HeroManager");
         hm.SetActive(false);
         HeroManager heroManager = hm.AddComponent<HeroManager>();
@@ -133,7 +134,11 @@ public static class HeroWorld {
 
     static GameObject BartPrefab() {
         GameObject go = Body("Bart");
-        HeroWeaponBartHammer hammer = Part("Hammer", go.transform).AddComponent<HeroWeaponBartHammer>();
+        HeroWeaponBartGrenade hammer = Part("Hammer", go.transform).AddComponent<HeroWeaponBartGrenade>();
+        hammer.grenadePrefab = GrenadePrefab();
+        hammer.grenadeSpeed = 10f;
+        hammer.fullchargeGrenadeSpeed = 20f;
+        hammer.grenadeExistTime = 0.5f;
         hammer.normalFireRate = 0.3f;
         hammer.staminaAttackCost = 0.5f;
         hammer.fullChargeTime = 1f;
@@ -141,7 +146,11 @@ public static class HeroWorld {
         hammer.destructible.collidableSubobjects = new CollisionRelay[0];
         hammer.destructible.attackDamage = 4;
         hammer.destructible.damageRangePercentage = 0;
+        hammer.destructible.isDestroyByGround = false;             // a mace stays out through the swing
+        hammer.gameObject.layer = Layers.PlayerWeapon;
         HeroBart bart = go.AddComponent<HeroBart>();
+        bart.pickupThrowAbility = ScriptableObject.CreateInstance<PickupThrowAbility>();
+        bart.pickupAnchor = Part("PickupAnchor", go.transform);
         GameObject swing = Part("WeaponTrigger", go.transform, typeof(BoxCollider2D));
         swing.layer = Layers.PlayerWeapon;
         swing.transform.localPosition = new Vector3(1f, 0f, 0f);
@@ -153,6 +162,25 @@ public static class HeroWorld {
         bart.blockCollider = Part("Block", go.transform, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
         bart.blockStunCollider = Part("BlockStun", go.transform, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
         bart.defaultAbilities.Add(ScriptableObject.CreateInstance<GuardAbility>());
+        return go;
+    }
+
+    /// <summary>A bomb whose blast collider is let go when it goes off.</summary>
+    static GameObject GrenadePrefab() {
+        GameObject go = Part("Grenade", s_prefabs, typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(CircleCollider2D));
+        go.layer = Layers.PlayerWeapon;
+        go.AddComponent<Projectile>().particleFxPrefabs = new GameObject[0];
+        BombNormalTrigger bomb = go.AddComponent<BombNormalTrigger>();
+        bomb.collidableSubobjects = new CollisionRelay[0];
+        GameObject blast = Part("Blast", go.transform, typeof(CircleCollider2D));
+        blast.layer = Layers.PlayerWeapon;
+        bomb.explodeCollider = blast.GetComponent<CircleCollider2D>();
+        bomb.explodeCollider.isTrigger = true;
+        bomb.explodeCollider.enabled = false;
+        DestructibleWeapon damage = blast.AddComponent<DestructibleWeapon>();
+        damage.collidableSubobjects = new CollisionRelay[0];
+        damage.attackDamage = 5;
+        damage.damageRangePercentage = 0;
         return go;
     }
 
@@ -313,5 +341,38 @@ public class HeroControlTests : GameTest {
         bart.ApplyDamage(hit);
         Assert.Equal(hurt ? hp - 2 : hp, health.currHP);
         Assert.Equal(hurt, bart.heroStatus == PlayerStatus.GET_HIT);
+    }
+
+    [Fact]
+    public void BartLiftsALogWithTheTriggerInputCarriesItSlowlyAndThrowsItWithAttack() {
+        HeroWorld.Play(false);
+        Hero bart = HeroWorld.Bart;
+        HeroWorld.Clu.SwitchCharacter(Directions.RIGHT);
+        GameObject log = new GameObject("Log", typeof(Rigidbody2D), typeof(BoxCollider2D));
+        log.transform.position = bart.transform.position;
+        GameObject handle = HeroWorld.Part("Handle", log.transform, typeof(BoxCollider2D));
+        handle.tag = "HeroTrigger";
+        handle.GetComponent<BoxCollider2D>().isTrigger = true;
+        TriggeredPickableItem pickable = handle.AddComponent<TriggeredPickableItem>();
+        pickable.objectRoot = log.transform;
+        pickable.InteractCollider = handle.GetComponent<BoxCollider2D>();
+        Engine.RunFrames(1);
+        bart.heroTrigger.SendMessage("OnTriggerEnter2D", handle.GetComponent<Collider2D>());
+        float runSpeed = bart.runSpeed;
+
+        HeroWorld.Press(InputActionID.Build);                   // InputManager.triggerAction
+        Assert.True(bart.IsCarryingObject());
+        Assert.Equal(bart.pickupAnchor.transform, log.transform.parent);
+        HeroWorld.P1.SetAxis((int)InputActionID.Move, 1f);
+        Engine.RunFrames(2);
+        Assert.Equal(runSpeed * 0.3f, bart.rigidBody2D.velocity.x, 3);
+        HeroWorld.P1.SetAxis((int)InputActionID.Move, 0f);
+
+        HeroWorld.Press(InputActionID.Attack);                  // sets the throw clip going
+        Assert.True(bart.IsCarryingObject());
+        bart.SendMessage("ThrowObject");                        // the clip's release event
+        Assert.False(bart.IsCarryingObject());
+        Assert.Null(log.transform.parent);
+        Assert.Equal(new Vector2(20f, 10f), log.GetComponent<Rigidbody2D>().velocity);
     }
 }

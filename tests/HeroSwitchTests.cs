@@ -1,7 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>J7: the switch inputs hand player 1 from one hero to the other; the toggle gathers followers.</summary>
+/// <summary>J7: the switch inputs hand player 1 from one hero to the other; the toggle gathers followers.
+/// (A second player needs a joystick, which the Rewired stand-in cannot connect.)</summary>
 public class HeroSwitchTests : GameTest {
     [Fact]
     public void SwitchInputPicksTheOtherHeroWhoThenTakesTheStickAndToggleRecallsAFollower() {
@@ -27,6 +28,11 @@ public class HeroSwitchTests : GameTest {
         HeroWorld.Press(InputActionID.ToggleCharacter);
         Assert.True(clu.IsFollowingOthers());
         Assert.True(bart.IsLeadingFollowers());
+        for (int i = 0; i < 30; i++) {                          // no physics: Bart runs ahead by hand
+            bart.transform.position += new Vector3(0.2f, 0f, 0f);
+            Engine.RunFrames(1);
+        }
+        Assert.Equal(clu.runSpeed, clu.rigidBody2D.velocity.x); // the follower runs after him
     }
 
     [Fact]
@@ -38,6 +44,7 @@ public class HeroSwitchTests : GameTest {
         Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);
         HeroWorld.P1.SetAxis((int)InputActionID.Move, 1f);     // the right-hand choice: the second hero
         Engine.RunFrames(2);
+        Assert.Equal(0f, HeroWorld.Clu.rigidBody2D.velocity.x); // the stick steers the menu, not the hero
         HeroWorld.P1.SetAxis((int)InputActionID.Move, 0f);
         HeroWorld.P1.SetButton((int)InputActionID.ToggleCharacter, false);
         Engine.RunFrames(3);

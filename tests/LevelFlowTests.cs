@@ -216,12 +216,14 @@ public class LevelFlowTests : GameTest {
         Assert.Same(GameObject.Find("Room").GetComponent<Room>(), RoomManager.S.currentRoom);
 
         int chips = DataManager.Instance.GetResourceAmount(ResourceTypes.Chip);
+        int rp = DataManager.Instance.GetResourceAmount(ResourceTypes.RP);
         GameObject.Find("EndLevelTrigger").SendMessage("OnTriggerEnter2D", HeroCollider());
-        Engine.RunFrames(120);
+        Engine.RunFrames(180);              // the curtain closes over two seconds
         WinScreen win = MenuManager.S.currentMenuGO.GetComponent<WinScreen>();
         Assert.Equal("+100 chips", win.rewardPanels[0].description.text);
         Assert.False(win.rewardPanels[2].gameObject.activeSelf);   // the level has two rewards
         Assert.Equal(chips + 100, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
+        Assert.Equal(rp + 30, DataManager.Instance.GetResourceAmount(ResourceTypes.RP));   // its second reward too
         Pad.Press(InputActionID.UISubmit);      // a bonus level goes on to the caravan
         Engine.RunFrames(60);
         Assert.Equal("Caravan", SceneManager.GetActiveScene().name);

@@ -10,6 +10,7 @@ public class PauseMenuTests : GameTest {
         Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<SettingsUI>());
         Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);
         Assert.Equal(0f, Time.timeScale);
+        Assert.True(MenuManager.S.topBar.leftShoulder.activeSelf);   // the LB/RB tab hints
 
         Pad.Press(InputActionID.UILeftTrigger);                  // LB from the first tab wraps to the last
         Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<MenuLoadGame>());
@@ -20,6 +21,7 @@ public class PauseMenuTests : GameTest {
         Pad.Press(InputActionID.UICancel);
         Assert.False(MenuManager.S.isMenuOpen);
         Assert.False(settings.activeSelf);
+        Assert.False(MenuManager.S.topBar.leftShoulder.activeSelf);
         Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
         Assert.Equal(1f, Time.timeScale);
     }

@@ -136,10 +136,35 @@ public class ResourceHudTests : GameTest {
     }
 
     static string[] HeartSprites() {
-        System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
+        List<string> names = new List<string>();
         foreach (Image heart in MenuManager.S.topBar.playerHealth.GetComponentsInChildren<Image>(true)) {
             if (heart.name.StartsWith("Heart") && heart.enabled) names.Add(heart.sprite.name);
         }
         return names.ToArray();
     }
+
+    /// <summary>A pre-placed generator that charges in 2 s and drops a mana pickup while a hero works its lever.</summary>
+    static void GeneratorRoom() {
+        GameObject go = new GameObject("Generator", typeof(BoxCollider2D), typeof(Rigidbody2D));
+        go.SetActive(false);
+        go.transform.position = new Vector3(3, 1, 0);
+        ResourceGenerator generator = go.AddComponent<ResourceGenerator>();
+        generator.chargeTime = 2f;
+        generator.setBlockEnableColliders = new Collider2D[0];
+        GameObject lever = ShopWorld.Part("Lever", go.transform, typeof(BoxCollider2D));
+        lever.tag = "HeroTrigger";
+        lever.GetComponent<BoxCollider2D>().isTrigger = true;
+        generator.control = lever.AddComponent<TriggeredControlItem>();
+        generator.control.moveHeroToTrigger = false;
+        generator.dropItems = go.AddComponent<DropItems>();
+        GameObject mana = ShopWorld.Part("ManaDrop", MenuManager.S.loadingScreenPrefab.transform.parent, typeof(Rigidbody2D), typeof(CircleCollider2D));
+        mana.AddComponent<Resource>().resource = ResourceTypes.Mana;
+        generator.dropItems.drops = new List<DropInfo> { new DropInfo { dropPrefab = mana } };
+        generator.dropAnchor = ShopWorld.Part("DropAnchor", go.transform).transform;
+        GameObject bar = ShopWorld.Part("Bar", go.transform, typeof(SpriteRenderer));
+        generator.progressBar = bar.AddComponent<ProgressBar>();
+        generator.progressBar.fillTransform = ShopWorld.Part("Fill", bar.transform, typeof(SpriteRenderer)).transform;
+        go.SetActive(true);
+    }
+
 }

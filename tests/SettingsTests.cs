@@ -37,6 +37,32 @@ public class SettingsTests : GameTest {
     }
 
     [Fact]
+    public void SettingsButtonsChangeVolumeAndAutoSaveAndTheyAreStored() {
+        TitleScene.SetUp();
+        Engine.RunFrames(400);                              // past the logos
+        Pad.Press(InputActionID.UISubmit);                  // press start
+        for (int i = 0; i < 3; i++) Pad.Down();             // Story, Tutorial, Endless, Settings
+        Pad.Press(InputActionID.UISubmit);
+        GameObject settings = MenuManager.S.currentMenuGO;
+
+        Pad.Press(InputActionID.UISubmit);                  // the cursor starts on music volume down
+        Assert.Equal(0.9f, MusicManager.S.musicVolume, 3);
+        Assert.Equal("90/100", settings.GetComponent<SettingsUI>().musicVolumeText.text);
+        Pad.Down();                                         // wraps to the bottom row: auto-save off
+        Pad.Press(InputActionID.UISubmit);
+        Assert.False(DataManager.Instance.autoSaveOnLevelComplete);
+        Pad.Press(InputActionID.UICancel);
+        Assert.False(settings.activeSelf);
+        Assert.False(MenuManager.S.isMenuOpen);
+
+        Engine.Reset();                                     // the next start reads the stored settings
+        TitleScene.SetUp();
+        Engine.RunFrames(2);
+        Assert.Equal(0.9f, MusicManager.S.musicVolume, 3);
+        Assert.False(DataManager.Instance.autoSaveOnLevelComplete);
+    }
+
+    [Fact]
     public void ScreenPanelSetsWindowedModeAndResolutionWhichTheNextStartRestores() {
         try {
             TitleScene.SetUp();
@@ -106,29 +132,30 @@ public class SettingsTests : GameTest {
     }
 
     [Fact]
-    public void SettingsButtonsChangeVolumeAndAutoSaveAndTheyAreStored() {
+    public void LanguagePanelSwitchesToTheLanguageChosenInItsListAndStoresIt() {
         TitleScene.SetUp();
-        Engine.RunFrames(400);                              // past the logos
-        Pad.Press(InputActionID.UISubmit);                  // press start
-        for (int i = 0; i < 3; i++) Pad.Down();             // Story, Tutorial, Endless, Settings
-        Pad.Press(InputActionID.UISubmit);
-        GameObject settings = MenuManager.S.currentMenuGO;
-
-        Pad.Press(InputActionID.UISubmit);                      // the cursor starts on music volume down
-        Assert.Equal(0.9f, MusicManager.S.musicVolume, 3);
-        Assert.Equal("90/100", settings.GetComponent<SettingsUI>().musicVolumeText.text);
-        Pad.Down();                                         // wraps to the bottom row: auto-save off
-        Pad.Press(InputActionID.UISubmit);
-        Assert.False(DataManager.Instance.autoSaveOnLevelComplete);
-        Pad.Press(InputActionID.UICancel);
-        Assert.False(settings.activeSelf);
-        Assert.False(MenuManager.S.isMenuOpen);
-
-        Engine.Reset();                                     // the next start reads the stored settings
-        TitleScene.SetUp();
+        DialogController.S.availableLanguages.Add(new LanguageInfo { languageCode = "en", displayName = "English" });
+        DialogController.S.availableLanguages.Add(new LanguageInfo { languageCode = "jp", displayName = "日本語" });
+        SettingsPanelLanguage panel = SubPanel<SettingsPanelLanguage>("Language");
+        panel.scrollPanelButton = SettingButton("Languages", panel.transform, SettingsButtonType.None, 0, 0);
+        panel.scrollPanelImage = panel.scrollPanelButton.backdropImage;
+        panel.scrollArrows = new GameObject("Arrows");
+        panel.languagesParent = new GameObject("List", typeof(RectTransform)).GetComponent<RectTransform>();
+        panel.languagesParent.SetParent(panel.transform);
+        for (int i = 0; i < 2; i++) {
+            GameObject b = new GameObject("Language" + i, typeof(Image), typeof(Button));
+            b.transform.SetParent(panel.languagesParent);
+            b.GetComponent<Button>().image = b.GetComponent<Image>();
+        }
         Engine.RunFrames(2);
-        Assert.Equal(0.9f, MusicManager.S.musicVolume, 3);
-        Assert.False(DataManager.Instance.autoSaveOnLevelComplete);
+        MenuManager.S.DelayOpenMenu(MenuType.Settings);
+        Engine.RunFrames(30);
+        Pad.Down();                                         // bottom row: Language
+        Pad.Press(InputActionID.UISubmit);
+        Pad.Down();                                         // English -> 日本語
+        Pad.Press(InputActionID.UISubmit);
+        Assert.Equal("jp", DialogController.S.GetLanguage());
+        Assert.Equal("jp", DataManager.Instance.playerData.prefLanguage);
     }
 
     [Fact]

@@ -12,9 +12,11 @@ public static class ShopWorld {
     public static Rewired.Player P1 { get { return Rewired.ReInput.players.GetPlayer(0); } }
     public static Hero Clu { get { return HeroManager.S.heroes[0]; } }
 
+    /// <summary>A child object; its components wake only if the parent is active, as in a loaded prefab.</summary>
     public static GameObject Part(string name, Transform parent, params Type[] types) {
-        GameObject go = new GameObject(name, types);
+        GameObject go = new GameObject(name);
         go.transform.SetParent(parent, false);
+        foreach (Type t in types) go.AddComponent(t);
         return go;
     }
 
@@ -178,6 +180,16 @@ public static class ShopWorld {
         Engine.RunFrames(5);   // the shop's greeting starts
     }
 
+    /// <summary>The bottom bar's hints: each shown description with the key its button names.</summary>
+    public static string Hints() {
+        List<string> hints = new List<string>();
+        foreach (GameObject group in MenuManager.S.GetBottomBarUI().buttonGroups) {
+            if (!group.activeInHierarchy) continue;
+            foreach (Text t in group.GetComponentsInChildren<Text>()) hints.Add(t.text);
+        }
+        return string.Join(" ", hints);
+    }
+
     public static string Line() { return DialogController.S.dialogUI.dialogue.npcSubtitle.line.text; }
 }
 
@@ -189,6 +201,7 @@ public class ShopTests : GameTest {
         ShopWorld.Enter(shop);
         Assert.True(MenuManager.S.IsShopActive());
         Assert.Contains(ShopWorld.Line(), new[] { "Welcome! Have a look around.", "Oh, customers! Take your time." });
+        Assert.Equal("Select Return Back Escape", ShopWorld.Hints());   // the bottom bar's hints, with their keys
         ShopWorld.Stick(1f, 0f);                        // the Heavy Wrench, next to the turret upgrade
         ShopWorld.Press(InputActionID.UISubmit);        // asks to confirm
         ShopWorld.Press(InputActionID.UISubmit);        // buys
@@ -213,6 +226,22 @@ public class ShopTests : GameTest {
         Assert.Equal(line, ShopWorld.Line());
         Assert.Equal(chips, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
         Assert.Equal(owned, DataManager.Instance.currentGameData.unlockedWeapons.Contains(2));
+    }
+
+    [Fact]
+    public void ShopTutorialTopsUpTheChipsHidesTheWayOutAndBuysOnTheFirstConfirm() {
+        ShopWorld.Play(0);
+        DialogController.S.TryPlaySequence("ShopTutorial(1, 3)");   // a tutorial conversation's command: shop 1, the wrench
+        Engine.RunFrames(5);
+        Assert.True(MenuManager.S.IsShopActive());
+        Assert.Equal(40, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));   // just enough
+        Assert.Equal("Select Return", ShopWorld.Hints());             // no Back
+        ShopWorld.Press(InputActionID.UICancel);                       // ignored
+        ShopWorld.Press(InputActionID.UISubmit);
+        Engine.RunFrames(90);
+        Assert.Equal(0, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
+        Assert.Contains((short)2, DataManager.Instance.currentGameData.unlockedWeapons);
+        Assert.False(MenuManager.S.IsShopActive());
     }
 
     [Theory]

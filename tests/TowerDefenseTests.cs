@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -20,6 +21,21 @@ static class TdLevel {
             Prefabs();
             level = Level(mode, waves, setUp);
         });
+        return level;
+    }
+
+    /// <summary>LevelScene's level, with the TD level's objects, loaded from the title as a level is: the party (Clu) spawns.</summary>
+    public static T Play<T>(TDModes mode, int waves, Action<T> setUp) where T : EnemyLevel {
+        LevelScene.Boot();
+        Prefabs();
+        T level = null;
+        SceneManager.RegisterScene(LevelScene.Name, () => {
+            LevelScene.SetUp();
+            level = Level(mode, waves, setUp);
+        });
+        Engine.RunFrames(2);
+        LevelScene.StartLevel();
+        Engine.RunFrames(120);
         return level;
     }
 
@@ -66,7 +82,7 @@ static class TdLevel {
 
     /// <summary>
     /// The level's objects, woken together: its RoomManager (unless the scene has one) and room,
-    /// DamageManager, SpawnManager with burst 1 and one spawn point at x = 10 facing left, and the
+    /// DamageManager (with its vignette, edge arrow and health bar), SpawnManager with burst 1 and one spawn point at x = 10 facing left, and the
     /// EnemyLevel with its EnemyLevelManager; setUp adds to them before they wake.
     /// </summary>
     public static T Level<T>(TDModes mode, int waves, Action<T> setUp) where T : EnemyLevel {
@@ -82,6 +98,11 @@ static class TdLevel {
         damage.vignettePrefab = Prefab("Vignette");
         Part("Image", damage.vignettePrefab, typeof(Image));
         damage.offscreenIndicatorPrefab = OffscreenIndicator();
+        damage.enemyHealthBarPrefab = Prefab("HealthBar", typeof(SpriteRenderer));
+        ProgressBar bar = damage.enemyHealthBarPrefab.AddComponent<ProgressBar>();
+        bar.barSprite = damage.enemyHealthBarPrefab.GetComponent<SpriteRenderer>();
+        bar.fillSprite = Part("Fill", damage.enemyHealthBarPrefab, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        bar.fillTransform = bar.fillSprite.transform;
         GameObject room = Part("Room", go, typeof(BoxCollider2D));
         room.AddComponent<Room>().cameraBounds = room.GetComponent<BoxCollider2D>();
         room.GetComponent<BoxCollider2D>().size = new Vector2(40f, 20f);

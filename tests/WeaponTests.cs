@@ -1,7 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>J8: the attack input fires Clu's rifle; its bullet flies, hits an enemy and goes back to the pool.</summary>
+/// <summary>J8: the attack input fires the equipped weapons: Clu's rifle (bullets from the pool), Bart's
+/// hammer (its swing trigger) and grenade hammer (a bomb with a fuse).</summary>
 public class WeaponTests : GameTest {
     static EnemySoldierSpear1 s_enemy;
 
@@ -53,4 +54,45 @@ public class WeaponTests : GameTest {
         Assert.Equal(velocity.x, velocity.y, 3);
     }
 
+    [Fact]
+    public void BartsHammerHitsWhatItsSwingTriggerOverlapsOnceTheSwingAnimationTurnsItOn() {
+        HeroWorld.Play(false);
+        HeroBart bart = (HeroBart)HeroWorld.Bart;
+        HeroWorld.Clu.SwitchCharacter(Directions.RIGHT);
+        s_enemy = CombatWorld.Enemy<EnemySoldierSpear1>(bart.transform.position + new Vector3(1f, 0f, 0f), 20);
+        Engine.RunFrames(2);
+        Health health = s_enemy.GetComponent<Health>();
+        int hp = health.currHP;
+        HeroWorld.Press(InputActionID.Attack);                  // aim, then swing on release
+        Assert.True(bart.isAttack);
+        Assert.Equal(hp, health.currHP);
+        bart.weaponTrigger.gameObject.SetActive(true);          // the swing clip's hit frame
+        Engine.RunFrames(1);
+        Assert.Equal(hp - 4, health.currHP);
+    }
+
+    [Fact]
+    public void AChargedSwingThrowsAGrenadeWhoseBlastGoesOffWhenTheFuseRunsOut() {
+        HeroWorld.Play(false);
+        HeroWorld.Clu.SwitchCharacter(Directions.RIGHT);
+        HeroWorld.P1.SetButton((int)InputActionID.Attack, true);
+        Engine.RunFrames(30);                                   // half a charge
+        HeroWorld.P1.SetButton((int)InputActionID.Attack, false);
+        Engine.RunFrames(20);                                   // the throw waits for the swing
+        BombNormalTrigger bomb = Object.FindObjectOfType<BombNormalTrigger>();
+        Vector2 velocity = bomb.GetComponent<Rigidbody2D>().velocity;
+        Assert.True(velocity.x > 10f && velocity.x < 20f);
+        Assert.Equal(velocity.x, velocity.y, 3);                 // thrown up at 45 degrees
+        Collider2D blast = bomb.explodeCollider;
+        Assert.False(blast.enabled);
+
+        s_enemy = CombatWorld.Enemy<EnemySoldierSpear1>(new Vector2(8f, 1f), 20);
+        Engine.RunFrames(30);                                   // the fuse
+        Assert.True(bomb == null);
+        Assert.True(blast.enabled);
+        Health health = s_enemy.GetComponent<Health>();
+        int hp = health.currHP;
+        blast.SendMessage("OnTriggerEnter2D", s_enemy.bodyCollider);
+        Assert.Equal(hp - 5, health.currHP);
+    }
 }

@@ -178,4 +178,76 @@ public class WorldTests : GameTest {
         go.SendMessage("OnCollisionEnter2D", new Collision2D(HeroCollider(), box, new ContactPoint2D(contact, Vector2.up, HeroCollider(), box)));
         Assert.Equal(new Vector2(vx, vy), hero.rigidBody2D.velocity);
     }
+
+    // A bubble takes the hero in, drifts with a wind field (its speed plus the wind's force there)
+    // and lets the hero go when it pops on the ground.
+    [Fact]
+    public void BubbleCarriesTheHeroWithTheWindAndDropsItWhereItPops() {
+        WorldLevel.Play(null);
+        Hero hero = HeroManager.S.heroes[0];
+        GameObject windGO = new GameObject("WindField");
+        BoxCollider2D area = windGO.AddComponent<BoxCollider2D>();
+        area.isTrigger = true;
+        area.offset = new Vector2(10, 0);
+        area.size = new Vector2(20, 4);                     // blows right from x 0 to 20
+        WindField wind = windGO.AddComponent<WindField>();
+        wind.windDirection = Directions.RIGHT;
+        wind.maxWindForce = new Vector2(10, 0);
+        wind.fieldStart = Child("Start", windGO.transform).transform;
+        wind.fieldEnd = Child("End", windGO.transform).transform;
+        wind.blockingTags = new List<string>();
+        GameObject go = new GameObject("Bubble", typeof(Rigidbody2D));
+        go.SetActive(false);
+        go.transform.position = hero.transform.position = new Vector3(5, 1, 0);
+        CircleCollider2D body = go.AddComponent<CircleCollider2D>();
+        body.isTrigger = true;
+        SnowflyBubble bubble = go.AddComponent<SnowflyBubble>();
+        bubble.generateAtStart = true;
+        bubble.bubbleDirection = Directions.UP;
+        bubble.CarryObjectLayer = 1 << Layers.Player;
+        go.SetActive(true);
+        Engine.RunFrames(1);
+
+        go.SendMessage("OnTriggerEnter2D", HeroCollider());
+        Assert.Same(go.transform, hero.transform.parent);
+        Assert.True(hero.rigidBody2D.isKinematic);
+        windGO.SendMessage("OnTriggerEnter2D", body);
+        Engine.RunFrames(2);
+        Assert.Equal(new Vector2(7.5f + 2.5f, 0), go.GetComponent<Rigidbody2D>().velocity);   // 3/4 of the force at x 5
+
+        GameObject ground = new GameObject("Ground", typeof(BoxCollider2D));
+        ground.layer = Layers.Ground;
+        go.SendMessage("OnTriggerEnter2D", ground.GetComponent<Collider2D>());
+        Assert.Null(hero.transform.parent);
+        Assert.False(hero.rigidBody2D.isKinematic);
+        Engine.RunFrames(10);
+        Assert.True(go == null);
+    }
+
+    // A patrolling kobo walks on and turns round where its front probe finds no more ground.
+    [Theory]
+    [InlineData(0f, Directions.LEFT)]
+    [InlineData(-4.8f, Directions.RIGHT)]     // at the strip's left end
+    public void PatrollingKoboTurnsAtTheEdge(float x, Directions after) {
+        WorldLevel.Play(null);
+        GameObject ground = new GameObject("Ground");
+        ground.layer = Layers.Ground;
+        ground.transform.position = new Vector3(0, -0.5f, 0);
+        ground.AddComponent<BoxCollider2D>().size = new Vector2(10, 1);   // x -5..5, top at 0
+        GameObject go = new GameObject("Kobo", typeof(Rigidbody2D), typeof(Animator));
+        go.SetActive(false);
+        go.transform.position = new Vector3(x, 0.5f, 0);
+        Transform check = Child("GroundCheck", go.transform).transform;
+        check.localPosition = new Vector3(0, -0.4f, 0);
+        Child("GroundRightCheck", check).transform.localPosition = new Vector3(0.6f, 0, 0);   // ahead of a right-facing kobo
+        KoboNormal kobo = go.AddComponent<KoboNormal>();
+        kobo.whatIsGround = 1 << Layers.Ground;
+        kobo.isPatrol = true;
+        go.SetActive(true);
+        Engine.RunFrames(2);
+        Assert.True(kobo.grounded);
+        Assert.Equal(after, kobo.direction);
+        Assert.Equal((int)after, (int)Mathf.Sign(go.transform.localScale.x));
+        Assert.Equal(kobo.speedH * (int)after, go.GetComponent<Rigidbody2D>().velocity.x);
+    }
 }
