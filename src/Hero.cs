@@ -2233,6 +2233,15 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 			faintEvent();
 		}
 		if (heroManager != null) {
+			StartCoroutine(NotifyFaint());
+		}
+	}
+
+	// HeroManager hears of the faint once the hero is down, a frame later, so the listeners of
+	// HeroesFaintedEvent (raised after every hero of a shared health has fainted) end the game first.
+	IEnumerator NotifyFaint() {
+		yield return null;
+		if (_state == PlayerStatus.FAINT) {
 			heroManager.HeroFaint(this);
 		}
 	}

@@ -43,7 +43,13 @@ public class TriggeredControlItem : TriggeredObject
 
 	protected override void Update()
 	{
-		if (!isBeenTriggered || !currentHero.IsControlledByPlayer() || GameManager.S.currentGameStatus != GameStatuses.IN_GAME)
+		if (!isBeenTriggered)
+		{
+			// Not under control yet: the base listens for the trigger press.
+			base.Update();
+			return;
+		}
+		if (!currentHero.IsControlledByPlayer() || GameManager.S.currentGameStatus != GameStatuses.IN_GAME)
 		{
 			return;
 		}

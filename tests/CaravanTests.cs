@@ -77,7 +77,11 @@ public static class CaravanScene {
         go.SetActive(true);
     }
 
-    /// <summary>The map's selection: nodes past the save's furthest level are locked.</summary>
+    /// <summary>
+    /// A node as the world map selects it, locked when past the save's furthest level. No class in
+    /// src drives the map from input (moves the selection, locks nodes, calls Confirm), so the
+    /// tests do its part.
+    /// </summary>
     public static T Node<T>(string name) where T : MapNode {
         T node = GameObject.Find(name).GetComponent<T>();
         LevelMapNode level = node as LevelMapNode;

@@ -320,6 +320,7 @@ public class HeroControlTests : GameTest {
         HeroWorld.Clu.ApplyDamage(hit);
         Assert.Equal(PlayerStatus.FAINT, HeroWorld.Clu.heroStatus);
         Assert.Equal(PlayerStatus.FAINT, HeroWorld.Bart.heroStatus);
+        Engine.RunFrames(1);                                    // HeroManager hears of it once they are down
         Assert.NotEqual(EndGameType.None, GameManager.S.endGameType);
     }
 

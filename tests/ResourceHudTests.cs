@@ -71,6 +71,24 @@ public class ResourceHudTests : GameTest {
         Assert.Equal("3", Count(ResourceTypes.Mana));
     }
 
+    [Fact]
+    public void AChipPickedUpInTheLevelShowsTheWalletOnTheBottomBarForAMoment() {
+        PlayLevel();
+        BottomBarUI bar = ShopWorld.Bar;
+        Assert.False(bar.gameObject.activeSelf);
+        GameObject go = new GameObject("Chip", typeof(CircleCollider2D));
+        go.AddComponent<Resource>().resource = ResourceTypes.Chip;
+        Engine.RunFrames(1);
+        go.SendMessage("OnTriggerEnter2D", HeroManager.S.heroes[0].GetComponent<Collider2D>());
+        Engine.RunFrames(30);
+        Assert.True(bar.gameObject.activeSelf);
+        Assert.True(bar.chipGO.activeSelf);
+        Assert.False(bar.rpGO.activeSelf);
+        Assert.Equal("1", bar.chipGO.GetComponent<ResourceUI>().countText.text);
+        Engine.RunFrames(90);                                            // shown for a second, then faded out
+        Assert.False(bar.gameObject.activeSelf);
+    }
+
     [Theory]
     [InlineData(ResourceTypes.Mana, 8, 5, ResourceTypes.Mana, 10)]              // the wallet holds 10
     [InlineData(ResourceTypes.Chip, 3, -5, ResourceTypes.Chip, 0)]              // never below zero
@@ -167,4 +185,18 @@ public class ResourceHudTests : GameTest {
         go.SetActive(true);
     }
 
+    [Fact]
+    public void GeneratorDropsAPickupWhenWorkedThenChargesBeforeTheNext() {
+        ShopWorld.Boot();
+        UnityEngine.SceneManagement.SceneManager.RegisterScene(LevelScene.Name, () => { LevelScene.SetUp(); GeneratorRoom(); });
+        ShopWorld.Play(0, false);
+        GameObject lever = GameObject.Find("Lever");
+        ShopWorld.Clu.heroTrigger.SendMessage("OnTriggerEnter2D", lever.GetComponent<Collider2D>());
+        ShopWorld.Press(InputManager.S.triggerAction);
+        Assert.Single(Object.FindObjectsOfType<Resource>());            // charged at the start: one drop at once
+        Engine.RunFrames(45);
+        Assert.Single(Object.FindObjectsOfType<Resource>());            // still charging
+        Engine.RunFrames(30);                                           // worked, the 2 s charge takes 1 s
+        Assert.Equal(2, Object.FindObjectsOfType<Resource>().Length);
+    }
 }

@@ -180,10 +180,13 @@ public static class ShopWorld {
         Engine.RunFrames(5);   // the shop's greeting starts
     }
 
+    /// <summary>The HUD's bottom bar, read without GetBottomBarUI (which shows it).</summary>
+    public static BottomBarUI Bar { get { return MenuManager.S.hudCanvas.GetComponentInChildren<BottomBarUI>(true); } }
+
     /// <summary>The bottom bar's hints: each shown description with the key its button names.</summary>
     public static string Hints() {
         List<string> hints = new List<string>();
-        foreach (GameObject group in MenuManager.S.GetBottomBarUI().buttonGroups) {
+        foreach (GameObject group in Bar.buttonGroups) {
             if (!group.activeInHierarchy) continue;
             foreach (Text t in group.GetComponentsInChildren<Text>()) hints.Add(t.text);
         }
@@ -207,7 +210,7 @@ public class ShopTests : GameTest {
         ShopWorld.Press(InputActionID.UISubmit);        // buys
         Assert.Equal(10, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
         Assert.Contains((short)2, DataManager.Instance.currentGameData.unlockedWeapons);
-        Assert.Equal("10", MenuManager.S.GetBottomBarUI().chipGO.GetComponent<ResourceUI>().countText.text);
+        Assert.Equal("10", ShopWorld.Bar.chipGO.GetComponent<ResourceUI>().countText.text);
         Assert.Contains(ShopWorld.Line(), new[] { "Thanks! Use it well.", "Pleasure doing business." });
     }
 

@@ -15,6 +15,7 @@ public abstract class GameTest : IDisposable {
         Directory.CreateDirectory(dataPath);
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
         Engine.Reset();
+        GameManager.isShuttingDown = false;   // a new run of the program starts with its statics fresh
     }
 
     public void Dispose() {

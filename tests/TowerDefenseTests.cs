@@ -70,7 +70,7 @@ static class TdLevel {
         pool.enemyArrowIndicator.AddComponent<EnemyIndicator>().arrowRender = pool.enemyArrowIndicator.GetComponent<SpriteRenderer>();
         SkipPlayerPhaseTrigger skip = pool.skipPlayerPhaseTrigger.GetComponent<SkipPlayerPhaseTrigger>();
         skip.conversationID = 900;
-        skip.dialogueDatabase = SkipConversation();
+        skip.dialogueDatabase = YesNo(900, "Skip ahead for [var=item_cost] chips?");
         MenuManager.S.chipPrefab1 = Prefab("Chip1", typeof(Rigidbody2D));
         pool.inputHintPrefab = Prefab("InputHint", typeof(Image));
         pool.inputHintPrefab.AddComponent<ButtonGUIControl>().buttonImage = pool.inputHintPrefab.GetComponent<Image>();
@@ -82,8 +82,9 @@ static class TdLevel {
 
     /// <summary>
     /// The level's objects, woken together: its RoomManager (unless the scene has one) and room,
-    /// DamageManager (with its vignette, edge arrow and health bar), SpawnManager with burst 1 and one spawn point at x = 10 facing left, and the
-    /// EnemyLevel with its EnemyLevelManager; setUp adds to them before they wake.
+    /// DamageManager (with its vignette, edge arrow and health bar), SpawnManager with burst 1 and
+    /// one spawn point at x = 10 facing left, and the EnemyLevel (2 s player phases) with its
+    /// EnemyLevelManager; setUp adds to them before they wake.
     /// </summary>
     public static T Level<T>(TDModes mode, int waves, Action<T> setUp) where T : EnemyLevel {
         GameObject go = new GameObject("Level");
@@ -137,29 +138,32 @@ static class TdLevel {
         return go;
     }
 
-    /// <summary>"Skip ahead for N chips?" with a yes and a no, answering through the Lua variable response.</summary>
-    static DialogueDatabase SkipConversation() {
+    /// <summary>A question with a yes and a no, answering through the Lua variable response.</summary>
+    public static DialogueDatabase YesNo(int id, string question) {
         DialogueDatabase db = ScriptableObject.CreateInstance<DialogueDatabase>();
-        Conversation c = new Conversation { id = 900, Title = "TD/SkipPlayerPhase" };
+        Conversation c = new Conversation { id = id, Title = "TD/" + id };
         c.dialogueEntries.Add(Entry(0, 0, "", null, 1));
-        c.dialogueEntries.Add(Entry(1, 10, "Skip ahead for [var=item_cost] chips?", null, 2, 3));
+        c.dialogueEntries.Add(Entry(1, 10, question, null, 2, 3));
         c.dialogueEntries.Add(Entry(2, 6, "Yes", "Variable[\"response\"] = true"));
         c.dialogueEntries.Add(Entry(3, 6, "No", "Variable[\"response\"] = false"));
         db.conversations.Add(c);
         return db;
     }
 
+    /// <summary>Answers the open yes/no question: past the question, the answer, past the answer.</summary>
+    public static void Answer(bool yes) {
+        DialogueScene.Confirm();
+        Engine.RunFrames(30);
+        if (!yes) Pad.Down();
+        DialogueScene.Confirm();
+        Engine.RunFrames(30);
+        DialogueScene.Confirm();
+    }
+
     static DialogueEntry Entry(int id, int actor, string text, string script, params int[] links) {
         DialogueEntry e = new DialogueEntry { id = id, ActorID = actor, ConversantID = actor == 6 ? 10 : 6, DialogueText = text, Sequence = "", userScript = script };
         foreach (int link in links) e.outgoingLinks.Add(new Link { destinationDialogueID = link });
         return e;
-    }
-
-    public static void Press(InputActionID action) {
-        DialogueScene.player.SetButton((int)action, true);
-        Engine.RunFrames(1);
-        DialogueScene.player.SetButton((int)action, false);
-        Engine.RunFrames(1);
     }
 
     /// <summary>The arrow at the screen edge that points at a hit base: its view, frame, glow and arrow.</summary>
@@ -203,9 +207,7 @@ static class TdLevel {
         go.transform.position = new Vector3(x, 0f, 0f);
         TowerDefenseBase tdBase = go.AddComponent<TowerDefenseBase>();
         tdBase.health = go.AddComponent<Health>();
-        GameObject explode = new GameObject("Explode", typeof(BoxCollider2D));
-        explode.transform.SetParent(go.transform, false);
-        tdBase.explodeCollider = explode.GetComponent<BoxCollider2D>();
+        tdBase.explodeCollider = Part("Explode", go, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
         tdBase.explosionEffect = Prefab("BaseExplosion");
         go.SetActive(true);
         return tdBase;
@@ -267,15 +269,11 @@ public class TowerDefenseTests : GameTest {
         SkipPlayerPhaseTrigger skip = UnityEngine.Object.FindObjectOfType<SkipPlayerPhaseTrigger>();
         Assert.Equal(-10f, skip.transform.position.x);
         skip.HeroTriggerIn(hero);
-        TdLevel.Press(InputManager.S.triggerAction);
+        Pad.Press(InputManager.S.triggerAction);
         Assert.Equal("Skip ahead for 2 chips?", DialogueScene.ui.dialogue.npcSubtitle.line.text);
-        Engine.RunFrames(60);
+        Engine.RunFrames(30);
         Assert.True(level.IsInPlayerPhase());   // paused while asked
-        DialogueScene.Confirm();
-        Engine.RunFrames(30);
-        DialogueScene.Confirm();                // yes
-        Engine.RunFrames(30);
-        DialogueScene.Confirm();
+        TdLevel.Answer(true);
         Assert.Equal(1, level.waveIndex);
         Assert.Equal(2, Array.FindAll(UnityEngine.Object.FindObjectsOfType<Rigidbody2D>(), b => b.name.StartsWith("Chip1")).Length);
         Engine.RunFrames(70);
@@ -285,7 +283,7 @@ public class TowerDefenseTests : GameTest {
     }
 }
 
-/// <summary>The rules the runs rest on: trigger-mode waves, the base's last heart.</summary>
+/// <summary>The rules the runs rest on: trigger-mode waves, the base's last heart, end-of-wave cinematics, tutorial popups, start prompts.</summary>
 public class TowerDefenseRuleTests : GameTest {
     [Fact]
     public void TriggerModeWavesStartOnlyFromTriggersAndOneAskedForInBattleWaits() {
@@ -328,5 +326,81 @@ public class TowerDefenseRuleTests : GameTest {
         tdBase.SendMessage("OnTriggerEnter2D", TdLevel.Enemies()[0].GetComponent<Collider2D>());
         Assert.Equal(0, level.currTowerHP);
         Assert.Equal(EndGameType.Loss, GameManager.S.GetEndGameResult());
+    }
+
+    [Fact]
+    public void ACinematicCuedForAWavesEndShowsItsObjectBeforeThePlayerPhase() {
+        EnemyLevel level = TdLevel.Boot<EnemyLevel>(TDModes.TIMED, 2);
+        GameObject gate = new GameObject("Gate");
+        gate.transform.position = new Vector3(5f, 0f, 0f);
+        TowerDefenseCinematic cinematic = new GameObject("GateOpens").AddComponent<TowerDefenseCinematic>();
+        cinematic.objectToActivate = gate;
+        cinematic.cameraFocusDuration = 1f;
+        cinematic.componentsToEnable = new List<Behaviour>();
+        cinematic.componentsToDisable = new List<Behaviour>();
+        Engine.RunFrames(2);
+        Assert.False(gate.activeSelf);
+
+        level.StartTowerDefense();
+        level.SkipPlayerPhase();
+        Engine.RunFrames(70);
+        TdLevel.KillAll();
+        Engine.RunFrames(3);
+        Assert.False(level.IsInPlayerPhase());          // the camera pans to the gate first
+        Engine.RunFrames(90);
+        Assert.True(gate.activeSelf);
+        Assert.True(CameraManager.S.GetActiveCamera().transform.position.x > 4f);
+        Assert.False(level.IsInPlayerPhase());          // held there for a second
+        Engine.RunFrames(60);
+        Assert.True(level.IsInPlayerPhase());
+    }
+
+    [Fact]
+    public void ATutorialPopupStopsTheRunAsItStartsAndPagesOnWithConfirm() {
+        EnemyLevel level = TdLevel.Boot<EnemyLevel>(TDModes.TIMED, 1);
+        TutorialPopup popup = new GameObject("TutorialPopup").AddComponent<TutorialPopup>();
+        popup.canvasGO = TdLevel.Part("Canvas", popup.gameObject, typeof(Canvas));
+        popup.pages = new List<GameObject>();
+        popup.pageLabels = new List<Text>();
+        for (int i = 0; i < 2; i++) {
+            popup.pages.Add(TdLevel.Part("Page" + i, popup.canvasGO));
+            popup.pageLabels.Add(TdLevel.Part("Label", popup.pages[i], typeof(Text)).GetComponent<Text>());
+        }
+        Engine.RunFrames(2);
+        Assert.False(popup.canvasGO.activeSelf);
+
+        EnemyLevelManager.S.StartTowerDefense(0);
+        Assert.True(popup.pages[0].activeInHierarchy);
+        Assert.Equal("1/2", popup.pageLabels[0].text);
+        Engine.RunFrames(60);
+        Assert.Equal(2f, level.GetPlayerPhaseTimeRemaining());   // time stands still while it is open
+        Pad.Press(InputActionID.UISubmit);
+        Assert.True(popup.pages[1].activeInHierarchy);
+        Assert.False(popup.pages[0].activeSelf);
+        Pad.Press(InputActionID.UISubmit);
+        Assert.False(popup.canvasGO.activeSelf);
+        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+        Engine.RunFrames(30);
+        Assert.True(level.GetPlayerPhaseTimeRemaining() < 2f);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]                         // no: the prompt can be used again
+    public void AStartPromptAsksFirstAndStartsTheRunOnYes(bool yes) {
+        EnemyLevel level = TdLevel.Boot<EnemyLevel>(TDModes.TIMED, 1);
+        DialogController.S.TryAddDatabase(TdLevel.YesNo(901, "Ready for the first wave?"));
+        TriggeredStartTD prompt = new GameObject("StartTD").AddComponent<TriggeredStartTD>();
+        prompt.conversationID = 901;
+        Hero hero = TdLevel.Hero(0f);
+        Engine.RunFrames(2);
+
+        prompt.HeroTriggerIn(hero);
+        Pad.Press(InputManager.S.triggerAction);
+        Assert.Equal("Ready for the first wave?", DialogueScene.ui.dialogue.npcSubtitle.line.text);
+        Engine.RunFrames(30);
+        TdLevel.Answer(yes);
+        Assert.Equal(yes, level.isTowerDefenseStarted);
+        Assert.Equal(yes, prompt.IsControlledByHero());
     }
 }

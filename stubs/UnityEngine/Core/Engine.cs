@@ -27,8 +27,11 @@ namespace UnityEngine {
             for (int i = 0; i < n && !QuitRequested; i++) Frame();
         }
 
-        /// <summary>Destroys every object and resets time, input-free state and scenes (tests call it first).</summary>
+        /// <summary>Quits as Unity does (OnApplicationQuit to every script), destroys every object and resets time and scenes (tests call it first).</summary>
         public static void Reset() {
+            foreach (GameObject go in Roots().ToArray()) {
+                foreach (Component c in Descendants(go, true)) if (c is MonoBehaviour && c.m_awoken) Call(c, "OnApplicationQuit");
+            }
             foreach (GameObject go in Roots().ToArray()) DestroyNow(go);
             s_objects.Clear();
             s_coroutines.Clear();
