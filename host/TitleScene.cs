@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using PixelCrushers.DialogueSystem;
+using Rewired.UI.ControlMapper;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -26,7 +27,7 @@ public static class TitleScene {
 
         // Woken in this order: DialogController keeps HeroManager.S from its Awake.
         List<GameObject> roots = new List<GameObject>();
-        roots.Add(Root("HeroManager", typeof(HeroManager)));
+        roots.Add(HeroManagerObject(prefabs.transform));
         roots.Add(Managers(prefabs.transform));
         roots.Add(MenuManagerObject(prefabs.transform));
         roots.Add(GuiDisplay());
@@ -60,7 +61,7 @@ public static class TitleScene {
             gm.difficultySettings.Add(settings);
         }
         Add<InputManager>(go);
-        Add<MusicManager>(go);
+        Add<MusicManager>(go).itemLandingImpacts.Add(new ItemLandingSFX { itemSize = ImpactAttackSize.Medium });   // the landing sounds
         Add<PlatformManager>(go);
         Add<MetricsManager>(go);
         DataManager data = Add<DataManager>(go);
@@ -77,6 +78,10 @@ public static class TitleScene {
         PoolManager pool = Add<PoolManager>(Child("PoolManager", go.transform));
         pool.skipPlayerPhaseTrigger = Child("SkipPlayerPhaseTrigger", prefabs);
         Add<SkipPlayerPhaseTrigger>(pool.skipPlayerPhaseTrigger);
+        pool.inputHintPrefab = Child("InputHint", prefabs, typeof(SpriteRenderer));
+        Add<ButtonGUIControl>(pool.inputHintPrefab).buttonSprite = pool.inputHintPrefab.GetComponent<SpriteRenderer>();
+        pool.battleTextPrefab = Child("BattleText", prefabs, typeof(TextMesh), typeof(MeshRenderer), typeof(Rigidbody2D));
+        pool.battleTextPrefab.GetComponent<MeshRenderer>().material = new Material((Shader)null);
 
         GameObject dialogue = Child("Dialogue Manager", go.transform);
         DialogueSystemController dsc = Add<DialogueSystemController>(dialogue);
@@ -100,6 +105,11 @@ public static class TitleScene {
         dc.loadingTextID = "Menu/Loading";
         dc.gainedRPTextID = "Dialogue/GainedRP";
         dc.checkpointTextID = "Menu/Checkpoint";
+        foreach (HeroTypes actor in new[] { HeroTypes.BART, HeroTypes.CLU, HeroTypes.KOBO, HeroTypes.KAIIM, HeroTypes.ZULA }) {
+            dc.actorNameTextIDs.Add(new DialogController.ActorNameTextID { actorType = actor, textID = "Actor/" + actor });
+        }
+        dc.availableLanguages.Add(new LanguageInfo { languageCode = "en", displayName = "English" });
+        dc.availableLanguages.Add(new LanguageInfo { languageCode = "jp", displayName = "日本語" });
         return go;
     }
 
@@ -121,6 +131,8 @@ public static class TitleScene {
         dialogueUI.alertText = Label("Alert", ui.transform, "");
         dialogueUI.alertText.gameObject.SetActive(false);
         dialogueUI.emphasisColors.Add(Color.yellow);
+        dialogueUI.bottomBarDisplayOptions = Add<BottomBarDisplayOptions>(ui);
+        dialogueUI.bottomBarDisplayOptions.enabled = false;   // the dialogue UI shows its hints while a line waits
         return go;
     }
 
@@ -133,6 +145,16 @@ public static class TitleScene {
         mm.menuInfos.Add(Menu(MenuType.CoOpPopup, CoOpPopupPrefab(prefabs)));
         mm.menuInfos.Add(Menu(MenuType.DifficultyPopup, DifficultyPopupPrefab(prefabs)));
         mm.menuInfos.Add(Menu(MenuType.Settings, SettingsPrefab(prefabs)));
+        mm.menuInfos.Add(Menu(MenuType.WinScreen, WinScreenPrefab(prefabs)));
+        mm.menuInfos.Add(Menu(MenuType.LossScreen, LossScreenPrefab(prefabs)));
+        mm.menuInfos.Add(Menu(MenuType.Shop, ShopPrefab(prefabs)));
+        mm.menuInfos.Add(Menu(MenuType.PauseCutscene, PauseCutscenePrefab(prefabs)));
+        mm.menuInfos.Add(Menu(MenuType.SkipCaravanPopup, SkipCaravanPopupPrefab(prefabs)));
+        mm.pauseMenus.AddRange(new[] { MenuType.Settings, MenuType.SaveLoadMenu });
+        foreach (ResourceTypes type in Enum.GetValues(typeof(ResourceTypes))) {
+            mm.resourceSprites.Add(new MenuManager.ResourceInfo { type = type, textColor = Color.white });
+        }
+        mm.enemyLevelUIPrefab = EnemyLevelUIPrefab(prefabs);
         mm.outScreenMenuPoint = Child("OutScreenMenuPoint", go.transform).transform;
         return go;
     }
@@ -193,6 +215,7 @@ public static class TitleScene {
         cam.maxZ = -20f;   // the zoom range the camera moves in, as the prefab sets it
         cam.minZ = -30f;
         cam.blackBG = Add<SpriteRenderer>(Child("BlackBG", go.transform));
+        cam.cameraMask = Child("CameraMask", go.transform);   // the split-screen mask
         return cam;
     }
 
@@ -279,11 +302,18 @@ public static class TitleScene {
         GameObject topGO = Child("TopBar", go.transform);
         TopBarUI top = Add<TopBarUI>(topGO);
         top.portraitsAnchor = Child("Portraits", topGO.transform);
-        top.playerHealth = Add<HeroGUI>(Child("PlayerHealth", topGO.transform));
-        top.towerHealth = Add<TowerHealthUI>(Child("TowerHealth", topGO.transform));
+        HeroGUI health = top.playerHealth = Add<HeroGUI>(Child("PlayerHealth", topGO.transform));
+        health.heartsParent = health.transform;
+        health.heart0 = Child("Heart", health.transform, typeof(RectTransform), typeof(Image));
+        health.portraitBg = Add<Image>(Child("PortraitBg", health.transform, typeof(RectTransform)));
+        health.portrait = Add<Image>(Child("Portrait", health.portraitBg.transform));
+        health.portraitLabel = Label("Label", health.portraitBg.transform, "");
+        TowerHealthUI tower = top.towerHealth = Add<TowerHealthUI>(Child("TowerHealth", topGO.transform));
+        tower.towerHeartsParent = tower.transform;
+        tower.towerHealthHeart0 = Add<Image>(Child("Heart", tower.transform, typeof(RectTransform)));
+        tower.towerHealthPortrait = Add<Image>(Child("Portrait", tower.transform));
         top.resourcesPanel = Child("Resources", topGO.transform);
-        top.resourceUI = Add<ResourceUI>(Child("ResourceUI", top.resourcesPanel.transform));
-        top.resourceUI.resourceType = ResourceTypes.Mana;
+        top.resourceUI = Counter(Child("ResourceUI", top.resourcesPanel.transform), ResourceTypes.Mana);
         top.leftShoulder = Child("LB", topGO.transform);
         top.rightShoulder = Child("RB", topGO.transform);
         top.leftShoulderIcon = Add<Image>(Child("Icon", top.leftShoulder.transform));
@@ -291,8 +321,8 @@ public static class TitleScene {
 
         GameObject bottomGO = Child("BottomBar", go.transform, typeof(CanvasGroup));
         BottomBarUI bottom = Add<BottomBarUI>(bottomGO);
-        bottom.chipGO = Child("Chips", bottomGO.transform);
-        bottom.rpGO = Child("RP", bottomGO.transform);
+        bottom.chipGO = Counter(Child("Chips", bottomGO.transform), ResourceTypes.Chip).gameObject;
+        bottom.rpGO = Counter(Child("RP", bottomGO.transform), ResourceTypes.RP).gameObject;
         bottom.leftAnchor = Child("Left", bottomGO.transform).transform;
         bottom.rightAnchor = Child("Right", bottomGO.transform).transform;
         GameObject group = Child("ButtonGroup", bottomGO.transform);
@@ -319,7 +349,18 @@ public static class TitleScene {
         GameObject buildGO = Child("BuildArea", go.transform, typeof(RectTransform));
         BuildAreaUI build = Add<BuildAreaUI>(buildGO);
         build.rectTransform = buildGO.GetComponent<RectTransform>();
+        build.label = Label("Label", buildGO.transform, "");
+        build.icon = Add<Image>(Child("Icon", buildGO.transform));
         return go;
+    }
+
+    /// <summary>A resource counter: its icon and count.</summary>
+    static ResourceUI Counter(GameObject go, ResourceTypes type) {
+        ResourceUI counter = Add<ResourceUI>(go);
+        counter.resourceType = type;
+        counter.icon = Add<Image>(go);
+        counter.countText = Label("Count", go.transform, "");
+        return counter;
     }
 
     static UITransition FadeTransition(GameObject go) {
@@ -456,20 +497,290 @@ public static class TitleScene {
             button.descriptionTextID = "Settings/" + buttons[i] + "_Desc";
         }
         ui.defaultPanel = panel;
+        ui.controlMapperPrefab = Child("ControlMapper", prefabs, typeof(ControlMapper));
         return go;
     }
 
-    // Building blocks -------------------------------------------------------------------------
+    static GameObject WinScreenPrefab(Transform prefabs) {
+        GameObject go = Child("WinScreen", prefabs, typeof(Canvas));
+        WinScreen win = Add<WinScreen>(go);
+        for (int i = 0; i < 3; i++) {
+            win.metricPanels.Add(RewardPanel("Metric" + i, go.transform));
+            win.rewardPanels.Add(RewardPanel("Reward" + i, go.transform));
+            win.stars.Add(Add<Image>(Child("Star" + i, go.transform)));
+            win.arrows.Add(Add<Image>(Child("Arrow" + i, go.transform)));
+        }
+        return go;
+    }
+
+    static WinScreenPanel RewardPanel(string name, Transform parent) {
+        GameObject go = Child(name, parent);
+        WinScreenPanel panel = Add<WinScreenPanel>(go);
+        panel.icon = Add<Image>(go);
+        panel.title = Label("Title", go.transform, "");
+        panel.description = Label("Description", go.transform, "");
+        return panel;
+    }
+
+    static GameObject LossScreenPrefab(Transform prefabs) {
+        GameObject go = Child("LossScreen", prefabs, typeof(Canvas));
+        LossScreen loss = Add<LossScreen>(go);
+        loss.descriptionText = Label("Description", go.transform, "");
+        loss.gameTips = new[] { "Build turrets." };
+        LossScreen.MenuChoiceType[] types = { LossScreen.MenuChoiceType.Retry, LossScreen.MenuChoiceType.RetryEasier,
+            LossScreen.MenuChoiceType.Caravan, LossScreen.MenuChoiceType.TitleScreen };
+        loss.buttonChoices = new LossScreen.MenuChoiceButton[types.Length];
+        for (int i = 0; i < types.Length; i++) {
+            LossScreen.MenuChoiceButton b = new LossScreen.MenuChoiceButton();
+            b.menuChoiceType = types[i];
+            b.buttonText = Label(types[i].ToString(), go.transform, "");
+            b.textID = "LossScreen/" + types[i];
+            loss.buttonChoices[i] = b;
+        }
+        return go;
+    }
+
+    static GameObject ShopPrefab(Transform prefabs) {
+        GameObject go = Child("Shop", prefabs, typeof(Canvas));
+        BottomBarDisplayOptions bar = Add<BottomBarDisplayOptions>(go);
+        bar.rightAlignedOptions.Add(new BottomBarDisplayOption("Menu/Select", InputActionID.UISubmit));
+        bar.rightAlignedOptions.Add(new BottomBarDisplayOption("Menu/Back", InputActionID.Cancel));
+        bar.showChip = true;
+        GameObject menuGO = Child("ItemMenu", go.transform);
+        ShopItemMenu menu = Add<ShopItemMenu>(menuGO);
+        menu.leftArrow = Add<Image>(Child("Left", menuGO.transform));
+        menu.rightArrow = Add<Image>(Child("Right", menuGO.transform));
+        menu.cardAnchor = Child("Cards", menuGO.transform).transform;
+        for (int i = 0; i < 4; i++) {
+            GameObject slot = Child("Card" + i, menu.cardAnchor);
+            slot.transform.localPosition = new Vector3(i % 2, -(i / 2), 0);
+        }
+        GameObject cardGO = menu.cardAnchor.GetChild(0).gameObject;   // the card template
+        ShopItemCard card = Add<ShopItemCard>(cardGO);
+        card.icon = Add<Image>(Child("Icon", cardGO.transform));
+        card.cardBG = Add<Image>(cardGO);
+        card.labelBackdrop = Add<Image>(Child("LabelBg", cardGO.transform));
+        card.label = Label("Label", cardGO.transform, "");
+        menu.itemCard0 = card;
+        menu.descriptionPanel = DescriptionPanel(menuGO.transform);
+        ShopUI ui = Add<ShopUI>(go);
+        ui.shopItemMenu = menu;
+        ui.bottomBarOptions = bar;
+        ui.dialogueDatabase = Resources.Load<DialogueDatabase>("Dialogue/DialogueDatabase");
+        ui.chipCostTextID = "Shop/ChipCost";
+        ui.rpCostTextID = "Shop/RPCost";
+        ui.buyTextID = "Shop/Buy";
+        ui.freeTextID = "Shop/Free";
+        ui.soldTextID = "Shop/Sold";
+        ui.lockedTextID = "Shop/Locked";
+        return go;
+    }
+
+    /// <summary>An item's name, text, stats and icon, as the shop and equipment menus show it.</summary>
+    public static ItemDescriptionPanel DescriptionPanel(Transform parent) {
+        GameObject go = Child("Description", parent);
+        ItemDescriptionPanel panel = Add<ItemDescriptionPanel>(go);
+        panel.nameText = Label("Name", go.transform, "");
+        panel.descriptionText = Label("Text", go.transform, "");
+        panel.statsText = Label("Stats", go.transform, "");
+        panel.icon = Add<Image>(Child("Icon", go.transform));
+        return panel;
+    }
+
+    static GameObject PauseCutscenePrefab(Transform prefabs) {
+        GameObject go = Child("PauseCutscene", prefabs, typeof(Canvas));
+        PauseCutsceneUI ui = Add<PauseCutsceneUI>(go);
+        ui.resumeButton = Add<Image>(Child("Resume", go.transform));
+        ui.skipButton = Add<Image>(Child("Skip", go.transform));
+        return go;
+    }
+
+    static GameObject SkipCaravanPopupPrefab(Transform prefabs) {
+        GameObject go = Child("SkipCaravanPopup", prefabs, typeof(Canvas));
+        SkipCaravanPopup popup = Add<SkipCaravanPopup>(go);
+        popup.saveButton = Add<Image>(Child("Save", go.transform));
+        popup.continueButton = Add<Image>(Child("Continue", go.transform));
+        popup.highlightButtonColor = Selected;
+        return go;
+    }
+
+    /// <summary>The tower-defence HUD: the enemy count, the wave's time bar and label, the phase banners.</summary>
+    static GameObject EnemyLevelUIPrefab(Transform prefabs) {
+        GameObject go = Child("EnemyLevelUI", prefabs, typeof(Canvas));
+        EnemyLevelUI ui = Add<EnemyLevelUI>(go);
+        ui.enemyIndicator = Child("EnemyIndicator", go.transform, typeof(TextMesh));
+        ui.timeBar = Child("TimeBar", go.transform, typeof(Image));
+        ui.countdownBar = Add<ProgressBar>(ui.timeBar);
+        ui.countdownBar.barImage = ui.timeBar.GetComponent<Image>();
+        ui.countdownBar.fillImage = Add<Image>(Child("Fill", ui.timeBar.transform));
+        ui.countdownBar.fillTransform = ui.countdownBar.fillImage.transform;
+        ui.waveLabel = Label("Wave", go.transform, "");
+        ui.waveLabelTextID = "HUD/Wave";
+        ui.waveLabelCountdownTextID = "HUD/WaveCountdown";
+        ui.enemyPhase = Child("EnemyPhase", go.transform, typeof(GUIFlash));
+        ui.playerPhase = Child("PlayerPhase", go.transform, typeof(GUIFlash));
+        return go;
+    }
+
+    // Heroes ----------------------------------------------------------------------------------
+
+    /// <summary>HeroManager with the heroes' prefabs (the Animator stand-in has no state machine, so each
+    /// weapon's fire rate, not its clip, ends an attack) and the character menu.</summary>
+    static GameObject HeroManagerObject(Transform prefabs) {
+        GameObject go = Root("HeroManager");
+        HeroManager hm = Add<HeroManager>(go);
+        hm.isStaminaEnabled = true;
+        hm.characterMenuPrefab = CharacterMenuPrefab(prefabs);
+        hm.heroPrefabs = new[] { HeroInfo(HeroTypes.CLU, CluPrefab(prefabs)), HeroInfo(HeroTypes.BART, BartPrefab(prefabs)),
+            HeroInfo(HeroTypes.KOBO, KoboPrefab(prefabs)) };
+        return go;
+    }
+
+    static HeroManager.HeroPrefabInfo HeroInfo(HeroTypes type, GameObject prefab) {
+        HeroManager.HeroPrefabInfo info = new HeroManager.HeroPrefabInfo();
+        info.heroType = type;
+        info.heroPrefab = prefab;
+        info.heroData = Resources.Load<HeroData>("Data/Heroes/" + type + "Data");
+        return info;
+    }
+
+    /// <summary>Body, sprite, animator, health, stamina bar and the hero trigger that finds a partner.</summary>
+    static GameObject HeroBody(string name, Transform prefabs) {
+        GameObject go = Child(name, prefabs, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer), typeof(Animator), typeof(HeroAudio));
+        go.tag = "Player";
+        go.layer = Layers.Player;
+        DestructibleHero destructible = Add<DestructibleHero>(go);
+        destructible.health = Add<Health>(go);
+        destructible.invincibleTime = 1f;
+        HeroStamina stamina = Add<HeroStamina>(Child("Stamina", go.transform));
+        stamina.guiStaminaBar = Child("Bar", stamina.transform, typeof(SpriteRenderer));
+        stamina.guiStaminaFill = Child("Fill", stamina.transform, typeof(SpriteRenderer));
+        stamina.chargeParticle = Child("Charge", stamina.transform);
+        GameObject trigger = Child("HeroTrigger", go.transform, typeof(BoxCollider2D));
+        trigger.layer = Layers.PlayerTrigger;
+        trigger.GetComponent<BoxCollider2D>().isTrigger = true;
+        Add<HeroTrigger>(trigger).triggerLayer = 1 << Layers.Player;
+        return go;
+    }
+
+    static T HeroComponent<T>(GameObject body, HeroTypes type) where T : Hero {
+        T hero = Add<T>(body);
+        hero.thisHeroType = type;
+        hero.fireRateOverridesAnimation = true;
+        hero.itemMenuPosition = Child("ItemMenuPosition", body.transform).transform;
+        return hero;
+    }
+
+    static GameObject CluPrefab(Transform prefabs) {
+        GameObject go = HeroBody("Clu", prefabs);
+        Child("RightSprite", go.transform, typeof(SpriteRenderer));
+        Add<AfterImage>(go).sourceSprite = go.GetComponent<SpriteRenderer>();
+        HeroWeaponCluRifle rifle = Add<HeroWeaponCluRifle>(Child("Rifle", go.transform));
+        rifle.ammoPrefab = BulletPrefab(prefabs);
+        rifle.bulletSpeed = 20f;
+        rifle.bulletExistTime = 1f;
+        rifle.normalFireRate = 0.2f;
+        rifle.staminaAttackCost = 0.5f;
+        rifle.fullChargeTime = 1f;
+        HeroClu clu = HeroComponent<HeroClu>(go, HeroTypes.CLU);
+        clu.defaultAbilities.Add(ScriptableObject.CreateInstance<DashAbility>());
+        return go;
+    }
+
+    static GameObject BulletPrefab(Transform prefabs) {
+        GameObject go = Child("Bullet", prefabs, typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        go.layer = Layers.PlayerWeapon;
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        Add<Projectile>(go);
+        DestructibleWeaponCluRifle damage = Add<DestructibleWeaponCluRifle>(go);
+        damage.attackDamage = 3;
+        damage.fullChargeDamage = 6;
+        damage.damageRangePercentage = 0;
+        damage.critChance = 0;
+        damage.destroyWhenHit = true;
+        return go;
+    }
+
+    static GameObject BartPrefab(Transform prefabs) {
+        GameObject go = HeroBody("Bart", prefabs);
+        GameObject hammerGO = Child("Hammer", go.transform);
+        hammerGO.layer = Layers.PlayerWeapon;
+        HeroWeaponBartGrenade hammer = Add<HeroWeaponBartGrenade>(hammerGO);
+        hammer.grenadePrefab = GrenadePrefab(prefabs);
+        hammer.grenadeSpeed = 10f;
+        hammer.fullchargeGrenadeSpeed = 20f;
+        hammer.grenadeExistTime = 0.5f;
+        hammer.normalFireRate = 0.3f;
+        hammer.staminaAttackCost = 0.5f;
+        hammer.fullChargeTime = 1f;
+        hammer.destructible = Add<DestructibleWeaponBart>(hammerGO);
+        hammer.destructible.attackDamage = 4;
+        hammer.destructible.damageRangePercentage = 0;
+        hammer.destructible.isDestroyByGround = false;             // a mace stays out through the swing
+        HeroBart bart = HeroComponent<HeroBart>(go, HeroTypes.BART);
+        bart.pickupThrowAbility = ScriptableObject.CreateInstance<PickupThrowAbility>();
+        bart.pickupAnchor = Child("PickupAnchor", go.transform);
+        GameObject swing = Child("WeaponTrigger", go.transform, typeof(BoxCollider2D));
+        swing.layer = Layers.PlayerWeapon;
+        swing.transform.localPosition = new Vector3(1f, 0f, 0f);
+        swing.GetComponent<BoxCollider2D>().isTrigger = true;
+        bart.weaponTrigger = Add<CollisionRelay>(swing);
+        swing.SetActive(false);                                  // the swing animation turns it on
+        bart.blockCollider = Child("Block", go.transform, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
+        bart.blockStunCollider = Child("BlockStun", go.transform, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
+        bart.defaultAbilities.Add(ScriptableObject.CreateInstance<GuardAbility>());
+        return go;
+    }
+
+    /// <summary>A bomb whose blast collider is let go when it goes off.</summary>
+    static GameObject GrenadePrefab(Transform prefabs) {
+        GameObject go = Child("Grenade", prefabs, typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(CircleCollider2D));
+        go.layer = Layers.PlayerWeapon;
+        Add<Projectile>(go);
+        BombNormalTrigger bomb = Add<BombNormalTrigger>(go);
+        GameObject blast = Child("Blast", go.transform, typeof(CircleCollider2D));
+        blast.layer = Layers.PlayerWeapon;
+        bomb.explodeCollider = blast.GetComponent<CircleCollider2D>();
+        bomb.explodeCollider.isTrigger = true;
+        bomb.explodeCollider.enabled = false;
+        DestructibleWeapon damage = Add<DestructibleWeapon>(blast);
+        damage.attackDamage = 5;
+        damage.damageRangePercentage = 0;
+        return go;
+    }
+
+    static GameObject KoboPrefab(Transform prefabs) {
+        GameObject go = HeroBody("Kobo", prefabs);
+        Child("RightSprite", go.transform, typeof(SpriteRenderer));
+        HeroComponent<HeroKobo>(go, HeroTypes.KOBO);
+        return go;
+    }
+
+    /// <summary>Four choices around the hero: up, right, down, left.</summary>
+    static GameObject CharacterMenuPrefab(Transform prefabs) {
+        GameObject go = Child("CharacterMenu", prefabs);
+        CharacterMenu menu = Add<CharacterMenu>(go);
+        menu.useVignette = false;
+        foreach (string name in new[] { "Up", "Right", "Down", "Left" }) {
+            CharacterMenuChoice choice = Add<CharacterMenuChoice>(Child(name, go.transform));
+            choice.spriteRenderer = Add<SpriteRenderer>(choice.gameObject);
+            choice.selectedIcon = Child("Selected", choice.transform);
+            menu.choices.Add(choice);
+        }
+        return go;
+    }
+
+    // Building blocks (the tests build their scenes' objects with them too) ---------------------
 
     /// <summary>A scene root, inactive until the whole scene is built.</summary>
-    static GameObject Root(string name, params Type[] components) {
+    public static GameObject Root(string name, params Type[] components) {
         GameObject go = new GameObject(name);
         go.SetActive(false);
         foreach (Type t in components) Defaults(go.AddComponent(t));
         return go;
     }
 
-    static GameObject Child(string name, Transform parent, params Type[] components) {
+    public static GameObject Child(string name, Transform parent, params Type[] components) {
         GameObject go = new GameObject(name);
         go.SetActive(false);
         go.transform.SetParent(parent, false);
@@ -478,13 +789,13 @@ public static class TitleScene {
         return go;
     }
 
-    static Text Label(string name, Transform parent, string text) {
+    public static Text Label(string name, Transform parent, string text) {
         Text label = Add<Text>(Child(name, parent));
         label.text = text;
         return label;
     }
 
-    static T Add<T>(GameObject go) where T : Component {
+    public static T Add<T>(GameObject go) where T : Component {
         T c = go.AddComponent<T>();
         Defaults(c);
         return c;

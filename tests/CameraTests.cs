@@ -20,7 +20,7 @@ public class CameraTests : GameTest {
 
     [Fact]
     public void CameraFollowsTheHeroInsideTheRoomsBounds() {
-        WorldLevel.Play(WideRoom);
+        LevelScene.Play(WideRoom);
         Vector3 cam = CameraManager.S.GetActiveCamera().transform.position;
         Assert.Equal(-20f, cam.z);
         Assert.Equal(10.53f, cam.x, 2);      // hero at the save point (0, 1): held at the room's corner
@@ -39,7 +39,7 @@ public class CameraTests : GameTest {
     [InlineData(0f, true)]
     [InlineData(60f, false)]
     public void ShakeOnEnableShakesTheCameraThatSeesIt(float dx, bool shakes) {
-        WorldLevel.Play(WideRoom);
+        LevelScene.Play(WideRoom);
         Vector2 rest = CameraAfterHeroMovesTo(30, 10);
         GameObject blast = new GameObject("Blast");
         blast.SetActive(false);

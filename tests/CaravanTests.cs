@@ -12,30 +12,19 @@ public static class CaravanScene {
     public static AreaLevelID Lv(int area, int level) { return new AreaLevelID(area, level); }
 
     public static void SetUp() {
-        new GameObject("RoomManager").AddComponent<RoomManager>();
-        GameObject lm = new GameObject("LevelManager");
-        lm.SetActive(false);
-        LevelManager levelManager = lm.AddComponent<LevelManager>();
-        levelManager.selectedHero = new[] { HeroTypes.CLU };
-        levelManager.initialSpawnPointOverrides = new Transform[0];
-        levelManager.temporarySkills = new List<short>();
-        GameObject levelGO = new GameObject("Caravan");
-        levelGO.transform.SetParent(lm.transform);
-        CaravanLevel caravan = levelGO.AddComponent<CaravanLevel>();
-        caravan.savePoints = new List<Transform>();
-        caravan.areaOneTimeObject = new GameObject[0];
-        caravan.charactersWalkIn = false;
-        caravan.musicOverrides = new List<CaravanLevel.MusicOverride>();
-        caravan.bartControlRange = Range(Lv(9, 0), AreaLevelID.None);   // never in this game's two areas
-        GameObject points = new GameObject("SavePoints");
-        points.transform.SetParent(levelGO.transform);
-        new GameObject("SavePoint0").transform.SetParent(points.transform);
-        caravan.shopsAnchor = new GameObject("Shops");
-        caravan.shopsAnchor.transform.SetParent(levelGO.transform);
-        Shop("Workshop", caravan.shopsAnchor.transform, Range(Lv(0, 0), AreaLevelID.None));
-        Shop("Upgrades", caravan.shopsAnchor.transform, Range(Lv(0, 1), AreaLevelID.None));
-        lm.SetActive(true);
+        LevelScene.LevelManagerObject<CaravanLevel>("Caravan", caravan => {
+            caravan.musicOverrides = new List<CaravanLevel.MusicOverride>();
+            caravan.bartControlRange = Range(Lv(9, 0), AreaLevelID.None);   // never in this game's two areas
+            GameObject points = new GameObject("SavePoints");
+            points.transform.SetParent(caravan.transform);
+            new GameObject("SavePoint0").transform.SetParent(points.transform);
+            caravan.shopsAnchor = new GameObject("Shops");
+            caravan.shopsAnchor.transform.SetParent(caravan.transform);
+            Shop("Workshop", caravan.shopsAnchor.transform, Range(Lv(0, 0), AreaLevelID.None));
+            Shop("Upgrades", caravan.shopsAnchor.transform, Range(Lv(0, 1), AreaLevelID.None));
+        });
 
+        LevelScene.DamageManagerObject();
         GameObject map = new GameObject("WorldMap");
         map.AddComponent<WorldMapOverlay>();
         Area("Area1", map.transform, Lv(0, 0), Lv(0, 1));
@@ -92,8 +81,8 @@ public static class CaravanScene {
     }
 
     /// <summary>A saved game in slot 1 whose furthest level is 1-2, loaded from its slot.</summary>
-    public static void Play(bool shopWorld = false, int caravanConversation = 0) {
-        if (shopWorld) ShopWorld.Boot(); else LevelScene.Boot();   // ShopWorld's prefabs: hero trigger, dialogue hints
+    public static void Play(int caravanConversation = 0) {
+        LevelScene.Boot();
         SceneManager.RegisterScene("Caravan", SetUp);
         Engine.RunFrames(2);
         DataManager data = DataManager.Instance;
@@ -147,13 +136,7 @@ public class CaravanTests : GameTest {
     [Fact]
     public void LeavingALevelThatSkipsTheCaravanOffersTheSkipPopupWhoseContinueStartsTheNextLevel() {
         LevelScene.Boot();
-        GameObject go = ShopWorld.Part("SkipCaravanPopup", MenuManager.S.loadingScreenPrefab.transform.parent, typeof(Canvas));
-        SkipCaravanPopup popup = go.AddComponent<SkipCaravanPopup>();
-        popup.saveButton = ShopWorld.Part("Save", go.transform, typeof(Image)).GetComponent<Image>();
-        popup.continueButton = ShopWorld.Part("Continue", go.transform, typeof(Image)).GetComponent<Image>();
-        popup.highlightButtonColor = Color.yellow;
-        MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.SkipCaravanPopup, menuPrefab = go });
-        SceneManager.RegisterScene("Area2_Level1", LevelScene.SetUp);
+        SceneManager.RegisterScene("Area2_Level1", LevelScene.Scene());
         Engine.RunFrames(2);
         DataManager data = DataManager.Instance;
         data.ResetToInitialData(0);
@@ -165,10 +148,10 @@ public class CaravanTests : GameTest {
         GameManager.S.TryLoadNextScene();
         Engine.RunFrames(30);
         Assert.Equal("Area2_Level1", SceneManager.GetActiveScene().name);
-        popup = MenuManager.S.GetMenuGO(MenuType.SkipCaravanPopup).GetComponent<SkipCaravanPopup>();
+        SkipCaravanPopup popup = MenuManager.S.GetMenuGO(MenuType.SkipCaravanPopup).GetComponent<SkipCaravanPopup>();
         Assert.True(popup.gameObject.activeSelf);
         ShopWorld.Stick(0f, -1f);
-        Assert.Equal(Color.yellow, popup.continueButton.color);
+        Assert.Equal(popup.highlightButtonColor, popup.continueButton.color);
         ShopWorld.Press(InputActionID.UISubmit);        // Continue, without saving
         Engine.RunFrames(180);
         Assert.Equal("Area2_Level2", SceneManager.GetActiveScene().name);
@@ -177,7 +160,7 @@ public class CaravanTests : GameTest {
 
     [Fact]
     public void SavePlaceGreetsOpensTheSaveMenuThenSaysGoodbyeAndCanBeUsedAgain() {
-        CaravanScene.Play(true);
+        CaravanScene.Play();
         GameObject go = new GameObject("SavePlace", typeof(BoxCollider2D));
         go.SetActive(false);
         go.tag = "HeroTrigger";
@@ -211,7 +194,7 @@ public class CaravanTests : GameTest {
 
     [Fact]
     public void AConversationUnlockedForTheCaravanPlaysOnceOnArrivalWithTheTopBarHidden() {
-        CaravanScene.Play(true, 31);
+        CaravanScene.Play(31);
         Assert.True(DialogController.S.IsConversationActive());
         Assert.Contains(ShopWorld.Line(), new[] { "Want to record your progress?", "Back again? Let's write it down." });
         Assert.Empty(DataManager.Instance.currentGameData.unlockedCaravanConversations);

@@ -43,17 +43,8 @@ public static class MinigameScene {
         GameObject room = new GameObject("Room", typeof(BoxCollider2D));
         room.GetComponent<BoxCollider2D>().size = new Vector2(20, 6);   // up to y = 3
         room.AddComponent<Room>().cameraBounds = room.GetComponent<BoxCollider2D>();
-        GameObject managers = new GameObject("LevelManagers");
-        managers.SetActive(false);
-        managers.AddComponent<ResourceManager>();
-        DamageManager damage = managers.AddComponent<DamageManager>();
-        damage.fireEffectParams = new FireStatusEffect { element = DamageElements.FIRE, triggerTag = "Fire" };
-        damage.iceEffectParams = new BaseStatusEffect { element = DamageElements.ICE, triggerTag = "Ice" };
-        damage.slowEffectParams = new SlowStatusEffect { element = DamageElements.SLOW, triggerTag = "Slow" };
-        damage.poisonEffectParams = new BaseStatusEffect { element = DamageElements.POISON, triggerTag = "Poison" };
-        damage.equipmentColorTintMappings = new List<EquipmentColor.TintMapping>();
-        damage.isEquipmentColorEnabled = false;
-        managers.SetActive(true);
+        new GameObject("ResourceManager").AddComponent<ResourceManager>();
+        LevelScene.DamageManagerObject().isEquipmentColorEnabled = false;
 
         GameObject go = new GameObject("Minigame");
         go.SetActive(false);
@@ -137,11 +128,6 @@ public class CreditsTests : GameTest {
     /// <summary>The minigame loaded as a level; Clu shoots "Abby Allen" and picks up the chip it drops.</summary>
     static CreditsMinigame PlayAndScoreOneChip(int highScore) {
         LevelScene.Boot();
-        HudPrefab.Complete();
-        GameObject text = ShopWorld.Part("BattleText", MenuManager.S.loadingScreenPrefab.transform.parent,
-            typeof(TextMesh), typeof(MeshRenderer), typeof(Rigidbody2D));
-        text.GetComponent<MeshRenderer>().material = new Material((Shader)null);
-        PoolManager.S.battleTextPrefab = text;                // the penalty's floating number
         SceneManager.RegisterScene(MinigameScene.Name, MinigameScene.SetUp);
         Engine.RunFrames(2);
         DataManager.Instance.ResetToInitialData(0);

@@ -110,29 +110,19 @@ public class CutsceneTests : GameTest {
 
     /// <summary>The Story_Area2Start scene: a conversation cutscene level holding its conversation trigger.</summary>
     static void StoryScene() {
-        new GameObject("RoomManager").AddComponent<RoomManager>();
-        GameObject lm = new GameObject("LevelManager");
-        lm.SetActive(false);
-        LevelManager levelManager = lm.AddComponent<LevelManager>();
-        levelManager.selectedHero = new[] { HeroTypes.CLU };
-        levelManager.initialSpawnPointOverrides = new Transform[0];
-        levelManager.temporarySkills = new List<short>();
-        GameObject levelGO = new GameObject("Level");
-        levelGO.transform.SetParent(lm.transform);
-        CutsceneLevel level = levelGO.AddComponent<CutsceneLevel>();
-        level.savePoints = new List<Transform> { levelGO.transform };
-        level.areaOneTimeObject = new GameObject[0];
-        level.charactersWalkIn = false;
-        level.conversationTrigger = levelGO.AddComponent<ConversationTrigger>();
-        level.conversationTrigger.conversation = "Cutscene/Opening";
-        level.conversationTrigger.trigger = DialogueTriggerEvent.OnStart;
-        level.setup = levelGO.AddComponent<PreConversationSetup>();
-        GameObject anchor = new GameObject("CluMark");
-        anchor.transform.position = new Vector3(6, 1, 0);
-        level.setup.characterSetups = new List<PreConversationSetup.CharacterSetup> {
-            new PreConversationSetup.CharacterSetup { type = HeroTypes.CLU, anchor = anchor.transform } };
-        level.setup.postConvoSequencerCommands = "AddRP(5)";
-        lm.SetActive(true);
+        LevelScene.LevelManagerObject<CutsceneLevel>("Level", level => {
+            level.savePoints.Add(level.transform);
+            level.conversationTrigger = level.gameObject.AddComponent<ConversationTrigger>();
+            level.conversationTrigger.conversation = "Cutscene/Opening";
+            level.conversationTrigger.trigger = DialogueTriggerEvent.OnStart;
+            level.setup = level.gameObject.AddComponent<PreConversationSetup>();
+            GameObject anchor = new GameObject("CluMark");
+            anchor.transform.position = new Vector3(6, 1, 0);
+            level.setup.characterSetups = new List<PreConversationSetup.CharacterSetup> {
+                new PreConversationSetup.CharacterSetup { type = HeroTypes.CLU, anchor = anchor.transform } };
+            level.setup.postConvoSequencerCommands = "AddRP(5)";
+        });
+        LevelScene.DamageManagerObject();
     }
 
     [Fact]

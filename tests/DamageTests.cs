@@ -1,170 +1,40 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
-using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// A level in play for the combat tests: the managers the title scene leaves running, the level's
-/// DamageManager and PoolManager, and the prefabs they hand out. Built inactive, then woken as a
-/// scene loads.
+/// A level in play for the combat tests, played straight from its scene: the title scene's
+/// managers without the title screen (so DataManager makes the level's game data), the level's
+/// DamageManager and DestructWaitingList, and the prefabs they hand out.
 /// </summary>
 static class CombatWorld {
     public static Transform prefabs;
 
-    public static GameObject Inactive(string name, params Type[] types) {
-        GameObject go = new GameObject(name);
-        go.SetActive(false);
-        foreach (Type type in types) Defaults(go.AddComponent(type));
-        return go;
-    }
-
-    public static GameObject Child(string name, Transform parent, params Type[] types) {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        foreach (Type type in types) Defaults(go.AddComponent(type));
-        return go;
-    }
-
-    public static T Add<T>(GameObject go) where T : Component { T c = go.AddComponent<T>(); Defaults(c); return c; }
-
-    /// <summary>As a scene or prefab loads: the game's serialized lists, arrays and serializable classes are empty, never null.</summary>
-    static void Defaults(object o, int depth = 0) {
-        for (Type t = o.GetType(); t != null && t.Assembly == typeof(GameManager).Assembly; t = t.BaseType) {
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)) {
-                Type ft = f.FieldType;
-                if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(o) != null) continue;
-                if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
-                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(ft));
-                else if (depth < 3 && ft.IsClass && ft.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null) {
-                    object v = Activator.CreateInstance(ft);
-                    Defaults(v, depth + 1);
-                    f.SetValue(o, v);
-                }
-            }
-        }
-    }
-
+    public static GameObject Inactive(string name, params Type[] types) { return TitleScene.Root(name, types); }
+    public static GameObject Child(string name, Transform parent, params Type[] types) { return TitleScene.Child(name, parent, types); }
+    public static T Add<T>(GameObject go) where T : Component { return TitleScene.Add<T>(go); }
     public static GameObject Prefab(string name, params Type[] types) { return Child(name, prefabs, types); }
 
     public static void Build() {
-        prefabs = Inactive("Prefabs").transform;
-        GameObject go = Inactive("GameManager");
-        Rewired.InputManager rewired = go.AddComponent<Rewired.InputManager>();
-        foreach (InputActionID id in Enum.GetValues(typeof(InputActionID))) {
-            rewired.userData.actions.Add(new Rewired.InputAction((int)id, id.ToString()));
-        }
-        // The level is played straight from its scene, so DataManager makes the level's game data.
-        DataManager data = Add<DataManager>(go);
-        data.areaLevelData = AreaLevelData.GetReference();
-        data.sharedHeroData = Resources.Load<SharedHeroData>("Data/Heroes/SharedHeroData");
-        GameManager gameManager = Add<GameManager>(go);
-        gameManager.enemySizeAndHealthVariation = 0f;   // every enemy as its prefab holds it
-        gameManager.enemySpeedVariation = 0f;
-        Add<InputManager>(go);
-        Add<MusicManager>(go);
-        Add<PlatformManager>(go);
-        Add<MetricsManager>(go);
+        TitleScene.SetUp();
+        UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<TitleScreen>().gameObject);
+        prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
+        GameManager.S.enemySizeAndHealthVariation = 0f;   // every enemy as its prefab holds it
+        GameManager.S.enemySpeedVariation = 0f;
 
-        GameObject dialogue = Child("Dialogue Manager", go.transform, typeof(DialogueSystemController));
-        GameObject canvas = Prefab("DialogueCanvas");
-        Add<AegisDialogueUI>(canvas).wordBubbleImages.Add(Add<Image>(canvas));
-        Add<DialogController>(dialogue).canvasPrefab = canvas;
-
-        MenuManager menuManager = Add<MenuManager>(Child("MenuManager", go.transform));
-        menuManager.resourceSprites.Add(new MenuManager.ResourceInfo { type = ResourceTypes.Chip });
-        menuManager.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.Shop, menuPrefab = Prefab("ShopMenu", typeof(Canvas)) });
-        menuManager.hudCanvasPrefab = Hud();
-        GUIDisplayManager gui = Add<GUIDisplayManager>(Child("GUIDisplayManager", go.transform));
-        gui.guiCamera = Child("GUICamera", gui.transform, typeof(Camera)).GetComponent<Camera>();
-
-        GameObject cameras = Child("CameraManager", go.transform);
-        CameraManager cameraManager = Add<CameraManager>(cameras);
-        cameraManager.cameraMain = Add<CameraMain>(Child("MainCamera", cameras.transform, typeof(Camera)));
-        cameraManager.cameraMain.camera = cameraManager.cameraMain.GetComponent<Camera>();
-        cameraManager.cameraMain.blackBG = Child("BlackBG", cameraManager.cameraMain.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
-        cameraManager.cameraDiagonal = Add<CameraDiagonal>(Child("DiagonalCamera", cameras.transform, typeof(Camera)));
-        cameraManager.cameraDiagonal.camera = cameraManager.cameraDiagonal.GetComponent<Camera>();
-
-        HeroManager heroManager = Add<HeroManager>(Child("HeroManager", go.transform));
-        HeroManager.HeroPrefabInfo clu = new HeroManager.HeroPrefabInfo();
-        clu.heroType = HeroTypes.CLU;
-        clu.heroPrefab = CluPrefab();
-        clu.heroData = Resources.Load<HeroData>("Data/Heroes/CLUData");
-        heroManager.heroPrefabs = new[] { clu };
-
-        // The level's own managers.
-        GameObject level = Child("LevelManagers", go.transform);
-        Add<DestructWaitingList>(level);
-        PoolManager pool = Add<PoolManager>(level);
-        pool.skipPlayerPhaseTrigger = Prefab("SkipPlayerPhaseTrigger", typeof(SkipPlayerPhaseTrigger));
-        pool.battleTextPrefab = Prefab("BattleText", typeof(TextMesh), typeof(MeshRenderer), typeof(Rigidbody2D));
-        DamageManager damage = Add<DamageManager>(level);
-        damage.fireEffectParams = new FireStatusEffect { element = DamageElements.FIRE, triggerTag = "Fire", damage = 1, damageFrequency = 1f, duration = 3f };
-        damage.iceEffectParams = new BaseStatusEffect { element = DamageElements.ICE, triggerTag = "Ice" };
-        damage.slowEffectParams = new SlowStatusEffect { element = DamageElements.SLOW, triggerTag = "Slow" };
-        damage.poisonEffectParams = new BaseStatusEffect { element = DamageElements.POISON, triggerTag = "Poison" };
-        foreach (BaseStatusEffect effect in new[] { damage.fireEffectParams, damage.iceEffectParams, damage.slowEffectParams, damage.poisonEffectParams }) {
-            effect.targetFxPrefab = Prefab(effect.triggerTag + "Fx");
-        }
-        damage.isEquipmentColorEnabled = false;
-        GameObject bar = Prefab("HealthBar");
-        ProgressBar progress = Add<ProgressBar>(bar);
-        progress.fillSprite = Child("Fill", bar.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
-        progress.fillTransform = progress.fillSprite.transform;
-        progress.barSprite = Add<SpriteRenderer>(bar);
-        damage.enemyHealthBarPrefab = bar;
-
-        go.SetActive(true);
+        DamageManager damage = LevelScene.DamageManagerObject(d => {
+            d.fireEffectParams.damage = 1;   // fire: 1 damage a second for 3 seconds
+            d.fireEffectParams.damageFrequency = 1f;
+            d.fireEffectParams.duration = 3f;
+            foreach (BaseStatusEffect effect in new[] { d.fireEffectParams, d.iceEffectParams, d.slowEffectParams, d.poisonEffectParams }) {
+                effect.targetFxPrefab = Prefab(effect.triggerTag + "Fx");
+            }
+            d.isEquipmentColorEnabled = false;
+        });
+        damage.gameObject.AddComponent<DestructWaitingList>();
         Engine.RunFrames(1);
-    }
-
-    /// <summary>The HUD prefab: top bar, bottom bar, subtitles and the build area label.</summary>
-    static GameObject Hud() {
-        GameObject go = Prefab("HUDCanvas", typeof(Canvas));
-        TopBarUI top = Add<TopBarUI>(Child("TopBar", go.transform));
-        top.portraitsAnchor = Child("Portraits", top.transform);
-        top.playerHealth = Add<HeroGUI>(Child("PlayerHealth", top.transform));
-        top.towerHealth = Add<TowerHealthUI>(Child("TowerHealth", top.transform));
-        top.resourcesPanel = Child("Resources", top.transform);
-        top.resourceUI = Add<ResourceUI>(Child("ResourceUI", top.resourcesPanel.transform));
-        top.leftShoulder = Child("LB", top.transform);
-        top.rightShoulder = Child("RB", top.transform);
-        BottomBarUI bottom = Add<BottomBarUI>(Child("BottomBar", go.transform, typeof(CanvasGroup)));
-        bottom.chipGO = Child("Chips", bottom.transform);
-        ResourceUI chips = Add<ResourceUI>(bottom.chipGO);
-        chips.resourceType = ResourceTypes.Chip;
-        chips.countText = Child("Count", chips.transform, typeof(Text)).GetComponent<Text>();
-        bottom.rpGO = Child("RP", bottom.transform);
-        bottom.buttonGroups.Add(Child("ButtonGroup", bottom.transform));
-        bottom.uiTransition = Add<UITransition>(bottom.gameObject);
-        bottom.uiTransition.useSlide = false;
-        bottom.uiTransition.fadeParams.canvasGroup = bottom.GetComponent<CanvasGroup>();
-        SubtitleUI sub = Add<SubtitleUI>(Child("Subtitles", go.transform));
-        sub.subtitle = Child("Subtitle", sub.transform, typeof(Text)).GetComponent<Text>();
-        sub.tutorialText = Child("TutorialText", sub.transform, typeof(Text)).GetComponent<Text>();
-        sub.objectiveHeader = Child("ObjectiveHeader", sub.transform, typeof(Text)).GetComponent<Text>();
-        sub.objectiveText = Child("ObjectiveText", sub.transform, typeof(Text)).GetComponent<Text>();
-        sub.letterboxTop = Add<UITransition>(Child("LetterboxTop", sub.transform));
-        sub.letterboxBottom = Add<UITransition>(Child("LetterboxBottom", sub.transform));
-        BuildAreaUI build = Add<BuildAreaUI>(Child("BuildArea", go.transform, typeof(RectTransform)));
-        build.rectTransform = build.GetComponent<RectTransform>();
-        build.label = Child("Label", build.transform, typeof(Text)).GetComponent<Text>();
-        build.icon = Child("Icon", build.transform, typeof(Image)).GetComponent<Image>();
-        return go;
-    }
-
-    static GameObject CluPrefab() {
-        GameObject go = Prefab("Clu", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer), typeof(Animator));
-        go.layer = Layers.Player;
-        go.tag = "Player";
-        Child("RightSprite", go.transform, typeof(SpriteRenderer));
-        HeroClu hero = Add<HeroClu>(go);
-        hero.thisHeroType = HeroTypes.CLU;
-        hero.itemMenuPosition = Child("ItemMenuPosition", go.transform).transform;
-        return go;
     }
 
     /// <summary>Player 1's Clu, spawned from HeroManager's prefab as the level spawns it.</summary>

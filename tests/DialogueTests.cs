@@ -7,9 +7,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// A scene played on its own after the title scene's managers (host TitleScene) have woken, with
-/// the prefab parts a level needs; for levels, the level's PoolManager, EnemyLevel and dialogue
-/// anchor (focus points and conversation triggers, registered by a LevelDialogueManager).
+/// A scene played on its own after the title scene's managers (host TitleScene) have woken; for
+/// levels, the level's PoolManager, EnemyLevel and dialogue anchor (focus points and conversation
+/// triggers, registered by a LevelDialogueManager).
 /// </summary>
 static class DialogueScene {
     public static DialogController dialog;
@@ -28,62 +28,20 @@ static class DialogueScene {
         TitleScene.SetUp();
         dialog = DialogController.S;
         ui = dialog.dialogUI;
-        // Parts of the title scene's prefabs that a level uses and the title scene leaves unset:
-        // the dialogue canvas's bottom bar options, the hero prefab, the enemy level HUD, the
-        // tower hearts, the shop and cutscene pause menus and the camera masks.
-        ui.bottomBarDisplayOptions = ui.gameObject.AddComponent<BottomBarDisplayOptions>();
-        ui.bottomBarDisplayOptions.enabled = false;
         prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
-        UnityEngine.Object.DestroyImmediate(HeroManager.S.gameObject);
-        GameObject heroes = Inactive("HeroManager");
-        HeroManager hm = heroes.AddComponent<HeroManager>();
-        hm.npcInfos = new List<HeroManager.NpcInfo>();
-        hm.koboVisibilityRanges = new List<VisibilityRange>();
-        GameObject clu = Child("Clu", prefabs, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(Animator));
-        Child("RightSprite", clu.transform, typeof(SpriteRenderer));
-        clu.AddComponent<HeroClu>().thisHeroType = HeroTypes.CLU;
-        hm.heroPrefabs = new[] { new HeroManager.HeroPrefabInfo { heroType = HeroTypes.CLU, heroPrefab = clu, heroData = Resources.Load<HeroData>("Data/Heroes/CLUData") } };
-        heroes.SetActive(true);
-
-        GameObject enemyUI = Child("EnemyLevelUI", prefabs, typeof(Canvas));
-        EnemyLevelUI elui = enemyUI.AddComponent<EnemyLevelUI>();
-        elui.enemyIndicator = Child("EnemyIndicator", enemyUI.transform);
-        Child("Count", elui.enemyIndicator.transform, typeof(TextMesh));
-        elui.timeBar = Child("TimeBar", enemyUI.transform);
-        elui.countdownBar = elui.timeBar.AddComponent<ProgressBar>();
-        elui.countdownBar.fillImage = Child("Fill", elui.timeBar.transform, typeof(Image)).GetComponent<Image>();
-        elui.countdownBar.barImage = Child("Bar", elui.timeBar.transform, typeof(Image)).GetComponent<Image>();
-        elui.waveLabel = Child("Wave", enemyUI.transform, typeof(Text)).GetComponent<Text>();
-        elui.waveLabelTextID = "HUD/Wave";
-        elui.enemyPhase = Child("EnemyPhase", enemyUI.transform);
-        elui.playerPhase = Child("PlayerPhase", enemyUI.transform);
-        MenuManager.S.enemyLevelUIPrefab = enemyUI;
-        TowerHealthUI tower = MenuManager.S.hudCanvas.GetComponentInChildren<TowerHealthUI>(true);
-        tower.towerHeartsParent = tower.transform;
-        tower.towerHealthHeart0 = Child("Heart", tower.transform, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
-        tower.towerHealthPortrait = Child("Portrait", tower.transform, typeof(Image)).GetComponent<Image>();
-        MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.Shop, menuPrefab = Child("Shop", prefabs) });
-        GameObject pause = Child("PauseCutscene", prefabs, typeof(Canvas));
-        PauseCutsceneUI pauseUI = pause.AddComponent<PauseCutsceneUI>();
-        pauseUI.resumeButton = Child("Resume", pause.transform, typeof(Image)).GetComponent<Image>();
-        pauseUI.skipButton = Child("Skip", pause.transform, typeof(Image)).GetComponent<Image>();
-        MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.PauseCutscene, menuPrefab = pause });
-        foreach (CameraMain cam in new[] { CameraManager.S.cameraMain, CameraManager.S.cameraDiagonal }) {
-            cam.cameraMask = Child("Mask", cam.transform);
-        }
-
         SceneManager.RegisterScene(sceneName, setUp);
         SceneManager.LoadScene(sceneName);
         player = Rewired.ReInput.players.GetPlayer(0);
         Engine.RunFrames(2);
     }
 
-    /// <summary>A level's objects: the PoolManager, the EnemyLevel and the dialogue anchor with its focus points.</summary>
+    /// <summary>A level's objects: the PoolManager, the EnemyLevel, the DamageManager and the dialogue anchor with its focus points.</summary>
     public static void Level(params string[] focusPoints) {
         GameObject levelGO = Inactive("Level");
         levelGO.AddComponent<PoolManager>().skipPlayerPhaseTrigger = Child("SkipPlayerPhaseTrigger", prefabs, typeof(SkipPlayerPhaseTrigger));
         levelGO.AddComponent<EnemyLevelManager>().enemyLevel = enemyLevel = levelGO.AddComponent<EnemyLevel>();
         anchor = Child("DialogueAnchor", levelGO.transform).transform;
+        LevelScene.DamageManagerObject();
         for (int i = 0; i < focusPoints.Length; i++) {
             Child(focusPoints[i], anchor).transform.position = new Vector3(4 * i, 0, 0);
         }

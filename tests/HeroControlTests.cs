@@ -5,197 +5,30 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// The level scene of LevelScene played with two heroes as their prefabs hold them, Clu (rifle,
-/// dash) and Bart (grenade hammer, guard, pick-up), standing on a ground strip. Booted from the
-/// title scene and loaded the way a chosen level is.
+/// The level scene of LevelScene played with two heroes of the title scene's HeroManager, Clu
+/// (rifle, dash) and Bart (grenade hammer, guard, pick-up), standing on a ground strip. Booted
+/// from the title scene and loaded the way a chosen level is.
 /// </summary>
 public static class HeroWorld {
     public static Rewired.Player P1 { get { return Rewired.ReInput.players.GetPlayer(0); } }
     public static Hero Clu { get { return HeroManager.S.GetHero(HeroTypes.CLU); } }
     public static Hero Bart { get { return HeroManager.S.GetHero(HeroTypes.BART); } }
-    static Transform s_prefabs;
 
     /// <summary>sharedHealth: one health for the party (HeroManager's default) or each hero its own.</summary>
     public static void Play(bool sharedHealth) {
-        LevelScene.Boot();
-        UnityEngine.Object.DestroyImmediate(HeroManager.S.gameObject);
-        s_prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
-        PoolManager.S.battleTextPrefab = Part("BattleText", s_prefabs, typeof(TextMesh), typeof(MeshRenderer), typeof(Rigidbody2D));
-        PoolManager.S.battleTextPrefab.GetComponent<MeshRenderer>().material = new Material((Shader)null);
-        PoolManager.S.inputHintPrefab = Part("InputHint", s_prefabs, typeof(ButtonGUIControl));
-        GameObject hm = new GameObject("HeroManager");
-        hm.SetActive(false);
-        HeroManager heroManager = hm.AddComponent<HeroManager>();
-        heroManager.npcInfos = new List<HeroManager.NpcInfo>();
-        heroManager.koboVisibilityRanges = new List<VisibilityRange>();
-        heroManager.isHeroHealthShared = sharedHealth;
-        heroManager.isStaminaEnabled = true;
-        heroManager.characterMenuPrefab = CharacterMenuPrefab();
-        heroManager.heroPrefabs = new[] { Info(HeroTypes.CLU, CluPrefab()), Info(HeroTypes.BART, BartPrefab()) };
-        hm.SetActive(true);
-        SceneManager.RegisterScene(LevelScene.Name, SetUp);
-        Engine.RunFrames(2);
-        DataManager.Instance.ResetToInitialData(0);
-        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
-        Engine.RunFrames(120);
-        GameManager.S.characterJumpControll = true;   // the title scene's GameManager leaves it off
-    }
-
-    static void SetUp() {
-        LevelScene.SetUp();
-        LevelManager.S.selectedHero = new[] { HeroTypes.CLU, HeroTypes.BART };
-        GameObject ground = new GameObject("Ground");
-        ground.layer = Layers.Ground;
-        ground.AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
-        GameObject level = new GameObject("LevelManagers");
-        level.SetActive(false);
-        DamageManager damage = level.AddComponent<DamageManager>();
-        damage.fireEffectParams = new FireStatusEffect { element = DamageElements.FIRE, triggerTag = "Fire" };
-        damage.iceEffectParams = new BaseStatusEffect { element = DamageElements.ICE, triggerTag = "Ice" };
-        damage.slowEffectParams = new SlowStatusEffect { element = DamageElements.SLOW, triggerTag = "Slow" };
-        damage.poisonEffectParams = new BaseStatusEffect { element = DamageElements.POISON, triggerTag = "Poison" };
-        damage.equipmentColorTintMappings = new List<EquipmentColor.TintMapping>();
-        GameObject bar = Part("HealthBar", s_prefabs, typeof(ProgressBar), typeof(SpriteRenderer));
-        ProgressBar progress = bar.GetComponent<ProgressBar>();
-        progress.fillTransform = Part("Fill", bar.transform).transform;
-        progress.fillSprite = progress.fillTransform.gameObject.AddComponent<SpriteRenderer>();
-        progress.barSprite = bar.GetComponent<SpriteRenderer>();
-        damage.enemyHealthBarPrefab = bar;
-        level.SetActive(true);
-    }
-
-    static HeroManager.HeroPrefabInfo Info(HeroTypes type, GameObject prefab) {
-        HeroManager.HeroPrefabInfo info = new HeroManager.HeroPrefabInfo();
-        info.heroType = type;
-        info.heroPrefab = prefab;
-        info.heroData = Resources.Load<HeroData>("Data/Heroes/" + type + "Data");
-        return info;
+        LevelScene.Play(() => {
+            HeroManager.S.isHeroHealthShared = sharedHealth;
+            LevelManager.S.selectedHero = new[] { HeroTypes.CLU, HeroTypes.BART };
+            GameObject ground = new GameObject("Ground");
+            ground.layer = Layers.Ground;
+            ground.AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
+        });
     }
 
     public static GameObject Part(string name, Transform parent, params Type[] types) {
         GameObject go = new GameObject(name);
         go.transform.SetParent(parent, false);
         foreach (Type t in types) go.AddComponent(t);
-        return go;
-    }
-
-    /// <summary>Body, sprite, animator, health, stamina bar and the hero trigger that finds a partner.</summary>
-    static GameObject Body(string name) {
-        GameObject go = Part(name, s_prefabs, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer), typeof(Animator), typeof(HeroAudio));
-        go.tag = "Player";
-        go.layer = Layers.Player;
-        DestructibleHero destructible = go.AddComponent<DestructibleHero>();
-        destructible.health = go.AddComponent<Health>();
-        destructible.invincibleTime = 1f;
-        destructible.collidableSubobjects = new CollisionRelay[0];
-        HeroStamina stamina = Part("Stamina", go.transform).AddComponent<HeroStamina>();
-        stamina.guiStaminaBar = Part("Bar", stamina.transform, typeof(SpriteRenderer));
-        stamina.guiStaminaFill = Part("Fill", stamina.transform, typeof(SpriteRenderer));
-        stamina.chargeParticle = Part("Charge", stamina.transform);
-        GameObject trigger = Part("HeroTrigger", go.transform, typeof(BoxCollider2D));
-        trigger.layer = Layers.PlayerTrigger;
-        trigger.GetComponent<BoxCollider2D>().isTrigger = true;
-        trigger.AddComponent<HeroTrigger>().triggerLayer = 1 << Layers.Player;
-        return go;
-    }
-
-    static GameObject CluPrefab() {
-        GameObject go = Body("Clu");
-        Part("RightSprite", go.transform, typeof(SpriteRenderer));
-        go.AddComponent<AfterImage>().sourceSprite = go.GetComponent<SpriteRenderer>();
-        HeroWeaponCluRifle rifle = Part("Rifle", go.transform).AddComponent<HeroWeaponCluRifle>();
-        rifle.ammoPrefab = BulletPrefab();
-        rifle.bulletSpeed = 20f;
-        rifle.bulletExistTime = 1f;
-        rifle.normalFireRate = 0.2f;
-        rifle.staminaAttackCost = 0.5f;
-        rifle.fullChargeTime = 1f;
-        HeroClu clu = go.AddComponent<HeroClu>();
-        clu.thisHeroType = HeroTypes.CLU;
-        clu.fireRateOverridesAnimation = true;
-        clu.defaultAbilities.Add(ScriptableObject.CreateInstance<DashAbility>());
-        return go;
-    }
-
-    static GameObject BulletPrefab() {
-        GameObject go = Part("Bullet", s_prefabs, typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(BoxCollider2D));
-        go.layer = Layers.PlayerWeapon;
-        go.GetComponent<BoxCollider2D>().isTrigger = true;
-        go.AddComponent<Projectile>().particleFxPrefabs = new GameObject[0];
-        DestructibleWeaponCluRifle damage = go.AddComponent<DestructibleWeaponCluRifle>();
-        damage.collidableSubobjects = new CollisionRelay[0];
-        damage.attackDamage = 3;
-        damage.fullChargeDamage = 6;
-        damage.damageRangePercentage = 0;
-        damage.critChance = 0;
-        damage.destroyWhenHit = true;
-        return go;
-    }
-
-    static GameObject BartPrefab() {
-        GameObject go = Body("Bart");
-        HeroWeaponBartGrenade hammer = Part("Hammer", go.transform).AddComponent<HeroWeaponBartGrenade>();
-        hammer.grenadePrefab = GrenadePrefab();
-        hammer.grenadeSpeed = 10f;
-        hammer.fullchargeGrenadeSpeed = 20f;
-        hammer.grenadeExistTime = 0.5f;
-        hammer.normalFireRate = 0.3f;
-        hammer.staminaAttackCost = 0.5f;
-        hammer.fullChargeTime = 1f;
-        hammer.destructible = hammer.gameObject.AddComponent<DestructibleWeaponBart>();
-        hammer.destructible.collidableSubobjects = new CollisionRelay[0];
-        hammer.destructible.attackDamage = 4;
-        hammer.destructible.damageRangePercentage = 0;
-        hammer.destructible.isDestroyByGround = false;             // a mace stays out through the swing
-        hammer.gameObject.layer = Layers.PlayerWeapon;
-        HeroBart bart = go.AddComponent<HeroBart>();
-        bart.pickupThrowAbility = ScriptableObject.CreateInstance<PickupThrowAbility>();
-        bart.pickupAnchor = Part("PickupAnchor", go.transform);
-        GameObject swing = Part("WeaponTrigger", go.transform, typeof(BoxCollider2D));
-        swing.layer = Layers.PlayerWeapon;
-        swing.transform.localPosition = new Vector3(1f, 0f, 0f);
-        swing.GetComponent<BoxCollider2D>().isTrigger = true;
-        bart.weaponTrigger = swing.AddComponent<CollisionRelay>();
-        swing.SetActive(false);                                  // the swing animation turns it on
-        bart.thisHeroType = HeroTypes.BART;
-        bart.fireRateOverridesAnimation = true;
-        bart.blockCollider = Part("Block", go.transform, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
-        bart.blockStunCollider = Part("BlockStun", go.transform, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
-        bart.defaultAbilities.Add(ScriptableObject.CreateInstance<GuardAbility>());
-        return go;
-    }
-
-    /// <summary>A bomb whose blast collider is let go when it goes off.</summary>
-    static GameObject GrenadePrefab() {
-        GameObject go = Part("Grenade", s_prefabs, typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(CircleCollider2D));
-        go.layer = Layers.PlayerWeapon;
-        go.AddComponent<Projectile>().particleFxPrefabs = new GameObject[0];
-        BombNormalTrigger bomb = go.AddComponent<BombNormalTrigger>();
-        bomb.collidableSubobjects = new CollisionRelay[0];
-        GameObject blast = Part("Blast", go.transform, typeof(CircleCollider2D));
-        blast.layer = Layers.PlayerWeapon;
-        bomb.explodeCollider = blast.GetComponent<CircleCollider2D>();
-        bomb.explodeCollider.isTrigger = true;
-        bomb.explodeCollider.enabled = false;
-        DestructibleWeapon damage = blast.AddComponent<DestructibleWeapon>();
-        damage.collidableSubobjects = new CollisionRelay[0];
-        damage.attackDamage = 5;
-        damage.damageRangePercentage = 0;
-        return go;
-    }
-
-    /// <summary>Four choices around the hero: up, right, down, left.</summary>
-    static GameObject CharacterMenuPrefab() {
-        GameObject go = Part("CharacterMenu", s_prefabs);
-        CharacterMenu menu = go.AddComponent<CharacterMenu>();
-        menu.useVignette = false;
-        menu.choices = new List<CharacterMenuChoice>();
-        foreach (string name in new[] { "Up", "Right", "Down", "Left" }) {
-            CharacterMenuChoice choice = Part(name, go.transform).AddComponent<CharacterMenuChoice>();
-            choice.spriteRenderer = choice.gameObject.AddComponent<SpriteRenderer>();
-            choice.selectedIcon = Part("Selected", choice.transform);
-            menu.choices.Add(choice);
-        }
         return go;
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -7,7 +8,7 @@ using Xunit;
 /// <summary>
 /// A level scene as its scene file would hold it: a room, the LevelManager with its Level and two
 /// save points, and an end-level trigger. Booted from the title scene, whose HeroManager carries
-/// the hero prefab.
+/// the hero prefabs.
 /// </summary>
 public static class LevelScene {
     public const string Name = "Bonus_ShovelKnight";
@@ -15,149 +16,85 @@ public static class LevelScene {
     public static void Boot() {
         Program.RegisterScenes();   // the program's build list: splash, title, the levels
         TitleScene.SetUp();
-        Object.DestroyImmediate(HeroManager.S.gameObject);
-        GameObject hm = new GameObject("HeroManager");
-        hm.SetActive(false);
-        HeroManager heroManager = hm.AddComponent<HeroManager>();
-        heroManager.npcInfos = new List<HeroManager.NpcInfo>();
-        heroManager.koboVisibilityRanges = new List<VisibilityRange>();
-        HeroManager.HeroPrefabInfo clu = new HeroManager.HeroPrefabInfo();
-        clu.heroType = HeroTypes.CLU;
-        clu.heroPrefab = HeroPrefab();
-        clu.heroData = Resources.Load<HeroData>("Data/Heroes/CLUData");
-        heroManager.heroPrefabs = new[] { clu };
-        hm.SetActive(true);
-        // The HUD prefab's hearts row (the title scene leaves it empty).
-        HeroGUI health = MenuManager.S.hudCanvasPrefab.GetComponentInChildren<HeroGUI>(true);
-        health.heartsParent = health.transform;
-        health.heart0 = new GameObject("Heart", typeof(RectTransform), typeof(Image));
-        health.heart0.transform.SetParent(health.transform);
-        health.portraitBg = new GameObject("PortraitBg", typeof(RectTransform), typeof(Image)).GetComponent<Image>();
-        health.portraitBg.transform.SetParent(health.transform);
-        health.portrait = new GameObject("Portrait", typeof(Image)).GetComponent<Image>();
-        health.portrait.transform.SetParent(health.portraitBg.transform);
-        health.portraitLabel = new GameObject("Label", typeof(Text)).GetComponent<Text>();
-        health.portraitLabel.transform.SetParent(health.portraitBg.transform);
-        // The cameras' split-screen masks (the title scene leaves them out).
-        foreach (CameraMain cam in new CameraMain[] { CameraManager.S.cameraMain, CameraManager.S.cameraDiagonal }) {
-            cam.cameraMask = new GameObject("CameraMask");
-            cam.cameraMask.transform.SetParent(cam.transform);
-        }
-        // The end screens and pause tabs of the MenuManager prefab.
-        Transform prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
-        MenuManager.S.menuInfos.Add(Menu(MenuType.WinScreen, WinScreenPrefab(prefabs)));
-        MenuManager.S.menuInfos.Add(Menu(MenuType.LossScreen, LossScreenPrefab(prefabs)));
-        MenuManager.S.pauseMenus = new List<MenuType> { MenuType.Settings, MenuType.SaveLoadMenu };
-        SceneManager.RegisterScene(Name, SetUp);
+        SceneManager.RegisterScene(Name, Scene());
     }
 
-    static MenuManager.MenuInfo Menu(MenuType type, GameObject prefab) {
-        MenuManager.MenuInfo info = new MenuManager.MenuInfo();
-        info.menuType = type;
-        info.menuPrefab = prefab;
-        return info;
-    }
-
-    static GameObject WinScreenPrefab(Transform prefabs) {
-        GameObject go = new GameObject("WinScreen", typeof(Canvas));
-        go.transform.SetParent(prefabs);
-        WinScreen win = go.AddComponent<WinScreen>();
-        win.metricPanels = new List<WinScreenPanel>();
-        win.rewardPanels = new List<WinScreenPanel>();
-        win.stars = new List<Image>();
-        win.arrows = new List<Image>();
-        for (int i = 0; i < 3; i++) {
-            win.metricPanels.Add(RewardPanel("Metric" + i, go.transform));
-            win.rewardPanels.Add(RewardPanel("Reward" + i, go.transform));
-            win.stars.Add(new GameObject("Star" + i, typeof(Image)).GetComponent<Image>());
-            win.arrows.Add(new GameObject("Arrow" + i, typeof(Image)).GetComponent<Image>());
-        }
-        return go;
-    }
-
-    static WinScreenPanel RewardPanel(string name, Transform parent) {
-        GameObject go = new GameObject(name, typeof(Image));
-        go.transform.SetParent(parent);
-        WinScreenPanel panel = go.AddComponent<WinScreenPanel>();
-        panel.icon = go.GetComponent<Image>();
-        panel.title = new GameObject("Title", typeof(Text)).GetComponent<Text>();
-        panel.description = new GameObject("Description", typeof(Text)).GetComponent<Text>();
-        return panel;
-    }
-
-    static GameObject LossScreenPrefab(Transform prefabs) {
-        GameObject go = new GameObject("LossScreen", typeof(Canvas));
-        go.transform.SetParent(prefabs);
-        LossScreen loss = go.AddComponent<LossScreen>();
-        loss.descriptionText = go.AddComponent<Text>();
-        loss.gameTips = new[] { "Build turrets." };
-        LossScreen.MenuChoiceType[] types = { LossScreen.MenuChoiceType.Retry, LossScreen.MenuChoiceType.RetryEasier,
-            LossScreen.MenuChoiceType.Caravan, LossScreen.MenuChoiceType.TitleScreen };
-        loss.buttonChoices = new LossScreen.MenuChoiceButton[types.Length];
-        for (int i = 0; i < types.Length; i++) {
-            LossScreen.MenuChoiceButton b = new LossScreen.MenuChoiceButton();
-            b.menuChoiceType = types[i];
-            b.buttonText = new GameObject(types[i].ToString(), typeof(Text)).GetComponent<Text>();
-            b.buttonText.transform.SetParent(go.transform);
-            b.textID = "LossScreen/" + types[i];
-            loss.buttonChoices[i] = b;
-        }
-        return go;
-    }
-
-    static GameObject HeroPrefab() {
-        GameObject go = new GameObject("Clu");   // under the title scene's inactive prefab holder
-        go.transform.SetParent(MenuManager.S.loadingScreenPrefab.transform.parent);
-        go.tag = "Player";
-        go.AddComponent<Rigidbody2D>();
-        go.AddComponent<BoxCollider2D>();
-        go.AddComponent<SpriteRenderer>();
-        go.AddComponent<Animator>();
-        GameObject right = new GameObject("RightSprite", typeof(SpriteRenderer));
-        right.transform.SetParent(go.transform);
-        go.AddComponent<HeroClu>().thisHeroType = HeroTypes.CLU;
-        return go;
+    /// <summary>The level scene's set-up: SetUp's objects, the level's DamageManager, then addObjects.</summary>
+    public static Action Scene(Action addObjects = null) {
+        return () => { SetUp(); DamageManagerObject(); if (addObjects != null) addObjects(); };
     }
 
     public static void SetUp() {
-        GameObject rooms = new GameObject("RoomManager");
-        rooms.AddComponent<RoomManager>();
-        GameObject room = new GameObject("Room");
-        room.SetActive(false);
-        Room r = room.AddComponent<Room>();
-        r.BGCube = new GameObject("BGCube").transform;
-        r.BGCube.SetParent(room.transform);
-        r.BGCube.position = new Vector3(-5, -5, 0);
-        r.BGCube.localScale = new Vector3(30, 20, 1);
-        r.leftBottom = new GameObject("LeftBottom").transform;
-        r.rightTop = new GameObject("RightTop").transform;
-        room.SetActive(true);
+        LevelManagerObject<Level>("Level", level => {
+            GameObject room = new GameObject("Room");
+            room.SetActive(false);
+            Room r = room.AddComponent<Room>();
+            r.BGCube = new GameObject("BGCube").transform;
+            r.BGCube.SetParent(room.transform);
+            r.BGCube.position = new Vector3(-5, -5, 0);
+            r.BGCube.localScale = new Vector3(30, 20, 1);
+            r.leftBottom = new GameObject("LeftBottom").transform;
+            r.rightTop = new GameObject("RightTop").transform;
+            room.SetActive(true);
+            GameObject points = new GameObject("SavePoints");
+            points.transform.SetParent(level.transform);
+            for (int i = 0; i < 2; i++) {
+                GameObject p = new GameObject("SavePoint" + i);
+                p.transform.SetParent(points.transform);
+                p.transform.position = new Vector3(10 * i, 1, 0);
+            }
+            GameObject end = new GameObject("EndLevelTrigger");
+            end.transform.SetParent(level.transform);
+            end.AddComponent<BoxCollider2D>().isTrigger = true;
+            EndLevelTrigger trigger = end.AddComponent<EndLevelTrigger>();
+            trigger.acceptedLayers = 1 << Layers.Player;
+        });
+    }
 
+    /// <summary>
+    /// A level scene's RoomManager and LevelManager (for Clu) with its level of type T on a child
+    /// named name; fill adds to the scene before the LevelManager wakes.
+    /// </summary>
+    public static T LevelManagerObject<T>(string name, Action<T> fill) where T : Level {
+        new GameObject("RoomManager").AddComponent<RoomManager>();
         GameObject lm = new GameObject("LevelManager");
         lm.SetActive(false);
         LevelManager levelManager = lm.AddComponent<LevelManager>();
         levelManager.selectedHero = new[] { HeroTypes.CLU };
         levelManager.initialSpawnPointOverrides = new Transform[0];
         levelManager.temporarySkills = new List<short>();
-        GameObject levelGO = new GameObject("Level");
+        GameObject levelGO = new GameObject(name);
         levelGO.transform.SetParent(lm.transform);
-        Level level = levelGO.AddComponent<Level>();
+        T level = levelGO.AddComponent<T>();
         level.savePoints = new List<Transform>();
         level.areaOneTimeObject = new GameObject[0];
         level.charactersWalkIn = false;
-        GameObject points = new GameObject("SavePoints");
-        points.transform.SetParent(levelGO.transform);
-        for (int i = 0; i < 2; i++) {
-            GameObject p = new GameObject("SavePoint" + i);
-            p.transform.SetParent(points.transform);
-            p.transform.position = new Vector3(10 * i, 1, 0);
-        }
-        GameObject end = new GameObject("EndLevelTrigger");
-        end.transform.SetParent(levelGO.transform);
-        end.AddComponent<BoxCollider2D>().isTrigger = true;
-        EndLevelTrigger trigger = end.AddComponent<EndLevelTrigger>();
-        trigger.acceptedLayers = 1 << Layers.Player;
+        fill(level);
         lm.SetActive(true);
+        return level;
+    }
+
+    /// <summary>A level's DamageManager: the four status effects and the enemies' health bar prefab; fill adds to it before it wakes.</summary>
+    public static DamageManager DamageManagerObject(Action<DamageManager> fill = null) {
+        GameObject go = new GameObject("DamageManager");
+        go.SetActive(false);
+        DamageManager damage = go.AddComponent<DamageManager>();
+        damage.fireEffectParams = new FireStatusEffect { element = DamageElements.FIRE, triggerTag = "Fire" };
+        damage.iceEffectParams = new BaseStatusEffect { element = DamageElements.ICE, triggerTag = "Ice" };
+        damage.slowEffectParams = new SlowStatusEffect { element = DamageElements.SLOW, triggerTag = "Slow" };
+        damage.poisonEffectParams = new BaseStatusEffect { element = DamageElements.POISON, triggerTag = "Poison" };
+        damage.equipmentColorTintMappings = new List<EquipmentColor.TintMapping>();
+        GameObject bar = new GameObject("HealthBar", typeof(SpriteRenderer));
+        bar.transform.SetParent(MenuManager.S.loadingScreenPrefab.transform.parent, false);   // a prefab
+        ProgressBar progress = bar.AddComponent<ProgressBar>();
+        progress.barSprite = bar.GetComponent<SpriteRenderer>();
+        progress.fillSprite = new GameObject("Fill", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        progress.fillTransform = progress.fillSprite.transform;
+        progress.fillTransform.SetParent(bar.transform, false);
+        damage.enemyHealthBarPrefab = bar;
+        if (fill != null) fill(damage);
+        go.SetActive(true);
+        return damage;
     }
 
     /// <summary>A new game in the first slot, as the save menu starts it, going into the level as its quest giver sends it.</summary>
@@ -167,9 +104,10 @@ public static class LevelScene {
         GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(Name));
     }
 
-    /// <summary>The title screen, then the level loaded and started.</summary>
-    public static void Play() {
+    /// <summary>The title screen, then the level (with addObjects' objects) loaded and started.</summary>
+    public static void Play(Action addObjects = null) {
         Boot();
+        SceneManager.RegisterScene(Name, Scene(addObjects));
         Engine.RunFrames(2);
         StartLevel();
         Engine.RunFrames(120);
@@ -199,11 +137,11 @@ public class LevelFlowTests : GameTest {
         LevelScene.Boot();
         Engine.RunFrames(2);
         LevelScene.StartLevel();
-        Assert.NotNull(Object.FindObjectOfType<LoadingScreenUI>());
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<LoadingScreenUI>());
         Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);
         Engine.RunFrames(120);
         Assert.Equal(LevelScene.Name, SceneManager.GetActiveScene().name);
-        Assert.Null(Object.FindObjectOfType<LoadingScreenUI>());
+        Assert.Null(UnityEngine.Object.FindObjectOfType<LoadingScreenUI>());
         Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
         Assert.Equal(new Vector3(0, 1, 0), HeroManager.S.heroes[0].transform.position);
         Assert.Same(GameObject.Find("Room").GetComponent<Room>(), RoomManager.S.currentRoom);

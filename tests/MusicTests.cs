@@ -24,8 +24,6 @@ public class MusicTests : GameTest {
 
         Engine.Reset();                                     // restart over the same save folder
         TitleScene.SetUp();
-        // The MusicManager prefab's landing table (the title scene leaves it empty).
-        MusicManager.S.itemLandingImpacts.Add(new ItemLandingSFX { itemSize = ImpactAttackSize.Medium });
         Engine.RunFrames(2);
         EventInstance title = Instance("event:/music/mus_title");
         PLAYBACK_STATE state;

@@ -19,7 +19,7 @@ public class RelicTests : GameTest {
 
     [Fact]
     public void RelicPickedUpIsKeptInTheGameData() {
-        WorldLevel.Play(AddRelic);
+        LevelScene.Play(AddRelic);
         GameObject scrap = GameObject.Find("RelicScrap");
         Assert.Equal(0, LevelManager.S.level.collectedScrapCount);
 
@@ -56,7 +56,7 @@ public class RelicTests : GameTest {
     [InlineData(false, true)]     // "Sure." loads the bonus level
     [InlineData(true, false)]     // "Not now." leaves the NPC ready to ask again
     public void BonusLevelNpcLoadsItsLevelWhenTheOfferIsTaken(bool decline, bool loads) {
-        ShopWorld.Boot();
+        LevelScene.Boot();
         Engine.RunFrames(2);
         DataManager.Instance.ResetToInitialData(0);
         DataManager.Instance.currentGameData.unlockedWeapons.Add(2);   // the level asks for the Heavy Wrench

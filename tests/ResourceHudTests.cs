@@ -3,52 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>
-/// The parts of the HUD prefab and the MenuManager that the title scene leaves out: the counters'
-/// texts (top bar template, bottom bar chips and RP), the per-resource colours and the shop menu
-/// (an empty one unless given).
-/// </summary>
-public static class HudPrefab {
-    public static void Complete(GameObject shopPrefab = null) {
-        GameObject hud = MenuManager.S.hudCanvasPrefab;
-        Counter(hud.GetComponentInChildren<ResourceUI>(true));
-        BottomBarUI bottom = hud.GetComponentInChildren<BottomBarUI>(true);
-        Counter(bottom.chipGO.AddComponent<ResourceUI>()).resourceType = ResourceTypes.Chip;
-        Counter(bottom.rpGO.AddComponent<ResourceUI>()).resourceType = ResourceTypes.RP;
-        // The MenuManager's resource list is read in its Awake: it is woken again with the list.
-        MenuManager menus = MenuManager.S;
-        foreach (ResourceTypes type in System.Enum.GetValues(typeof(ResourceTypes))) {
-            menus.resourceSprites.Add(new MenuManager.ResourceInfo { type = type, textColor = Color.white });
-        }
-        MenuManager.S = null;
-        menus.SendMessage("Awake");
-        if (shopPrefab == null) {
-            shopPrefab = new GameObject("Shop");
-            shopPrefab.transform.SetParent(menus.loadingScreenPrefab.transform.parent);
-        }
-        menus.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.Shop, menuPrefab = shopPrefab });
-    }
-
-    static ResourceUI Counter(ResourceUI counter) {
-        counter.countText = new GameObject("Count", typeof(Text)).GetComponent<Text>();
-        counter.countText.transform.SetParent(counter.transform);
-        counter.icon = counter.gameObject.AddComponent<Image>();
-        return counter;
-    }
-}
-
 /// <summary>J14: resources picked up in a level reach the wallet and the HUD.</summary>
 public class ResourceHudTests : GameTest {
-    static void PlayLevel(System.Action setUp = null) {
-        LevelScene.Boot();
-        HudPrefab.Complete();
-        if (setUp != null) UnityEngine.SceneManagement.SceneManager.RegisterScene(LevelScene.Name, () => { LevelScene.SetUp(); setUp(); });
-        Engine.RunFrames(2);
-        DataManager.Instance.ResetToInitialData(0);
-        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
-        Engine.RunFrames(120);
-    }
-
     static string Count(ResourceTypes type) {
         foreach (ResourceUI ui in MenuManager.S.topBar.GetComponentsInChildren<ResourceUI>(true)) {
             if (ui.resourceType == type) return ui.gameObject.activeInHierarchy ? ui.countText.text : "hidden";
@@ -58,7 +14,7 @@ public class ResourceHudTests : GameTest {
 
     [Fact]
     public void PickupAddsToTheWalletAndTheTopBarShowsTheCount() {
-        PlayLevel();
+        LevelScene.Play();
         GameObject go = new GameObject("ManaPickup", typeof(CircleCollider2D));
         Resource pickup = go.AddComponent<Resource>();
         pickup.resource = ResourceTypes.Mana;
@@ -73,7 +29,7 @@ public class ResourceHudTests : GameTest {
 
     [Fact]
     public void AChipPickedUpInTheLevelShowsTheWalletOnTheBottomBarForAMoment() {
-        PlayLevel();
+        LevelScene.Play();
         BottomBarUI bar = ShopWorld.Bar;
         Assert.False(bar.gameObject.activeSelf);
         GameObject go = new GameObject("Chip", typeof(CircleCollider2D));
@@ -94,7 +50,7 @@ public class ResourceHudTests : GameTest {
     [InlineData(ResourceTypes.Chip, 3, -5, ResourceTypes.Chip, 0)]              // never below zero
     [InlineData(ResourceTypes.RESOURCE_SCRAP1, 4, 3, ResourceTypes.RP, 9)]      // scrap counts as RP: 4 + ceil(3 * 1.5)
     public void WalletCapsDisplayedResourcesClampsAtZeroAndTurnsScrapIntoRP(ResourceTypes type, int held, int add, ResourceTypes stored, int expected) {
-        PlayLevel();
+        LevelScene.Play();
         GameManager.S.ruinhunterPointsPerScrap = 1.5f;
         DataManager.Instance.SetResourceAmount(stored, held);
         GameManager.S.AddResourceAmount(type, add);
@@ -124,7 +80,7 @@ public class ResourceHudTests : GameTest {
 
     [Fact]
     public void FlowerGrowsUntilItCanBePickedAndThePickGivesItsResourceAndStartsItOver() {
-        PlayLevel(FlowerField);
+        LevelScene.Play(FlowerField);
         ResourceFlower flower = Object.FindObjectOfType<ResourceFlower>();
         Assert.False(flower.resourceTrigger.enabled);                 // sprouting
         Engine.RunFrames(240);
@@ -137,8 +93,8 @@ public class ResourceHudTests : GameTest {
 
     [Fact]
     public void HeartsShowTheSharedHealthAndABoughtHeartUpgradeAddsAHeartAndRefills() {
-        ShopWorld.Boot();
-        HeroGUI hearts = MenuManager.S.GetTopBarUI().playerHealth;    // the HUD's heart sprites, full to empty
+        LevelScene.Boot();
+        HeroGUI hearts = MenuManager.S.hudCanvasPrefab.GetComponentInChildren<HeroGUI>(true);   // the HUD prefab's heart sprites, full to empty
         for (int i = 0; i < 5; i++) hearts.GUIHeartType[i] = new Sprite { name = "Heart" + (4 - i) + "/4" };
         TriggeredShop shop = ShopWorld.Play(0, false);
         shop.shopID = 2;                                              // the upgrades stall
@@ -187,8 +143,8 @@ public class ResourceHudTests : GameTest {
 
     [Fact]
     public void GeneratorDropsAPickupWhenWorkedThenChargesBeforeTheNext() {
-        ShopWorld.Boot();
-        UnityEngine.SceneManagement.SceneManager.RegisterScene(LevelScene.Name, () => { LevelScene.SetUp(); GeneratorRoom(); });
+        LevelScene.Boot();
+        UnityEngine.SceneManagement.SceneManager.RegisterScene(LevelScene.Name, LevelScene.Scene(GeneratorRoom));
         ShopWorld.Play(0, false);
         GameObject lever = GameObject.Find("Lever");
         ShopWorld.Clu.heroTrigger.SendMessage("OnTriggerEnter2D", lever.GetComponent<Collider2D>());

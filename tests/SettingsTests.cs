@@ -108,10 +108,6 @@ public class SettingsTests : GameTest {
     [Fact]
     public void InputPanelOpensTheRemappingScreenAndSavesTheMapsWhenItCloses() {
         TitleScene.SetUp();
-        DialogController.S.availableLanguages.Add(new LanguageInfo { languageCode = "en", displayName = "English" });
-        SettingsUI ui = MenuManager.S.GetMenuInfo(MenuType.Settings).menuPrefab.GetComponent<SettingsUI>();
-        ui.controlMapperPrefab = new GameObject("ControlMapper", typeof(ControlMapper));
-        ui.controlMapperPrefab.transform.SetParent(MenuManager.S.loadingScreenPrefab.transform.parent);
         SettingsPanelInput panel = SubPanel<SettingsPanelInput>("Input");
         SettingButton("Player1Keyboard", panel.transform, SettingsButtonType.Player1Keyboard, 0, 0);
         SettingButton("Player2OFF", panel.transform, SettingsButtonType.Player2OFF, 0, -1);
@@ -134,8 +130,6 @@ public class SettingsTests : GameTest {
     [Fact]
     public void LanguagePanelSwitchesToTheLanguageChosenInItsListAndStoresIt() {
         TitleScene.SetUp();
-        DialogController.S.availableLanguages.Add(new LanguageInfo { languageCode = "en", displayName = "English" });
-        DialogController.S.availableLanguages.Add(new LanguageInfo { languageCode = "jp", displayName = "日本語" });
         SettingsPanelLanguage panel = SubPanel<SettingsPanelLanguage>("Language");
         panel.scrollPanelButton = SettingButton("Languages", panel.transform, SettingsButtonType.None, 0, 0);
         panel.scrollPanelImage = panel.scrollPanelButton.backdropImage;

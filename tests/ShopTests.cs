@@ -5,8 +5,8 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The level of LevelScene with a shopkeeper: the hero prefab carries its hero trigger, the
-/// MenuManager prefab the shop menu, and the level a TriggeredShop selling the Workshop's items.
+/// The level of LevelScene with a shopkeeper: a TriggeredShop selling the Workshop's items in the
+/// title scene's shop menu.
 /// </summary>
 public static class ShopWorld {
     public static Rewired.Player P1 { get { return Rewired.ReInput.players.GetPlayer(0); } }
@@ -22,58 +22,11 @@ public static class ShopWorld {
 
     static Text Label(string name, Transform parent) { return Part(name, parent, typeof(Text)).GetComponent<Text>(); }
 
-    public static void Boot() {
-        LevelScene.Boot();
-        Transform prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
-        HudPrefab.Complete(ShopPrefab(prefabs));
-        AegisDialogueUI dialogue = DialogController.S.dialogUI;   // its prefab's bottom bar hints
-        dialogue.bottomBarDisplayOptions = dialogue.gameObject.AddComponent<BottomBarDisplayOptions>();
-        dialogue.bottomBarDisplayOptions.enabled = false;
-        // The game's HeroManager lists every hero; the shop looks up whose weapon an item is.
-        HeroManager.HeroPrefabInfo[] infos = { HeroManager.S.heroPrefabs[0], Info(HeroTypes.BART, typeof(HeroBart), prefabs),
-            Info(HeroTypes.KOBO, typeof(HeroKobo), prefabs) };
-        UnityEngine.Object.DestroyImmediate(HeroManager.S.gameObject);
-        GameObject hm = new GameObject("HeroManager");
-        hm.SetActive(false);
-        HeroManager heroManager = hm.AddComponent<HeroManager>();
-        heroManager.npcInfos = new List<HeroManager.NpcInfo>();
-        heroManager.koboVisibilityRanges = new List<VisibilityRange>();
-        heroManager.heroPrefabs = infos;
-        hm.SetActive(true);
-        GameObject clu = infos[0].heroPrefab;
-        GameObject trigger = Part("HeroTrigger", clu.transform, typeof(BoxCollider2D));
-        trigger.GetComponent<BoxCollider2D>().isTrigger = true;
-        trigger.AddComponent<HeroTrigger>();
-        GameObject hint = Part("InputHint", prefabs, typeof(SpriteRenderer));
-        hint.AddComponent<ButtonGUIControl>().buttonSprite = hint.GetComponent<SpriteRenderer>();
-        PoolManager.S.inputHintPrefab = hint;
-    }
-
-    static HeroManager.HeroPrefabInfo Info(HeroTypes type, Type heroClass, Transform prefabs) {
-        HeroManager.HeroPrefabInfo info = new HeroManager.HeroPrefabInfo();
-        info.heroType = type;
-        info.heroPrefab = Part(type.ToString(), prefabs, heroClass);
-        info.heroData = Resources.Load<HeroData>("Data/Heroes/" + type + "Data");
-        return info;
-    }
-
-    public static ItemDescriptionPanel DescriptionPanel(Transform parent) {
-        GameObject panelGO = Part("Description", parent);
-        ItemDescriptionPanel panel = panelGO.AddComponent<ItemDescriptionPanel>();
-        panel.nameText = Label("Name", panelGO.transform);
-        panel.descriptionText = Label("Text", panelGO.transform);
-        panel.statsText = Label("Stats", panelGO.transform);
-        panel.icon = Part("Icon", panelGO.transform, typeof(Image)).GetComponent<Image>();
-        panel.costIcons = new List<Image>();
-        panel.costTexts = new List<Text>();
-        return panel;
-    }
-
     /// <summary>The equipment menu prefab with Clu's panel of three cards.</summary>
     public static GameObject EquipmentPrefab() {
         GameObject go = Part("Equipment", MenuManager.S.loadingScreenPrefab.transform.parent, typeof(Canvas));
         EquipmentUI ui = go.AddComponent<EquipmentUI>();
-        ui.descriptionPanel = DescriptionPanel(go.transform);
+        ui.descriptionPanel = TitleScene.DescriptionPanel(go.transform);
         ui.bottomBarDisplayOptions = go.AddComponent<BottomBarDisplayOptions>();
         ui.bottomBarDisplayOptions.rightAlignedOptions = new List<BottomBarDisplayOption>();
         ui.defaultColor = Color.white;
@@ -96,52 +49,12 @@ public static class ShopWorld {
         return go;
     }
 
-    static GameObject ShopPrefab(Transform prefabs) {
-        GameObject go = Part("Shop", prefabs, typeof(Canvas));
-        BottomBarDisplayOptions bar = go.AddComponent<BottomBarDisplayOptions>();
-        bar.leftAlignedOptions = new List<BottomBarDisplayOption>();
-        bar.rightAlignedOptions = new List<BottomBarDisplayOption> {
-            new BottomBarDisplayOption("Menu/Select", new[] { InputActionID.UISubmit }),
-            new BottomBarDisplayOption("Menu/Back", new[] { InputActionID.Cancel }) };
-        bar.showChip = true;
-        GameObject menuGO = Part("ItemMenu", go.transform);
-        ShopItemMenu menu = menuGO.AddComponent<ShopItemMenu>();
-        menu.leftArrow = Part("Left", menuGO.transform, typeof(Image)).GetComponent<Image>();
-        menu.rightArrow = Part("Right", menuGO.transform, typeof(Image)).GetComponent<Image>();
-        menu.cardAnchor = Part("Cards", menuGO.transform).transform;
-        for (int i = 0; i < 4; i++) {
-            GameObject slot = Part("Card" + i, menu.cardAnchor);
-            slot.transform.localPosition = new Vector3(i % 2, -(i / 2), 0);
-            if (i > 0) continue;
-            ShopItemCard card = slot.AddComponent<ShopItemCard>();
-            card.icon = Part("Icon", slot.transform, typeof(Image)).GetComponent<Image>();
-            card.cardBG = slot.AddComponent<Image>();
-            card.labelBackdrop = Part("LabelBg", slot.transform, typeof(Image)).GetComponent<Image>();
-            card.label = Label("Label", slot.transform);
-            menu.itemCard0 = card;
-        }
-        menu.descriptionPanel = DescriptionPanel(menuGO.transform);
-        ShopUI ui = go.AddComponent<ShopUI>();
-        ui.shopItemMenu = menu;
-        ui.bottomBarOptions = bar;
-        ui.itemCardParams = new ItemCardParams();
-        ui.dialogueDatabase = Resources.Load<PixelCrushers.DialogueSystem.DialogueDatabase>("Dialogue/DialogueDatabase");
-        ui.chipCostTextID = "Shop/ChipCost";
-        ui.rpCostTextID = "Shop/RPCost";
-        ui.buyTextID = "Shop/Buy";
-        ui.freeTextID = "Shop/Free";
-        ui.soldTextID = "Shop/Sold";
-        ui.lockedTextID = "Shop/Locked";
-        return go;
-    }
-
     /// <summary>Boots, starts a new game whose furthest level is 1-2, and loads the level with the shopkeeper.</summary>
     public static TriggeredShop Play(int chips, bool boot = true) {
-        if (boot) Boot();
+        if (boot) LevelScene.Boot();
         Engine.RunFrames(2);
-        DataManager.Instance.ResetToInitialData(0);
+        LevelScene.StartLevel();
         DataManager.Instance.currentGameData.nextLevel = new AreaLevelID(0, 1);
-        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
         Engine.RunFrames(120);
         DataManager.Instance.SetResourceAmount(ResourceTypes.Chip, chips);
         GameObject go = new GameObject("Shopkeeper", typeof(BoxCollider2D));

@@ -4,35 +4,6 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// LevelFlowTests' level scene, loaded as a chosen level is, with the level's DamageManager (its
-/// overlap buffer serves the switches), the Shop entry of the MenuManager prefab (picking up
-/// resources asks whether the shop is open) and the test's own objects.
-/// </summary>
-public static class WorldLevel {
-    public static void Play(System.Action addObjects) {
-        LevelScene.Boot();
-        MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.Shop, menuPrefab = new GameObject("Shop") });
-        SceneManager.RegisterScene(LevelScene.Name, () => { LevelScene.SetUp(); DamageManagerObject(); if (addObjects != null) addObjects(); });
-        Engine.RunFrames(2);
-        DataManager.Instance.ResetToInitialData(0);
-        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
-        Engine.RunFrames(120);
-    }
-
-    static void DamageManagerObject() {
-        GameObject go = new GameObject("DamageManager");
-        go.SetActive(false);
-        DamageManager damage = go.AddComponent<DamageManager>();
-        damage.fireEffectParams = new FireStatusEffect { triggerTag = "Fire" };
-        damage.iceEffectParams = new BaseStatusEffect { triggerTag = "Ice" };
-        damage.slowEffectParams = new SlowStatusEffect { triggerTag = "Slow" };
-        damage.poisonEffectParams = new BaseStatusEffect { triggerTag = "Poison" };
-        damage.equipmentColorTintMappings = new List<EquipmentColor.TintMapping>();
-        go.SetActive(true);
-    }
-}
-
-/// <summary>
 /// J15: switches, doors and pressure switches laid in a running level (LevelFlowTests' LevelScene),
 /// built as their prefabs are; the engine's part is played by calling the trigger callbacks.
 /// </summary>
@@ -78,7 +49,7 @@ public class WorldTests : GameTest {
 
     [Fact]
     public void SwitchOpensItsDoorAndPressureSwitchActivatesItsTarget() {
-        WorldLevel.Play(null);
+        LevelScene.Play();
         ActiveDoorControl door = Door("Door", new Vector3(8, 0, 0));
         GameObject sw = new GameObject("Switch");
         sw.transform.position = new Vector3(3, 0, 0);
@@ -131,7 +102,7 @@ public class WorldTests : GameTest {
 
     [Fact]
     public void OneTimeDoorOpensOnItsLastSwitchAndKeepsTheSwitchesDown() {
-        WorldLevel.Play(null);
+        LevelScene.Play();
         ActiveDoorControl gate = Door("Gate", new Vector3(-8, 0, 0));
         gate.focusCamera = false;
         gate.switchNumber = 2;
@@ -162,7 +133,7 @@ public class WorldTests : GameTest {
     [InlineData(-1f, 0f, -10f, 0f)]      // against its left side
     [InlineData(0f, -0.5f, 0f, -20f)]    // from below
     public void MushroomBouncesTheHeroAwayFromWhereItHit(float x, float y, float vx, float vy) {
-        WorldLevel.Play(null);
+        LevelScene.Play();
         GameObject go = new GameObject("Mushroom");
         go.transform.position = new Vector3(5, 0, 0);
         BoxCollider2D box = go.AddComponent<BoxCollider2D>();
@@ -183,7 +154,7 @@ public class WorldTests : GameTest {
     // and lets the hero go when it pops on the ground.
     [Fact]
     public void BubbleCarriesTheHeroWithTheWindAndDropsItWhereItPops() {
-        WorldLevel.Play(null);
+        LevelScene.Play();
         Hero hero = HeroManager.S.heroes[0];
         GameObject windGO = new GameObject("WindField");
         BoxCollider2D area = windGO.AddComponent<BoxCollider2D>();
@@ -229,7 +200,7 @@ public class WorldTests : GameTest {
     [InlineData(0f, Directions.LEFT)]
     [InlineData(-4.8f, Directions.RIGHT)]     // at the strip's left end
     public void PatrollingKoboTurnsAtTheEdge(float x, Directions after) {
-        WorldLevel.Play(null);
+        LevelScene.Play();
         GameObject ground = new GameObject("Ground");
         ground.layer = Layers.Ground;
         ground.transform.position = new Vector3(0, -0.5f, 0);

@@ -50,6 +50,8 @@ namespace UnityEngine.SceneManagement {
         }
 
         internal static void ResetScenes() {
+            s_build.Clear();
+            s_setups.Clear();
             s_pending.Clear();
             s_loaded.Clear();
             s_activeName = null;

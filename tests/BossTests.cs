@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>J12: a boss level runs its boss through its states as its waves bring it in; the Glub and roly-poly bosses' attacks.</summary>
+public class BossTests : GameTest {
+    /// <summary>The spider boss prefab: animator, two weak points, the egg it hatches and where.</summary>
+    static GameObject SpiderBoss(GameObject egg) {
+        GameObject go = TdLevel.Prefab("SpiderBoss", typeof(Animator));
+        SpiderBossController boss = go.AddComponent<SpiderBossController>();
+        boss.animator = go.GetComponent<Animator>();
+        boss.weakPointParent = TdLevel.Part("WeakPoints", go);
+        for (int i = 0; i < 2; i++) {
+            GameObject wp = TdLevel.Part("WeakPoint" + i, boss.weakPointParent, typeof(BoxCollider2D));
+            wp.AddComponent<Health>().maxHP = 2;
+            DestructibleHealth d = wp.AddComponent<DestructibleHealth>();
+            d.health = wp.GetComponent<Health>();
+            d.collidableSubobjects = new CollisionRelay[0];
+        }
+        boss.eggPrefab = egg;
+        boss.spawnEggPoint = TdLevel.Part("EggPoint", go).transform;
+        boss.spawnEggPoint.localPosition = new Vector3(-1f, 0f, 0f);
+        boss.moveSpeed = 2f;
+        return go;
+    }
+
+    [Fact]
+    public void ASpiderBossWaveRisesHatchesUntilItsWeakPointsFallThenSinksAndTheLevelIsWon() {
+        EnemyLevelSpiderBoss level = TdLevel.Boot<EnemyLevelSpiderBoss>(TDModes.TRIGGER, 1, l => {
+            l.hidePoint = new GameObject("HidePoint").transform;
+            l.hidePoint.position = new Vector3(0f, -6f, 0f);
+            GameObject soldier = TdLevel.Soldier();
+            TdLevel.BurstEnemies(SpiderBoss(soldier), soldier);
+        });
+        Engine.RunFrames(2);
+        EnemyLevelManager.S.StartTowerDefense(0);
+        Engine.RunFrames(1);
+        SpiderBossController boss = UnityEngine.Object.FindObjectOfType<SpiderBossController>();
+        Assert.Equal(1, level.GetActiveSpiderBossCount());
+        Assert.Equal(new Vector2(TdLevel.SpawnX, -6f), (Vector2)boss.transform.position);   // below its spawn point
+
+        Engine.RunFrames(185);                  // rises 6 units at 2 a second, then hatches
+        Assert.Equal(0f, boss.transform.position.y, 2);
+        Assert.True(boss.animator.GetBool("Spawning"));
+        boss.SendMessage("SpawnEggEvent");      // the hatch animation's event
+        Engine.RunFrames(1);
+        Enemy hatched = TdLevel.Enemies().Find(e => e.transform.position.x == TdLevel.SpawnX - 1f);
+        Assert.NotNull(hatched);
+        Assert.Equal(Directions.RIGHT, hatched.direction);
+
+        foreach (DestructibleHealth weakPoint in boss.weakPointParent.GetComponentsInChildren<DestructibleHealth>()) {
+            weakPoint.TakeDamage(2);
+        }
+        Engine.RunFrames(2);
+        Assert.False(boss.animator.GetBool("Spawning"));
+        Engine.RunFrames(185);                  // sinks back out of sight
+        Assert.True(boss == null);
+        Assert.Equal(0, level.GetActiveSpiderBossCount());
+
+        TdLevel.KillAll();
+        Engine.RunFrames(3);
+        Assert.Equal(EndGameType.Win, GameManager.S.GetEndGameResult());
+    }
+
+    [Fact]
+    public void TheGlubBossCrossesOverTheRunsPlannedTimeThrowingAtTheHeroesAndIsKnockedBackByDamage() {
+        GlubBossController boss = null;
+        TdLevel.Play<EnemyLevelGlubBoss>(TDModes.TIMED, 1, l => {
+            GameObject pivot = TdLevel.Part("GlubPivot", l.gameObject);
+            GameObject body = TdLevel.Part("Glub", pivot, typeof(BoxCollider2D), typeof(SpriteRenderer));
+            body.AddComponent<Health>().maxHP = 500;
+            DestructibleEnemyGlubBoss destructible = body.AddComponent<DestructibleEnemyGlubBoss>();
+            destructible.health = body.GetComponent<Health>();
+            destructible.collidableSubobjects = new CollisionRelay[0];
+            destructible.bodyCollisions = new List<CollisionRelay>();
+            boss = body.AddComponent<GlubBossController>();
+            destructible.glubglubBoss = boss;
+            boss.startTransform = TdLevel.Part("Start", l.gameObject).transform;
+            boss.endTransform = TdLevel.Part("End", l.gameObject).transform;
+            boss.endTransform.position = new Vector3(10f, 0f, 0f);
+            boss.attackAnchor = body.transform;
+            boss.glubglub = TdLevel.Prefab("GlubGlub", typeof(Rigidbody2D));
+            boss.attackFrequency = 1f;
+            boss.hitTargetTime = 1f;
+            boss.knockbackDistance = 2f;
+            boss.knockbackTime = 0.5f;
+            l.glubBoss = boss;
+        });
+        Transform pivotT = boss.transform.parent;
+        EnemyLevelManager.S.StartTowerDefense(0);   // the run plans 5 s: a 2 s player phase and a 3 s wave
+        Engine.RunFrames(150);
+        Assert.Equal(5f, pivotT.position.x, 0);
+        Rigidbody2D[] throws = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Rigidbody2D>(), b => b.name.StartsWith("GlubGlub"));
+        Assert.Equal(2, throws.Length);
+        Assert.True(throws[0].velocity.x < 0);          // at Clu, who stands at x 0
+
+        boss.GetComponent<DestructibleEnemyGlubBoss>().TakeDamage(100);
+        Engine.RunFrames(30);
+        Assert.Equal(3f, pivotT.position.x, 0);
+        Engine.RunFrames(180);
+        Assert.Equal(10f, pivotT.position.x, 0);     // at its end point when the run's time is up
+    }
+
+    /// <summary>The roly-poly boss prefab as a ground enemy: body, foot, front and rear view fields, the minion it spits and where.</summary>
+    static GameObject RolyPolyBoss(GameObject minion) {
+        GameObject go = TdLevel.Prefab("RolyPolyBoss", typeof(Rigidbody2D), typeof(Animator), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        go.layer = Layers.Enemy;
+        go.AddComponent<Health>().maxHP = 50;
+        DestructibleEnemy destructible = go.AddComponent<DestructibleEnemy>();
+        destructible.health = go.GetComponent<Health>();
+        destructible.collidableSubobjects = new CollisionRelay[0];
+        destructible.bodyCollisions = new List<CollisionRelay>();
+        TdLevel.Part("Foot", go, typeof(CircleCollider2D)).transform.localPosition = new Vector3(0f, -0.5f, 0f);
+        EnemyBugRolyPolyBoss boss = go.AddComponent<EnemyBugRolyPolyBoss>();
+        boss.stickBodies = new Transform[0];
+        boss.frontViewField = ViewField(go, 2f);
+        boss.rearViewField = ViewField(go, -2f);
+        boss.minionPrefab = minion;
+        boss.spawnAnchor = go.transform;
+        boss.maxMinions = 2;
+        boss.spawnCooldown = 1f;
+        return go;
+    }
+
+    static ViewField ViewField(GameObject enemy, float x) {
+        GameObject go = TdLevel.Part(x > 0 ? "FrontView" : "RearView", enemy, typeof(BoxCollider2D));
+        go.transform.localPosition = new Vector3(x, 0f, 0f);
+        go.GetComponent<BoxCollider2D>().size = new Vector2(3f, 2f);
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        ViewField field = go.AddComponent<ViewField>();
+        field.whatIsTarget = 1 << Layers.Player;
+        return field;
+    }
+
+    [Fact]
+    public void TheRolyPolyBossStopsToSpitMinionsAtAHeroInFrontUpToItsCap() {
+        TdLevel.Boot<EnemyLevel>(TDModes.TRIGGER, 1, l => {
+            GameObject ground = TdLevel.Part("Ground", l.gameObject, typeof(BoxCollider2D));
+            ground.layer = Layers.Ground;
+            ground.transform.position = new Vector3(0f, -1f, 0f);
+            ground.GetComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
+            GameObject minion = TdLevel.Soldier();
+            minion.name = "Minion";
+            TdLevel.BurstEnemies(RolyPolyBoss(minion), TdLevel.Soldier());
+        });
+        Engine.RunFrames(2);
+        EnemyLevelManager.S.StartTowerDefense(0);
+        Engine.RunFrames(2);
+        EnemyBugRolyPolyBoss boss = UnityEngine.Object.FindObjectOfType<EnemyBugRolyPolyBoss>();
+        Assert.Equal(Directions.LEFT, boss.direction);
+        Collider2D foot = boss.transform.Find("Foot").GetComponent<Collider2D>();
+        Collider2D ground = GameObject.Find("Ground").GetComponent<Collider2D>();
+        foot.SendMessage("OnCollisionEnter2D", new Collision2D(ground, foot, new ContactPoint2D(new Vector2(TdLevel.SpawnX, -0.5f), Vector2.up, ground, foot)));
+        Engine.RunFrames(2);
+        Assert.True(boss.grounded);
+        Assert.False(boss.IsAttacking());
+
+        TdLevel.Hero(TdLevel.SpawnX - 2f);     // a hero in front of it
+        Engine.RunFrames(3);
+        Assert.True(boss.IsAttacking());
+        Assert.True(boss.isStopMovement);
+        for (int i = 0; i < 3 && boss.IsAttacking(); i++) {
+            boss.SendMessage("MinionSpawn");    // the Spawn clip's events
+            boss.SendMessage("FinishAttack");
+            Engine.RunFrames(65);               // the cooldown, then again while the hero is in sight
+        }
+        Enemy[] minions = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Enemy>(), e => e.name.StartsWith("Minion"));
+        Assert.Equal(2, minions.Length);
+        Assert.True(minions[0].isSpawnedForTD);
+        Assert.Equal(Directions.LEFT, minions[1].direction);
+        Assert.False(boss.IsAttacking());      // at its cap of two minions
+    }
+}
