@@ -1,7 +1,8 @@
 // The title scene, written out as its scene file would hold it: the objects that start the game
-// (the managers), the title screen and the menu prefabs that MenuManager opens from it. Every
-// object is built inactive with its fields filled, then woken, as a scene load does. Blank
-// Images stand in for art; Texts hold the labels.
+// (the managers), the title screen, and the prefabs the managers carry into every level (the
+// menus MenuManager opens, the HUD, the heroes, the pools' parts). Every object is built inactive
+// with its fields filled, then woken, as a scene load does. Blank Images stand in for art; Texts
+// hold the labels.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

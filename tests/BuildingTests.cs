@@ -1,35 +1,36 @@
 using UnityEngine;
 using Xunit;
+using static TitleScene;
 
 public class BuildingTests : GameTest {
     const short SpikeTrapID = 2;   // Data/Heroes/Skills/SpikeTrap.json: one of Clu's items, costs 8 chips
     const short TurretID = 1, SpikeTurretID = 4;   // a turret (10 chips) and a spike trap fuse into a spike turret
 
-    static GameObject Sprite(string name, Transform parent) { return CombatWorld.Child(name, parent, typeof(SpriteRenderer)); }
+    static GameObject Sprite(string name, Transform parent) { return Child(name, parent, typeof(SpriteRenderer)); }
 
     /// <summary>HeroManager's item menu, build grid and recycle icon prefabs.</summary>
     static void BuildPrefabs() {
         HeroManager heroManager = HeroManager.S;
         GameObject menu = CombatWorld.Prefab("ItemMenu");
-        HeroSelectingMenu itemMenu = CombatWorld.Add<HeroSelectingMenu>(menu);
+        HeroSelectingMenu itemMenu = Add<HeroSelectingMenu>(menu);
         HeroItemDisplay[] slots = new HeroItemDisplay[8];
         for (int i = 0; i < slots.Length; i++) {
-            GameObject slot = CombatWorld.Child("Slot" + i, menu.transform);
+            GameObject slot = Child("Slot" + i, menu.transform);
             foreach (string part in new[] { "ItemSprite", "GUI_NoResource", "SelectIcon" }) Sprite(part, slot.transform);
-            slots[i] = CombatWorld.Add<HeroItemDisplay>(slot);
+            slots[i] = Add<HeroItemDisplay>(slot);
         }
         itemMenu.menuUp = slots[0]; itemMenu.menuRight = slots[1]; itemMenu.menuDown = slots[2]; itemMenu.menuLeft = slots[3];
         itemMenu.menuUpRight = slots[4]; itemMenu.menuDownRight = slots[5]; itemMenu.menuDownLeft = slots[6]; itemMenu.menuUpLeft = slots[7];
-        itemMenu.itemNameText = CombatWorld.Child("Name", menu.transform, typeof(TextMesh)).GetComponent<TextMesh>();
-        itemMenu.itemCostText = CombatWorld.Child("Cost", menu.transform, typeof(TextMesh)).GetComponent<TextMesh>();
+        itemMenu.itemNameText = Child("Name", menu.transform, typeof(TextMesh)).GetComponent<TextMesh>();
+        itemMenu.itemCostText = Child("Cost", menu.transform, typeof(TextMesh)).GetComponent<TextMesh>();
         itemMenu.itemCostIcon = Sprite("CostIcon", menu.transform).GetComponent<SpriteRenderer>();
         heroManager.itemMenuPrefab = menu;
 
         GameObject grid = CombatWorld.Prefab("BuildArea");
-        HeroBuildArea buildArea = CombatWorld.Add<HeroBuildArea>(grid);
+        HeroBuildArea buildArea = Add<HeroBuildArea>(grid);
         buildArea.tilePrefab = Sprite("Tile", CombatWorld.prefabs);
         buildArea.tilePrefab.GetComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null);
-        buildArea.tilesParent = CombatWorld.Child("Tiles", grid.transform).transform;
+        buildArea.tilesParent = Child("Tiles", grid.transform).transform;
         for (int row = 0; row < 3; row++) {
             for (int col = 0; col < 3; col++) {
                 GameObject tile = Sprite("Tile", buildArea.tilesParent);
@@ -49,10 +50,10 @@ public class BuildingTests : GameTest {
         GameObject go = CombatWorld.Prefab("SpikeTrap", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer));
         go.layer = Layers.Building;
         go.GetComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null);   // a sprite's default material
-        Health health = CombatWorld.Add<Health>(go);
+        Health health = Add<Health>(go);
         health.maxHP = 20;
-        CombatWorld.Add<DestructibleBuilding>(go).health = health;
-        CombatWorld.Add<Trap>(go);
+        Add<DestructibleBuilding>(go).health = health;
+        Add<Trap>(go);
         return go;
     }
 
@@ -154,8 +155,8 @@ public class BuildingTests : GameTest {
         TakeTrapToBuildArea(12, out player);
         MetricsManager metrics = Singleton<MetricsManager>.Instance;
         metrics.trophyRequirements.Add(new TrophyRequirement { achievementName = AchievementName.UNLOCK_CHARACTER_CLU, statName = StatName.stat_build_count, requiredStat = 5 });
-        Level level = CombatWorld.Add<Level>(CombatWorld.Inactive("Level"));   // its set-up is not played
-        CombatWorld.Add<LevelManager>(new GameObject("LevelManager")).level = level;
+        Level level = Add<Level>(Root("Level"));   // its set-up is not played
+        Add<LevelManager>(new GameObject("LevelManager")).level = level;
         metrics.OnLevelStart(level);
 
         Press(player, InputActionID.Build, true);                 // places the trap
@@ -206,7 +207,7 @@ public class BuildingTests : GameTest {
     [Fact]
     public void AHealTriggerRepairsADamagedBuilding() {
         DestructibleBuilding building = PlacedTrap(15);
-        HealTrigger heal = CombatWorld.Add<HealTrigger>(new GameObject("HammerHeal"));
+        HealTrigger heal = Add<HealTrigger>(new GameObject("HammerHeal"));
         heal.healAmount = 3;
         Engine.RunFrames(1);
 
@@ -222,20 +223,20 @@ public class BuildingTests : GameTest {
         Hero hero = CombatWorld.Hero(new Vector2(-5f, 0f));
         GameObject bullet = CombatWorld.Prefab("Bullet", typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(BoxCollider2D));
         bullet.layer = Layers.PlayerWeapon;
-        CombatWorld.Add<Projectile>(bullet);
-        CombatWorld.Add<DestructibleWeapon>(bullet).attackDamage = 5;
+        Add<Projectile>(bullet);
+        Add<DestructibleWeapon>(bullet).attackDamage = 5;
         GameObject prefab = CombatWorld.Prefab("Turret", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(Animator));
         prefab.layer = Layers.Building;
-        CombatWorld.Add<Health>(prefab).maxHP = 20;
-        CombatWorld.Add<DestructibleBuilding>(prefab).health = prefab.GetComponent<Health>();
-        Turret turret = CombatWorld.Add<Turret>(prefab);
+        Add<Health>(prefab).maxHP = 20;
+        Add<DestructibleBuilding>(prefab).health = prefab.GetComponent<Health>();
+        Turret turret = Add<Turret>(prefab);
         turret.anim = prefab.GetComponent<Animator>();
         turret.weaponbullet = bullet;
         turret.fireInfos.Add(new Turret.FireInfo { fireSpeed = 10f });
-        GameObject view = CombatWorld.Child("ViewField", prefab.transform, typeof(BoxCollider2D));
+        GameObject view = Child("ViewField", prefab.transform, typeof(BoxCollider2D));
         view.transform.localPosition = new Vector3(3f, 0f, 0f);
         view.GetComponent<BoxCollider2D>().size = new Vector2(5f, 2f);
-        turret.viewField = CombatWorld.Add<ViewField>(view);
+        turret.viewField = Add<ViewField>(view);
         turret.viewField.whatIsTarget = 1 << Layers.Enemy;
         Engine.RunFrames(1);
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -150,9 +149,9 @@ public class CaravanTests : GameTest {
         Assert.Equal("Area2_Level1", SceneManager.GetActiveScene().name);
         SkipCaravanPopup popup = MenuManager.S.GetMenuGO(MenuType.SkipCaravanPopup).GetComponent<SkipCaravanPopup>();
         Assert.True(popup.gameObject.activeSelf);
-        ShopWorld.Stick(0f, -1f);
+        Pad.Down();
         Assert.Equal(popup.highlightButtonColor, popup.continueButton.color);
-        ShopWorld.Press(InputActionID.UISubmit);        // Continue, without saving
+        Pad.Tap(InputActionID.UISubmit);        // Continue, without saving
         Engine.RunFrames(180);
         Assert.Equal("Area2_Level2", SceneManager.GetActiveScene().name);
         Assert.Equal(CaravanScene.Lv(1, 1), data.currentGameData.currentLevel);
@@ -161,32 +160,27 @@ public class CaravanTests : GameTest {
     [Fact]
     public void SavePlaceGreetsOpensTheSaveMenuThenSaysGoodbyeAndCanBeUsedAgain() {
         CaravanScene.Play();
-        GameObject go = new GameObject("SavePlace", typeof(BoxCollider2D));
-        go.SetActive(false);
-        go.tag = "HeroTrigger";
-        go.GetComponent<BoxCollider2D>().isTrigger = true;
-        TriggeredSavePlace place = go.AddComponent<TriggeredSavePlace>();
+        TriggeredSavePlace place = ShopWorld.Triggered<TriggeredSavePlace>("SavePlace");
         place.conversationID = 31;
-        go.SetActive(true);
+        place.gameObject.SetActive(true);
         Engine.RunFrames(1);
         DataManager.Instance.SetResourceAmount(ResourceTypes.Chip, 9);
-        ShopWorld.Clu.heroTrigger.SendMessage("OnTriggerEnter2D", go.GetComponent<Collider2D>());
-        ShopWorld.Press(InputManager.S.triggerAction);
+        ShopWorld.Use(place);
         Engine.RunFrames(60);
         Assert.Contains(ShopWorld.Line(), new[] { "Want to record your progress?", "Back again? Let's write it down." });
-        ShopWorld.Press(InputActionID.UISubmit);
+        Pad.Tap(InputActionID.UISubmit);
         Engine.RunFrames(30);
         GameObject saveMenu = MenuManager.S.GetMenuGO(MenuType.SaveLoadMenu);
         Assert.True(saveMenu.activeSelf);
-        ShopWorld.Stick(0f, -1f);                       // slot 2, empty
-        ShopWorld.Press(InputActionID.UISubmit);
-        ShopWorld.Press(InputActionID.UISubmit);        // confirmed
+        Pad.Down();                       // slot 2, empty
+        Pad.Tap(InputActionID.UISubmit);
+        Pad.Tap(InputActionID.UISubmit);        // confirmed
         Assert.Equal(9, DataManager.Instance.savedGames[1].GetResourceSaveData(ResourceTypes.Chip).amount);
-        ShopWorld.Press(InputActionID.UICancel);
+        Pad.Tap(InputActionID.UICancel);
         Engine.RunFrames(60);
         Assert.False(saveMenu.activeSelf);
         Assert.Equal("Good luck out there!", ShopWorld.Line());
-        ShopWorld.Press(InputActionID.UISubmit);
+        Pad.Tap(InputActionID.UISubmit);
         Engine.RunFrames(5);
         Assert.False(DialogController.S.IsConversationActive());
         Assert.False(place.isTriggered);

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TitleScene;
 
 /// <summary>The credits scene as its scene file holds it: the scrolling staff credits, the final card and the run summary.</summary>
 public static class CreditsScene {
@@ -14,17 +15,17 @@ public static class CreditsScene {
         CreditsUI credits = go.AddComponent<CreditsUI>();
         credits.rootTransform = root;
         credits.scrollSpeed = 120;
-        credits.textPrefab = ShopWorld.Part("CreditText", go.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
+        credits.textPrefab = Child("CreditText", go.transform, typeof(RectTransform), typeof(Text)).GetComponent<Text>();
         credits.textPrefab.GetComponent<RectTransform>().sizeDelta = new Vector2(320, 60);
         credits.staffCredits = new List<CreditsUI.StaffData>();
         foreach (string title in new[] { "Design", "Programming", "Art", "Music" }) {
             credits.staffCredits.Add(new CreditsUI.StaffData { title = title, name = title + " Person" });
         }
-        credits.finalCredit = ShopWorld.Part("TheEnd", go.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
-        credits.finalResultsRoot = ShopWorld.Part("Results", go.transform);
+        credits.finalCredit = Child("TheEnd", go.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
+        credits.finalResultsRoot = Child("Results", go.transform);
         credits.finalResultsRoot.SetActive(false);
-        credits.finalResultsTextLeft = ShopWorld.Part("Left", credits.finalResultsRoot.transform, typeof(Text)).GetComponent<Text>();
-        credits.finalResultsTextRight = ShopWorld.Part("Right", credits.finalResultsRoot.transform, typeof(Text)).GetComponent<Text>();
+        credits.finalResultsTextLeft = Child("Left", credits.finalResultsRoot.transform, typeof(Text)).GetComponent<Text>();
+        credits.finalResultsTextRight = Child("Right", credits.finalResultsRoot.transform, typeof(Text)).GetComponent<Text>();
         credits.finalResultsTextLeftID = "Credits/Results";
         go.SetActive(true);
     }
@@ -49,28 +50,28 @@ public static class MinigameScene {
         GameObject go = new GameObject("Minigame");
         go.SetActive(false);
         CreditsMinigame game = go.AddComponent<CreditsMinigame>();
-        game.canvas = ShopWorld.Part("Canvas", go.transform, typeof(Canvas)).GetComponent<Canvas>();
-        game.scoreText = ShopWorld.Part("Score", game.canvas.transform, typeof(Text)).GetComponent<Text>();
+        game.canvas = Child("Canvas", go.transform, typeof(Canvas)).GetComponent<Canvas>();
+        game.scoreText = Child("Score", game.canvas.transform, typeof(Text)).GetComponent<Text>();
         game.nameAnchors = new List<Transform>();
         for (int i = 0; i < 2; i++) {
-            GameObject anchor = ShopWorld.Part("Anchor" + i, go.transform);
+            GameObject anchor = Child("Anchor" + i, go.transform);
             anchor.transform.position = new Vector3(4 * i, -3, 0);
             game.nameAnchors.Add(anchor.transform);
         }
-        GameObject name = ShopWorld.Part("Name", go.transform, typeof(TextMesh), typeof(BoxCollider2D), typeof(Destructible));
+        GameObject name = Child("Name", go.transform, typeof(TextMesh), typeof(BoxCollider2D), typeof(Destructible));
         CreditTarget target = name.AddComponent<CreditTarget>();
         target.textMesh = name.GetComponent<TextMesh>();
         target.boxCollider = name.GetComponent<BoxCollider2D>();
         target.destructible = name.GetComponent<Destructible>();
         target.destructible.collidableSubobjects = new CollisionRelay[0];
         game.namePrefab = name;
-        GameObject chip = ShopWorld.Part("Chip", Prefabs, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(SpriteRenderer));
+        GameObject chip = Child("Chip", Prefabs, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(SpriteRenderer));
         Resource resource = chip.AddComponent<Resource>();
         resource.resource = ResourceTypes.Chip;
         resource.resourceAmount = 5;
         game.pointColorThresholds = new List<CreditsMinigame.PointColorThreshold> { new CreditsMinigame.PointColorThreshold {
             pointThreshold = 0, color = Color.white, drops = new List<DropInfo> { new DropInfo { dropPrefab = chip } } } };
-        GameObject tdBase = ShopWorld.Part("TowerBase", go.transform, typeof(BoxCollider2D));
+        GameObject tdBase = Child("TowerBase", go.transform, typeof(BoxCollider2D));
         game.tdBase = tdBase.AddComponent<TowerDefenseBase>();
         game.tdBase.explodeCollider = tdBase.GetComponent<BoxCollider2D>();
         game.tdBaseCollisionRelay = tdBase.AddComponent<CollisionRelay>();
@@ -79,18 +80,18 @@ public static class MinigameScene {
     }
 
     static MinigameResultsUI Results(Transform parent) {
-        GameObject go = ShopWorld.Part("Results", parent, typeof(Canvas));
+        GameObject go = Child("Results", parent, typeof(Canvas));
         go.SetActive(false);
         MinigameResultsUI ui = go.AddComponent<MinigameResultsUI>();
-        ui.finalScore = ShopWorld.Part("Score", go.transform, typeof(Text)).GetComponent<Text>();
-        ui.highScoreLabel = ShopWorld.Part("HighScoreLabel", go.transform);
-        ui.highScoreText = ShopWorld.Part("HighScore", go.transform, typeof(Text)).GetComponent<Text>();
+        ui.finalScore = Child("Score", go.transform, typeof(Text)).GetComponent<Text>();
+        ui.highScoreLabel = Child("HighScoreLabel", go.transform);
+        ui.highScoreText = Child("HighScore", go.transform, typeof(Text)).GetComponent<Text>();
         ui.prizes = new List<MinigameResultsUI.MinigamePrizeInfo>();
         foreach (int points in new[] { 5, 100 }) {
-            GameObject prize = ShopWorld.Part("Prize" + points, go.transform, typeof(Image));
+            GameObject prize = Child("Prize" + points, go.transform, typeof(Image));
             ui.prizes.Add(new MinigameResultsUI.MinigamePrizeInfo {
-                pointLabel = ShopWorld.Part("Points", prize.transform, typeof(Text)).GetComponent<Text>(),
-                chipLabel = ShopWorld.Part("Chips", prize.transform, typeof(Text)).GetComponent<Text>(),
+                pointLabel = Child("Points", prize.transform, typeof(Text)).GetComponent<Text>(),
+                chipLabel = Child("Chips", prize.transform, typeof(Text)).GetComponent<Text>(),
                 icon = prize.GetComponent<Image>(), pointThreshold = points, chipAmount = points * 4 });
         }
         ui.pointTextID = "Minigame/Points";
@@ -119,7 +120,7 @@ public class CreditsTests : GameTest {
         Engine.RunFrames(600);
         Assert.True(credits.finalResultsRoot.activeSelf);
         Assert.Equal(new[] { "Insane", "00:00", "0", "0", "42", "0" }, credits.finalResultsTextRight.text.Split('\n')[..6]);
-        ShopWorld.Press(InputActionID.UISubmit);
+        Pad.Tap(InputActionID.UISubmit);
         Engine.RunFrames(120);
         Assert.Equal("TitleScreen", SceneManager.GetActiveScene().name);
         Assert.True(Object.FindObjectOfType<TitleScreen>().bonusArt.activeSelf);   // the title shows its after-credits art
@@ -163,7 +164,7 @@ public class CreditsTests : GameTest {
         Assert.True(game.resultsUI.gameObject.activeSelf);
         Assert.Equal(prizeChips, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));   // never the 100-point one
         Assert.Equal(5, DataManager.Instance.currentGameData.minigameHighScore);
-        ShopWorld.Press(InputActionID.UISubmit);
+        Pad.Tap(InputActionID.UISubmit);
         Engine.RunFrames(120);
         Assert.Equal("Caravan", SceneManager.GetActiveScene().name);
     }

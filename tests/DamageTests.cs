@@ -1,8 +1,7 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
+using static TitleScene;
 
 /// <summary>
 /// A level in play for the combat tests, played straight from its scene: the title scene's
@@ -12,9 +11,6 @@ using Xunit;
 static class CombatWorld {
     public static Transform prefabs;
 
-    public static GameObject Inactive(string name, params Type[] types) { return TitleScene.Root(name, types); }
-    public static GameObject Child(string name, Transform parent, params Type[] types) { return TitleScene.Child(name, parent, types); }
-    public static T Add<T>(GameObject go) where T : Component { return TitleScene.Add<T>(go); }
     public static GameObject Prefab(string name, params Type[] types) { return Child(name, prefabs, types); }
 
     public static void Build() {
@@ -50,7 +46,7 @@ static class CombatWorld {
     /// field; set fills the species' own fields; under a parent of prefabs it is a prefab.
     /// </summary>
     public static T Enemy<T>(Vector2 position, int hp, Action<T> set = null, Transform parent = null) where T : EnemyGround {
-        GameObject go = Inactive(typeof(T).Name, typeof(Rigidbody2D), typeof(Animator), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        GameObject go = Root(typeof(T).Name, typeof(Rigidbody2D), typeof(Animator), typeof(SpriteRenderer), typeof(BoxCollider2D));
         go.transform.SetParent(parent, false);
         go.layer = Layers.Enemy;
         go.tag = "Enemy";
@@ -82,7 +78,7 @@ public class DamageTests : GameTest {
     static DestructibleWeapon Sword(DamageElements element) {
         GameObject sword = new GameObject("Sword", typeof(BoxCollider2D));
         sword.layer = Layers.PlayerWeapon;
-        DestructibleWeapon weapon = CombatWorld.Add<DestructibleWeapon>(sword);
+        DestructibleWeapon weapon = Add<DestructibleWeapon>(sword);
         weapon.attackDamage = 8;
         weapon.damageElement = element;
         return weapon;
@@ -92,7 +88,7 @@ public class DamageTests : GameTest {
     public void AWeaponHitDamagesAnEnemyAppliesItsElementAndKillsItWithItsDrops() {
         CombatWorld.Build();
         EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(Vector2.zero, 12);
-        DropItems drops = CombatWorld.Add<DropItems>(enemy.gameObject);
+        DropItems drops = Add<DropItems>(enemy.gameObject);
         drops.type = DropItems.DropItemsType.OnDeathOnly;
         drops.drops.Add(new DropInfo { dropPrefab = CombatWorld.Prefab("Coin", typeof(Rigidbody2D)) });
         GameObject sword = Sword(DamageElements.FIRE).gameObject;
@@ -194,12 +190,12 @@ public class DamageTests : GameTest {
         CombatWorld.Build();
         EnemySoldierSpear1 near = CombatWorld.Enemy<EnemySoldierSpear1>(new Vector2(1f, 0f), 50);
         EnemySoldierSpear1 far = CombatWorld.Enemy<EnemySoldierSpear1>(new Vector2(6f, 0f), 50);
-        GameObject bomb = CombatWorld.Inactive("Explosion", typeof(BoxCollider2D));
+        GameObject bomb = Root("Explosion", typeof(BoxCollider2D));
         bomb.layer = Layers.PlayerWeapon;
         bomb.GetComponent<BoxCollider2D>().size = new Vector2(4f, 4f);
         bomb.GetComponent<BoxCollider2D>().isTrigger = true;
-        ExplosionDamage explosion = CombatWorld.Add<ExplosionDamage>(bomb);
-        explosion.explosionDamage = CombatWorld.Add<DestructibleDamage>(bomb);
+        ExplosionDamage explosion = Add<ExplosionDamage>(bomb);
+        explosion.explosionDamage = Add<DestructibleDamage>(bomb);
         explosion.explosionDamage.attackDamage = 20;
         explosion.explosionDamage.damageRangePercentage = 0;
         explosion.layerMask = 1 << Layers.Enemy;

@@ -1,14 +1,13 @@
 using System;
-using System.Collections.Generic;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
+using static TitleScene;
 
 /// <summary>
 /// A scene played on its own after the title scene's managers (host TitleScene) have woken; for
-/// levels, the level's PoolManager, EnemyLevel and dialogue anchor (focus points and conversation
+/// levels, the level's EnemyLevel, DamageManager and dialogue anchor (focus points and conversation
 /// triggers, registered by a LevelDialogueManager).
 /// </summary>
 static class DialogueScene {
@@ -17,7 +16,6 @@ static class DialogueScene {
     public static Rewired.Player player;
     public static Transform anchor;
     public static EnemyLevel enemyLevel;
-    static Transform prefabs;
 
     /// <summary>
     /// Boots the title scene's managers, then loads sceneName (built by setUp) in place of the
@@ -28,17 +26,15 @@ static class DialogueScene {
         TitleScene.SetUp();
         dialog = DialogController.S;
         ui = dialog.dialogUI;
-        prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
         SceneManager.RegisterScene(sceneName, setUp);
         SceneManager.LoadScene(sceneName);
         player = Rewired.ReInput.players.GetPlayer(0);
         Engine.RunFrames(2);
     }
 
-    /// <summary>A level's objects: the PoolManager, the EnemyLevel, the DamageManager and the dialogue anchor with its focus points.</summary>
+    /// <summary>A level's objects: the EnemyLevel, the DamageManager and the dialogue anchor with its focus points.</summary>
     public static void Level(params string[] focusPoints) {
-        GameObject levelGO = Inactive("Level");
-        levelGO.AddComponent<PoolManager>().skipPlayerPhaseTrigger = Child("SkipPlayerPhaseTrigger", prefabs, typeof(SkipPlayerPhaseTrigger));
+        GameObject levelGO = Root("Level");
         levelGO.AddComponent<EnemyLevelManager>().enemyLevel = enemyLevel = levelGO.AddComponent<EnemyLevel>();
         anchor = Child("DialogueAnchor", levelGO.transform).transform;
         LevelScene.DamageManagerObject();
@@ -76,26 +72,8 @@ static class DialogueScene {
         dialog.StartCoroutine(dialog.EnableConversationTriggers());
     }
 
-    static GameObject Inactive(string name) {
-        GameObject go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
-
-    static GameObject Child(string name, Transform parent, params Type[] components) {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        foreach (Type t in components) go.AddComponent(t);
-        return go;
-    }
-
     /// <summary>Presses and releases confirm, one frame each.</summary>
-    public static void Confirm() {
-        player.SetButton((int)InputManager.S.confirmActionID, true);
-        Engine.RunFrames(1);
-        player.SetButton((int)InputManager.S.confirmActionID, false);
-        Engine.RunFrames(1);
-    }
+    public static void Confirm() { Pad.Tap(InputManager.S.confirmActionID); }
 }
 
 /// <summary>J17: conversations started by their triggers, shown in the dialogue UI, running their sequences.</summary>

@@ -64,7 +64,7 @@ public class EnemyTests : GameTest {
 
         Health health = enemy.GetComponent<Health>();
         Assert.Equal(health.maxHP, health.currHP);
-        Assert.Equal(health.maxHP / 100f, enemy.transform.localScale.y, 1);
+        Assert.InRange(health.maxHP / 100f - enemy.transform.localScale.y, 0f, 0.01f);   // the health rounds up
     }
 
     [Fact]
@@ -73,8 +73,8 @@ public class EnemyTests : GameTest {
         GameObject minion = CombatWorld.Enemy<EnemySoldierSpear1>(Vector2.zero, 10, null, CombatWorld.prefabs).gameObject;
         EnemyMobileSpawner spawner = CombatWorld.Enemy<EnemyMobileSpawner>(Vector2.zero, 30, s => {
             s.enemySpawnPrefab = minion;
-            s.enemySpawnAnchor = CombatWorld.Child("SpawnAnchor", s.transform).transform;
-            s.foregroundSprite = CombatWorld.Child("Foreground", s.transform, typeof(SpriteRenderer));
+            s.enemySpawnAnchor = TitleScene.Child("SpawnAnchor", s.transform).transform;
+            s.foregroundSprite = TitleScene.Child("Foreground", s.transform, typeof(SpriteRenderer));
             s.maxSpawnedEnemies = 2;
             s.spawningDuration = 0.5f;
             s.delayBetweenSpawning = 0.5f;

@@ -1,7 +1,4 @@
-using System;
-using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
@@ -10,7 +7,6 @@ using Xunit;
 /// from the title scene and loaded the way a chosen level is.
 /// </summary>
 public static class HeroWorld {
-    public static Rewired.Player P1 { get { return Rewired.ReInput.players.GetPlayer(0); } }
     public static Hero Clu { get { return HeroManager.S.GetHero(HeroTypes.CLU); } }
     public static Hero Bart { get { return HeroManager.S.GetHero(HeroTypes.BART); } }
 
@@ -25,20 +21,6 @@ public static class HeroWorld {
         });
     }
 
-    public static GameObject Part(string name, Transform parent, params Type[] types) {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        foreach (Type t in types) go.AddComponent(t);
-        return go;
-    }
-
-    /// <summary>Holds a button for one frame, then lets it go for one frame.</summary>
-    public static void Press(InputActionID action) {
-        P1.SetButton((int)action, true);
-        Engine.RunFrames(1);
-        P1.SetButton((int)action, false);
-        Engine.RunFrames(1);
-    }
 }
 
 /// <summary>J6: hero control from Rewired through InputManager and GameManager.TranslateMessage.</summary>
@@ -47,7 +29,7 @@ public class HeroControlTests : GameTest {
     public void InputMovesJumpsFiresAndDashesAndAFaintedHeroIsRevivedByItsPartner() {
         HeroWorld.Play(false);
         Hero clu = HeroWorld.Clu, bart = HeroWorld.Bart;
-        Rewired.Player p1 = HeroWorld.P1;
+        Rewired.Player p1 = Pad.P1;
         Assert.Equal(clu, GameManager.S.GetPlayerInfo(0).currHero);
         Assert.True(clu.grounded);
 
@@ -60,7 +42,7 @@ public class HeroControlTests : GameTest {
         Engine.RunFrames(2);
         Assert.Equal(0f, clu.rigidBody2D.velocity.x);
 
-        HeroWorld.Press(InputActionID.Jump);
+        Pad.Tap(InputActionID.Jump);
         Assert.True(clu.rigidBody2D.velocity.y >= clu.jumpSpeed);
         Assert.False(clu.grounded);
         clu.rigidBody2D.velocity = Vector2.zero;          // no physics: land it by hand
@@ -79,7 +61,7 @@ public class HeroControlTests : GameTest {
         Engine.RunFrames(30);
         Assert.False(clu.isAttack);
 
-        HeroWorld.Press(InputActionID.SubAbility);        // Clu's dash
+        Pad.Tap(InputActionID.SubAbility);        // Clu's dash
         Assert.True(clu.isHeroMovementOverride);
         Assert.Equal(7f, clu.rigidBody2D.velocity.y);
         Engine.RunFrames(60);
@@ -109,19 +91,19 @@ public class HeroControlTests : GameTest {
             clu.defaultAbilities.Add(ScriptableObject.CreateInstance<DoubleJumpAbility>());
             clu.InitializeSkills();
         }
-        HeroWorld.Press(InputActionID.Jump);
+        Pad.Tap(InputActionID.Jump);
         clu.transform.position += new Vector3(0f, 5f, 0f);       // at the top of the jump
         clu.rigidBody2D.velocity = Vector2.zero;
         Engine.RunFrames(1);
-        HeroWorld.Press(InputActionID.Jump);
+        Pad.Tap(InputActionID.Jump);
         Assert.False(clu.grounded);
         Assert.Equal(doubleJump, clu.rigidBody2D.velocity.y > 0f);
     }
 
     static void Shoot() {
-        HeroWorld.P1.SetButton((int)InputActionID.Attack, true);
+        Pad.P1.SetButton((int)InputActionID.Attack, true);
         Engine.RunFrames(1);
-        HeroWorld.P1.SetButton((int)InputActionID.Attack, false);
+        Pad.P1.SetButton((int)InputActionID.Attack, false);
         Engine.RunFrames(20);
     }
 
@@ -164,7 +146,7 @@ public class HeroControlTests : GameTest {
         HeroWorld.Play(false);
         Hero bart = HeroWorld.Bart;
         HeroWorld.Clu.SwitchCharacter(Directions.RIGHT);
-        HeroWorld.P1.SetButton((int)InputActionID.SubAbility, true);
+        Pad.P1.SetButton((int)InputActionID.SubAbility, true);
         Engine.RunFrames(2);
         Health health = bart.GetComponent<Health>();
         int hp = health.currHP;
@@ -184,7 +166,7 @@ public class HeroControlTests : GameTest {
         HeroWorld.Clu.SwitchCharacter(Directions.RIGHT);
         GameObject log = new GameObject("Log", typeof(Rigidbody2D), typeof(BoxCollider2D));
         log.transform.position = bart.transform.position;
-        GameObject handle = HeroWorld.Part("Handle", log.transform, typeof(BoxCollider2D));
+        GameObject handle = TitleScene.Child("Handle", log.transform, typeof(BoxCollider2D));
         handle.tag = "HeroTrigger";
         handle.GetComponent<BoxCollider2D>().isTrigger = true;
         TriggeredPickableItem pickable = handle.AddComponent<TriggeredPickableItem>();
@@ -194,15 +176,15 @@ public class HeroControlTests : GameTest {
         bart.heroTrigger.SendMessage("OnTriggerEnter2D", handle.GetComponent<Collider2D>());
         float runSpeed = bart.runSpeed;
 
-        HeroWorld.Press(InputActionID.Build);                   // InputManager.triggerAction
+        Pad.Tap(InputActionID.Build);                   // InputManager.triggerAction
         Assert.True(bart.IsCarryingObject());
         Assert.Equal(bart.pickupAnchor.transform, log.transform.parent);
-        HeroWorld.P1.SetAxis((int)InputActionID.Move, 1f);
+        Pad.P1.SetAxis((int)InputActionID.Move, 1f);
         Engine.RunFrames(2);
         Assert.Equal(runSpeed * 0.3f, bart.rigidBody2D.velocity.x, 3);
-        HeroWorld.P1.SetAxis((int)InputActionID.Move, 0f);
+        Pad.P1.SetAxis((int)InputActionID.Move, 0f);
 
-        HeroWorld.Press(InputActionID.Attack);                  // sets the throw clip going
+        Pad.Tap(InputActionID.Attack);                  // sets the throw clip going
         Assert.True(bart.IsCarryingObject());
         bart.SendMessage("ThrowObject");                        // the clip's release event
         Assert.False(bart.IsCarryingObject());

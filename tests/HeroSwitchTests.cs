@@ -9,23 +9,23 @@ public class HeroSwitchTests : GameTest {
         HeroWorld.Play(true);
         Hero clu = HeroWorld.Clu, bart = HeroWorld.Bart;
 
-        HeroWorld.Press(InputActionID.SwitchCharacterRight);   // time stops on the selection
+        Pad.Tap(InputActionID.SwitchCharacterRight);   // time stops on the selection
         Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);
         Engine.RunFrames(60);
-        HeroWorld.Press(InputActionID.UISubmit);
+        Pad.Tap(InputActionID.UISubmit);
         Engine.RunFrames(2);
         Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
         Assert.Equal(bart, GameManager.S.GetPlayerInfo(0).currHero);
         Assert.False(clu.IsControlledByPlayer());
         Assert.Contains(clu, GameManager.S.GetPlayerInfo(0).heroSwitchOrder);
 
-        HeroWorld.P1.SetAxis((int)InputActionID.Move, 1f);
+        Pad.P1.SetAxis((int)InputActionID.Move, 1f);
         Engine.RunFrames(2);
         Assert.Equal(bart.runSpeed, bart.rigidBody2D.velocity.x);
         Assert.Equal(0f, clu.rigidBody2D.velocity.x);
-        HeroWorld.P1.SetAxis((int)InputActionID.Move, 0f);
+        Pad.P1.SetAxis((int)InputActionID.Move, 0f);
 
-        HeroWorld.Press(InputActionID.ToggleCharacter);
+        Pad.Tap(InputActionID.ToggleCharacter);
         Assert.True(clu.IsFollowingOthers());
         Assert.True(bart.IsLeadingFollowers());
         for (int i = 0; i < 30; i++) {                          // no physics: Bart runs ahead by hand
@@ -38,15 +38,15 @@ public class HeroSwitchTests : GameTest {
     [Fact]
     public void HoldingToggleOpensTheCharacterMenuWhoseChoiceTakesControlOnRelease() {
         HeroWorld.Play(true);
-        HeroWorld.P1.SetButton((int)InputActionID.ToggleCharacter, true);
+        Pad.P1.SetButton((int)InputActionID.ToggleCharacter, true);
         Engine.RunFrames(40);                                  // past HeroManager.characterMenuOpenDelay
         CharacterMenu menu = Object.FindObjectOfType<CharacterMenu>();
         Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);
-        HeroWorld.P1.SetAxis((int)InputActionID.Move, 1f);     // the right-hand choice: the second hero
+        Pad.P1.SetAxis((int)InputActionID.Move, 1f);     // the right-hand choice: the second hero
         Engine.RunFrames(2);
         Assert.Equal(0f, HeroWorld.Clu.rigidBody2D.velocity.x); // the stick steers the menu, not the hero
-        HeroWorld.P1.SetAxis((int)InputActionID.Move, 0f);
-        HeroWorld.P1.SetButton((int)InputActionID.ToggleCharacter, false);
+        Pad.P1.SetAxis((int)InputActionID.Move, 0f);
+        Pad.P1.SetButton((int)InputActionID.ToggleCharacter, false);
         Engine.RunFrames(3);
         Assert.False(menu.gameObject.activeSelf);
         Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
@@ -59,7 +59,7 @@ public class HeroSwitchTests : GameTest {
         ImpactSet hit = new ImpactSet();
         hit.damage = 100;
         HeroWorld.Bart.ApplyDamage(hit);
-        HeroWorld.Press(InputActionID.SwitchCharacterRight);
+        Pad.Tap(InputActionID.SwitchCharacterRight);
         Engine.RunFrames(60);
         Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
         Assert.Equal(HeroWorld.Clu, GameManager.S.GetPlayerInfo(0).currHero);

@@ -104,27 +104,36 @@ public static class LevelScene {
         GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(Name));
     }
 
-    /// <summary>The title screen, then the level (with addObjects' objects) loaded and started.</summary>
-    public static void Play(Action addObjects = null) {
+    /// <summary>The title screen, then the level (with addObjects' objects) loaded and started; newGame sets up the new game first.</summary>
+    public static void Play(Action addObjects = null, Action<GameData> newGame = null) {
         Boot();
         SceneManager.RegisterScene(Name, Scene(addObjects));
         Engine.RunFrames(2);
         StartLevel();
+        if (newGame != null) newGame(DataManager.Instance.currentGameData);
         Engine.RunFrames(120);
     }
 }
 
-/// <summary>Player one's pad: a button pressed for a frame, or the stick pushed for a frame.</summary>
+/// <summary>Player one's pad: a button tapped or pressed, or the stick pushed, for a frame.</summary>
 public static class Pad {
+    public static Rewired.Player P1 { get { return Rewired.ReInput.players.GetPlayer(0); } }
     public static void Press(InputActionID button) { Set(button, 1f); Engine.RunFrames(30); }
     public static void Push(InputActionID axis, float value) { Set(axis, value); Engine.RunFrames(1); }
     public static void Down() { Push(InputActionID.MoveVertical, -1f); }
 
-    static void Set(InputActionID action, float value) {
-        Rewired.Player p1 = Rewired.ReInput.players.GetPlayer(0);
-        p1.SetAxis((int)action, value);
+    /// <summary>Holds a button for one frame, then lets it go for one frame.</summary>
+    public static void Tap(InputActionID button) {
+        P1.SetButton((int)button, true);
         Engine.RunFrames(1);
-        p1.SetAxis((int)action, 0f);
+        P1.SetButton((int)button, false);
+        Engine.RunFrames(1);
+    }
+
+    static void Set(InputActionID action, float value) {
+        P1.SetAxis((int)action, value);
+        Engine.RunFrames(1);
+        P1.SetAxis((int)action, 0f);
     }
 }
 
@@ -224,19 +233,27 @@ public class LevelFlowTests : GameTest {
         Assert.Equal(scene == "TitleScreen", TitleScreen.isTitleScreenActive);
     }
 
-    [Fact]
-    public void EveryThirdLossOffersRetryOnAnEasierDifficulty() {
-        LevelScene.Play();
+    // DifficultyMode's order as the loss screen's "retry easier" uses it: on every third attempt
+    // one mode less is offered, and nothing is offered below Easy.
+    [Theory]
+    [InlineData(DifficultyMode.Insane, DifficultyMode.Hard)]
+    [InlineData(DifficultyMode.Easy, DifficultyMode.Easy)]
+    public void EveryThirdLossOffersRetryOnTheNextEasierDifficulty(DifficultyMode mode, DifficultyMode after) {
+        LevelScene.Play(null, game => game.SetDifficulty(mode));
         for (int attempt = 1; attempt <= 3; attempt++) {
             GameManager.S.EndGame("Base destroyed");
             Engine.RunFrames(180);
-            LossScreen loss = MenuManager.S.currentMenuGO.GetComponent<LossScreen>();
-            Assert.Equal(attempt == 3, loss.buttonChoices[1].buttonText.gameObject.activeSelf);
-            if (attempt == 3) Pad.Down();   // Retry easier sits under Retry
+            Text easier = MenuManager.S.currentMenuGO.GetComponent<LossScreen>().buttonChoices[1].buttonText;
+            bool offered = attempt == 3 && mode != after;
+            Assert.Equal(offered, easier.gameObject.activeSelf);
+            if (offered) {
+                Assert.Contains(DataManager.Instance.GetDifficultyDisplayName(after), easier.text);
+                Pad.Down();   // Retry easier sits under Retry
+            }
             Pad.Press(InputActionID.UISubmit);
             Engine.RunFrames(120);
         }
-        Assert.Equal(DifficultyMode.Easy, DataManager.Instance.currentGameData.gameDifficulty);
+        Assert.Equal(after, DataManager.Instance.currentGameData.gameDifficulty);
         Assert.Equal(LevelScene.Name, SceneManager.GetActiveScene().name);
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using Xunit;
@@ -56,33 +55,22 @@ public class RelicTests : GameTest {
     [InlineData(false, true)]     // "Sure." loads the bonus level
     [InlineData(true, false)]     // "Not now." leaves the NPC ready to ask again
     public void BonusLevelNpcLoadsItsLevelWhenTheOfferIsTaken(bool decline, bool loads) {
-        LevelScene.Boot();
-        Engine.RunFrames(2);
-        DataManager.Instance.ResetToInitialData(0);
-        DataManager.Instance.currentGameData.unlockedWeapons.Add(2);   // the level asks for the Heavy Wrench
-        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
-        Engine.RunFrames(120);
+        LevelScene.Play(null, game => game.unlockedWeapons.Add(2));   // the level asks for the Heavy Wrench
         DialogController.S.TryAddDatabase(OfferDatabase());
-        GameObject go = new GameObject("TrialKnight", typeof(BoxCollider2D));
-        go.SetActive(false);
-        go.tag = "HeroTrigger";
-        go.GetComponent<BoxCollider2D>().isTrigger = true;
-        TriggeredBonusLevelNPC npc = go.AddComponent<TriggeredBonusLevelNPC>();
+        TriggeredBonusLevelNPC npc = ShopWorld.Triggered<TriggeredBonusLevelNPC>("TrialKnight");
         npc.bonusLevelKey = AreaLevelData.BonusLevelKey.ShovelKnight;
         npc.introConversationID = npc.defaultConversationID = 40;
-        npc.visibilityRanges = new List<VisibilityRange>();
-        go.SetActive(true);
+        npc.gameObject.SetActive(true);
         Engine.RunFrames(1);
 
-        ShopWorld.Clu.heroTrigger.SendMessage("OnTriggerEnter2D", go.GetComponent<Collider2D>());
-        ShopWorld.Press(InputManager.S.triggerAction);
+        ShopWorld.Use(npc);
         Engine.RunFrames(60);
-        ShopWorld.Press(InputManager.S.confirmActionID);   // the offer's answers
+        Pad.Tap(InputManager.S.confirmActionID);   // the offer's answers
         Engine.RunFrames(60);
-        if (decline) ShopWorld.Stick(0f, -1f);
-        ShopWorld.Press(InputManager.S.confirmActionID);   // the hero answers
+        if (decline) Pad.Down();
+        Pad.Tap(InputManager.S.confirmActionID);   // the hero answers
         Engine.RunFrames(60);
-        ShopWorld.Press(InputManager.S.confirmActionID);   // the conversation ends
+        Pad.Tap(InputManager.S.confirmActionID);   // the conversation ends
         Engine.RunFrames(120);
         Assert.Equal(loads, npc == null);                // the level was loaded afresh
         if (!loads) Assert.False(npc.isTriggered);

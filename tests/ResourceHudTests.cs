@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TitleScene;
 
 /// <summary>J14: resources picked up in a level reach the wallet and the HUD.</summary>
 public class ResourceHudTests : GameTest {
@@ -93,17 +94,17 @@ public class ResourceHudTests : GameTest {
 
     [Fact]
     public void HeartsShowTheSharedHealthAndABoughtHeartUpgradeAddsAHeartAndRefills() {
-        LevelScene.Boot();
-        HeroGUI hearts = MenuManager.S.hudCanvasPrefab.GetComponentInChildren<HeroGUI>(true);   // the HUD prefab's heart sprites, full to empty
-        for (int i = 0; i < 5; i++) hearts.GUIHeartType[i] = new Sprite { name = "Heart" + (4 - i) + "/4" };
-        TriggeredShop shop = ShopWorld.Play(0, false);
+        TriggeredShop shop = ShopWorld.Play(0, () => {
+            HeroGUI hearts = MenuManager.S.hudCanvasPrefab.GetComponentInChildren<HeroGUI>(true);   // the HUD prefab's heart sprites, full to empty
+            for (int i = 0; i < 5; i++) hearts.GUIHeartType[i] = new Sprite { name = "Heart" + (4 - i) + "/4" };
+        });
         shop.shopID = 2;                                              // the upgrades stall
         DataManager.Instance.SetResourceAmount(ResourceTypes.RP, 50);
         HeroManager.S.AddSharedHealth(ShopWorld.Clu, -5);             // 12 - 5: one full heart, one at 3/4, one empty
         Assert.Equal(new[] { "Heart4/4", "Heart3/4", "Heart0/4" }, HeartSprites());
 
         ShopWorld.Enter(shop);
-        for (int i = 0; i < 3; i++) ShopWorld.Press(InputActionID.UISubmit);   // look, ask, buy the first item
+        for (int i = 0; i < 3; i++) Pad.Tap(InputActionID.UISubmit);   // look, ask, buy the first item
         Assert.Equal(4, DataManager.Instance.currentGameData.totalHearts);
         Assert.Equal(0, DataManager.Instance.GetResourceAmount(ResourceTypes.RP));
         Assert.Equal(new[] { "Heart4/4", "Heart4/4", "Heart4/4", "Heart4/4" }, HeartSprites());
@@ -125,30 +126,26 @@ public class ResourceHudTests : GameTest {
         ResourceGenerator generator = go.AddComponent<ResourceGenerator>();
         generator.chargeTime = 2f;
         generator.setBlockEnableColliders = new Collider2D[0];
-        GameObject lever = ShopWorld.Part("Lever", go.transform, typeof(BoxCollider2D));
+        GameObject lever = Child("Lever", go.transform, typeof(BoxCollider2D));
         lever.tag = "HeroTrigger";
         lever.GetComponent<BoxCollider2D>().isTrigger = true;
         generator.control = lever.AddComponent<TriggeredControlItem>();
         generator.control.moveHeroToTrigger = false;
         generator.dropItems = go.AddComponent<DropItems>();
-        GameObject mana = ShopWorld.Part("ManaDrop", MenuManager.S.loadingScreenPrefab.transform.parent, typeof(Rigidbody2D), typeof(CircleCollider2D));
+        GameObject mana = Child("ManaDrop", MenuManager.S.loadingScreenPrefab.transform.parent, typeof(Rigidbody2D), typeof(CircleCollider2D));
         mana.AddComponent<Resource>().resource = ResourceTypes.Mana;
         generator.dropItems.drops = new List<DropInfo> { new DropInfo { dropPrefab = mana } };
-        generator.dropAnchor = ShopWorld.Part("DropAnchor", go.transform).transform;
-        GameObject bar = ShopWorld.Part("Bar", go.transform, typeof(SpriteRenderer));
+        generator.dropAnchor = Child("DropAnchor", go.transform).transform;
+        GameObject bar = Child("Bar", go.transform, typeof(SpriteRenderer));
         generator.progressBar = bar.AddComponent<ProgressBar>();
-        generator.progressBar.fillTransform = ShopWorld.Part("Fill", bar.transform, typeof(SpriteRenderer)).transform;
+        generator.progressBar.fillTransform = Child("Fill", bar.transform, typeof(SpriteRenderer)).transform;
         go.SetActive(true);
     }
 
     [Fact]
     public void GeneratorDropsAPickupWhenWorkedThenChargesBeforeTheNext() {
-        LevelScene.Boot();
-        UnityEngine.SceneManagement.SceneManager.RegisterScene(LevelScene.Name, LevelScene.Scene(GeneratorRoom));
-        ShopWorld.Play(0, false);
-        GameObject lever = GameObject.Find("Lever");
-        ShopWorld.Clu.heroTrigger.SendMessage("OnTriggerEnter2D", lever.GetComponent<Collider2D>());
-        ShopWorld.Press(InputManager.S.triggerAction);
+        LevelScene.Play(GeneratorRoom);
+        ShopWorld.Use(GameObject.Find("Lever").transform);
         Assert.Single(Object.FindObjectsOfType<Resource>());            // charged at the start: one drop at once
         Engine.RunFrames(45);
         Assert.Single(Object.FindObjectsOfType<Resource>());            // still charging

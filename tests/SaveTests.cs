@@ -21,11 +21,8 @@ static class Title {
 
     /// <summary>Player one holds the button (or axis) for a frame and lets go.</summary>
     public static void Press(InputActionID action, float value = 1f) {
-        Rewired.Player player = Rewired.ReInput.players.GetPlayer(0);
-        player.SetAxis((int)action, value);
+        Pad.Push(action, value);
         Engine.RunFrames(1);
-        player.SetAxis((int)action, 0f);
-        Engine.RunFrames(2);
     }
 
     /// <summary>Past the logos, Start, then the Story option: the save slots menu.</summary>

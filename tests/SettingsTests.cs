@@ -36,6 +36,27 @@ public class SettingsTests : GameTest {
         return button;
     }
 
+    /// <summary>A panel's scrolling list of count buttons.</summary>
+    static RectTransform ButtonList(string name, Transform panel, int count) {
+        RectTransform list = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
+        list.SetParent(panel);
+        for (int i = 0; i < count; i++) {
+            GameObject b = new GameObject(name + i, typeof(Image), typeof(Button));
+            b.transform.SetParent(list);
+            b.GetComponent<Button>().image = b.GetComponent<Image>();
+        }
+        return list;
+    }
+
+    /// <summary>Opens the settings menu, as the title's Settings option does, and the panel of its bottom row.</summary>
+    static void OpenBottomRowPanel() {
+        Engine.RunFrames(2);
+        MenuManager.S.DelayOpenMenu(MenuType.Settings);
+        Engine.RunFrames(30);
+        Pad.Down();                                         // wraps to the bottom row
+        Pad.Press(InputActionID.UISubmit);
+    }
+
     [Fact]
     public void SettingsButtonsChangeVolumeAndAutoSaveAndTheyAreStored() {
         TitleScene.SetUp();
@@ -72,18 +93,8 @@ public class SettingsTests : GameTest {
             panel.resPanelButton = SettingButton("Resolution", panel.transform, SettingsButtonType.None, 2, 0);
             panel.resPanelImage = panel.resPanelButton.backdropImage;
             panel.resScrollArrows = new GameObject("Arrows");
-            panel.resolutionsParent = new GameObject("Resolutions", typeof(RectTransform)).GetComponent<RectTransform>();
-            panel.resolutionsParent.SetParent(panel.transform);
-            for (int i = 0; i < 3; i++) {
-                GameObject b = new GameObject("Res" + i, typeof(Image), typeof(Button));
-                b.transform.SetParent(panel.resolutionsParent);
-                b.GetComponent<Button>().image = b.GetComponent<Image>();
-            }
-            Engine.RunFrames(2);
-            MenuManager.S.DelayOpenMenu(MenuType.Settings);
-            Engine.RunFrames(30);
-            Pad.Down();                                     // bottom row: Screen
-            Pad.Press(InputActionID.UISubmit);
+            panel.resolutionsParent = ButtonList("Resolutions", panel.transform, 3);
+            OpenBottomRowPanel();                           // Screen
             Pad.Down();                                     // full screen -> windowed
             Pad.Press(InputActionID.UISubmit);
             Assert.False(Screen.fullScreen);
@@ -111,11 +122,7 @@ public class SettingsTests : GameTest {
         SettingsPanelInput panel = SubPanel<SettingsPanelInput>("Input");
         SettingButton("Player1Keyboard", panel.transform, SettingsButtonType.Player1Keyboard, 0, 0);
         SettingButton("Player2OFF", panel.transform, SettingsButtonType.Player2OFF, 0, -1);
-        Engine.RunFrames(2);
-        MenuManager.S.DelayOpenMenu(MenuType.Settings);
-        Engine.RunFrames(30);
-        Pad.Down();                                         // bottom row: Input
-        Pad.Press(InputActionID.UISubmit);
+        OpenBottomRowPanel();                               // Input
         Pad.Press(SettingsPanelInput.openInputMapperAction);
         ControlMapper mapper = Object.FindObjectOfType<ControlMapper>();
         panel = MenuManager.S.currentMenuGO.GetComponentInChildren<SettingsPanelInput>(true);
@@ -134,18 +141,8 @@ public class SettingsTests : GameTest {
         panel.scrollPanelButton = SettingButton("Languages", panel.transform, SettingsButtonType.None, 0, 0);
         panel.scrollPanelImage = panel.scrollPanelButton.backdropImage;
         panel.scrollArrows = new GameObject("Arrows");
-        panel.languagesParent = new GameObject("List", typeof(RectTransform)).GetComponent<RectTransform>();
-        panel.languagesParent.SetParent(panel.transform);
-        for (int i = 0; i < 2; i++) {
-            GameObject b = new GameObject("Language" + i, typeof(Image), typeof(Button));
-            b.transform.SetParent(panel.languagesParent);
-            b.GetComponent<Button>().image = b.GetComponent<Image>();
-        }
-        Engine.RunFrames(2);
-        MenuManager.S.DelayOpenMenu(MenuType.Settings);
-        Engine.RunFrames(30);
-        Pad.Down();                                         // bottom row: Language
-        Pad.Press(InputActionID.UISubmit);
+        panel.languagesParent = ButtonList("Languages", panel.transform, 2);
+        OpenBottomRowPanel();                               // Language
         Pad.Down();                                         // English -> 日本語
         Pad.Press(InputActionID.UISubmit);
         Assert.Equal("jp", DialogController.S.GetLanguage());

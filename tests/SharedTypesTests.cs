@@ -1,8 +1,7 @@
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 3: the shared rules (DirectionUtil, DifficultyMode's order) through the code that uses them.</summary>
+/// <summary>Issue 3: the shared rules (DirectionUtil; DifficultyMode's order in LevelFlowTests) through the code that uses them.</summary>
 public class SharedTypesTests : GameTest {
     // DirectionUtil.GetDirection and GetUnitVector as a wind machine reads its turn: z + 90 is the
     // angle it blows along, any whole turn of 90 counts (270 + 90 = 360 is right), others blow nothing.
@@ -46,35 +45,5 @@ public class SharedTypesTests : GameTest {
         Engine.RunFrames(1);
         Assert.Equal(Directions.LEFT, enemy.direction);
         Assert.True(bait == null);
-    }
-
-    // DifficultyMode's order as the loss screen's "retry easier" uses it: on every third attempt
-    // one mode less is offered, and nothing is offered below Easy.
-    [Theory]
-    [InlineData(DifficultyMode.Insane, true, DifficultyMode.Hard)]
-    [InlineData(DifficultyMode.Hard, true, DifficultyMode.Normal)]
-    [InlineData(DifficultyMode.Easy, false, DifficultyMode.Easy)]
-    public void RetryEasierOffersTheNextEasierMode(DifficultyMode mode, bool offered, DifficultyMode after) {
-        LevelScene.Boot();                   // a new game begun on this mode, as LevelScene.Play begins it
-        Engine.RunFrames(2);
-        DataManager.Instance.ResetToInitialData(0);
-        DataManager.Instance.currentGameData.SetDifficulty(mode);
-        GameManager.S.LoadBonusLevel(DataManager.Instance.areaLevelData.GetBonusLevelData(LevelScene.Name));
-        Engine.RunFrames(120);
-        for (int i = 0; i < 2; i++) {         // two retries, as the loss screen's Retry does
-            GameManager.S.RestartFromCheckpoint();
-            Engine.RunFrames(120);
-        }
-        GameManager.S.EndGame("Base destroyed");
-        Engine.RunFrames(180);
-        LossScreen loss = MenuManager.S.currentMenuGO.GetComponent<LossScreen>();
-        Text easier = loss.buttonChoices[1].buttonText;
-        Assert.Equal(offered, easier.gameObject.activeSelf);
-        if (offered) {
-            Assert.Contains(DataManager.Instance.GetDifficultyDisplayName(after), easier.text);
-            ShopWorld.Stick(0f, -1f);               // Retry easier sits under Retry
-            ShopWorld.Press(InputActionID.UISubmit);
-        }
-        Assert.Equal(after, DataManager.Instance.currentGameData.gameDifficulty);
     }
 }

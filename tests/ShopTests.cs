@@ -1,30 +1,20 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TitleScene;
 
 /// <summary>
 /// The level of LevelScene with a shopkeeper: a TriggeredShop selling the Workshop's items in the
 /// title scene's shop menu.
 /// </summary>
 public static class ShopWorld {
-    public static Rewired.Player P1 { get { return Rewired.ReInput.players.GetPlayer(0); } }
     public static Hero Clu { get { return HeroManager.S.heroes[0]; } }
 
-    /// <summary>A child object; its components wake only if the parent is active, as in a loaded prefab.</summary>
-    public static GameObject Part(string name, Transform parent, params Type[] types) {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        foreach (Type t in types) go.AddComponent(t);
-        return go;
-    }
-
-    static Text Label(string name, Transform parent) { return Part(name, parent, typeof(Text)).GetComponent<Text>(); }
 
     /// <summary>The equipment menu prefab with Clu's panel of three cards.</summary>
     public static GameObject EquipmentPrefab() {
-        GameObject go = Part("Equipment", MenuManager.S.loadingScreenPrefab.transform.parent, typeof(Canvas));
+        GameObject go = Child("Equipment", MenuManager.S.loadingScreenPrefab.transform.parent, typeof(Canvas));
         EquipmentUI ui = go.AddComponent<EquipmentUI>();
         ui.descriptionPanel = TitleScene.DescriptionPanel(go.transform);
         ui.bottomBarDisplayOptions = go.AddComponent<BottomBarDisplayOptions>();
@@ -32,64 +22,53 @@ public static class ShopWorld {
         ui.defaultColor = Color.white;
         ui.equippedColor = Color.green;
         ui.highlightColorP1 = Color.yellow;
-        GameObject panelGO = Part("CluPanel", go.transform);
+        GameObject panelGO = Child("CluPanel", go.transform);
         EquipmentPanel panel = panelGO.AddComponent<EquipmentPanel>();
         panel.heroType = HeroTypes.CLU;
-        panel.cardAnchor = Part("Cards", panelGO.transform).transform;
+        panel.cardAnchor = Child("Cards", panelGO.transform).transform;
         for (int i = 0; i < 3; i++) {
-            GameObject cardGO = Part("Card" + i, panel.cardAnchor, typeof(Image));
+            GameObject cardGO = Child("Card" + i, panel.cardAnchor, typeof(Image));
             cardGO.transform.localPosition = new Vector3(i, 0, 0);
             EquipmentCard card = cardGO.AddComponent<EquipmentCard>();
             card.backdropImage = cardGO.GetComponent<Image>();
-            card.itemImage = Part("Item", cardGO.transform, typeof(Image)).GetComponent<Image>();
-            card.labelBackdrop = Part("LabelBg", cardGO.transform, typeof(Image)).GetComponent<Image>();
-            card.label = Label("Label", cardGO.transform);
+            card.itemImage = Child("Item", cardGO.transform, typeof(Image)).GetComponent<Image>();
+            card.labelBackdrop = Child("LabelBg", cardGO.transform, typeof(Image)).GetComponent<Image>();
+            card.label = Label("Label", cardGO.transform, "");
         }
         ui.characterPanels = new List<EquipmentPanel> { panel };
         return go;
     }
 
-    /// <summary>Boots, starts a new game whose furthest level is 1-2, and loads the level with the shopkeeper.</summary>
-    public static TriggeredShop Play(int chips, bool boot = true) {
-        if (boot) LevelScene.Boot();
-        Engine.RunFrames(2);
-        LevelScene.StartLevel();
-        DataManager.Instance.currentGameData.nextLevel = new AreaLevelID(0, 1);
-        Engine.RunFrames(120);
+    /// <summary>Boots, starts a new game whose furthest level is 1-2, and loads the level (with addObjects' objects) and the shopkeeper.</summary>
+    public static TriggeredShop Play(int chips, System.Action addObjects = null) {
+        LevelScene.Play(addObjects, game => game.nextLevel = new AreaLevelID(0, 1));
         DataManager.Instance.SetResourceAmount(ResourceTypes.Chip, chips);
-        GameObject go = new GameObject("Shopkeeper", typeof(BoxCollider2D));
-        go.SetActive(false);
-        go.tag = "HeroTrigger";
-        go.GetComponent<BoxCollider2D>().isTrigger = true;
-        TriggeredShop shop = go.AddComponent<TriggeredShop>();
+        TriggeredShop shop = Triggered<TriggeredShop>("Shopkeeper");
         shop.shopID = 1;
-        shop.conversationOverrides = new List<TriggeredShop.ShopConversation>();
-        shop.tutorials = new List<TriggeredShop.ShopTutorial>();
-        go.SetActive(true);
+        shop.gameObject.SetActive(true);
         Engine.RunFrames(1);
         return shop;
     }
 
-    public static void Press(InputActionID action) {
-        P1.SetButton((int)action, true);
-        Engine.RunFrames(1);
-        P1.SetButton((int)action, false);
-        Engine.RunFrames(1);
+
+
+    /// <summary>Something the hero uses with the trigger button (tagged HeroTrigger), built inactive for the caller to fill and wake.</summary>
+    public static T Triggered<T>(string name) where T : Component {
+        GameObject go = Root(name, typeof(BoxCollider2D));
+        go.tag = "HeroTrigger";
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        return Add<T>(go);
     }
 
-    public static void Stick(float x, float y) {
-        P1.SetAxis((int)InputActionID.Move, x);
-        P1.SetAxis((int)InputActionID.MoveVertical, y);
-        Engine.RunFrames(1);
-        P1.SetAxis((int)InputActionID.Move, 0);
-        P1.SetAxis((int)InputActionID.MoveVertical, 0);
-        Engine.RunFrames(1);
+    /// <summary>The hero walks up to the thing and presses the trigger button.</summary>
+    public static void Use(Component thing) {
+        Clu.heroTrigger.SendMessage("OnTriggerEnter2D", thing.GetComponent<Collider2D>());
+        Pad.Tap(InputManager.S.triggerAction);
     }
 
     /// <summary>The hero walks up to the shopkeeper and presses the trigger button.</summary>
     public static void Enter(TriggeredShop shop) {
-        Clu.heroTrigger.SendMessage("OnTriggerEnter2D", shop.GetComponent<Collider2D>());
-        Press(InputManager.S.triggerAction);
+        Use(shop);
         Engine.RunFrames(5);   // the shop's greeting starts
     }
 
@@ -118,9 +97,9 @@ public class ShopTests : GameTest {
         Assert.True(MenuManager.S.IsShopActive());
         Assert.Contains(ShopWorld.Line(), new[] { "Welcome! Have a look around.", "Oh, customers! Take your time." });
         Assert.Equal("Select Return Back Escape", ShopWorld.Hints());   // the bottom bar's hints, with their keys
-        ShopWorld.Stick(1f, 0f);                        // the Heavy Wrench, next to the turret upgrade
-        ShopWorld.Press(InputActionID.UISubmit);        // asks to confirm
-        ShopWorld.Press(InputActionID.UISubmit);        // buys
+        Pad.Push(InputActionID.Move, 1f);                        // the Heavy Wrench, next to the turret upgrade
+        Pad.Tap(InputActionID.UISubmit);        // asks to confirm
+        Pad.Tap(InputActionID.UISubmit);        // buys
         Assert.Equal(10, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
         Assert.Contains((short)2, DataManager.Instance.currentGameData.unlockedWeapons);
         Assert.Equal("10", ShopWorld.Bar.chipGO.GetComponent<ResourceUI>().countText.text);
@@ -135,10 +114,10 @@ public class ShopTests : GameTest {
         TriggeredShop shop = ShopWorld.Play(chips);
         if (owned) DataManager.Instance.currentGameData.unlockedWeapons.Add(2);
         ShopWorld.Enter(shop);
-        ShopWorld.Stick(1f, 0f);
-        if (down != 0) ShopWorld.Stick(0f, down);
-        ShopWorld.Press(InputActionID.UISubmit);
-        ShopWorld.Press(InputActionID.UISubmit);
+        Pad.Push(InputActionID.Move, 1f);
+        if (down != 0) Pad.Push(InputActionID.MoveVertical, down);
+        Pad.Tap(InputActionID.UISubmit);
+        Pad.Tap(InputActionID.UISubmit);
         Assert.Equal(line, ShopWorld.Line());
         Assert.Equal(chips, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
         Assert.Equal(owned, DataManager.Instance.currentGameData.unlockedWeapons.Contains(2));
@@ -152,8 +131,8 @@ public class ShopTests : GameTest {
         Assert.True(MenuManager.S.IsShopActive());
         Assert.Equal(40, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));   // just enough
         Assert.Equal("Select Return", ShopWorld.Hints());             // no Back
-        ShopWorld.Press(InputActionID.UICancel);                       // ignored
-        ShopWorld.Press(InputActionID.UISubmit);
+        Pad.Tap(InputActionID.UICancel);                       // ignored
+        Pad.Tap(InputActionID.UISubmit);
         Engine.RunFrames(90);
         Assert.Equal(0, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
         Assert.Contains((short)2, DataManager.Instance.currentGameData.unlockedWeapons);
@@ -165,25 +144,18 @@ public class ShopTests : GameTest {
     [InlineData(100, false)]    // too few chips: "come back later", and the merchant can be asked again
     public void MerchantHagglesAnItemForChipsWhenThePlayerCanPay(int chips, bool bought) {
         ShopWorld.Play(chips);
-        GameObject go = new GameObject("Nick", typeof(BoxCollider2D));
-        go.SetActive(false);
-        go.tag = "HeroTrigger";
-        go.GetComponent<BoxCollider2D>().isTrigger = true;
-        TriggeredShopNick nick = go.AddComponent<TriggeredShopNick>();
+        TriggeredShopNick nick = ShopWorld.Triggered<TriggeredShopNick>("Nick");
         nick.shopID = 1;
         nick.conversationID = 32;
-        nick.visibilityRanges = new List<VisibilityRange>();
-        nick.nickConversations = new List<TriggeredShopNick.NickConversation> {
-            new TriggeredShopNick.NickConversation { bargainItem = "Heavy Wrench", itemID = 3, requiredChip = 500 } };
-        go.SetActive(true);
+        nick.nickConversations.Add(new TriggeredShopNick.NickConversation { bargainItem = "Heavy Wrench", itemID = 3, requiredChip = 500 });
+        nick.gameObject.SetActive(true);
         Engine.RunFrames(1);
-        ShopWorld.Clu.heroTrigger.SendMessage("OnTriggerEnter2D", go.GetComponent<Collider2D>());
-        ShopWorld.Press(InputManager.S.triggerAction);
+        ShopWorld.Use(nick);
         List<string> lines = new List<string>();
         for (int i = 0; i < 10 && DialogController.S.IsConversationActive(); i++) {   // "Sure.", then "Deal!"
             Engine.RunFrames(60);
             lines.Add(ShopWorld.Line());
-            ShopWorld.Press(InputActionID.UISubmit);
+            Pad.Tap(InputActionID.UISubmit);
         }
         Assert.False(DialogController.S.IsConversationActive());
         Assert.Contains(bought ? "A Heavy Wrench, just for you. 500 chips. Deal?" : "Come back when you have more chips.", lines);
@@ -204,12 +176,12 @@ public class ShopTests : GameTest {
         EquipmentCard[] cards = menu.GetComponentsInChildren<EquipmentCard>();
         Assert.Equal("Longbow", ui.descriptionPanel.nameText.text);        // the Bow it replaced is not listed
         Assert.Equal(ui.lockSprite, cards[1].itemImage.sprite);
-        ShopWorld.Stick(1f, 0f);
+        Pad.Push(InputActionID.Move, 1f);
         Assert.False(ui.descriptionPanel.gameObject.activeSelf);          // an empty slot has nothing to describe
         Assert.Equal(ui.equippedColor, cards[0].backdropImage.color);     // the card left behind shows as equipped
-        ShopWorld.Press(InputActionID.UISubmit);                          // refused
+        Pad.Tap(InputActionID.UISubmit);                          // refused
         Assert.Equal(ui.equippedColor, cards[0].backdropImage.color);
-        ShopWorld.Press(InputActionID.UICancel);
+        Pad.Tap(InputActionID.UICancel);
         Engine.RunFrames(30);
         Assert.False(menu.activeInHierarchy);
         Assert.Equal(4, InventoryManager.GetEquippedWeaponID(HeroTypes.CLU));

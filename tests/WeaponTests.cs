@@ -11,34 +11,27 @@ public class WeaponTests : GameTest {
         HeroWorld.Play(false);
         s_enemy = CombatWorld.Enemy<EnemySoldierSpear1>(new Vector2(4f, 1f), 20);
         Engine.RunFrames(2);
-        HeroWorld.P1.SetButton((int)InputActionID.Attack, true);
+        Pad.P1.SetButton((int)InputActionID.Attack, true);
         Engine.RunFrames(frames);
-        HeroWorld.P1.SetButton((int)InputActionID.Attack, false);
+        Pad.P1.SetButton((int)InputActionID.Attack, false);
         Engine.RunFrames(1);
         return Object.FindObjectOfType<Projectile>();
     }
 
-    [Fact]
-    public void AChargedShotFliesFasterHitsAnEnemyForFullChargeDamageAndReturnsToThePool() {
-        Projectile bullet = ChargeAndFire(100);                 // full charge, and past its sweet spot
+    [Theory]
+    [InlineData(100, 6)]       // full charge, and past its sweet spot
+    [InlineData(65, 12)]       // released in the sweet spot right after full charge: double damage
+    public void AChargedShotFliesFasterHitsAnEnemyForFullChargeDamageAndReturnsToThePool(int chargeFrames, int damage) {
+        Projectile bullet = ChargeAndFire(chargeFrames);
         Health health = s_enemy.GetComponent<Health>();
         int hp = health.currHP;
         Assert.Equal(45f, bullet.GetComponent<Rigidbody2D>().velocity.x);   // the full-charge speed
         Assert.Equal(HeroWorld.Clu, bullet.source);
 
         bullet.SendMessage("OnTriggerEnter2D", s_enemy.bodyCollider);
-        Assert.Equal(hp - 6, health.currHP);
+        Assert.Equal(hp - damage, health.currHP);
         Engine.RunFrames(30);                                   // fades out, back to the pool
         Assert.False(bullet.gameObject.activeSelf);
-    }
-
-    [Fact]
-    public void AShotReleasedInTheSweetSpotRightAfterFullChargeDealsDoubleDamage() {
-        Projectile bullet = ChargeAndFire(65);
-        Health health = s_enemy.GetComponent<Health>();
-        int hp = health.currHP;
-        bullet.SendMessage("OnTriggerEnter2D", s_enemy.bodyCollider);
-        Assert.Equal(hp - 12, health.currHP);
     }
 
     [Fact]
@@ -47,8 +40,8 @@ public class WeaponTests : GameTest {
         Hero clu = HeroWorld.Clu;
         clu.defaultAbilities.Add(ScriptableObject.CreateInstance<DiagonalFireAbility>());
         clu.InitializeSkills();
-        HeroWorld.P1.SetAxis((int)InputActionID.MoveVertical, 1f);
-        HeroWorld.Press(InputActionID.Attack);
+        Pad.P1.SetAxis((int)InputActionID.MoveVertical, 1f);
+        Pad.Tap(InputActionID.Attack);
         Vector2 velocity = Object.FindObjectOfType<Projectile>().GetComponent<Rigidbody2D>().velocity;
         Assert.True(velocity.y > 0f);
         Assert.Equal(velocity.x, velocity.y, 3);
@@ -63,7 +56,7 @@ public class WeaponTests : GameTest {
         Engine.RunFrames(2);
         Health health = s_enemy.GetComponent<Health>();
         int hp = health.currHP;
-        HeroWorld.Press(InputActionID.Attack);                  // aim, then swing on release
+        Pad.Tap(InputActionID.Attack);                  // aim, then swing on release
         Assert.True(bart.isAttack);
         Assert.Equal(hp, health.currHP);
         bart.weaponTrigger.gameObject.SetActive(true);          // the swing clip's hit frame
@@ -75,9 +68,9 @@ public class WeaponTests : GameTest {
     public void AChargedSwingThrowsAGrenadeWhoseBlastGoesOffWhenTheFuseRunsOut() {
         HeroWorld.Play(false);
         HeroWorld.Clu.SwitchCharacter(Directions.RIGHT);
-        HeroWorld.P1.SetButton((int)InputActionID.Attack, true);
+        Pad.P1.SetButton((int)InputActionID.Attack, true);
         Engine.RunFrames(30);                                   // half a charge
-        HeroWorld.P1.SetButton((int)InputActionID.Attack, false);
+        Pad.P1.SetButton((int)InputActionID.Attack, false);
         Engine.RunFrames(20);                                   // the throw waits for the swing
         BombNormalTrigger bomb = Object.FindObjectOfType<BombNormalTrigger>();
         Vector2 velocity = bomb.GetComponent<Rigidbody2D>().velocity;

@@ -1,19 +1,13 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static TitleScene;
 
 /// <summary>
 /// J15: switches, doors and pressure switches laid in a running level (LevelFlowTests' LevelScene),
 /// built as their prefabs are; the engine's part is played by calling the trigger callbacks.
 /// </summary>
 public class WorldTests : GameTest {
-    static GameObject Child(string name, Transform parent) {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent, false);
-        return go;
-    }
-
     /// <summary>A door prefab: its box (1 x 3) sets how far it slides up.</summary>
     static ActiveDoorControl Door(string name, Vector3 position) {
         GameObject go = new GameObject(name);

@@ -39,6 +39,7 @@ namespace UnityEngine {
             s_destroyQueue.Clear();
             QuitRequested = false;
             Time.ResetTime();
+            Random.InitState(0);
             SceneManagement.SceneManager.ResetScenes();
             Resources.ClearCache();
         }
