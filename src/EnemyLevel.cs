@@ -662,7 +662,7 @@ public class EnemyLevel : MonoBehaviour {
 	/// <summary>
 	/// Ends the run in a win.
 	/// </summary>
-	public void FinishTowerDefense () {
+	public virtual void FinishTowerDefense () {
 		GameManager gm = GameManager.S;
 		if (_isFinished || gm.GetEndGameResult() != EndGameType.None) {
 			return;
@@ -674,7 +674,7 @@ public class EnemyLevel : MonoBehaviour {
 		gm.FadeOutAndShowResults();
 	}
 
-	void StopTowerDefense () {
+	protected virtual void StopTowerDefense () {
 		EndPlayerPhase();
 		_isInBattle = false;
 		_isFinished = true;

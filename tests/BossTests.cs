@@ -171,4 +171,75 @@ public class BossTests : GameTest {
         Assert.Equal(Directions.LEFT, minions[1].direction);
         Assert.False(boss.IsAttacking());      // at its cap of two minions
     }
+
+    /// <summary>The Aegis boss as its scene holds it: head (health, collider, tint), eye lasers, arms with platforms, glub launcher, health bar.</summary>
+    static AegisBossController AegisBoss(GameObject level, GameObject glub) {
+        GameObject go = TdLevel.Part("Aegis", level, typeof(BoxCollider2D), typeof(SpriteRenderer), typeof(Animator));
+        go.transform.position = new Vector3(0f, 5f, 0f);
+        AegisBossController boss = go.AddComponent<AegisBossController>();
+        boss.headCollider = go.GetComponent<BoxCollider2D>();
+        boss.tempHeadDamageIndicator = go.GetComponent<SpriteRenderer>();
+        boss.mainDestructible = go.AddComponent<DestructibleHealth>();
+        boss.mainDestructible.health = go.AddComponent<Health>();
+        boss.mainDestructible.collidableSubobjects = new CollisionRelay[0];
+        boss.eyeLaserLeft = TdLevel.Part("EyeLaserL", go);
+        boss.eyeLaserRight = TdLevel.Part("EyeLaserR", go);
+        boss.eyeLasersEnabledWave = 1;
+        boss.delayBetweenAttacks = 1f;
+        boss.healthBarPrefab = TdLevel.Prefab("BossHealthBar", typeof(TextMesh));
+        HealthBarUI bar = boss.healthBarPrefab.AddComponent<HealthBarUI>();
+        bar.progressText = bar.GetComponent<TextMesh>();
+        bar.barFill = TdLevel.Part("Fill", bar.gameObject).transform;
+        AegisBossArmControl arms = boss.armControl = go.AddComponent<AegisBossArmControl>();
+        arms.bossControl = boss;
+        arms.animator = go.GetComponent<Animator>();
+        arms.rightArmTrigger = TdLevel.Part("RightArm", go, typeof(BoxCollider2D)).GetComponent<Collider2D>();
+        arms.leftArmTrigger = TdLevel.Part("LeftArm", go, typeof(BoxCollider2D)).GetComponent<Collider2D>();
+        arms.rightArmPlatform = TdLevel.Part("RightPlatform", go);
+        arms.leftArmPlatform = TdLevel.Part("LeftPlatform", go);
+        AegisBossGlubControl glubs = boss.glubControl = go.AddComponent<AegisBossGlubControl>();
+        glubs.bossControl = boss;
+        glubs.projectileSpawnPoint = go.transform;
+        glubs.glubMissile = TdLevel.Prefab("GlubMissile");
+        glubs.spawnGlubGlub1Params = glubs.spawnGlubGlub2Params = new AegisBossGlubControl.GlubGlubSpawnParams { glubPrefabs = new[] { glub }, projectileSpeed = 20f };
+        glubs.shootMissileNumber = 1;
+        return boss;
+    }
+
+    [Fact]
+    public void TheAegisBossUnlocksAttacksAsWavesStartThenIsFoughtInSurvivalUntilBeaten() {
+        AegisBossController boss = null;
+        EnemyLevelAegisBoss level = TdLevel.Play<EnemyLevelAegisBoss>(TDModes.TRIGGER, 3, l => {
+            GameObject glub = TdLevel.Soldier();
+            glub.name = "GlubGlub";
+            l.tdOnlyTiles = TdLevel.Part("TDTiles", l.gameObject);
+            l.survivalOnlyTiles = TdLevel.Part("SurvivalTiles", l.gameObject);
+            l.aegisBossControl = boss = AegisBoss(l.gameObject, glub);
+        });
+        EnemyLevelManager.S.StartTowerDefense(0);
+        Assert.True(level.tdOnlyTiles.activeSelf);
+        Assert.False(level.survivalOnlyTiles.activeSelf);
+        Assert.False(boss.eyeLaserLeft.activeSelf);
+        for (int wave = 1; wave < 3; wave++) {
+            Engine.RunFrames(70);
+            TdLevel.KillAll();
+            Engine.RunFrames(3);
+            EnemyLevelManager.S.StartTowerDefense(wave);
+            Assert.Equal(wave, level.waveIndex);
+        }
+        Assert.True(boss.eyeLaserLeft.activeSelf);      // unlocked by wave 1
+        Engine.RunFrames(30);                           // wave 2 unlocked the glub volley: it lands at Clu and a glub hatches
+        Vector3 clu = HeroManager.S.heroes[0].transform.position;
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Enemy>(), e => e.name.StartsWith("GlubGlub") && e.transform.position == clu);
+
+        Engine.RunFrames(40);
+        TdLevel.KillAll();
+        Engine.RunFrames(3);                            // the waves are over: survival, not yet the win
+        Assert.False(level.tdOnlyTiles.activeSelf);
+        Assert.True(level.survivalOnlyTiles.activeSelf);
+        Assert.True(boss.armControl.animator.GetBool("isSurvivalMode"));
+        Assert.Equal(EndGameType.None, GameManager.S.GetEndGameResult());
+        boss.mainDestructible.TakeDamage(boss.mainDestructible.health.maxHP);
+        Assert.Equal(EndGameType.Win, GameManager.S.GetEndGameResult());
+    }
 }
