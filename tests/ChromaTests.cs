@@ -1,5 +1,3 @@
-using System.Collections;
-using System.Reflection;
 using ChromaSDK;
 using UnityEngine;
 using Xunit;
@@ -8,12 +6,9 @@ using Xunit;
 public class ChromaTests : GameTest {
     const string Keyboard = "RazerChroma/RazerGreen_Keyboard.chroma";
 
-    /// <summary>The first key colour of the animation's first frame, read from the SDK stand-in (it has no public read).</summary>
+    /// <summary>The first key colour of the animation's first frame, as the SDK stand-in keeps it.</summary>
     static int KeyColor(string animation) {
-        IDictionary byName = (IDictionary)typeof(UnityNativeChromaSDK).GetField("s_byName", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        object anim = byName[animation];
-        object frame = ((IList)anim.GetType().GetField("frames").GetValue(anim))[0];
-        return ((int[])frame.GetType().GetField("colors").GetValue(frame))[0];
+        return UnityNativeChromaSDK.StandInFrameColor(animation, 0, 0);
     }
 
     [Fact]

@@ -116,6 +116,11 @@ namespace ChromaSDK {
             return s_byName.TryGetValue(name, out anim) && anim.IsPlaying();
         }
 
+        /// <summary>Stand-in only: the colour the animation keeps for a key of a frame (what the device would show).</summary>
+        public static int StandInFrameColor(string name, int frame, int key) {
+            return s_byName[name].frames[frame].colors[key];
+        }
+
         static Animation Open(string name) {
             Animation anim;
             if (!s_byName.TryGetValue(name, out anim)) {
