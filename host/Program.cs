@@ -77,6 +77,13 @@ public static class Program {
                     InputActionID id = Action(w[1], out player);
                     player.SetAxis((int)id, float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture));
                     break;
+                case "connect": // plugs in a pad (named by the rest of the line) and prints its id
+                    Rewired.Joystick pad = Rewired.ReInput.ConnectJoystick(w.Length > 1 ? string.Join(" ", w, 1, w.Length - 1) : "Gamepad");
+                    output.WriteLine("joystick " + pad.id + " connected");
+                    break;
+                case "disconnect": // unplugs the pad with that id
+                    if (!Rewired.ReInput.DisconnectJoystick(int.Parse(w[1]))) output.WriteLine("no joystick " + w[1]);
+                    break;
                 case "frames": Engine.RunFrames(w.Length > 1 ? int.Parse(w[1]) : 1); break;
                 case "screen": PrintScreen(output); break;
                 case "quit": return false;

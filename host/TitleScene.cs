@@ -61,7 +61,10 @@ public static class TitleScene {
             settings.difficulty = mode;
             gm.difficultySettings.Add(settings);
         }
-        Add<InputManager>(go);
+        InputManager input = Add<InputManager>(go);
+        input.controllerConnectedTextID = "Input/ControllerConnected";
+        input.player1TextID = "Input/Player1";
+        input.player2TextID = "Input/Player2";
         Add<MusicManager>(go).itemLandingImpacts.Add(new ItemLandingSFX { itemSize = ImpactAttackSize.Medium });   // the landing sounds
         Add<PlatformManager>(go);
         Add<MetricsManager>(go);
@@ -151,6 +154,7 @@ public static class TitleScene {
         mm.menuInfos.Add(Menu(MenuType.Shop, ShopPrefab(prefabs)));
         mm.menuInfos.Add(Menu(MenuType.PauseCutscene, PauseCutscenePrefab(prefabs)));
         mm.menuInfos.Add(Menu(MenuType.SkipCaravanPopup, SkipCaravanPopupPrefab(prefabs)));
+        mm.menuInfos.Add(Menu(MenuType.ControllerDisconnected, ControllerDisconnectedPrefab(prefabs)));
         mm.pauseMenus.AddRange(new[] { MenuType.Settings, MenuType.SaveLoadMenu });
         foreach (ResourceTypes type in Enum.GetValues(typeof(ResourceTypes))) {
             mm.resourceSprites.Add(new MenuManager.ResourceInfo { type = type, textColor = Color.white });
@@ -602,6 +606,13 @@ public static class TitleScene {
         popup.saveButton = Add<Image>(Child("Save", go.transform));
         popup.continueButton = Add<Image>(Child("Continue", go.transform));
         popup.highlightButtonColor = Selected;
+        return go;
+    }
+
+    /// <summary>The popup shown when player 2's pad is unplugged in game: the co-op popup's layout, opened as a menu.</summary>
+    static GameObject ControllerDisconnectedPrefab(Transform prefabs) {
+        GameObject go = CoOpPopupPrefab(prefabs);
+        go.name = "ControllerDisconnected";
         return go;
     }
 

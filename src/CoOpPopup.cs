@@ -76,6 +76,10 @@ public class CoOpPopup : MonoBehaviour
             {
                 _continueCallback();
             }
+            else
+            {
+                MenuManager.S.CloseMenu(gameObject);
+            }
             _uiTransition = GUIDisplayManager.SetUiActive(gameObject, false);
         }
         else if (inputManager.GetCancelButton())
@@ -84,6 +88,10 @@ public class CoOpPopup : MonoBehaviour
             if (_cancelCallback != null)
             {
                 _cancelCallback();
+            }
+            else
+            {
+                MenuManager.S.CloseMenu(gameObject);
             }
             _uiTransition = GUIDisplayManager.SetUiActive(gameObject, false);
         }

@@ -1,8 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>J7: the switch inputs hand player 1 from one hero to the other; the toggle gathers followers.
-/// (A second player needs a joystick, which the Rewired stand-in cannot connect.)</summary>
+/// <summary>J7: the switch inputs hand player 1 from one hero to the other; the toggle gathers followers;
+/// a plugged-in pad brings in player 2.</summary>
 public class HeroSwitchTests : GameTest {
     [Fact]
     public void SwitchInputPicksTheOtherHeroWhoThenTakesTheStickAndToggleRecallsAFollower() {
@@ -51,6 +51,30 @@ public class HeroSwitchTests : GameTest {
         Assert.False(menu.gameObject.activeSelf);
         Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
         Assert.Equal(HeroWorld.Bart, GameManager.S.GetPlayerInfo(0).currHero);
+    }
+
+    [Fact]
+    public void APluggedInPadBringsInPlayerTwoAndUnpluggingItShowsAPopupWhoseChoiceResumesPlay() {
+        HeroWorld.Play(true);
+        Hero clu = HeroWorld.Clu, bart = HeroWorld.Bart;
+        Rewired.Joystick pad = Rewired.ReInput.ConnectJoystick("Gamepad");
+        Engine.RunFrames(2);
+        Rewired.Player p2 = Rewired.ReInput.players.GetPlayer(1);
+        p2.SetAxis((int)InputActionID.Move, 1f);
+        Engine.RunFrames(2);
+        Assert.Equal(bart.runSpeed, bart.rigidBody2D.velocity.x);   // player 2 steers the second hero
+        Assert.Equal(0f, clu.rigidBody2D.velocity.x);
+        p2.SetAxis((int)InputActionID.Move, 0f);
+
+        Rewired.ReInput.DisconnectJoystick(pad.id);                   // J4: the disconnected popup pauses
+        GameObject popup = MenuManager.S.GetMenuGO(MenuType.ControllerDisconnected);
+        Assert.True(popup.activeSelf);
+        Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);
+        Pad.Press(InputActionID.UISubmit);                            // continue in single player mode
+        Assert.False(popup.activeSelf);
+        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+        Pad.Press(InputActionID.Start);
+        Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<SettingsUI>());
     }
 
     [Fact]

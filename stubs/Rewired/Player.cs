@@ -168,7 +168,7 @@ namespace Rewired
                     RemoveJoystick(joystick);
             }
 
-            void RemoveJoystick(Joystick joystick)
+            internal void RemoveJoystick(Joystick joystick)
             {
                 if (!_joysticks.Remove(joystick))
                     return;

@@ -1,4 +1,11 @@
-// Stand-in for Rewired's ReInput: the static entry to the players and the system's controllers (no joysticks are connected).
+// Stand-in for Rewired's ReInput: the static entry to the players and the system's controllers.
+//
+// Stand-in-only calls, used by the host and tests, plug in and unplug a joystick as Rewired sees a
+// pad come and go (no joystick is connected at the start):
+//   ReInput.ConnectJoystick(string name)     // a new joystick (the next free id) joins the system's
+//                                            // list, unassigned; ControllerConnectedEvent is raised
+//   ReInput.DisconnectJoystick(int id)       // it leaves the system's list and every player, is no
+//                                            // longer connected; ControllerDisconnectedEvent is raised
 using System;
 using System.Collections.Generic;
 using Rewired.Data;
@@ -46,6 +53,32 @@ namespace Rewired
             ControllerDisconnectedEvent = null;
         }
 
+        /// <summary>Stand-in only: a pad is plugged in. Returns the new joystick.</summary>
+        public static Joystick ConnectJoystick(string name)
+        {
+            EnsureStarted();
+            Joystick joystick = new Joystick(_controllers.nextJoystickId++, name, Guid.Empty, new List<ControllerElementIdentifier>());
+            _controllers.joysticks.Add(joystick);
+            if (ControllerConnectedEvent != null)
+                ControllerConnectedEvent(new ControllerStatusChangedEventArgs(joystick.name, joystick.id, ControllerType.Joystick));
+            return joystick;
+        }
+
+        /// <summary>Stand-in only: the pad with that id is unplugged. Returns false when no such pad is connected.</summary>
+        public static bool DisconnectJoystick(int joystickId)
+        {
+            Joystick joystick = controllers.GetJoystick(joystickId);
+            if (joystick == null)
+                return false;
+            _controllers.joysticks.Remove(joystick);
+            joystick.isConnected = false;
+            foreach (Player player in _players.list)
+                player.controllers.RemoveJoystick(joystick);
+            if (ControllerDisconnectedEvent != null)
+                ControllerDisconnectedEvent(new ControllerStatusChangedEventArgs(joystick.name, joystick.id, ControllerType.Joystick));
+            return true;
+        }
+
         static void EnsureStarted()
         {
             if (_players == null)
@@ -77,6 +110,7 @@ namespace Rewired
         public class ControllerHelper
         {
             internal readonly List<Joystick> joysticks = new List<Joystick>();
+            internal int nextJoystickId;
 
             public IList<Joystick> Joysticks { get { return joysticks.AsReadOnly(); } }
 
