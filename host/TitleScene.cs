@@ -151,6 +151,7 @@ public static class TitleScene {
         mm.menuInfos.Add(Menu(MenuType.Shop, ShopPrefab(prefabs)));
         mm.menuInfos.Add(Menu(MenuType.PauseCutscene, PauseCutscenePrefab(prefabs)));
         mm.menuInfos.Add(Menu(MenuType.SkipCaravanPopup, SkipCaravanPopupPrefab(prefabs)));
+        mm.menuInfos.Add(Menu(MenuType.WorldMap, WorldMapPrefab(prefabs)));
         mm.pauseMenus.AddRange(new[] { MenuType.Settings, MenuType.SaveLoadMenu });
         foreach (ResourceTypes type in Enum.GetValues(typeof(ResourceTypes))) {
             mm.resourceSprites.Add(new MenuManager.ResourceInfo { type = type, textColor = Color.white });
@@ -603,6 +604,39 @@ public static class TitleScene {
         popup.continueButton = Add<Image>(Child("Continue", go.transform));
         popup.highlightButtonColor = Selected;
         return go;
+    }
+
+    /// <summary>
+    /// The data asset's worldMapPrefab (the JSON cannot hold a prefab, so the scene that holds the
+    /// prefabs points the loaded asset at it): an area node for each area of AreaLevelData, a level
+    /// node for each of its levels, left to right, and the texts and reward icon of the selection.
+    /// </summary>
+    static GameObject WorldMapPrefab(Transform prefabs) {
+        AreaLevelData data = AreaLevelData.GetReference();
+        GameObject go = Child("WorldMap", prefabs, typeof(Canvas));
+        WorldMapOverlay map = Add<WorldMapOverlay>(go);
+        map.defaultLevelMaterial = new Material((Shader)null);
+        map.highlightLevelMaterial = new Material((Shader)null);
+        map.prefixText = Label("Prefix", go.transform, "");
+        map.nameText = Label("Name", go.transform, "");
+        map.rewardImages.Add(Add<Image>(Child("Reward", Child("Rewards", go.transform).transform)));
+        for (int i = 0; i < data.areaDatas.Count; i++) {
+            GameObject areaGO = Child("Area" + (i + 1), go.transform, typeof(SpriteRenderer));
+            areaGO.transform.localPosition = new Vector3(4f * i, 1f, 0f);
+            AreaMapNode area = Add<AreaMapNode>(areaGO);
+            area.visual = areaGO.GetComponent<SpriteRenderer>();
+            for (int j = 0; j < data.areaDatas[i].levelDatas.Count; j++) {
+                GameObject levelGO = Child(data.areaDatas[i].levelDatas[j].levelName, areaGO.transform, typeof(SpriteRenderer));
+                levelGO.transform.localPosition = new Vector3(1.5f * j, -1f, 0f);
+                LevelMapNode level = Add<LevelMapNode>(levelGO);
+                level.visual = levelGO.GetComponent<SpriteRenderer>();
+                level.levelID = new AreaLevelID(i, j);
+                level.parentNode = area;
+                area.levelNodeOrder.Add(level);
+            }
+        }
+        data.worldMapPrefab = go;
+        return data.worldMapPrefab;
     }
 
     /// <summary>The tower-defence HUD: the enemy count, the wave's time bar and label, the phase banners.</summary>

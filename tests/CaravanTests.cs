@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>
 /// The caravan hub as its scene holds it: the LevelManager with a CaravanLevel and its save point,
-/// the shops shown by level range, and the world map's area and level nodes.
+/// the shops shown by level range, and the table where the world map opens.
 /// </summary>
 public static class CaravanScene {
     public static AreaLevelID Lv(int area, int level) { return new AreaLevelID(area, level); }
@@ -24,10 +24,9 @@ public static class CaravanScene {
         });
 
         LevelScene.DamageManagerObject();
-        GameObject map = new GameObject("WorldMap");
-        map.AddComponent<WorldMapOverlay>();
-        Area("Area1", map.transform, Lv(0, 0), Lv(0, 1));
-        Area("Area2", map.transform, Lv(1, 0), Lv(1, 1));
+        TriggeredOpenMenu map = ShopWorld.Triggered<TriggeredOpenMenu>("WorldMapTable");
+        map.menuType = MenuType.WorldMap;
+        map.gameObject.SetActive(true);
     }
 
     static VisibilityRange Range(AreaLevelID show, AreaLevelID hide) {
@@ -42,41 +41,6 @@ public static class CaravanScene {
         go.transform.SetParent(parent);
         go.SetActive(false);
         go.AddComponent<CaravanObjectVisibility>().visibilityRanges = new List<VisibilityRange> { range };
-    }
-
-    static void Area(string name, Transform parent, params AreaLevelID[] levels) {
-        GameObject go = new GameObject(name, typeof(SpriteRenderer));
-        go.SetActive(false);
-        go.transform.SetParent(parent);
-        AreaMapNode area = go.AddComponent<AreaMapNode>();
-        area.visual = go.GetComponent<SpriteRenderer>();
-        area.levelNodeOrder = new List<LevelMapNode>();
-        foreach (AreaLevelID id in levels) {
-            GameObject node = new GameObject(name + "_" + id.levelIndex, typeof(SpriteRenderer));
-            node.SetActive(false);
-            node.transform.SetParent(go.transform);
-            LevelMapNode level = node.AddComponent<LevelMapNode>();
-            level.visual = node.GetComponent<SpriteRenderer>();
-            level.levelID = id;
-            level.parentNode = area;
-            area.levelNodeOrder.Add(level);
-            node.SetActive(true);
-        }
-        go.SetActive(true);
-    }
-
-    /// <summary>
-    /// A node as the world map selects it, locked when past the save's furthest level. No class in
-    /// src drives the map from input (moves the selection, locks nodes, calls Confirm), so the
-    /// tests do its part.
-    /// </summary>
-    public static T Node<T>(string name) where T : MapNode {
-        T node = GameObject.Find(name).GetComponent<T>();
-        LevelMapNode level = node as LevelMapNode;
-        AreaMapNode area = node as AreaMapNode;
-        AreaLevelID first = level != null ? level.levelID : area.levelNodeOrder[0].levelID;
-        node.SetIsLocked(first > DataManager.Instance.currentGameData.nextLevel);
-        return node;
     }
 
     /// <summary>A saved game in slot 1 whose furthest level is 1-2, loaded from its slot.</summary>
@@ -98,6 +62,11 @@ public static class CaravanScene {
 
 /// <summary>J19: the caravan hub, its world map and its save.</summary>
 public class CaravanTests : GameTest {
+    static WorldMapOverlay Map() { return MenuManager.S.GetMenuGO(MenuType.WorldMap).GetComponent<WorldMapOverlay>(); }
+    static void Confirm() { Pad.Tap(InputActionID.UISubmit); }
+    static void Right() { Pad.Push(InputActionID.Move, 1f); }
+    static void Left() { Pad.Push(InputActionID.Move, -1f); }
+
     [Fact]
     public void CaravanShowsItsShopsAndTheMapStartsTheChosenLevelSavingOnTheWay() {
         CaravanScene.Play();
@@ -108,27 +77,45 @@ public class CaravanTests : GameTest {
         Assert.True(MenuManager.S.topBar.resourcesPanel.activeSelf);
 
         DataManager.Instance.SetResourceAmount(ResourceTypes.Chip, 7);   // chips won in the caravan
-        WorldMapOverlay map = Object.FindObjectOfType<WorldMapOverlay>();
-        MapNode first = CaravanScene.Node<AreaMapNode>("Area1").Confirm(map);
-        Assert.Equal("Area1_0", first.name);
-        MapNode chosen = CaravanScene.Node<LevelMapNode>("Area1_1");
-        Assert.Null(chosen.Confirm(map));
+        ShopWorld.Use(GameObject.Find("WorldMapTable").GetComponent<TriggeredOpenMenu>());
+        WorldMapOverlay map = Map();
+        Assert.True(map.gameObject.activeSelf);
+        Assert.Equal("Onisci Marsh", map.nameText.text);    // the area of the next level, 1-2
+        Right();
+        Assert.Equal("Frozen Peaks", map.nameText.text);
+        Confirm();                                          // its first level, 2-1, is past 1-2: refused
+        Assert.Equal("Frozen Peaks", map.nameText.text);
+        Left();
+        Confirm();
+        Assert.Equal("Onisci Marsh 1.1", map.prefixText.text);
+        Assert.Equal("Marsh Outskirts", map.nameText.text);
+        Assert.Equal(3, map.rewardImages.FindAll(i => i.gameObject.activeSelf).Count);   // beaten: its three rewards
+        Right();
+        Assert.Equal("Marsh Ruins", map.nameText.text);
+        Assert.DoesNotContain(map.rewardImages, i => i.gameObject.activeSelf);
+        Confirm();
         Engine.RunFrames(180);
         Assert.Equal("Area1_Level2", SceneManager.GetActiveScene().name);
         Assert.Equal(CaravanScene.Lv(0, 1), DataManager.Instance.currentGameData.currentLevel);
         Assert.Equal(7, DataManager.Instance.savedGames[0].GetResourceSaveData(ResourceTypes.Chip).amount);   // saved on leaving
     }
 
-    [Theory]
-    [InlineData("Area2")]        // its first level, 2-1, is past the save's furthest level 1-2
-    [InlineData("Area2_0")]
-    public void ALockedMapNodeStaysSelectedAndLoadsNothing(string node) {
+    [Fact]
+    public void CancelStepsBackFromALevelToItsAreaThenLeavesTheMapWhichTheTableOpensAgain() {
         CaravanScene.Play();
-        WorldMapOverlay map = Object.FindObjectOfType<WorldMapOverlay>();
-        MapNode locked = node == "Area2" ? (MapNode)CaravanScene.Node<AreaMapNode>(node) : CaravanScene.Node<LevelMapNode>(node);
-        Assert.Same(locked, locked.Confirm(map));
+        TriggeredOpenMenu table = GameObject.Find("WorldMapTable").GetComponent<TriggeredOpenMenu>();
+        ShopWorld.Use(table);
+        WorldMapOverlay map = Map();
+        Confirm();
+        Assert.Equal("Marsh Outskirts", map.nameText.text);
+        Pad.Tap(InputActionID.UICancel);
+        Assert.Equal("Onisci Marsh", map.nameText.text);
+        Pad.Tap(InputActionID.UICancel);
+        Assert.False(map.gameObject.activeSelf);
+        Assert.False(MenuManager.S.isMenuOpen);
+        Pad.Tap(InputManager.S.triggerAction);
+        Assert.True(map.gameObject.activeSelf);
         Engine.RunFrames(120);
-        Assert.False(GameManager.S.IsLoadingLevel());
         Assert.Equal("Caravan", SceneManager.GetActiveScene().name);
     }
 
