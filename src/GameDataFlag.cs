@@ -4,5 +4,7 @@
 public enum GameDataFlag
 {
     None,
-    WeaponSwitchTutorial
+    WeaponSwitchTutorial,
+    ShovelKnightLevelComplete,
+    LunaisLevelComplete
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -124,6 +125,38 @@ public class CreditsTests : GameTest {
         Engine.RunFrames(120);
         Assert.Equal("TitleScreen", SceneManager.GetActiveScene().name);
         Assert.True(Object.FindObjectOfType<TitleScreen>().bonusArt.activeSelf);   // the title shows its after-credits art
+    }
+
+    [Fact]
+    public void DumbKoboSendsThePlayerToTheMinigameInTheHallOfBuilders() {
+        LevelScene.Play();
+        int built = SceneManager.sceneCountInBuildSettings;
+        SceneManager.RegisterScene(MinigameScene.Name, MinigameScene.SetUp);
+        Assert.Equal(built, SceneManager.sceneCountInBuildSettings);   // the program's build list holds it
+        DialogueDatabase db = ScriptableObject.CreateInstance<DialogueDatabase>();
+        Conversation talk = new Conversation { id = 41, Title = "Kobo/Menu" };
+        talk.dialogueEntries.Add(RelicTests.Entry(0, 0, "", null, 1));
+        talk.dialogueEntries.Add(RelicTests.Entry(1, 10, "What'll it be?", null, 2, 3));
+        talk.dialogueEntries.Add(RelicTests.Entry(2, 6, "Hall of Builders", "Variable[\"response\"] = \"HallOfBuilders\""));
+        talk.dialogueEntries.Add(RelicTests.Entry(3, 6, "Relics", "Variable[\"response\"] = \"RelicViewer\""));
+        db.conversations.Add(talk);
+        DialogController.S.TryAddDatabase(db);
+        TriggeredDumbKobo kobo = ShopWorld.Triggered<TriggeredDumbKobo>("DumbKobo");
+        kobo.conversationID = 41;
+        kobo.hallOfBuildersLevelKey = AreaLevelData.BonusLevelKey.HallOfBuilders;
+        kobo.gameObject.SetActive(true);
+        Engine.RunFrames(1);
+
+        ShopWorld.Use(kobo);
+        Engine.RunFrames(60);
+        Pad.Tap(InputManager.S.confirmActionID);   // the answers
+        Engine.RunFrames(60);
+        Pad.Tap(InputManager.S.confirmActionID);   // "Hall of Builders"
+        Engine.RunFrames(60);
+        Pad.Tap(InputManager.S.confirmActionID);   // the conversation ends
+        Engine.RunFrames(150);
+        Assert.Equal(MinigameScene.Name, SceneManager.GetActiveScene().name);
+        Assert.NotNull(Object.FindObjectOfType<CreditTarget>());   // the names rise
     }
 
     /// <summary>The minigame loaded as a level; Clu shoots "Abby Allen" and picks up the chip it drops.</summary>

@@ -1,5 +1,6 @@
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>J22: bonus levels offered by their NPC, and relic scraps laid in levels as one-time objects.</summary>
@@ -33,7 +34,7 @@ public class RelicTests : GameTest {
         Assert.Contains(GearID, DataManager.Instance.currentGameData.collectedRelics);
     }
 
-    static DialogueEntry Entry(int id, int actor, string text, string script, params int[] links) {
+    public static DialogueEntry Entry(int id, int actor, string text, string script, params int[] links) {
         DialogueEntry e = new DialogueEntry { id = id, ActorID = actor, ConversantID = actor == 6 ? 10 : 6, DialogueText = text, Sequence = "", userScript = script };
         foreach (int link in links) e.outgoingLinks.Add(new Link { destinationDialogueID = link });
         return e;
@@ -74,5 +75,28 @@ public class RelicTests : GameTest {
         Engine.RunFrames(120);
         Assert.Equal(loads, npc == null);                // the level was loaded afresh
         if (!loads) Assert.False(npc.isTriggered);
+    }
+
+    static void Npc(string name, AreaLevelData.BonusLevelKey key) {
+        TriggeredBonusLevelNPC npc = ShopWorld.Triggered<TriggeredBonusLevelNPC>(name);
+        npc.bonusLevelKey = key;
+        npc.gameObject.SetActive(true);
+    }
+
+    [Fact]
+    public void BeatingABonusLevelHidesOnlyItsOwnNpcInTheCaravan() {
+        LevelScene.Play(null, game => { game.unlockedWeapons.Add(2); game.unlockedWeapons.Add(4); });
+        SceneManager.RegisterScene("Caravan", () => {
+            CaravanScene.SetUp();
+            Npc("TrialKnight", AreaLevelData.BonusLevelKey.ShovelKnight);
+            Npc("TimeRift", AreaLevelData.BonusLevelKey.Lunais);
+        });
+        GameObject.Find("EndLevelTrigger").SendMessage("OnTriggerEnter2D", HeroManager.S.heroes[0].GetComponent<Collider2D>());
+        Engine.RunFrames(180);
+        Pad.Press(InputActionID.UISubmit);         // the win screen goes on to the caravan
+        Engine.RunFrames(60);
+        Assert.Equal("Caravan", SceneManager.GetActiveScene().name);
+        Assert.Null(GameObject.Find("TrialKnight"));   // the Knight's Trial is beaten
+        Assert.NotNull(GameObject.Find("TimeRift"));   // the Time Rift is still offered
     }
 }
