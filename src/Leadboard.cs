@@ -55,8 +55,7 @@ public class Leadboard : MonoBehaviour {
 					leaderData.name = userNode.Attributes["username"]. Value;
 					XmlNode scoreNode = userNode.FirstChild;
 
-					// Scores are stored negated so that an ascending sort puts the highest score
-					// first, e.g. 500 becomes -500 and sorts ahead of -200.
+					// Scores are stored negated (500 as -500); negated back here.
 					leaderData.score = -1.0f * int.Parse(scoreNode.Attributes["score"].Value);
 					leaderList.Add(leaderData);
 				}
@@ -100,7 +99,7 @@ public class Leadboard : MonoBehaviour {
 		}
 	}
 	void SortTopScores(){
-		leaderList.Sort(delegate(leaderboardDataSet c1, leaderboardDataSet c2) {return c1.score.CompareTo(c2.score);});
+		leaderList.Sort(delegate(leaderboardDataSet c1, leaderboardDataSet c2) {return c2.score.CompareTo(c1.score);});
 	}
 	/// <summary>
 	/// Negates the score again before sending, so the value stored on the server has the opposite

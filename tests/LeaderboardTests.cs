@@ -8,41 +8,34 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J29: Leadboard talks to the score service through WWW; the service is a listener on 127.0.0.1.</summary>
+/// <summary>J29: Leadboard talks to the score service through WWW; the service is a plain HTTP listener on 127.0.0.1.</summary>
 public class LeaderboardTests : GameTest {
-    const string Scores =
-        "<?xml version=\"1.0\" encoding=\"UTF-8\"?><scores>" +
-        "<player username=\"bob\"><score score=\"200\"/></player>" +
-        "<player username=\"ann\"><score score=\"500\"/></player>" +
-        "<player username=\"cy\"><score score=\"300\"/></player>";
-    const string Later = "<player username=\"dee\"><score score=\"100\"/></player>";
-
     [Fact]
-    public void SendingAScoreFetchesTheBestScoresInOrderWithoutRepeatingThem() {
-        List<string> asked = new List<string>();
+    public void SentScoresComeBackAsTheBestScoresHighestFirst() {
         try {
-            using HttpListener service = Serve(asked);
+            using HttpListener service = Serve();
             Leadboard board = new GameObject("leaderboard").AddComponent<Leadboard>();
             Engine.RunFrames(1);
 
             board.SendHighScore("ann", 500);              // success answer -> the board fetches the best scores
             RunUntil(() => board.topPlayers[0].name != null);
-            board.GetBestScores();                        // the second answer adds dee; the first entries must not repeat
-            RunUntil(() => board.topPlayers[3].name != null);
+            board.SendHighScore("bob", 300);
+            RunUntil(() => board.topPlayers[1].name != null);
+            board.SendHighScore("cy", 400);
+            RunUntil(() => board.topPlayers[2].name != null);
 
-            Assert.Contains("/api/createScore", asked[0]);
-            Assert.Contains("username=ann", asked[0]);
-            Assert.Contains("/api/getBestScores", asked[1]);
-            Assert.Equal(new[] { "ann", "cy", "bob", "dee", null },
-                Array.ConvertAll(board.topPlayers, p => p.name));
-            Assert.Equal(-500f, board.topPlayers[0].score); // kept negated so that ascending order is best first
+            Assert.Equal(new[] { "ann", "cy", "bob", null, null }, Array.ConvertAll(board.topPlayers, p => p.name));
+            Assert.Equal(new[] { 500f, 400f, 300f, 0f, 0f }, Array.ConvertAll(board.topPlayers, p => p.score));
         } finally {
             Environment.SetEnvironmentVariable("GAME_HOST_MAP", null);
         }
     }
 
-    /// <summary>Answers createScore with success, the first getBestScores with three players and later ones with four.</summary>
-    static HttpListener Serve(List<string> asked) {
+    /// <summary>
+    /// The score service, mapped in the README's form (host=127.0.0.1:port): createScore stores the
+    /// username and score it is sent and answers success; getBestScores answers what is stored.
+    /// </summary>
+    static HttpListener Serve() {
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -50,15 +43,19 @@ public class LeaderboardTests : GameTest {
         HttpListener service = new HttpListener();
         service.Prefixes.Add("http://127.0.0.1:" + port + "/");
         service.Start();
-        Environment.SetEnvironmentVariable("GAME_HOST_MAP", "www.scoreoid.com=http://127.0.0.1:" + port);
+        Environment.SetEnvironmentVariable("GAME_HOST_MAP", "www.scoreoid.com=127.0.0.1:" + port);
+        StringBuilder stored = new StringBuilder();
         new Thread(() => {
             try {
                 while (service.IsListening) {
                     HttpListenerContext context = service.GetContext();
-                    string url = context.Request.Url.PathAndQuery;
-                    int fetches;
-                    lock (asked) { asked.Add(url); fetches = asked.FindAll(u => u.Contains("getBestScores")).Count; }
-                    string answer = url.Contains("createScore") ? "<success/>" : Scores + (fetches > 1 ? Later : "") + "</scores>";
+                    HttpListenerRequest request = context.Request;
+                    string answer = "<success/>";
+                    if (request.Url.AbsolutePath == "/api/createScore") {
+                        stored.Append("<player username=\"" + request.QueryString["username"] + "\"><score score=\"" + request.QueryString["score"] + "\"/></player>");
+                    } else {
+                        answer = "<scores>" + stored + "</scores>";
+                    }
                     byte[] body = Encoding.UTF8.GetBytes(answer);
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();

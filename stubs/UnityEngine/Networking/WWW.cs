@@ -8,7 +8,7 @@ namespace UnityEngine {
     /// <summary>
     /// GAME_HOST_MAP lists "host=address" pairs separated by commas, e.g.
     /// "scores.example.com=127.0.0.1:8080,other.example.com=http://localhost:9000". An address without a
-    /// scheme keeps the URL's scheme. A URL whose host is neither mapped nor a loopback address is not sent
+    /// scheme is a plain HTTP server. A URL whose host is neither mapped nor a loopback address is not sent
     /// and finishes with an error, so no run reaches the internet.
     /// </summary>
     public class WWW : CustomYieldInstruction {
@@ -59,6 +59,7 @@ namespace UnityEngine {
                     builder.Host = mapped.Host;
                     builder.Port = mapped.Port;
                 } else {
+                    builder.Scheme = "http";
                     int colon = address.LastIndexOf(':');
                     int port;
                     if (colon > 0 && int.TryParse(address.Substring(colon + 1), out port)) {
