@@ -58,6 +58,7 @@ public class TestRoomManager : MonoBehaviour {
     private void UpdateEnemyList()
     {
         enemyGUIList = new GUIContent[enemyList[guiMenuNumber].Length];
+        comboBoxControl = new ComboBox(0);
         for (int i = 0; i < enemyList[guiMenuNumber].Length; i++)
         {
             if (enemyList[guiMenuNumber][i] != null)

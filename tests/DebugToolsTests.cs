@@ -5,12 +5,13 @@ using Xunit;
 /// <summary>J30: the debug tools run their OnGUI against the GUI stand-in.</summary>
 public class DebugToolsTests : GameTest {
     [Fact]
-    public void TestRoomSpawnsTheEnemyChosenInItsList() {
+    public void TestRoomSpawnsTheEnemyChosenInItsListAndAnotherAreaStartsAtItsFirst() {
         TestRoomManager room = new GameObject("TestRoom").AddComponent<TestRoomManager>();
         room.enemySpawnPoint = new GameObject("SpawnPoint").transform;
         room.enemySpawnPoint.position = new Vector3(3, 1, 0);
         room.area1EnemyList = new[] { new GameObject("Enemy_Slime"), new GameObject("Enemy_Bat") };
-        room.area2EnemyList = room.area3EnemyList = room.area4EnemyList = new GameObject[0];
+        room.area2EnemyList = new[] { new GameObject("Enemy_Wasp") };
+        room.area3EnemyList = room.area4EnemyList = new GameObject[0];
         Engine.RunFrames(1);
         Assert.Contains("Area 1  Enemies", GUI.StandInDrawn);
 
@@ -24,6 +25,13 @@ public class DebugToolsTests : GameTest {
         Assert.NotNull(spawned);
         Assert.Equal(new Vector3(3, 1, 0), spawned.transform.position);
         Assert.Null(GameObject.Find("Enemy_Slime(Clone)"));
+
+        GUI.StandInClick("->");      // area 2 has one enemy: the choice starts again at its first
+        Engine.RunFrames(1);
+        GUI.StandInClick("Spawn");
+        Engine.RunFrames(1);
+        Assert.Contains("Area 2  Enemies", GUI.StandInDrawn);
+        Assert.NotNull(GameObject.Find("Enemy_Wasp(Clone)"));
     }
 
     [Fact]
