@@ -33,7 +33,7 @@ public static class TitleScene {
         roots.Add(MenuManagerObject(prefabs.transform));
         roots.Add(GuiDisplay());
         roots.Add(ButtonGlyphs());
-        roots.Add(Root("DLCManager", typeof(DLCManager)));
+        roots.Add(DLCManagerObject());
         roots.Add(CameraManagerObject());
         TitleScreenObject(roots);
         foreach (GameObject go in roots) go.SetActive(true);
@@ -196,6 +196,25 @@ public static class TitleScene {
     static GameObject ButtonGlyphs() {
         GameObject go = Root("ButtonGUIManager");
         Add<ButtonGUIManager>(go);
+        return go;
+    }
+
+    /// <summary>A DLC entry per hero skin, each sold on the store (placeholder app ids), none offline.</summary>
+    static GameObject DLCManagerObject() {
+        GameObject go = Root("DLCManager");
+        DLCManager dlc = Add<DLCManager>(go);
+        HeroTypes[] heroes = { HeroTypes.BART, HeroTypes.CLU, HeroTypes.KOBO };
+        for (int i = 0; i < heroes.Length; i++) {
+            DLCManager.DLCAssetInfo asset = new DLCManager.DLCAssetInfo();
+            asset.dlcType = (DLCManager.DLCType)i;   // BartSkin, CluSkin, KoboSkin
+            asset.assetName = asset.dlcType.ToString();
+            DLCManager.DLCInfo info = new DLCManager.DLCInfo();
+            info.assetBundleName = asset.assetName.ToLowerInvariant();
+            info.assetInfos = new List<DLCManager.DLCAssetInfo> { asset };
+            info.nameTextID = "Actor/" + heroes[i];
+            info.steamAppId = (uint)(900001 + i);
+            dlc.dlcInfos.Add(info);
+        }
         return go;
     }
 

@@ -233,6 +233,21 @@ public class DLCManager : Singleton<DLCManager>
         }
     }
 
+    /// <summary>
+    /// Loads each of the entry's assets from its asset bundle; an asset not found stays null.
+    /// </summary>
+    public IEnumerator LoadAssetsFromBundle(DLCInfo dlcInfo)
+    {
+        int count = dlcInfo.assetInfos.Count;
+        for (int i = 0; i < count; i++)
+        {
+            DLCAssetInfo assetInfo = dlcInfo.assetInfos[i];
+            AssetBundleLoadAssetOperation request = AssetBundleManager.LoadAssetAsync(dlcInfo.assetBundleName, assetInfo.assetName, GetAssetType(assetInfo.dlcType));
+            yield return request;
+            assetInfo.asset = GetAsset(assetInfo.dlcType, request);
+        }
+    }
+
     // Load a DLC Asset from disk and load its assets
     protected IEnumerator LoadDLCAssetAsync(DLCInfo dlcInfo, Action<DLCInfo> dlcLoadedCallback)
     {

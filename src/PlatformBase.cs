@@ -73,12 +73,11 @@ public class PlatformBase
 	}
 
 	/// <summary>
-	/// The local platform has no DLC content to load, so the entry's assets stay unset.
+	/// The entry's assets come from its asset bundle, through AssetBundleManager.
 	/// </summary>
 	public virtual IEnumerator LoadDLCInfoAssets(DLCManager.DLCInfo dlcInfo)
 	{
-		Debug.LogWarning(dlcInfo.assetBundleName + ": no DLC content to load on this platform");
-		yield break;
+		return Singleton<DLCManager>.Instance.LoadAssetsFromBundle(dlcInfo);
 	}
 
 	public virtual void ViewTrophies()

@@ -1,26 +1,22 @@
 using System.Collections.Generic;
+using AssetBundles;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J26: DLC skins are available when offline or owned on Steam; HeroManager puts the enabled, available ones on the characters.</summary>
+/// <summary>J26: the title scene's DLC entries (a Bart, a Clu and a Kobo skin, sold on Steam) are available when owned; their skins come from their asset bundles and HeroManager puts the enabled, available ones on the characters.</summary>
 public class DlcTests : GameTest {
-    /// <summary>DLC 0 is a Bart skin that ships offline; DLC 1 a Clu skin sold on Steam under steamAppId.</summary>
-    static DLCManager Boot(uint steamAppId) {
+    /// <summary>Starts the program. The settings prefab's last row: the DLC panel's button and the trophies button; the DLC panel has a button for each DLC, in a row, and is hidden until opened.</summary>
+    static DLCManager Boot() {
         Title.Boot(() => {
-            Singleton<DLCManager>.Instance.dlcInfos.AddRange(new[] {
-                Skin("BartSkin", DLCManager.DLCType.BartSkin, true, 0),
-                Skin("CluSkin", DLCManager.DLCType.CluSkin, false, steamAppId) });
-            // The settings prefab's last row: the DLC panel's button and the trophies button; the
-            // DLC panel has a button for each DLC, in a row, and is hidden until opened.
             SettingsUI settings = MenuManager.S.menuInfos.Find(m => m.menuType == MenuType.Settings).menuPrefab.GetComponent<SettingsUI>();
             GameObject panel = new GameObject("DLCPanel");
             panel.SetActive(false);
             panel.transform.SetParent(settings.transform, false);
             SettingsPanelDLC dlcPanel = panel.AddComponent<SettingsPanelDLC>();
-            Button(panel.transform, 0f, 0f);
-            Button(panel.transform, 1f, 0f);
+            dlcPanel.openStoreTextID = "Settings/DLCOpenStore";
+            for (int i = 0; i < 3; i++) Button(panel.transform, i, 0f);
             SettingsButton open = Button(settings.defaultPanel.transform, 0f, -1f);
             open.action = SettingsButtonAction.OpenSubMenu;
             open.subMenu = dlcPanel;
@@ -38,16 +34,24 @@ public class DlcTests : GameTest {
         return button;
     }
 
-    static DLCManager.DLCInfo Skin(string name, DLCManager.DLCType type, bool offline, uint steamAppId) {
-        DLCManager.DLCAssetInfo asset = new DLCManager.DLCAssetInfo();
-        asset.dlcType = type;
-        asset.offlineAsset = new AnimatorOverrideController();
-        DLCManager.DLCInfo info = new DLCManager.DLCInfo();
-        info.assetBundleName = name;
-        info.isAvailableOffline = offline;
-        info.steamAppId = steamAppId;
-        info.assetInfos = new List<DLCManager.DLCAssetInfo> { asset };
-        return info;
+    /// <summary>The user buys the entry's DLC on Steam, which puts its asset bundle on disk; returns the skin the bundle holds.</summary>
+    static AnimatorOverrideController Install(DLCManager.DLCInfo info) {
+        AnimatorOverrideController skin = new AnimatorOverrideController();
+        skin.name = info.assetInfos[0].assetName;
+        AssetBundleManager.StandInInstallBundle(info.assetBundleName, skin);
+        SteamApps.StandInInstallDlc(new AppId_t(info.steamAppId));
+        return skin;
+    }
+
+    /// <summary>From the title by input: past the logos, Start, the Settings option, then the DLC button on the last row.</summary>
+    static SettingsPanelDLC OpenDlcPanel() {
+        Engine.RunFrames(400);
+        Pad.Press(InputActionID.UISubmit);
+        for (int i = 0; i < 3; i++) Pad.Down();                // Story, Tutorial, Endless, Settings
+        Pad.Press(InputActionID.UISubmit);
+        Title.Press(InputActionID.MoveVertical, -1f);          // wraps to the last row: DLC
+        Title.Press(InputActionID.UISubmit);
+        return MenuManager.S.currentMenuGO.GetComponentInChildren<SettingsPanelDLC>();
     }
 
     /// <summary>A character of the type in a scene, as its scene file holds it.</summary>
@@ -64,51 +68,56 @@ public class DlcTests : GameTest {
     }
 
     [Fact]
-    public void InTheSettingsOnlyTheOfflineSkinCanBeSwitchedOnAndItIsKeptForTheNextStart() {
-        DLCManager dlc = Boot(1001);
-        Animator bart = Npc(HeroTypes.BART);
-        MenuManager.S.DelayOpenMenu(MenuType.Settings);       // as the title's Settings option does
-        Engine.RunFrames(30);
-        Title.Press(InputActionID.MoveVertical, -1f);          // wraps to the last row: DLC
+    public void AnInstalledCluSkinIsSwitchedOnInTheDlcPanelCluWearsItAndTheChoiceIsKept() {
+        DLCManager dlc = Boot();
+        Animator clu = Npc(HeroTypes.CLU);
+        AnimatorOverrideController skin = Install(dlc.dlcInfos[1]);   // bought while the game runs
+        OpenDlcPanel();
+        Title.Press(InputActionID.Move);                       // the Clu skin
         Title.Press(InputActionID.UISubmit);
-        Title.Press(InputActionID.UISubmit);                   // the offline Bart skin: switched on
-        Assert.Same(dlc.dlcInfos[0].assetInfos[0].offlineAsset, bart.runtimeAnimatorController);
-        Title.Press(InputActionID.Move);
-        Title.Press(InputActionID.UISubmit);                   // the Clu skin is not owned: the store is asked for instead
+        Assert.Same(skin, clu.runtimeAnimatorController);
         Title.Press(InputActionID.UICancel);                   // closing the panel stores the choice
 
         Engine.Reset();
-        Boot(1001);
-        Assert.Equal(new[] { 0 }, DataManager.Instance.playerData.enabledDLCs);
+        Boot();
+        Assert.Equal(new[] { 1 }, DataManager.Instance.playerData.enabledDLCs);
     }
 
     [Fact]
-    public void OnlyTheOfflineSkinIsPutOnItsCharacterWhileTheSteamOneIsNotOwned() {
-        Boot(1001);
-        DataManager.Instance.playerData.enabledDLCs.AddRange(new[] { 0, 1 });   // both switched on in the DLC settings,
-        DataManager.Instance.SavePlayerData();                                 // which save them on closing
-        Engine.Reset();
-        DLCManager dlc = Boot(1001);
-        Animator bart = Npc(HeroTypes.BART);
+    public void WithoutTheInstallEverySkinIsLockedAndCluKeepsHisLook() {
+        DLCManager dlc = Boot();
         Animator clu = Npc(HeroTypes.CLU);
-        Engine.RunFrames(2);
-
-        Assert.Equal(new[] { 0 }, dlc.availableDLCs);
-        Assert.Same(dlc.dlcInfos[0].assetInfos[0].offlineAsset, bart.runtimeAnimatorController);
+        SettingsPanelDLC panel = OpenDlcPanel();
+        Assert.All(panel.GetComponentsInChildren<SettingsButton>(), b => Assert.Equal(panel.openStoreTextID, b.descriptionTextID));
+        Title.Press(InputActionID.Move);
+        Title.Press(InputActionID.UISubmit);                   // not owned: the store is asked for instead
+        Assert.Equal(3, dlc.dlcInfos.Count);
+        Assert.Empty(dlc.availableDLCs);
+        Assert.Empty(DataManager.Instance.playerData.enabledDLCs);
         Assert.Null(clu.runtimeAnimatorController);
     }
 
     [Fact]
-    public void ADlcInstalledOnSteamBecomesAvailable() {
-        DLCManager dlc = Boot(2002);
-        SteamApps.StandInInstallDlc(new AppId_t(2002));   // the user buys it while the game runs
+    public void OnlyTheOwnedOfTheEnabledSkinsIsPutOnItsCharacter() {
+        Boot();
+        DataManager.Instance.playerData.enabledDLCs.AddRange(new[] { 0, 1 });   // both switched on in the DLC settings once,
+        DataManager.Instance.SavePlayerData();                                 // which save them on closing
+        Engine.Reset();
+        DLCManager dlc = Boot();
+        AnimatorOverrideController skin = Install(dlc.dlcInfos[1]);   // only the Clu skin is owned
         Engine.RunFrames(1);
-        Assert.Equal(new[] { 0, 1 }, dlc.availableDLCs);
+        Animator bart = Npc(HeroTypes.BART);
+        Animator clu = Npc(HeroTypes.CLU);
+        Engine.RunFrames(2);
+
+        Assert.Equal(new[] { 1 }, dlc.availableDLCs);
+        Assert.Null(bart.runtimeAnimatorController);
+        Assert.Same(skin, clu.runtimeAnimatorController);
     }
 
     [Fact]
     public void ADlcWithAnUnlockFlagIsLockedUntilTheGameHasTheFlag() {
-        DLCManager dlc = Boot(1001);
+        DLCManager dlc = Boot();
         DLCManager.DLCInfo bart = dlc.dlcInfos[0];
         Assert.False(dlc.IsDLCLocked(bart));
         bart.unlockFlag = GameDataFlag.WeaponSwitchTutorial;

@@ -1,10 +1,13 @@
-// Stand-in for Unity's AssetBundleManager sample (namespace AssetBundles): no bundle is ever found, so loads finish at once with no asset and an error.
+// Stand-in for Unity's AssetBundleManager sample (namespace AssetBundles): no bundle is found, except one that a test's own call installs with its assets; loads finish at once, with the asset or with no asset and an error.
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace AssetBundles {
     public class AssetBundleManager {
         public static string BaseDownloadingURL = "";
+
+        static readonly Dictionary<string, Object[]> s_installed = new Dictionary<string, Object[]>();
 
         /// <summary>Stays null: the manifest bundle is never found.</summary>
         public static AssetBundleManifest AssetBundleManifestObject { get { return null; } }
@@ -14,8 +17,24 @@ namespace AssetBundles {
             return new AssetBundleLoadManifestOperation(Utility.GetPlatformName(), "AssetBundleManifest");
         }
 
-        /// <summary>No bundle is ever loaded, so there is nothing to unload.</summary>
+        /// <summary>Loads the named asset of the type from the bundle: done at once.</summary>
+        public static AssetBundleLoadAssetOperation LoadAssetAsync(string assetBundleName, string assetName, System.Type type) {
+            return new AssetBundleLoadAssetOperation(assetBundleName, assetName, type);
+        }
+
+        /// <summary>Installed bundles stay on disk, so there is nothing to unload.</summary>
         public static void UnloadAssetBundle(string assetBundleName) { }
+
+        /// <summary>Stand-in only, for tests: puts a bundle with these assets (found by their names) where the game looks, for the rest of the process.</summary>
+        public static void StandInInstallBundle(string assetBundleName, params Object[] assets) {
+            s_installed[assetBundleName] = assets;
+        }
+
+        internal static Object FindAsset(string assetBundleName, string assetName, System.Type type) {
+            Object[] assets;
+            if (assetBundleName == null || !s_installed.TryGetValue(assetBundleName, out assets)) return null;
+            return System.Array.Find(assets, a => a.name == assetName && type.IsInstanceOfType(a));
+        }
     }
 
     public abstract class AssetBundleLoadOperation : IEnumerator {
@@ -25,22 +44,26 @@ namespace AssetBundles {
         public abstract bool IsDone();
     }
 
-    /// <summary>Loading an asset from a bundle that is not found: done at once, the asset is null.</summary>
+    /// <summary>Loading an asset from a bundle: done at once; the asset is null when the bundle or the asset is not found.</summary>
     public class AssetBundleLoadAssetOperation : AssetBundleLoadOperation {
         protected string m_DownloadingError;
+        Object m_Asset;
 
-        public AssetBundleLoadAssetOperation(string bundleName, string assetName) {
-            m_DownloadingError = "AssetBundle " + bundleName + " not found at " + AssetBundleManager.BaseDownloadingURL + bundleName + ", cannot load " + assetName;
-            Debug.LogWarning(m_DownloadingError);
+        public AssetBundleLoadAssetOperation(string bundleName, string assetName, System.Type type) {
+            m_Asset = AssetBundleManager.FindAsset(bundleName, assetName, type);
+            if (m_Asset == null) {
+                m_DownloadingError = "AssetBundle " + bundleName + " not found at " + AssetBundleManager.BaseDownloadingURL + bundleName + ", cannot load " + assetName;
+                Debug.LogWarning(m_DownloadingError);
+            }
         }
 
         public override bool IsDone() { return true; }
 
-        public T GetAsset<T>() where T : Object { return null; }
+        public T GetAsset<T>() where T : Object { return m_Asset as T; }
     }
 
     public class AssetBundleLoadManifestOperation : AssetBundleLoadAssetOperation {
-        public AssetBundleLoadManifestOperation(string bundleName, string assetName) : base(bundleName, assetName) { }
+        public AssetBundleLoadManifestOperation(string bundleName, string assetName) : base(bundleName, assetName, typeof(AssetBundleManifest)) { }
     }
 
     public class Utility {

@@ -13,9 +13,10 @@ namespace Steamworks {
             return true;
         }
 
-        /// <summary>Ends the session: registered callbacks and undelivered results are dropped, and stats must be requested again.</summary>
+        /// <summary>Ends the session: registered callbacks, undelivered results and the DLC a test installed are dropped, and stats must be requested again.</summary>
         public static void Shutdown() {
             s_running = false;
+            SteamApps.UninstallAll();
             s_registered.Clear();
             s_pending.Clear();
             SteamUserStats.s_received = false;

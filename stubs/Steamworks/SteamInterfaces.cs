@@ -12,7 +12,7 @@ namespace Steamworks {
         /// <summary>The language set in the Steam client; the offline client keeps its default.</summary>
         public static string GetCurrentGameLanguage() { return "english"; }
 
-        /// <summary>Stand-in only, for tests: installs a DLC for the rest of the process and queues DlcInstalled_t.</summary>
+        /// <summary>Stand-in only, for tests: installs a DLC for the rest of the Steam session (until SteamAPI.Shutdown, the end of the run) and queues DlcInstalled_t.</summary>
         public static void StandInInstallDlc(AppId_t appID) {
             if (s_installedDlc.Add(appID.m_AppId)) {
                 DlcInstalled_t result = new DlcInstalled_t();
@@ -20,6 +20,8 @@ namespace Steamworks {
                 SteamAPI.Queue(result);
             }
         }
+
+        internal static void UninstallAll() { s_installedDlc.Clear(); }
     }
 
     public static class SteamUserStats {
