@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Per-level pools of reusable objects, keyed by the prefab they were made from. Pooled objects are
-/// kept inactive under this manager and handed out again instead of instantiating new copies; they
-/// are destroyed with the manager when the level unloads. Also pools the render textures used by
-/// offscreen indicators and portals, keyed by their pixel size.
+/// Pools of reusable objects, keyed by the prefab they were made from. Pooled objects are kept
+/// inactive under this manager and handed out again instead of instantiating new copies. The first
+/// manager is kept; a later copy (the title scene loaded again) removes itself. Also pools the
+/// render textures used by offscreen indicators and portals, keyed by their pixel size.
 /// </summary>
 public class PoolManager : MonoBehaviour
 {
@@ -40,6 +40,11 @@ public class PoolManager : MonoBehaviour
 
 	void Awake()
 	{
+		if (S != null)
+		{
+			Destroy(this);
+			return;
+		}
 		S = this;
 	}
 

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The program started as the host starts it: its title scene, whose managers saving, metrics and DLC rest on.</summary>
@@ -189,6 +190,78 @@ public class SaveTests : GameTest {
         Engine.RunFrames(3);
         string intro = data.areaLevelData.areaDatas[0].levelDatas[0].preLevelCutscenes[0].sceneName;
         Assert.Equal(intro, SceneManager.GetActiveScene().name);   // the game begins with the first level's intro
+    }
+
+    /// <summary>The first level's scenes (its intro, then the level) as LevelScene builds them, with a conversation its hero walks into.</summary>
+    static void RegisterFirstLevel(DataManager data) {
+        AreaLevelData.LevelData first = data.areaLevelData.areaDatas[0].levelDatas[0];
+        Action level = LevelScene.Scene(() => {
+            Transform anchor = new GameObject("DialogueAnchor").transform;
+            anchor.gameObject.AddComponent<LevelDialogueManager>();
+            GameObject go = new GameObject("ConversationTriggers");
+            go.transform.SetParent(anchor);
+            go.AddComponent<BoxCollider2D>().isTrigger = true;
+            ConversationTriggerPlus trigger = go.AddComponent<ConversationTriggerPlus>();
+            trigger.conversationID = 20;
+            trigger.trigger = DialogueTriggerEvent.OnTriggerEnter;
+        });
+        SceneManager.RegisterScene(first.preLevelCutscenes[0].sceneName, level);
+        SceneManager.RegisterScene(first.levelName, level);
+    }
+
+    /// <summary>The game is in play: no menu is open, Start opens the pause menu, and a conversation advances on confirm.</summary>
+    static void AssertInPlay() {
+        Engine.RunFrames(120);
+        Assert.False(MenuManager.S.isMenuOpen);
+        Pad.Press(InputActionID.Start);
+        Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<SettingsUI>());
+        Pad.Press(InputActionID.UICancel);
+        Assert.False(MenuManager.S.isMenuOpen);
+        GameObject.Find("ConversationTriggers").SendMessage("OnTriggerEnter2D", HeroManager.S.heroes[0].GetComponent<Collider2D>());
+        Engine.RunFrames(60);
+        Text line = DialogController.S.dialogUI.dialogue.npcSubtitle.line;
+        Assert.Equal("Long ago, the ruins slept.", line.text);
+        DialogueScene.Confirm();
+        Assert.Equal("Their guardians waited for someone to return.", line.text);
+    }
+
+    [Fact]
+    public void AfterTheSaveMenuStartsANewGameOrLoadsASlotNoMenuStaysOpen() {
+        DataManager data = Title.Boot();
+        RegisterFirstLevel(data);
+        Title.OpenStory();
+        for (int i = 0; i < 4; i++) Title.Press(InputActionID.UISubmit);   // the empty slot, yes, one player, Normal
+        AssertInPlay();
+
+        Engine.Reset();                                                     // a new start of the program: load the slot
+        data = Title.Boot();
+        RegisterFirstLevel(data);
+        Title.OpenStory();
+        Title.Press(InputActionID.UISubmit);
+        Title.Press(InputActionID.UISubmit);
+        Assert.Equal(data.areaLevelData.areaDatas[0].levelDatas[0].levelName, SceneManager.GetActiveScene().name);
+        AssertInPlay();
+    }
+
+    [Fact]
+    public void AfterReturningToTheTitleTheNextGameStillHasItsPool() {
+        LevelScene.Play();
+        GameManager.S.EndGame("Base destroyed");
+        Engine.RunFrames(180);
+        Pad.Down();
+        Pad.Down();
+        Pad.Press(InputActionID.UISubmit);                                   // the loss screen's Title Screen
+        Engine.RunFrames(120);
+        Assert.True(TitleScreen.isTitleScreenActive);
+        LevelScene.StartLevel();
+        Engine.RunFrames(120);
+        EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(new Vector2(20, 1), 12);
+        GameObject sword = new GameObject("Sword", typeof(BoxCollider2D));
+        sword.layer = Layers.PlayerWeapon;
+        sword.AddComponent<DestructibleWeapon>().attackDamage = 8;
+        Engine.RunFrames(10);
+        sword.SendMessage("OnTriggerEnter2D", enemy.bodyCollider);
+        Assert.True(GameObject.Find("BattleText").activeSelf);                // the damage, shown by a pooled text
     }
 
     [Fact]

@@ -119,6 +119,7 @@ namespace UnityEngine {
     public class AsyncOperation : YieldInstruction {
         internal bool m_isDone;
         internal float m_progress;
+        internal int m_frame;   // the frame whose start loads the scene
         internal Action m_activate;
         bool m_allow = true;
 

@@ -1,7 +1,8 @@
 // Stand-in for Unity's SceneManager. The host registers the build list of scene names, each with
 // the set-up that creates its objects (stand-in only: RegisterScene). Loading a scene destroys what
 // was not kept with DontDestroyOnLoad, runs the set-up and raises sceneLoaded; a scene with no
-// set-up loads empty and says so in the log. Loads happen at the start of the next frame.
+// set-up loads empty and says so in the log. LoadScene loads at the start of the next frame; LoadSceneAsync
+// reads the scene in the background for a frame and loads at the start of the frame after.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -86,14 +87,15 @@ namespace UnityEngine.SceneManagement {
             Queue(sceneName, mode);
         }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return Queue(sceneName, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Queue(sceneName, mode); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Queue(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return Queue(NameOf(sceneBuildIndex), mode); }
+        public static AsyncOperation LoadSceneAsync(string sceneName) { return Queue(sceneName, LoadSceneMode.Single, 2); }
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Queue(sceneName, mode, 2); }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Queue(NameOf(sceneBuildIndex), LoadSceneMode.Single, 2); }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return Queue(NameOf(sceneBuildIndex), mode, 2); }
 
-        static AsyncOperation Queue(string name, LoadSceneMode mode) {
+        static AsyncOperation Queue(string name, LoadSceneMode mode, int frames = 1) {
             AsyncOperation op = new AsyncOperation();
             op.m_progress = 0.9f;
+            op.m_frame = Time.frameCount + frames;
             op.m_activate = () => Load(name, mode);
             s_pending.Add(new KeyValuePair<string, AsyncOperation>(name, op));
             return op;
@@ -114,7 +116,7 @@ namespace UnityEngine.SceneManagement {
         /// <summary>Performs the loads that were asked for (called by the frame loop).</summary>
         internal static void ProcessPendingLoads() {
             foreach (KeyValuePair<string, AsyncOperation> p in s_pending.ToArray()) {
-                if (!p.Value.allowSceneActivation) continue;
+                if (!p.Value.allowSceneActivation || Time.frameCount < p.Value.m_frame) continue;
                 s_pending.Remove(p);
                 p.Value.m_activate();
                 p.Value.Complete();
