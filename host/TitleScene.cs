@@ -25,6 +25,7 @@ public static class TitleScene {
         // Assets (prefabs) are not scene objects: they sit under an inactive holder that stays loaded.
         GameObject prefabs = Root("Prefabs");
         UnityEngine.Object.DontDestroyOnLoad(prefabs);
+        WeaponPrefabs(prefabs.transform);   // before the weapon data that name them load
 
         // Woken in this order: DialogController keeps HeroManager.S from its Awake.
         List<GameObject> roots = new List<GameObject>();
@@ -151,7 +152,8 @@ public static class TitleScene {
         mm.menuInfos.Add(Menu(MenuType.Shop, ShopPrefab(prefabs)));
         mm.menuInfos.Add(Menu(MenuType.PauseCutscene, PauseCutscenePrefab(prefabs)));
         mm.menuInfos.Add(Menu(MenuType.SkipCaravanPopup, SkipCaravanPopupPrefab(prefabs)));
-        mm.pauseMenus.AddRange(new[] { MenuType.Settings, MenuType.SaveLoadMenu });
+        mm.menuInfos.Add(Menu(MenuType.Equipment, EquipmentPrefab(prefabs)));
+        mm.pauseMenus.AddRange(new[] { MenuType.Settings, MenuType.Equipment, MenuType.SaveLoadMenu });
         foreach (ResourceTypes type in Enum.GetValues(typeof(ResourceTypes))) {
             mm.resourceSprites.Add(new MenuManager.ResourceInfo { type = type, textColor = Color.white });
         }
@@ -588,6 +590,39 @@ public static class TitleScene {
         return panel;
     }
 
+    /// <summary>The equipment tab: a panel of cards for each hero, two panels a row.</summary>
+    static GameObject EquipmentPrefab(Transform prefabs) {
+        GameObject go = Child("Equipment", prefabs, typeof(Canvas));
+        EquipmentUI ui = Add<EquipmentUI>(go);
+        ui.descriptionPanel = DescriptionPanel(go.transform);
+        ui.bottomBarDisplayOptions = Add<BottomBarDisplayOptions>(go);
+        ui.bottomBarDisplayOptions.rightAlignedOptions.Add(new BottomBarDisplayOption("Menu/Select", InputActionID.UISubmit));
+        ui.bottomBarDisplayOptions.rightAlignedOptions.Add(new BottomBarDisplayOption("Menu/Back", InputActionID.Cancel));
+        ui.defaultColor = Unselected;
+        ui.equippedColor = Color.green;
+        ui.lockedIconColor = Locked;
+        ui.highlightColorP1 = Selected;
+        HeroTypes[] heroes = { HeroTypes.CLU, HeroTypes.BART, HeroTypes.KOBO };
+        for (int h = 0; h < heroes.Length; h++) {
+            GameObject panelGO = Child(heroes[h] + "Panel", go.transform);
+            panelGO.transform.localPosition = new Vector3(5 * (h % 2), -2 * (h / 2), 0);
+            EquipmentPanel panel = Add<EquipmentPanel>(panelGO);
+            panel.heroType = heroes[h];
+            panel.cardAnchor = Child("Cards", panelGO.transform).transform;
+            for (int i = 0; i < 4; i++) {
+                GameObject cardGO = Child("Card" + i, panel.cardAnchor);
+                cardGO.transform.localPosition = new Vector3(i, 0, 0);
+                EquipmentCard card = Add<EquipmentCard>(cardGO);
+                card.backdropImage = Add<Image>(cardGO);
+                card.itemImage = Add<Image>(Child("Item", cardGO.transform));
+                card.labelBackdrop = Add<Image>(Child("LabelBg", cardGO.transform));
+                card.label = Label("Label", cardGO.transform, "");
+            }
+            ui.characterPanels.Add(panel);
+        }
+        return go;
+    }
+
     static GameObject PauseCutscenePrefab(Transform prefabs) {
         GameObject go = Child("PauseCutscene", prefabs, typeof(Canvas));
         PauseCutsceneUI ui = Add<PauseCutsceneUI>(go);
@@ -755,6 +790,98 @@ public static class TitleScene {
         Child("RightSprite", go.transform, typeof(SpriteRenderer));
         HeroComponent<HeroKobo>(go, HeroTypes.KOBO);
         return go;
+    }
+
+    // Weapons ---------------------------------------------------------------------------------
+
+    /// <summary>The weapons' prefabs, served at the resource paths that the weapon data name.</summary>
+    static void WeaponPrefabs(Transform prefabs) {
+        Resources.Register("Prefabs/Weapons/Rifle", RiflePrefab(prefabs));
+        Resources.Register("Prefabs/Weapons/Bow", BowPrefab(prefabs, "Bow", 15f, 25f, 3));
+        Resources.Register("Prefabs/Weapons/Longbow", BowPrefab(prefabs, "Longbow", 20f, 35f, 4));
+        Resources.Register("Prefabs/Weapons/Wrench", WrenchPrefab(prefabs, "Wrench", 4, 5));
+        Resources.Register("Prefabs/Weapons/HeavyWrench", WrenchPrefab(prefabs, "HeavyWrench", 6, 7));
+        Resources.Register("Prefabs/Weapons/Shotgun", SwipePrefab(prefabs, "Shotgun", 5));
+        Resources.Register("Prefabs/Weapons/Claws", SwipePrefab(prefabs, "Claws", 2));
+        Resources.Register("Prefabs/Weapons/SharpClaws", SwipePrefab(prefabs, "SharpClaws", 3));
+    }
+
+    /// <summary>Clu's rifle, as his prefab is made with.</summary>
+    static GameObject RiflePrefab(Transform prefabs) {
+        HeroWeaponCluRifle rifle = Add<HeroWeaponCluRifle>(Child("Rifle", prefabs));
+        rifle.ammoPrefab = BulletPrefab(prefabs);
+        rifle.bulletSpeed = 20f;
+        rifle.bulletExistTime = 1f;
+        rifle.normalFireRate = 0.2f;
+        rifle.staminaAttackCost = 0.5f;
+        rifle.fullChargeTime = 1f;
+        return rifle.gameObject;
+    }
+
+    /// <summary>A bow and its arrow, which sticks in what its head hits.</summary>
+    static GameObject BowPrefab(Transform prefabs, string name, float speed, float fullChargeSpeed, int damage) {
+        HeroWeaponCluBow bow = Add<HeroWeaponCluBow>(Child(name, prefabs));
+        bow.bulletSpeed = speed;
+        bow.fullchargeBulletSpeed = fullChargeSpeed;
+        bow.bulletExistTime = 1f;
+        bow.normalFireRate = 0.3f;
+        bow.staminaAttackCost = 0.5f;
+        bow.fullChargeTime = 1f;
+        GameObject arrowGO = Child(name + "Arrow", prefabs, typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        arrowGO.layer = Layers.PlayerWeapon;
+        arrowGO.GetComponent<BoxCollider2D>().isTrigger = true;
+        Add<Projectile>(arrowGO);
+        DestructibleWeaponCluBow arrow = Add<DestructibleWeaponCluBow>(arrowGO);
+        arrow.attackDamage = damage;
+        arrow.damageRangePercentage = 0;
+        arrow.critChance = 0;
+        arrow.whatIsGround = Layers.GroundMask;
+        GameObject head = Child("Head", arrowGO.transform, typeof(Rigidbody2D), typeof(BoxCollider2D));
+        head.layer = Layers.PlayerWeapon;
+        arrow.bowHeadRigidbody = head.GetComponent<Rigidbody2D>();
+        arrow.arrowHeadRelay = Add<CollisionRelay>(head);
+        arrow.particleAnchor = Child("Particles", arrowGO.transform).transform;
+        bow.ammoPrefab = arrowGO;
+        return bow.gameObject;
+    }
+
+    /// <summary>Bart's hammer: a swing through his weapon trigger, and a charged swing throws a grenade.</summary>
+    static GameObject WrenchPrefab(Transform prefabs, string name, int damage, int blastDamage) {
+        GameObject go = Child(name, prefabs);
+        go.layer = Layers.PlayerWeapon;
+        HeroWeaponBartGrenade hammer = Add<HeroWeaponBartGrenade>(go);
+        hammer.grenadePrefab = GrenadePrefab(prefabs);
+        hammer.grenadePrefab.transform.Find("Blast").GetComponent<DestructibleWeapon>().attackDamage = blastDamage;
+        hammer.grenadeSpeed = 10f;
+        hammer.fullchargeGrenadeSpeed = 20f;
+        hammer.grenadeExistTime = 0.5f;
+        hammer.normalFireRate = 0.3f;
+        hammer.staminaAttackCost = 0.5f;
+        hammer.fullChargeTime = 1f;
+        hammer.destructible = Add<DestructibleWeaponBart>(go);
+        hammer.destructible.attackDamage = damage;
+        hammer.destructible.damageRangePercentage = 0;
+        hammer.destructible.isDestroyByGround = false;
+        return go;
+    }
+
+    /// <summary>A close-range weapon whose blast field in front of the hero lasts one attack; a full charge leaves a shield.</summary>
+    static GameObject SwipePrefab(Transform prefabs, string name, int damage) {
+        HeroWeaponBartShotgun weapon = Add<HeroWeaponBartShotgun>(Child(name, prefabs));
+        weapon.normalFireRate = 0.3f;
+        weapon.staminaAttackCost = 0.5f;
+        weapon.fullChargeTime = 1f;
+        GameObject field = Child(name + "Blast", prefabs, typeof(BoxCollider2D));
+        field.layer = Layers.PlayerWeapon;
+        field.GetComponent<BoxCollider2D>().isTrigger = true;
+        DestructibleWeapon blast = Add<DestructibleWeapon>(field);
+        blast.attackDamage = damage;
+        blast.damageRangePercentage = 0;
+        blast.critChance = 0;
+        blast.isDestroyByGround = false;
+        weapon.ammoPrefab = field;
+        weapon.chargeAttackField = Child(name + "Shield", prefabs, typeof(BoxCollider2D));
+        return weapon.gameObject;
     }
 
     /// <summary>Four choices around the hero: up, right, down, left.</summary>

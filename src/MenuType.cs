@@ -16,5 +16,6 @@ public enum MenuType
     LossScreen,
     SkipCaravanPopup,
     PauseCutscene,
-    ControllerDisconnected
+    ControllerDisconnected,
+    Equipment
 }

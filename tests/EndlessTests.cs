@@ -112,7 +112,7 @@ public class EndlessTests : GameTest {
         foreach (RewardItemCard card in window.GetComponentsInChildren<RewardItemCard>()) cards.Add(card.itemName.text);
         cards.Sort();
         // Clu's item card is empty: Spike Turret fuses Bart's Turret, which Clu cannot unlock.
-        Assert.Equal(new[] { "", "Block", "Dash", "Double Jump", "Heavy Wrench", "Longbow" }, cards);
+        Assert.Equal(new[] { "", "Block", "Bow", "Dash", "Heavy Wrench", "Shotgun" }, cards);
         Assert.Equal("A wall that holds enemies back.", window.descriptionText.text);   // Bart's first card is selected
         Engine.RunFrames(300);
         Assert.Equal(0, level.waveIndex);       // waves wait for the choice

@@ -84,20 +84,26 @@ public class HeroControlTests : GameTest {
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void AJumpPressInTheAirJumpsOnlyAsADoubleJump(bool doubleJump) {
+    public void BartJumpsASecondTimeInTheAirOnlyWithDoubleJumpUnlocked(bool doubleJump) {
         HeroWorld.Play(false);
-        Hero clu = HeroWorld.Clu;
-        if (doubleJump) {
-            clu.defaultAbilities.Add(ScriptableObject.CreateInstance<DoubleJumpAbility>());
-            clu.InitializeSkills();
+        Hero bart = HeroWorld.Bart;
+        if (doubleJump) {                                       // the level's Double Jump pickup, walked into
+            UnlockHeroSkillTrigger pickup = TitleScene.Root("DoubleJumpPickup", typeof(BoxCollider2D)).AddComponent<UnlockHeroSkillTrigger>();
+            pickup.skillsToUnlock = new short[] { 5 };
+            pickup.gameObject.SetActive(true);
+            pickup.SendMessage("OnTriggerEnter2D", bart.bodyCollider);
         }
+        Pad.Tap(InputActionID.SwitchCharacterRight);            // Bart takes the pad
+        Engine.RunFrames(60);
+        Pad.Tap(InputActionID.UISubmit);
+        Engine.RunFrames(2);
         Pad.Tap(InputActionID.Jump);
-        clu.transform.position += new Vector3(0f, 5f, 0f);       // at the top of the jump
-        clu.rigidBody2D.velocity = Vector2.zero;
+        bart.transform.position += new Vector3(0f, 5f, 0f);     // at the top of the jump
+        bart.rigidBody2D.velocity = Vector2.zero;
         Engine.RunFrames(1);
         Pad.Tap(InputActionID.Jump);
-        Assert.False(clu.grounded);
-        Assert.Equal(doubleJump, clu.rigidBody2D.velocity.y > 0f);
+        Assert.False(bart.grounded);
+        Assert.Equal(doubleJump, bart.rigidBody2D.velocity.y > 0f);
     }
 
     static void Shoot() {

@@ -12,33 +12,6 @@ public static class ShopWorld {
     public static Hero Clu { get { return HeroManager.S.heroes[0]; } }
 
 
-    /// <summary>The equipment menu prefab with Clu's panel of three cards.</summary>
-    public static GameObject EquipmentPrefab() {
-        GameObject go = Child("Equipment", MenuManager.S.loadingScreenPrefab.transform.parent, typeof(Canvas));
-        EquipmentUI ui = go.AddComponent<EquipmentUI>();
-        ui.descriptionPanel = TitleScene.DescriptionPanel(go.transform);
-        ui.bottomBarDisplayOptions = go.AddComponent<BottomBarDisplayOptions>();
-        ui.bottomBarDisplayOptions.rightAlignedOptions = new List<BottomBarDisplayOption>();
-        ui.defaultColor = Color.white;
-        ui.equippedColor = Color.green;
-        ui.highlightColorP1 = Color.yellow;
-        GameObject panelGO = Child("CluPanel", go.transform);
-        EquipmentPanel panel = panelGO.AddComponent<EquipmentPanel>();
-        panel.heroType = HeroTypes.CLU;
-        panel.cardAnchor = Child("Cards", panelGO.transform).transform;
-        for (int i = 0; i < 3; i++) {
-            GameObject cardGO = Child("Card" + i, panel.cardAnchor, typeof(Image));
-            cardGO.transform.localPosition = new Vector3(i, 0, 0);
-            EquipmentCard card = cardGO.AddComponent<EquipmentCard>();
-            card.backdropImage = cardGO.GetComponent<Image>();
-            card.itemImage = Child("Item", cardGO.transform, typeof(Image)).GetComponent<Image>();
-            card.labelBackdrop = Child("LabelBg", cardGO.transform, typeof(Image)).GetComponent<Image>();
-            card.label = Label("Label", cardGO.transform, "");
-        }
-        ui.characterPanels = new List<EquipmentPanel> { panel };
-        return go;
-    }
-
     /// <summary>Boots, starts a new game whose furthest level is 1-2, and loads the level (with addObjects' objects) and the shopkeeper.</summary>
     public static TriggeredShop Play(int chips, System.Action addObjects = null) {
         LevelScene.Play(addObjects, game => game.nextLevel = new AreaLevelID(0, 1));
@@ -86,6 +59,13 @@ public static class ShopWorld {
     }
 
     public static string Line() { return DialogController.S.dialogUI.dialogue.npcSubtitle.line.text; }
+
+    /// <summary>Start pauses on the first tab; RB moves on to the equipment tab.</summary>
+    public static EquipmentUI OpenEquipment() {
+        Pad.Press(InputActionID.Start);
+        Pad.Press(InputActionID.UIRightTrigger);
+        return MenuManager.S.currentMenuGO.GetComponent<EquipmentUI>();
+    }
 }
 
 /// <summary>J16: buying from the shop through the shopkeeper and the shop menu.</summary>
@@ -165,25 +145,90 @@ public class ShopTests : GameTest {
     }
 
     [Fact]
-    public void EquipmentMenuListsTheUpgradedWeaponEquippedAndRefusesAnEmptySlot() {
+    public void EquipmentTabListsOnlyTheUpgradeOfAChainBesideTheRifleAndRefusesAnEmptySlot() {
         ShopWorld.Play(0);
-        GameObject prefab = ShopWorld.EquipmentPrefab();
-        InventoryManager.UnlockWeapon(HeroTypes.CLU, 4);                  // a reward: the Longbow upgrades the Bow
-        GameObject menu = UnityEngine.Object.Instantiate(prefab);         // as the pause menu's equipment tab
-        MenuManager.S.OpenMenu(menu);
-        Engine.RunFrames(30);
-        EquipmentUI ui = menu.GetComponent<EquipmentUI>();
-        EquipmentCard[] cards = menu.GetComponentsInChildren<EquipmentCard>();
-        Assert.Equal("Longbow", ui.descriptionPanel.nameText.text);        // the Bow it replaced is not listed
-        Assert.Equal(ui.lockSprite, cards[1].itemImage.sprite);
+        InventoryManager.UnlockWeapon(HeroTypes.CLU, 3);                  // rewards: the Bow,
+        InventoryManager.UnlockWeapon(HeroTypes.CLU, 4);                  // then the Longbow that upgrades it
+        EquipmentUI ui = ShopWorld.OpenEquipment();
+        EquipmentCard[] cards = ui.GetComponentsInChildren<EquipmentCard>();
+        Assert.Equal("Rifle", ui.descriptionPanel.nameText.text);
         Pad.Push(InputActionID.Move, 1f);
+        Assert.Equal("Longbow", ui.descriptionPanel.nameText.text);       // the Bow it replaced is not listed
+        Pad.Push(InputActionID.Move, 1f);
+        Assert.Equal(ui.lockSprite, cards[2].itemImage.sprite);
         Assert.False(ui.descriptionPanel.gameObject.activeSelf);          // an empty slot has nothing to describe
         Assert.Equal(ui.equippedColor, cards[0].backdropImage.color);     // the card left behind shows as equipped
         Pad.Tap(InputActionID.UISubmit);                          // refused
         Assert.Equal(ui.equippedColor, cards[0].backdropImage.color);
+        Pad.Press(InputActionID.UICancel);
+        Assert.False(ui.gameObject.activeInHierarchy);
+        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+        Assert.Equal(7, InventoryManager.GetEquippedWeaponID(HeroTypes.CLU));
+    }
+
+    [Fact]
+    public void AShotgunBoughtInTheShopIsChosenForBartInTheEquipmentTabAndFiredWhenHeLeads() {
+        TriggeredShop shop = ShopWorld.Play(50, () => LevelManager.S.selectedHero = new[] { HeroTypes.CLU, HeroTypes.BART });
+        ShopWorld.Enter(shop);
+        Pad.Push(InputActionID.Move, 1f);
+        Pad.Push(InputActionID.Move, 1f);                        // the grid scrolls to the Bow
+        Pad.Push(InputActionID.MoveVertical, -1f);               // and the Shotgun under it
+        Pad.Tap(InputActionID.UISubmit);
+        Pad.Tap(InputActionID.UISubmit);
+        Assert.Equal(20, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
         Pad.Tap(InputActionID.UICancel);
-        Engine.RunFrames(30);
-        Assert.False(menu.activeInHierarchy);
-        Assert.Equal(4, InventoryManager.GetEquippedWeaponID(HeroTypes.CLU));
+        Engine.RunFrames(150);                                   // the farewell
+        Assert.False(MenuManager.S.IsShopActive());
+
+        EquipmentUI ui = ShopWorld.OpenEquipment();
+        for (int i = 0; i < 5; i++) Pad.Push(InputActionID.Move, 1f);   // past Clu's four cards and Bart's wrench
+        Assert.Equal("Shotgun", ui.descriptionPanel.nameText.text);
+        Pad.Tap(InputActionID.UISubmit);
+        Pad.Press(InputActionID.UICancel);                       // closing applies the choice
+        Assert.Equal(8, InventoryManager.GetEquippedWeaponID(HeroTypes.BART));
+
+        Pad.Tap(InputActionID.SwitchCharacterRight);             // Bart leads
+        Engine.RunFrames(60);
+        Pad.Tap(InputActionID.UISubmit);
+        Engine.RunFrames(2);
+        Hero bart = HeroManager.S.GetHero(HeroTypes.BART);
+        Assert.Equal(bart, GameManager.S.GetPlayerInfo(0).currHero);
+        Assert.IsType<HeroWeaponBartShotgun>(bart.currentWeapon);
+        Pad.Tap(InputActionID.Attack);
+        DestructibleWeapon blast = GameObject.Find("ShotgunBlast").GetComponent<DestructibleWeapon>();
+        Assert.Equal(5, blast.attackDamage);
+        Assert.True(blast.transform.position.x > bart.transform.position.x);   // in front of him
+    }
+
+    /// <summary>The text ids that data name, through lists, nested entries and the assets they refer to.</summary>
+    static void TextIDs(object data, List<string> ids, HashSet<object> seen) {
+        if (data == null || !seen.Add(data)) return;
+        if (data is System.Collections.IEnumerable && !(data is string)) {
+            foreach (object item in (System.Collections.IEnumerable)data) TextIDs(item, ids, seen);
+            return;
+        }
+        System.Type type = data.GetType();
+        if (type.Assembly != typeof(GameManager).Assembly || data is Component) return;
+        for (System.Type t = type; t != null; t = t.BaseType) {
+            foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly)) {
+                object value = f.GetValue(data);
+                if (f.IsDefined(typeof(LocalizedTextIDAttribute), true)) {
+                    if (!string.IsNullOrEmpty(value as string)) ids.Add((string)value);
+                } else if (value != null && !f.FieldType.IsPrimitive && !f.FieldType.IsEnum) {
+                    TextIDs(value, ids, seen);
+                }
+            }
+        }
+    }
+
+    [Fact]
+    public void EveryTextIDTheDataNameHasItsText() {
+        TitleScene.SetUp();
+        Engine.RunFrames(1);
+        DataManager data = DataManager.Instance;
+        List<string> ids = new List<string>();
+        TextIDs(new object[] { data.sharedHeroData, data.shopData, data.relicData, data.areaLevelData }, ids, new HashSet<object>());
+        Assert.Contains("Shop_WalletUpgrade_Name", ids);
+        Assert.Empty(ids.FindAll(id => DialogController.S.GetLocalizedText(id) == null));
     }
 }

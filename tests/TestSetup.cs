@@ -16,6 +16,8 @@ public abstract class GameTest : IDisposable {
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
         Engine.Reset();
         GameManager.isShuttingDown = false;   // a new run of the program starts with its statics fresh
+        InventoryManager.ResetMaps();         // the item maps hold the last run's assets (and their prefabs)
+        InventoryManager.ResetEquippableWeapons();
     }
 
     public void Dispose() {

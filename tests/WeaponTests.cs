@@ -35,6 +35,26 @@ public class WeaponTests : GameTest {
     }
 
     [Fact]
+    public void WithTheBowEquippedInTheSaveClusShotIsAnArrowThatSticksInTheEnemyItHits() {
+        LevelScene.Play(null, game => {
+            game.unlockedWeapons.Add(3);
+            game.TryGetHeroSaveData(HeroTypes.CLU).equippedWeapon = 3;
+        });
+        Hero clu = HeroManager.S.heroes[0];
+        s_enemy = CombatWorld.Enemy<EnemySoldierSpear1>(new Vector2(4f, 1f), 20);
+        Engine.RunFrames(2);
+        Pad.Tap(InputActionID.Attack);
+        DestructibleWeaponCluBow arrow = Object.FindObjectOfType<DestructibleWeaponCluBow>();
+        Assert.Equal(clu, arrow.GetComponent<Projectile>().source);
+        Assert.Equal(15f, arrow.GetComponent<Rigidbody2D>().velocity.x);   // the Bow's uncharged speed
+        Health health = s_enemy.GetComponent<Health>();
+        int hp = health.currHP;
+        arrow.SendMessage("OnTriggerEnter2D", s_enemy.bodyCollider);
+        Assert.Equal(hp - 3, health.currHP);
+        Assert.Equal(s_enemy.transform, arrow.transform.parent);           // stuck in it
+    }
+
+    [Fact]
     public void WithDiagonalFireHoldingUpAimsTheShotUpAt45Degrees() {
         HeroWorld.Play(false);
         Hero clu = HeroWorld.Clu;
