@@ -17,5 +17,6 @@ public enum MenuType
     SkipCaravanPopup,
     PauseCutscene,
     ControllerDisconnected,
-    WorldMap
+    WorldMap,
+    Equipment
 }
