@@ -62,9 +62,16 @@ public static class TitleScene {
             gm.difficultySettings.Add(settings);
         }
         Add<InputManager>(go);
-        Add<MusicManager>(go).itemLandingImpacts.Add(new ItemLandingSFX { itemSize = ImpactAttackSize.Medium });   // the landing sounds
+        MusicManager music = Add<MusicManager>(go);
+        music.itemLandingImpacts.Add(new ItemLandingSFX { itemSize = ImpactAttackSize.Medium });   // the landing sounds
+        music.attackImpacts.Add(new ImpactAttackSFX { attackType = ImpactAttackType.Bullet });   // the heroes' weapons' hit sounds
         Add<PlatformManager>(go);
-        Add<MetricsManager>(go);
+        // The trophies: each hero's is earned on first switching to them in the first level, or once
+        // the party holds two characters (the character count each sets on switching).
+        MetricsManager metrics = Add<MetricsManager>(go);
+        foreach (AchievementName trophy in new[] { AchievementName.UNLOCK_CHARACTER_BART, AchievementName.UNLOCK_CHARACTER_CLU }) {
+            metrics.trophyRequirements.Add(new TrophyRequirement { achievementName = trophy, statName = StatName.stat_character_count, requiredStat = 2 });
+        }
         DataManager data = Add<DataManager>(go);
         data.areaLevelData = AreaLevelData.GetReference();
         data.sharedHeroData = Resources.Load<SharedHeroData>("Data/Heroes/SharedHeroData");
@@ -397,8 +404,11 @@ public static class TitleScene {
         }
         // Erase, Copy, Difficulty: the option column, in the order of MenuLoadGame's option indexes.
         string[] options = { "Erase", "Copy", "Difficulty" };
+        string[] optionTextIDs = { "SaveSlots/Erase", "SaveSlots/Copy", "Settings/Difficulty" };
+        LocalizeUITextMulti localize = Add<LocalizeUITextMulti>(go);
         for (int i = 0; i < options.Length; i++) {
             menu.optionPanels.Add(SlotPanel(options[i], go.transform, options[i], 3 - i));
+            Localized(localize, menu.optionPanels[i].titleLabel, optionTextIDs[i]);
         }
         menu.scrollArrowUp = Child("ScrollUp", go.transform);
         menu.scrollArrowDown = Child("ScrollDown", go.transform);
@@ -436,7 +446,7 @@ public static class TitleScene {
         popup.continueButton = Add<Image>(Child("Continue", go.transform));
         popup.continueLabel = Label("Label", popup.continueButton.transform, "");
         popup.settingsButton = Add<Image>(Child("Settings", go.transform));
-        Label("Label", popup.settingsButton.transform, "Settings");
+        Localized(Add<LocalizeUITextMulti>(go), Label("Label", popup.settingsButton.transform, "Settings"), "Title/Settings");
         popup.defaultButtonColor = Unselected;
         popup.highlightButtonColor = Selected;
         return go;
@@ -445,12 +455,13 @@ public static class TitleScene {
     static GameObject DifficultyPopupPrefab(Transform prefabs) {
         GameObject go = Child("DifficultyPopup", prefabs, typeof(Canvas));
         DifficultyPopup popup = Add<DifficultyPopup>(go);
+        LocalizeUITextMulti localize = Add<LocalizeUITextMulti>(go);
         popup.normalButton = Add<Image>(Child("Normal", go.transform));
-        Label("Label", popup.normalButton.transform, "Normal");
+        Localized(localize, Label("Label", popup.normalButton.transform, "Normal"), "Difficulty/Normal");
         popup.hardButton = Add<Image>(Child("Hard", go.transform));
-        Label("Label", popup.hardButton.transform, "Hard");
+        Localized(localize, Label("Label", popup.hardButton.transform, "Hard"), "Difficulty/Hard");
         popup.insaneButton = Add<Image>(Child("Insane", go.transform));
-        Label("Label", popup.insaneButton.transform, "Insane");
+        Localized(localize, Label("Label", popup.insaneButton.transform, "Insane"), "Difficulty/Insane");
         popup.descriptionText = Label("Description", go.transform, "");
         popup.descriptionTextID = "Popup/DifficultyDescription";
         popup.trophyTextID = "Popup/DifficultyTrophy";
@@ -472,39 +483,151 @@ public static class TitleScene {
         ui.rightScrollArrow = Child("ScrollRight", go.transform);
         ui.musicVolumeText = Label("MusicVolume", go.transform, "");
         ui.sfxVolumeText = Label("SfxVolume", go.transform, "");
-        ui.splitCamBtnBg = Add<Image>(Child("SplitCam", go.transform));
-        ui.singleCamBtnBg = Add<Image>(Child("SingleCam", go.transform));
         ui.screenModeText = Label("ScreenMode", go.transform, "");
         ui.versionText = Label("Version", go.transform, "");
-
-        GameObject panelGO = Child("AudioPanel", go.transform);
-        SettingsPanel panel = Add<SettingsPanel>(panelGO);
-        panel.title = Label("Title", panelGO.transform, "");
-        panel.titleTextID = "Settings/Audio";
-        // Two columns: the rows are sorted by height, top first.
-        SettingsButtonType[] buttons = {
-            SettingsButtonType.BGMVolumeDown, SettingsButtonType.BGMVolumeUp,
-            SettingsButtonType.SFXVolumeDown, SettingsButtonType.SFXVolumeUp,
-            SettingsButtonType.AutoSaveOff, SettingsButtonType.AutoSaveOn };
-        for (int i = 0; i < buttons.Length; i++) {
-            GameObject b = Child(buttons[i].ToString(), panelGO.transform);
-            b.transform.position = new Vector3(i % 2, 2 - i / 2, 0f);
-            SettingsButton button = Add<SettingsButton>(b);
-            button.subAction = buttons[i];
-            button.backdropImage = Add<Image>(b);
-            button.icon = Add<Image>(Child("Icon", b.transform));
-            button.label = Label("Label", b.transform, "");
-            button.labelTextID = "Settings/" + buttons[i];
-            button.descriptionTextID = "Settings/" + buttons[i] + "_Desc";
-        }
-        ui.defaultPanel = panel;
+        ui.lockSprite = new Sprite();
         ui.controlMapperPrefab = Child("ControlMapper", prefabs, typeof(ControlMapper));
+
+        // The first panel's buttons open the others. A panel whose rows the base panel counts lays its
+        // buttons in a grid as SettingsPanel reads it: column by column from the lower left, two rows,
+        // so the cursor starts on row 1 (the top) and Up (+1) moves up; a one-row panel from the upper left.
+        SettingsPanel main = Panel<SettingsPanel>("MainPanel", go.transform, "Title/Settings");
+        Transform mainGrid = Grid(main, GridLayoutGroup.Corner.LowerLeft, 2, 4);
+        SettingsPanel audio = Panel<SettingsPanel>("AudioPanel", go.transform, "Settings/Audio");
+        SettingsPanel game = Panel<SettingsPanel>("GamePanel", go.transform, "Settings/Game");
+        SettingsPanelScreen screen = Panel<SettingsPanelScreen>("ScreenPanel", go.transform, "Settings/Screen");
+        SettingsPanelInput input = Panel<SettingsPanelInput>("InputPanel", go.transform, "Settings/Input");
+        SettingsPanelLanguage language = Panel<SettingsPanelLanguage>("LanguagePanel", go.transform, "Settings/Language");
+        SettingsPanelDLC dlc = Panel<SettingsPanelDLC>("DLCPanel", go.transform, "Settings/DLC");
+        // Columns: Audio over Controls, Game over Language, Screen over DLC, then Difficulty (in a game only).
+        SettingsPanel[] subMenus = { input, audio, language, game, dlc, screen };
+        for (int i = 0; i < subMenus.Length; i++) {
+            SettingsButton b = GridButton(mainGrid, i, subMenus[i].name.Replace("Panel", ""), subMenus[i].titleTextID);
+            b.action = SettingsButtonAction.OpenSubMenu;
+            b.subMenu = subMenus[i];
+        }
+        SettingsButton difficulty = GridButton(mainGrid, subMenus.Length, "Difficulty", "Settings/Difficulty");
+        difficulty.action = SettingsButtonAction.ChooseDifficulty;
+        difficulty.descriptionTextID = "SaveSlots/Difficulty";
+        ui.defaultPanel = main;
+
+        // Each column a setting: its up and down (or on and off) choices.
+        GridButtons(Grid(audio, GridLayoutGroup.Corner.LowerLeft, 2, 2), SettingsButtonType.BGMVolumeDown, SettingsButtonType.BGMVolumeUp,
+            SettingsButtonType.SFXVolumeDown, SettingsButtonType.SFXVolumeUp);
+        SettingsButton[] gameButtons = GridButtons(Grid(game, GridLayoutGroup.Corner.LowerLeft, 2, 3), SettingsButtonType.SplitCamModeMultiplayer,
+            SettingsButtonType.SplitCamModeAlwaysOn, SettingsButtonType.VibrateOff, SettingsButtonType.VibrateOn,
+            SettingsButtonType.AutoSaveOff, SettingsButtonType.AutoSaveOn);
+        ui.singleCamBtnBg = gameButtons[0].backdropImage;
+        ui.splitCamBtnBg = gameButtons[1].backdropImage;   // lit while the camera mode is MiddlePoint, as its button sets
+        GridButtons(Grid(input, GridLayoutGroup.Corner.LowerLeft, 2, 2), SettingsButtonType.Player2Gamepad, SettingsButtonType.Player1Gamepad,
+            SettingsButtonType.Player2OFF, SettingsButtonType.Player1Keyboard);
+        input.labelP1 = Label("Player1", input.transform, "");
+        input.labelP1TextID = "Input/Player1";
+        input.labelP2 = Label("Player2", input.transform, "");
+        input.labelP2TextID = "Input/Player2";
+
+        // The screen and language panels count one row themselves: the mode buttons, then the list's button.
+        screen.fullscreenButton = ModeButton(screen.transform, SettingsButtonType.FullscreenMode, 1f);
+        screen.windowButton = ModeButton(screen.transform, SettingsButtonType.WindowedMode, 0f);
+        screen.resPanelButton = ListButton("Resolutions", screen.transform, out screen.resolutionsParent);
+        screen.resPanelImage = screen.resPanelButton.backdropImage;
+        screen.resScrollArrows = Child("ScrollArrows", screen.transform);
+        language.scrollPanelButton = ListButton("Languages", language.transform, out language.languagesParent);
+        language.scrollPanelImage = language.scrollPanelButton.backdropImage;
+        language.scrollArrows = Child("ScrollArrows", language.transform);
+
+        // A button for each DLC entry in one row; DLCManager's entries give their names and icons.
+        dlc.openStoreTextID = "Settings/DLCOpenStore";
+        dlc.switchStoreTextID = "Settings/DLCSwitchStore";
+        Transform dlcGrid = Grid(dlc, GridLayoutGroup.Corner.UpperLeft, 1, 3);
+        for (int i = 0; i < 3; i++) {
+            SettingsButton b = SettingButton("DLC" + i, dlcGrid, new Vector3(i, 0f, 0f));   // its name shows in the description title
+            b.icon = Add<Image>(Child("Icon", b.transform));
+        }
         return go;
+    }
+
+    /// <summary>A settings panel with its title, hidden until it is opened.</summary>
+    static T Panel<T>(string name, Transform parent, string titleTextID) where T : SettingsPanel {
+        GameObject go = Child(name, parent);
+        T panel = Add<T>(go);
+        panel.title = Label("Title", go.transform, "");
+        panel.titleTextID = titleTextID;
+        go.SetActive(false);
+        return panel;
+    }
+
+    /// <summary>The panel's button grid, rows by cols cells, filled column by column from the corner.</summary>
+    static Transform Grid(SettingsPanel panel, GridLayoutGroup.Corner corner, int rows, int cols) {
+        GameObject go = Child("Buttons", panel.transform, typeof(RectTransform));
+        go.GetComponent<RectTransform>().sizeDelta = new Vector2(cols, rows);
+        GridLayoutGroup grid = Add<GridLayoutGroup>(go);
+        grid.cellSize = Vector2.one;
+        grid.startCorner = corner;
+        grid.startAxis = GridLayoutGroup.Axis.Vertical;
+        panel.buttonLayoutGroup = grid;
+        return go.transform;
+    }
+
+    static SettingsButton[] GridButtons(Transform grid, params SettingsButtonType[] types) {
+        SettingsButton[] buttons = new SettingsButton[types.Length];
+        for (int i = 0; i < types.Length; i++) {
+            buttons[i] = GridButton(grid, i, types[i].ToString(), "Settings/" + types[i]);
+            buttons[i].subAction = types[i];
+            buttons[i].descriptionTextID = "Settings/" + types[i] + "_Desc";
+        }
+        return buttons;
+    }
+
+    /// <summary>The grid's index-th button, where the grid lays it, with its label.</summary>
+    static SettingsButton GridButton(Transform grid, int index, string name, string labelTextID) {
+        GridLayoutGroup layout = grid.GetComponent<GridLayoutGroup>();
+        int rows = (int)grid.GetComponent<RectTransform>().sizeDelta.y;
+        float row = layout.startCorner == GridLayoutGroup.Corner.LowerLeft ? index % rows : -(index % rows);
+        SettingsButton button = SettingButton(name, grid, new Vector3(index / rows, row, 0f));
+        button.label = Label("Label", button.transform, "");
+        button.labelTextID = labelTextID;
+        return button;
+    }
+
+    static SettingsButton SettingButton(string name, Transform parent, Vector3 localPosition) {
+        GameObject b = Child(name, parent);
+        b.transform.localPosition = localPosition;
+        SettingsButton button = Add<SettingsButton>(b);
+        button.backdropImage = Add<Image>(b);
+        return button;
+    }
+
+    static SettingsButton ModeButton(Transform parent, SettingsButtonType type, float y) {
+        SettingsButton button = SettingButton(type.ToString(), parent, new Vector3(0f, y, 0f));
+        button.subAction = type;
+        button.label = Label("Label", button.transform, "");
+        button.labelTextID = "Settings/" + type;
+        button.descriptionTextID = "Settings/" + type + "_Desc";
+        return button;
+    }
+
+    /// <summary>The button that stands for a scrolling list, and the list's buttons.</summary>
+    static SettingsButton ListButton(string name, Transform parent, out RectTransform list) {
+        SettingsButton button = SettingButton(name, parent, new Vector3(1f, 0f, 0f));
+        list = Child("List", button.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+        for (int i = 0; i < 4; i++) {
+            GameObject b = Child("Item" + i, list);
+            b.transform.localPosition = new Vector3(0f, -i, 0f);
+            Button item = Add<Button>(b);
+            item.image = Add<Image>(b);
+            Label("Label", b.transform, "");
+        }
+        return button;
     }
 
     static GameObject WinScreenPrefab(Transform prefabs) {
         GameObject go = Child("WinScreen", prefabs, typeof(Canvas));
         WinScreen win = Add<WinScreen>(go);
+        win.newColorTitle = Selected;
+        win.newColorSub = Unselected;
+        win.oldColorTitle = win.oldColorSub = new Color(0.75f, 0.75f, 0.75f);
+        win.lockedColor = Locked;
         for (int i = 0; i < 3; i++) {
             win.metricPanels.Add(RewardPanel("Metric" + i, go.transform));
             win.rewardPanels.Add(RewardPanel("Reward" + i, go.transform));
@@ -526,6 +649,8 @@ public static class TitleScene {
     static GameObject LossScreenPrefab(Transform prefabs) {
         GameObject go = Child("LossScreen", prefabs, typeof(Canvas));
         LossScreen loss = Add<LossScreen>(go);
+        loss.selectedColor = Selected;
+        loss.unselectedColor = Unselected;
         loss.descriptionText = Label("Description", go.transform, "");
         loss.gameTips = new[] { "Build turrets." };
         LossScreen.MenuChoiceType[] types = { LossScreen.MenuChoiceType.Retry, LossScreen.MenuChoiceType.RetryEasier,

@@ -154,6 +154,7 @@ public class BuildingTests : GameTest {
         Rewired.Player player;
         TakeTrapToBuildArea(12, out player);
         MetricsManager metrics = Singleton<MetricsManager>.Instance;
+        metrics.trophyRequirements.Clear();                       // a build trophy in place of the title scene's
         metrics.trophyRequirements.Add(new TrophyRequirement { achievementName = AchievementName.UNLOCK_CHARACTER_CLU, statName = StatName.stat_build_count, requiredStat = 5 });
         Level level = Add<Level>(Root("Level"));   // its set-up is not played
         Add<LevelManager>(new GameObject("LevelManager")).level = level;

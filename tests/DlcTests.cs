@@ -12,30 +12,8 @@ public class DlcTests : GameTest {
             Singleton<DLCManager>.Instance.dlcInfos.AddRange(new[] {
                 Skin("BartSkin", DLCManager.DLCType.BartSkin, true, 0),
                 Skin("CluSkin", DLCManager.DLCType.CluSkin, false, steamAppId) });
-            // The settings prefab's last row: the DLC panel's button and the trophies button; the
-            // DLC panel has a button for each DLC, in a row, and is hidden until opened.
-            SettingsUI settings = MenuManager.S.menuInfos.Find(m => m.menuType == MenuType.Settings).menuPrefab.GetComponent<SettingsUI>();
-            GameObject panel = new GameObject("DLCPanel");
-            panel.SetActive(false);
-            panel.transform.SetParent(settings.transform, false);
-            SettingsPanelDLC dlcPanel = panel.AddComponent<SettingsPanelDLC>();
-            Button(panel.transform, 0f, 0f);
-            Button(panel.transform, 1f, 0f);
-            SettingsButton open = Button(settings.defaultPanel.transform, 0f, -1f);
-            open.action = SettingsButtonAction.OpenSubMenu;
-            open.subMenu = dlcPanel;
-            Button(settings.defaultPanel.transform, 1f, -1f).subAction = SettingsButtonType.ViewTrophies;
         });
         return Singleton<DLCManager>.Instance;
-    }
-
-    static SettingsButton Button(Transform panel, float x, float y) {
-        GameObject go = new GameObject("Button", typeof(Image));
-        go.transform.SetParent(panel, false);
-        go.transform.position = new Vector3(x, y, 0f);
-        SettingsButton button = go.AddComponent<SettingsButton>();
-        button.backdropImage = go.GetComponent<Image>();
-        return button;
     }
 
     static DLCManager.DLCInfo Skin(string name, DLCManager.DLCType type, bool offline, uint steamAppId) {
@@ -69,7 +47,9 @@ public class DlcTests : GameTest {
         Animator bart = Npc(HeroTypes.BART);
         MenuManager.S.DelayOpenMenu(MenuType.Settings);       // as the title's Settings option does
         Engine.RunFrames(30);
-        Title.Press(InputActionID.MoveVertical, -1f);          // wraps to the last row: DLC
+        Title.Press(InputActionID.MoveVertical, -1f);          // the settings' lower row,
+        Title.Press(InputActionID.Move);
+        Title.Press(InputActionID.Move);                       // its third button: DLC
         Title.Press(InputActionID.UISubmit);
         Title.Press(InputActionID.UISubmit);                   // the offline Bart skin: switched on
         Assert.Same(dlc.dlcInfos[0].assetInfos[0].offlineAsset, bart.runtimeAnimatorController);

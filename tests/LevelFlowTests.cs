@@ -168,6 +168,8 @@ public class LevelFlowTests : GameTest {
         Engine.RunFrames(180);              // the curtain closes over two seconds
         WinScreen win = MenuManager.S.currentMenuGO.GetComponent<WinScreen>();
         Assert.Equal("+100 chips", win.rewardPanels[0].description.text);
+        Assert.Equal(win.newColorTitle, win.rewardPanels[0].title.color);   // a new reward, shown
+        Assert.Equal(1f, win.rewardPanels[0].title.color.a);
         Assert.False(win.rewardPanels[2].gameObject.activeSelf);   // the level has two rewards
         Assert.Equal(chips + 100, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
         Assert.Equal(rp + 30, DataManager.Instance.GetResourceAmount(ResourceTypes.RP));   // its second reward too
@@ -223,8 +225,11 @@ public class LevelFlowTests : GameTest {
         GameObject oldLevel = GameObject.Find("LevelManager");
         GameManager.S.EndGame("Base destroyed");
         Engine.RunFrames(180);              // the curtain closes over two seconds
-        Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<LossScreen>());
+        LossScreen loss = MenuManager.S.currentMenuGO.GetComponent<LossScreen>();
         for (int i = 0; i < downs; i++) Pad.Down();
+        Text[] shown = Array.ConvertAll(Array.FindAll(loss.buttonChoices, b => b.buttonText.gameObject.activeSelf), b => b.buttonText);
+        Assert.All(shown, t => Assert.Equal(1f, t.color.a));                // every choice shows,
+        Assert.Single(shown, t => t.color == loss.selectedColor);           // the chosen one highlighted
         Pad.Press(InputActionID.UISubmit);
         Engine.RunFrames(120);
         Assert.True(oldLevel == null);

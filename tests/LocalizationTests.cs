@@ -10,16 +10,40 @@ public class LocalizationTests : GameTest {
         return Object.FindObjectOfType<TitleScreen>().options.Find(o => o.label.name == name).label;
     }
 
-    [Fact]
-    public void ChosenLanguageRelocalizesTheMenusAndIsKeptForTheNextStart() {
-        TitleScene.SetUp();
-        Engine.RunFrames(2);
-        Assert.Equal("Story", Label("Story").text);
+    static string Text(MenuType menu, string path) {
+        return MenuManager.S.GetMenuGO(menu).transform.Find(path).GetComponent<Text>().text;
+    }
 
-        DialogController.S.SetLanguage("jp");            // as the settings language panel does
+    [Fact]
+    public void LanguageChosenInTheSettingsRelocalizesTheMenusAndIsKeptForTheNextStart() {
+        TitleScene.SetUp();
+        SettingsUI settings = SettingsTests.OpenFromTitle();
+        Assert.Equal("Story", Label("Story").text);
+        Pad.Down();
+        SettingsTests.Right();                            // Language
+        Pad.Press(InputActionID.UISubmit);
+        Pad.Down();                                       // English -> 日本語
+        Pad.Press(InputActionID.UISubmit);
+        Assert.Equal("jp", DialogController.S.GetLanguage());
         Assert.Equal("ストーリー", Label("Story").text);
         Assert.Equal("設定", Label("Settings").text);
-        Assert.Equal("決定", DialogController.S.GetLocalizedText("Menu/Confirm"));
+        Pad.Press(InputActionID.UICancel);
+        Assert.Equal("サウンド", settings.transform.Find("MainPanel/Buttons/Audio/Label").GetComponent<Text>().text);
+        Pad.Press(InputActionID.UICancel);
+
+        for (int i = 0; i < 3; i++) SettingsTests.Up();   // Settings, Endless, Tutorial, Story
+        Title.Press(InputActionID.UISubmit);
+        Engine.RunFrames(30);
+        Assert.Equal("消去", Text(MenuType.SaveLoadMenu, "Erase/Title"));
+        Assert.Equal("コピー", Text(MenuType.SaveLoadMenu, "Copy/Title"));
+        Assert.Equal("難易度", Text(MenuType.SaveLoadMenu, "Difficulty/Title"));
+        Title.Press(InputActionID.UISubmit);              // the first slot, empty: a new game
+        Title.Press(InputActionID.UISubmit);              // the co-op popup
+        Assert.Equal("設定", Text(MenuType.CoOpPopup, "Settings/Label"));
+        Title.Press(InputActionID.UISubmit);              // the difficulty popup
+        Assert.Equal("ノーマル", Text(MenuType.DifficultyPopup, "Normal/Label"));
+        Assert.Equal("ハード", Text(MenuType.DifficultyPopup, "Hard/Label"));
+        Assert.Equal("インセイン", Text(MenuType.DifficultyPopup, "Insane/Label"));
 
         Engine.Reset();                                   // the next start, over the same save folder
         TitleScene.SetUp();

@@ -6,8 +6,12 @@ using Xunit;
 
 /// <summary>J23: trophies and stats go from MetricsManager through PlatformManager to the platform in use, PlatformSteam.</summary>
 public class MetricsTests : GameTest {
+    /// <summary>The title scene's trophies, or the given ones in their place.</summary>
     static MetricsManager Boot(params TrophyRequirement[] trophies) {
-        Title.Boot(() => Singleton<MetricsManager>.Instance.trophyRequirements.AddRange(trophies));
+        Title.Boot(() => {
+            List<TrophyRequirement> list = Singleton<MetricsManager>.Instance.trophyRequirements;
+            if (trophies.Length > 0) { list.Clear(); list.AddRange(trophies); }
+        });
         PlatformManager.Instance.DebugResetStatsAndAchievements();   // Steam keeps stats for the whole process
         return Singleton<MetricsManager>.Instance;
     }
@@ -32,8 +36,21 @@ public class MetricsTests : GameTest {
     }
 
     [Fact]
+    public void SwitchingToBartInTheFirstLevelEarnsHisTrophyAndOnlyHis() {
+        HeroWorld.Play(true);                               // the first level of a new game, Clu leading
+        PlatformManager.Instance.DebugResetStatsAndAchievements();
+        Pad.Tap(InputActionID.SwitchCharacterRight);
+        Engine.RunFrames(60);
+        Pad.Tap(InputActionID.UISubmit);
+        Assert.Equal(HeroWorld.Bart, GameManager.S.GetPlayerInfo(0).currHero);
+        Assert.Equal(2, Progress(AchievementName.UNLOCK_CHARACTER_BART));
+        Assert.Equal(-1, Progress(AchievementName.UNLOCK_CHARACTER_CLU));
+        Assert.Equal(2, SteamStat(StatName.stat_character_count));
+    }
+
+    [Fact]
     public void ATrophyUnlockedByADialogueSequenceReachesSteamsStats() {
-        Boot(Trophy(AchievementName.UNLOCK_CHARACTER_BART, StatName.stat_character_count, 2));
+        Boot();
         Assert.IsType<PlatformSteam>(PlatformManager.Instance.platform);
 
         DialogueManager.PlaySequence("Action(UnlockTrophy, UNLOCK_CHARACTER_BART)");

@@ -16,6 +16,17 @@ public class MusicTests : GameTest {
     }
 
     [Fact]
+    public void AHitOfAHerosWeaponPlaysTheImpactSoundOfTheSurfaceItHits() {
+        HeroWorld.Play(false);
+        EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(new Vector2(4f, 1f), 50);
+        enemy.tag = "Metal";
+        Engine.RunFrames(2);
+        Pad.Tap(InputActionID.Attack);                       // Clu's shot
+        Object.FindObjectOfType<Projectile>().SendMessage("OnTriggerEnter2D", enemy.bodyCollider);
+        Assert.Single(RuntimeManager.Instances.FindAll(i => i.Path == "event:/impact/attack_bullet_metal"));
+    }
+
+    [Fact]
     public void TitleMusicKeepsTheSavedVolumeAndGivesWayToLevelMusicAndLandingSounds() {
         TitleScene.SetUp();
         Engine.RunFrames(2);
