@@ -7,31 +7,10 @@ using Xunit;
 
 /// <summary>J26: the title scene's DLC entries (a Bart, a Clu and a Kobo skin, sold on Steam) are available when owned; their skins come from their asset bundles and HeroManager puts the enabled, available ones on the characters.</summary>
 public class DlcTests : GameTest {
-    /// <summary>Starts the program. The settings prefab's last row: the DLC panel's button and the trophies button; the DLC panel has a button for each DLC, in a row, and is hidden until opened.</summary>
+    /// <summary>Starts the program.</summary>
     static DLCManager Boot() {
-        Title.Boot(() => {
-            SettingsUI settings = MenuManager.S.menuInfos.Find(m => m.menuType == MenuType.Settings).menuPrefab.GetComponent<SettingsUI>();
-            GameObject panel = new GameObject("DLCPanel");
-            panel.SetActive(false);
-            panel.transform.SetParent(settings.transform, false);
-            SettingsPanelDLC dlcPanel = panel.AddComponent<SettingsPanelDLC>();
-            dlcPanel.openStoreTextID = "Settings/DLCOpenStore";
-            for (int i = 0; i < 3; i++) Button(panel.transform, i, 0f);
-            SettingsButton open = Button(settings.defaultPanel.transform, 0f, -1f);
-            open.action = SettingsButtonAction.OpenSubMenu;
-            open.subMenu = dlcPanel;
-            Button(settings.defaultPanel.transform, 1f, -1f).subAction = SettingsButtonType.ViewTrophies;
-        });
+        Title.Boot();
         return Singleton<DLCManager>.Instance;
-    }
-
-    static SettingsButton Button(Transform panel, float x, float y) {
-        GameObject go = new GameObject("Button", typeof(Image));
-        go.transform.SetParent(panel, false);
-        go.transform.position = new Vector3(x, y, 0f);
-        SettingsButton button = go.AddComponent<SettingsButton>();
-        button.backdropImage = go.GetComponent<Image>();
-        return button;
     }
 
     /// <summary>The user buys the entry's DLC on Steam, which puts its asset bundle on disk; returns the skin the bundle holds.</summary>
@@ -43,13 +22,15 @@ public class DlcTests : GameTest {
         return skin;
     }
 
-    /// <summary>From the title by input: past the logos, Start, the Settings option, then the DLC button on the last row.</summary>
+    /// <summary>From the title by input: past the logos, Start, the Settings option, then the DLC button (the lower row's third).</summary>
     static SettingsPanelDLC OpenDlcPanel() {
         Engine.RunFrames(400);
         Pad.Press(InputActionID.UISubmit);
         for (int i = 0; i < 3; i++) Pad.Down();                // Story, Tutorial, Endless, Settings
         Pad.Press(InputActionID.UISubmit);
-        Title.Press(InputActionID.MoveVertical, -1f);          // wraps to the last row: DLC
+        Title.Press(InputActionID.MoveVertical, -1f);          // the lower row,
+        Title.Press(InputActionID.Move);
+        Title.Press(InputActionID.Move);                       // its third button: DLC
         Title.Press(InputActionID.UISubmit);
         return MenuManager.S.currentMenuGO.GetComponentInChildren<SettingsPanelDLC>();
     }
