@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using AssetBundles;
 using Steamworks;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>J26: the title scene's DLC entries (a Bart, a Clu and a Kobo skin, sold on Steam) are available when owned; their skins come from their asset bundles and HeroManager puts the enabled, available ones on the characters.</summary>
