@@ -900,13 +900,7 @@ public static class TitleScene {
         GameObject go = HeroBody("Clu", prefabs);
         Child("RightSprite", go.transform, typeof(SpriteRenderer));
         Add<AfterImage>(go).sourceSprite = go.GetComponent<SpriteRenderer>();
-        HeroWeaponCluRifle rifle = Add<HeroWeaponCluRifle>(Child("Rifle", go.transform));
-        rifle.ammoPrefab = BulletPrefab(prefabs);
-        rifle.bulletSpeed = 20f;
-        rifle.bulletExistTime = 1f;
-        rifle.normalFireRate = 0.2f;
-        rifle.staminaAttackCost = 0.5f;
-        rifle.fullChargeTime = 1f;
+        RiflePrefab(go.transform, prefabs);
         HeroClu clu = HeroComponent<HeroClu>(go, HeroTypes.CLU);
         clu.defaultAbilities.Add(ScriptableObject.CreateInstance<DashAbility>());
         return go;
@@ -928,20 +922,7 @@ public static class TitleScene {
 
     static GameObject BartPrefab(Transform prefabs) {
         GameObject go = HeroBody("Bart", prefabs);
-        GameObject hammerGO = Child("Hammer", go.transform);
-        hammerGO.layer = Layers.PlayerWeapon;
-        HeroWeaponBartGrenade hammer = Add<HeroWeaponBartGrenade>(hammerGO);
-        hammer.grenadePrefab = GrenadePrefab(prefabs);
-        hammer.grenadeSpeed = 10f;
-        hammer.fullchargeGrenadeSpeed = 20f;
-        hammer.grenadeExistTime = 0.5f;
-        hammer.normalFireRate = 0.3f;
-        hammer.staminaAttackCost = 0.5f;
-        hammer.fullChargeTime = 1f;
-        hammer.destructible = Add<DestructibleWeaponBart>(hammerGO);
-        hammer.destructible.attackDamage = 4;
-        hammer.destructible.damageRangePercentage = 0;
-        hammer.destructible.isDestroyByGround = false;             // a mace stays out through the swing
+        WrenchPrefab(go.transform, prefabs, "Hammer", 4, 5);
         HeroBart bart = HeroComponent<HeroBart>(go, HeroTypes.BART);
         bart.pickupThrowAbility = ScriptableObject.CreateInstance<PickupThrowAbility>();
         bart.pickupAnchor = Child("PickupAnchor", go.transform);
@@ -985,19 +966,19 @@ public static class TitleScene {
 
     /// <summary>The weapons' prefabs, served at the resource paths that the weapon data name.</summary>
     static void WeaponPrefabs(Transform prefabs) {
-        Resources.Register("Prefabs/Weapons/Rifle", RiflePrefab(prefabs));
+        Resources.Register("Prefabs/Weapons/Rifle", RiflePrefab(prefabs, prefabs));
         Resources.Register("Prefabs/Weapons/Bow", BowPrefab(prefabs, "Bow", 15f, 25f, 3));
         Resources.Register("Prefabs/Weapons/Longbow", BowPrefab(prefabs, "Longbow", 20f, 35f, 4));
-        Resources.Register("Prefabs/Weapons/Wrench", WrenchPrefab(prefabs, "Wrench", 4, 5));
-        Resources.Register("Prefabs/Weapons/HeavyWrench", WrenchPrefab(prefabs, "HeavyWrench", 6, 7));
+        Resources.Register("Prefabs/Weapons/Wrench", WrenchPrefab(prefabs, prefabs, "Wrench", 4, 5));
+        Resources.Register("Prefabs/Weapons/HeavyWrench", WrenchPrefab(prefabs, prefabs, "HeavyWrench", 6, 7));
         Resources.Register("Prefabs/Weapons/Shotgun", SwipePrefab(prefabs, "Shotgun", 5));
         Resources.Register("Prefabs/Weapons/Claws", SwipePrefab(prefabs, "Claws", 2));
         Resources.Register("Prefabs/Weapons/SharpClaws", SwipePrefab(prefabs, "SharpClaws", 3));
     }
 
-    /// <summary>Clu's rifle, as his prefab is made with.</summary>
-    static GameObject RiflePrefab(Transform prefabs) {
-        HeroWeaponCluRifle rifle = Add<HeroWeaponCluRifle>(Child("Rifle", prefabs));
+    /// <summary>Clu's rifle, under parent (his prefab is made with one).</summary>
+    static GameObject RiflePrefab(Transform parent, Transform prefabs) {
+        HeroWeaponCluRifle rifle = Add<HeroWeaponCluRifle>(Child("Rifle", parent));
         rifle.ammoPrefab = BulletPrefab(prefabs);
         rifle.bulletSpeed = 20f;
         rifle.bulletExistTime = 1f;
@@ -1034,9 +1015,9 @@ public static class TitleScene {
         return bow.gameObject;
     }
 
-    /// <summary>Bart's hammer: a swing through his weapon trigger, and a charged swing throws a grenade.</summary>
-    static GameObject WrenchPrefab(Transform prefabs, string name, int damage, int blastDamage) {
-        GameObject go = Child(name, prefabs);
+    /// <summary>Bart's hammer, under parent: a swing through his weapon trigger, and a charged swing throws a grenade.</summary>
+    static GameObject WrenchPrefab(Transform parent, Transform prefabs, string name, int damage, int blastDamage) {
+        GameObject go = Child(name, parent);
         go.layer = Layers.PlayerWeapon;
         HeroWeaponBartGrenade hammer = Add<HeroWeaponBartGrenade>(go);
         hammer.grenadePrefab = GrenadePrefab(prefabs);
@@ -1050,7 +1031,7 @@ public static class TitleScene {
         hammer.destructible = Add<DestructibleWeaponBart>(go);
         hammer.destructible.attackDamage = damage;
         hammer.destructible.damageRangePercentage = 0;
-        hammer.destructible.isDestroyByGround = false;
+        hammer.destructible.isDestroyByGround = false;             // a mace stays out through the swing
         return go;
     }
 
