@@ -83,6 +83,12 @@ public static class TitleScene {
         Add<ButtonGUIControl>(pool.inputHintPrefab).buttonSprite = pool.inputHintPrefab.GetComponent<SpriteRenderer>();
         pool.battleTextPrefab = Child("BattleText", prefabs, typeof(TextMesh), typeof(MeshRenderer), typeof(Rigidbody2D));
         pool.battleTextPrefab.GetComponent<MeshRenderer>().material = new Material((Shader)null);
+        pool.fxBlood = Effect("FxBlood", prefabs);
+        pool.fxCrit = Effect("FxCrit", prefabs);
+        pool.fxShield = Effect("FxShield", prefabs);
+        Add<Rigidbody>(pool.fxShield);                                      // the shield puff rises
+        pool.fxStun = Child("FxStun", prefabs, typeof(SpriteRenderer));     // the stars over a stunned head
+        pool.fxResourcePickup = Effect("FxResourcePickup", prefabs);
 
         GameObject dialogue = Child("Dialogue Manager", go.transform);
         DialogueSystemController dsc = Add<DialogueSystemController>(dialogue);
@@ -91,6 +97,8 @@ public static class TitleScene {
         dsc.displaySettings.localizationSettings.localizedText = Resources.Load<LocalizedTextTable>("Dialogue/LocalizedText");
         DialogController dc = Add<DialogController>(dialogue);
         dc.canvasPrefab = DialogueCanvas(prefabs);
+        dc.EmotePrefab = EmotePrefab(prefabs);
+        dc.startTDPrefab = StartTDPrefab(prefabs);
         dc.confirmTextID = "Menu/Confirm";
         dc.cancelTextID = "Menu/Cancel";
         dc.switchTextID = "Menu/Switch";
@@ -111,6 +119,36 @@ public static class TitleScene {
         }
         dc.availableLanguages.Add(new LanguageInfo { languageCode = "en", displayName = "English" });
         dc.availableLanguages.Add(new LanguageInfo { languageCode = "jp", displayName = "日本語" });
+        return go;
+    }
+
+    /// <summary>A one-shot particle effect the pools play: a short burst of half-second particles.</summary>
+    static GameObject Effect(string name, Transform prefabs) {
+        GameObject go = Child(name, prefabs, typeof(ParticleSystem));
+        ParticleSystem.MainModule main = go.GetComponent<ParticleSystem>().main;
+        main.duration = 0.1f;
+        main.startLifetime = 0.5f;
+        return go;
+    }
+
+    /// <summary>The emote over a hero's head: a clip an emote type (Test, TestCry), then a fade.</summary>
+    static GameObject EmotePrefab(Transform prefabs) {
+        GameObject go = Child("Emote", prefabs, typeof(SpriteRenderer), typeof(Animator));
+        go.GetComponent<SpriteRenderer>().material = new Material((Shader)null);
+        RuntimeAnimatorController clips = new RuntimeAnimatorController();
+        clips.animationClips = new[] { new AnimationClip { length = 0.5f }, new AnimationClip { length = 0.5f } };
+        go.GetComponent<Animator>().runtimeAnimatorController = clips;
+        Add<EmoteObject>(go);
+        return go;
+    }
+
+    /// <summary>The prompt a conversation puts on a character to start tower defence.</summary>
+    static GameObject StartTDPrefab(Transform prefabs) {
+        GameObject go = Child("StartTDTrigger", prefabs, typeof(BoxCollider2D));
+        go.tag = "HeroTrigger";
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        go.GetComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
+        Add<TriggeredStartTD>(go).spriteAnchor = Child("HintAnchor", go.transform).transform;
         return go;
     }
 
@@ -632,8 +670,67 @@ public static class TitleScene {
         HeroManager hm = Add<HeroManager>(go);
         hm.isStaminaEnabled = true;
         hm.characterMenuPrefab = CharacterMenuPrefab(prefabs);
-        hm.heroPrefabs = new[] { HeroInfo(HeroTypes.CLU, CluPrefab(prefabs)), HeroInfo(HeroTypes.BART, BartPrefab(prefabs)),
-            HeroInfo(HeroTypes.KOBO, KoboPrefab(prefabs)) };
+        hm.heroPrefabs = new[] { HeroInfo(HeroTypes.CLU, CluPrefab(prefabs)), HeroInfo(HeroTypes.BART, BartPrefab(prefabs)) };
+        hm.koboCompanionPrefab = KoboCompanionPrefab(prefabs);
+        hm.koboVisibilityRanges.Add(new VisibilityRange { showAfterLevel = new AreaLevelID(0, 0), hideAfterLevel = AreaLevelID.None });   // from 1-2, where KOBOData unlocks him
+        hm.itemMenuPrefab = ItemMenuPrefab(prefabs);
+        hm.buildAreaPrefab = BuildAreaPrefab(prefabs);
+        hm.destructIcon = Child("DestructIcon", prefabs, typeof(SpriteRenderer));
+        hm.offscreenIndicatorPrefab = OffscreenIndicatorPrefab(prefabs);
+        return go;
+    }
+
+    /// <summary>The item menu over the hero: eight slots (up, right, down, left, then the diagonals), the item's name and cost.</summary>
+    static GameObject ItemMenuPrefab(Transform prefabs) {
+        GameObject go = Child("ItemMenu", prefabs);
+        HeroSelectingMenu menu = Add<HeroSelectingMenu>(go);
+        HeroItemDisplay[] slots = new HeroItemDisplay[8];
+        for (int i = 0; i < slots.Length; i++) {
+            GameObject slot = Child("Slot" + i, go.transform);
+            foreach (string part in new[] { "ItemSprite", "GUI_NoResource", "SelectIcon" }) Child(part, slot.transform, typeof(SpriteRenderer));
+            slots[i] = Add<HeroItemDisplay>(slot);
+        }
+        menu.menuUp = slots[0]; menu.menuRight = slots[1]; menu.menuDown = slots[2]; menu.menuLeft = slots[3];
+        menu.menuUpRight = slots[4]; menu.menuDownRight = slots[5]; menu.menuDownLeft = slots[6]; menu.menuUpLeft = slots[7];
+        menu.itemNameText = Child("Name", go.transform, typeof(TextMesh)).GetComponent<TextMesh>();
+        menu.itemCostText = Child("Cost", go.transform, typeof(TextMesh)).GetComponent<TextMesh>();
+        menu.itemCostIcon = Child("CostIcon", go.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        return go;
+    }
+
+    /// <summary>The 3 x 3 build grid with the item's preview, the fusion's progress bar and effect.</summary>
+    static GameObject BuildAreaPrefab(Transform prefabs) {
+        GameObject go = Child("BuildArea", prefabs);
+        HeroBuildArea area = Add<HeroBuildArea>(go);
+        area.tilePrefab = Child("Tile", prefabs, typeof(SpriteRenderer));
+        Material tileMaterial = area.tilePrefab.GetComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null);
+        area.tilesParent = Child("Tiles", go.transform).transform;
+        for (int i = 0; i < 9; i++) {
+            GameObject tile = Child("Tile", area.tilesParent, typeof(SpriteRenderer));
+            tile.transform.localPosition = new Vector3(i % 3, i / 3, 0f);
+            tile.GetComponent<SpriteRenderer>().sharedMaterial = tileMaterial;
+        }
+        area.itemPreview = Child("Preview", go.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        GameObject bar = Child("FusionProgressBar", prefabs, typeof(SpriteRenderer));
+        ProgressBar progress = Add<ProgressBar>(bar);
+        progress.barSprite = bar.GetComponent<SpriteRenderer>();
+        progress.fillSprite = Child("Fill", bar.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        progress.fillTransform = progress.fillSprite.transform;
+        area.fusionProgressBarPrefab = bar;
+        area.fusionEffectPrefab = Effect("FusionEffect", prefabs);
+        return go;
+    }
+
+    /// <summary>The arrow at the screen edge pointing at what is off screen: its view, frame, glow and arrow.</summary>
+    static GameObject OffscreenIndicatorPrefab(Transform prefabs) {
+        GameObject go = Child("OffscreenIndicator", prefabs);
+        OffscreenIndicator indicator = Add<OffscreenIndicator>(go);
+        indicator.renderCamera = Child("Camera", go.transform, typeof(Camera)).GetComponent<Camera>();
+        indicator.meshRenderer = Child("View", go.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+        indicator.border = Child("Border", go.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+        indicator.border.material = new Material((Shader)null);
+        indicator.glow = Child("Glow", go.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+        indicator.arrowTransform = Child("Arrow", go.transform).transform;
         return go;
     }
 
@@ -750,10 +847,15 @@ public static class TitleScene {
         return go;
     }
 
-    static GameObject KoboPrefab(Transform prefabs) {
-        GameObject go = HeroBody("Kobo", prefabs);
-        Child("RightSprite", go.transform, typeof(SpriteRenderer));
-        HeroComponent<HeroKobo>(go, HeroTypes.KOBO);
+    /// <summary>Kobo, the companion who follows player 1's hero (and flies to his post in tower defence).</summary>
+    static GameObject KoboCompanionPrefab(Transform prefabs) {
+        GameObject go = Child("Kobo", prefabs, typeof(SpriteRenderer), typeof(Animator));
+        KoboCompanion kobo = Add<KoboCompanion>(go);
+        kobo.npcType = HeroTypes.KOBO;
+        kobo.animator = go.GetComponent<Animator>();
+        kobo.followOffset = new Vector2(-1f, 1f);
+        kobo.tdCinematic = Add<TowerDefenseCinematic>(go);   // at his post, the camera looks at him after a wave
+        kobo.tdCinematic.focusTransform = go.transform;
         return go;
     }
 

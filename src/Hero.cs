@@ -2611,10 +2611,12 @@ public class Hero : GameEntity, CutsceneCharacter, IWindEffect, IBubbleEffect {
 	#region Item menu, building and recycling
 
 	/// <summary>
-	/// The build button opens the item menu of a grounded, idle hero.
+	/// The build button opens the item menu of a grounded, idle hero; at a trigger object that
+	/// listens for the same button, the press is left to the object.
 	/// </summary>
 	protected void OnBuildInputDown(BuildType buildType) {
-		if (!heroBuildControll || !grounded || _state != PlayerStatus.MOVING || !CanOpenItemMenu()) {
+		if (!heroBuildControll || !grounded || _state != PlayerStatus.MOVING || !CanOpenItemMenu()
+			|| (triggerObject != null && InputManager.S.triggerAction == InputActionID.Build)) {
 			return;
 		}
 		if (heroManager == null || heroManager.itemMenuPrefab == null) {

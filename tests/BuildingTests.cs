@@ -6,46 +6,6 @@ public class BuildingTests : GameTest {
     const short SpikeTrapID = 2;   // Data/Heroes/Skills/SpikeTrap.json: one of Clu's items, costs 8 chips
     const short TurretID = 1, SpikeTurretID = 4;   // a turret (10 chips) and a spike trap fuse into a spike turret
 
-    static GameObject Sprite(string name, Transform parent) { return Child(name, parent, typeof(SpriteRenderer)); }
-
-    /// <summary>HeroManager's item menu, build grid and recycle icon prefabs.</summary>
-    static void BuildPrefabs() {
-        HeroManager heroManager = HeroManager.S;
-        GameObject menu = CombatWorld.Prefab("ItemMenu");
-        HeroSelectingMenu itemMenu = Add<HeroSelectingMenu>(menu);
-        HeroItemDisplay[] slots = new HeroItemDisplay[8];
-        for (int i = 0; i < slots.Length; i++) {
-            GameObject slot = Child("Slot" + i, menu.transform);
-            foreach (string part in new[] { "ItemSprite", "GUI_NoResource", "SelectIcon" }) Sprite(part, slot.transform);
-            slots[i] = Add<HeroItemDisplay>(slot);
-        }
-        itemMenu.menuUp = slots[0]; itemMenu.menuRight = slots[1]; itemMenu.menuDown = slots[2]; itemMenu.menuLeft = slots[3];
-        itemMenu.menuUpRight = slots[4]; itemMenu.menuDownRight = slots[5]; itemMenu.menuDownLeft = slots[6]; itemMenu.menuUpLeft = slots[7];
-        itemMenu.itemNameText = Child("Name", menu.transform, typeof(TextMesh)).GetComponent<TextMesh>();
-        itemMenu.itemCostText = Child("Cost", menu.transform, typeof(TextMesh)).GetComponent<TextMesh>();
-        itemMenu.itemCostIcon = Sprite("CostIcon", menu.transform).GetComponent<SpriteRenderer>();
-        heroManager.itemMenuPrefab = menu;
-
-        GameObject grid = CombatWorld.Prefab("BuildArea");
-        HeroBuildArea buildArea = Add<HeroBuildArea>(grid);
-        buildArea.tilePrefab = Sprite("Tile", CombatWorld.prefabs);
-        buildArea.tilePrefab.GetComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null);
-        buildArea.tilesParent = Child("Tiles", grid.transform).transform;
-        for (int row = 0; row < 3; row++) {
-            for (int col = 0; col < 3; col++) {
-                GameObject tile = Sprite("Tile", buildArea.tilesParent);
-                tile.transform.localPosition = new Vector3(col, row, 0f);
-                tile.GetComponent<SpriteRenderer>().sharedMaterial = buildArea.tilePrefab.GetComponent<SpriteRenderer>().sharedMaterial;
-            }
-        }
-        buildArea.itemPreview = Sprite("Preview", grid.transform).GetComponent<SpriteRenderer>();
-        buildArea.fusionProgressBarPrefab = Singleton<DamageManager>.Instance.enemyHealthBarPrefab;
-        buildArea.fusionEffectPrefab = CombatWorld.Prefab("FusionEffect");
-        heroManager.buildAreaPrefab = grid;
-
-        heroManager.destructIcon = Sprite("DestructIcon", CombatWorld.prefabs);
-    }
-
     static GameObject TrapPrefab() {
         GameObject go = CombatWorld.Prefab("SpikeTrap", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer));
         go.layer = Layers.Building;
@@ -72,7 +32,6 @@ public class BuildingTests : GameTest {
     /// <summary>Clu, with the spike trap unlocked and the given chips, opens the item menu and takes the trap to the build area.</summary>
     static Hero TakeTrapToBuildArea(int chips, out Rewired.Player player, params short[] alsoUnlocked) {
         CombatWorld.Build();
-        BuildPrefabs();
         PlaceItemSkill trap = (PlaceItemSkill)InventoryManager.GetSkillIDToDataMap()[SpikeTrapID];
         trap.itemPrefab = TrapPrefab();
         DataManager.Instance.currentGameData.unlockedSkills.Add(SpikeTrapID);

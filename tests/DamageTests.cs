@@ -165,6 +165,25 @@ public class DamageTests : GameTest {
         Assert.False(enemy.destructible.IsDamageElementActive(DamageElements.FIRE));
     }
 
+    [Fact]
+    public void AStunningHitBleedsAndPutsThePoolsStarsOverTheEnemyUntilTheStunEnds() {
+        CombatWorld.Build();
+        EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(Vector2.zero, 50);
+        DestructibleWeapon hammer = Sword(DamageElements.NONE);
+        hammer.damageType = DamageTypes.DAMAGE_STUN;
+        hammer.stunTime = 1f;
+        Engine.RunFrames(10);
+
+        hammer.SendMessage("OnTriggerEnter2D", enemy.bodyCollider);
+
+        Assert.True(GameObject.Find(PoolManager.S.fxBlood.name).activeInHierarchy);
+        GameObject stars = GameObject.Find(PoolManager.S.fxStun.name);
+        Assert.Same(enemy.transform, stars.transform.parent);
+        Engine.RunFrames(65);
+        Assert.Same(PoolManager.S.transform, stars.transform.parent);   // back in the pool
+        Assert.False(stars.activeSelf);
+    }
+
     [Theory]
     [InlineData(-1f, 1)]
     [InlineData(1f, -1)]

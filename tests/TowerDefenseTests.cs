@@ -98,7 +98,7 @@ static class TdLevel {
         damage.equipmentColorTintMappings = new List<EquipmentColor.TintMapping>();
         damage.vignettePrefab = Prefab("Vignette");
         Part("Image", damage.vignettePrefab, typeof(Image));
-        damage.offscreenIndicatorPrefab = OffscreenIndicator();
+        damage.offscreenIndicatorPrefab = HeroManager.S.offscreenIndicatorPrefab;   // the same prefab as the heroes' edge arrows
         damage.enemyHealthBarPrefab = Prefab("HealthBar", typeof(SpriteRenderer));
         ProgressBar bar = damage.enemyHealthBarPrefab.AddComponent<ProgressBar>();
         bar.barSprite = damage.enemyHealthBarPrefab.GetComponent<SpriteRenderer>();
@@ -164,19 +164,6 @@ static class TdLevel {
         DialogueEntry e = new DialogueEntry { id = id, ActorID = actor, ConversantID = actor == 6 ? 10 : 6, DialogueText = text, Sequence = "", userScript = script };
         foreach (int link in links) e.outgoingLinks.Add(new Link { destinationDialogueID = link });
         return e;
-    }
-
-    /// <summary>The arrow at the screen edge that points at a hit base: its view, frame, glow and arrow.</summary>
-    static GameObject OffscreenIndicator() {
-        GameObject go = Prefab("OffscreenIndicator");
-        OffscreenIndicator indicator = go.AddComponent<OffscreenIndicator>();
-        indicator.renderCamera = Part("Camera", go, typeof(Camera)).GetComponent<Camera>();
-        indicator.meshRenderer = Part("View", go, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
-        indicator.border = Part("Border", go, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
-        indicator.border.material = new Material((Shader)null);
-        indicator.glow = Part("Glow", go, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
-        indicator.arrowTransform = Part("Arrow", go).transform;
-        return go;
     }
 
     public static GameObject Part(string name, GameObject parent, params Type[] types) {

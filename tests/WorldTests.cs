@@ -215,4 +215,38 @@ public class WorldTests : GameTest {
         Assert.Equal((int)after, (int)Mathf.Sign(go.transform.localScale.x));
         Assert.Equal(kobo.speedH * (int)after, go.GetComponent<Rigidbody2D>().velocity.x);
     }
+    // Build is the trigger button: held at a lever it drives the lever's platform (the item menu stays
+    // shut), and an edge arrow from HeroManager's prefab points at the platform until it is let go.
+    [Fact]
+    public void HoldingBuildAtALeverMovesItsPlatformWithAnEdgeArrowOnIt() {
+        HeroWorld.Play(false);
+        Hero clu = HeroWorld.Clu;
+        GameObject platform = new GameObject("Platform");
+        platform.SetActive(false);
+        MovingPlatform moving = platform.AddComponent<MovingPlatform>();
+        moving.movingPoints = new[] { Child("Bottom", null).transform, Child("Top", null).transform };
+        moving.movingPoints[0].position = new Vector3(20, 0, 0);
+        moving.movingPoints[1].position = new Vector3(20, 6, 0);
+        moving.movingSpeed = 2f;
+        moving.isRotate = false;
+        platform.SetActive(true);
+        GameObject lever = new GameObject("Lever", typeof(BoxCollider2D));
+        lever.tag = "HeroTrigger";
+        lever.GetComponent<BoxCollider2D>().isTrigger = true;
+        lever.transform.position = clu.transform.position;
+        lever.AddComponent<TriggeredLeverLerp>().activeItems = new ActiveObject[] { moving };
+        Engine.RunFrames(1);
+        clu.heroTrigger.SendMessage("OnTriggerEnter2D", lever.GetComponent<Collider2D>());
+
+        Pad.P1.SetButton((int)InputActionID.Build, true);
+        Engine.RunFrames(60);
+        Assert.Equal(PlayerStatus.MOVING, clu.heroStatus);
+        Assert.Equal(2f, platform.transform.position.y, 1);
+        OffscreenIndicator arrow = Object.FindObjectOfType<OffscreenIndicator>();
+        Assert.Equal(HeroManager.S.offscreenIndicatorPrefab.name, arrow.name);
+        Pad.P1.SetButton((int)InputActionID.Build, false);
+        Engine.RunFrames(30);
+        Assert.False(arrow.gameObject.activeSelf);              // back in the pool
+        Assert.Equal(2f, platform.transform.position.y, 1);    // held where it was let go
+    }
 }
