@@ -131,7 +131,7 @@ public static class TitleScene {
         return go;
     }
 
-    /// <summary>The emote over a hero's head: a clip an emote type (Test, TestCry), then a fade.</summary>
+    /// <summary>The emote over a hero's head: a clip per emote type (Test, TestCry), then a fade.</summary>
     static GameObject EmotePrefab(Transform prefabs) {
         GameObject go = Child("Emote", prefabs, typeof(SpriteRenderer), typeof(Animator));
         go.GetComponent<SpriteRenderer>().material = new Material((Shader)null);
@@ -854,8 +854,8 @@ public static class TitleScene {
         kobo.npcType = HeroTypes.KOBO;
         kobo.animator = go.GetComponent<Animator>();
         kobo.followOffset = new Vector2(-1f, 1f);
-        kobo.tdCinematic = Add<TowerDefenseCinematic>(go);   // at his post, the camera looks at him after a wave
-        kobo.tdCinematic.focusTransform = go.transform;
+        kobo.tdCinematic = Add<TowerDefenseCinematic>(go);   // turned on at his post; shows nothing more here
+        kobo.tdCinematic.useCameraFocus = false;
         return go;
     }
 

@@ -77,9 +77,6 @@ public class CutsceneTests : GameTest {
     public void ConversationCutsceneAndEmotePlayTheirClipsAndContinueAdvancesTheCutsceneFirst() {
         DialogueScene.Boot("Area1_Level1", () => DialogueScene.Level("Focus_Start"));
         DialogController dialog = DialogController.S;
-        GameObject prefabs = new GameObject("EmotePrefabs");
-        prefabs.SetActive(false);
-        dialog.EmotePrefab = Animated<EmoteObject>("Emote", prefabs.transform, true, 0.5f).gameObject;
         DialogCutsceneAnimator flashback = Animated<DialogCutsceneAnimator>("Flashback", DialogueScene.anchor, false, 1f, 1f);
         dialog.cutsceneAnimators.Add(flashback);
         AegisDialogueUI ui = DialogueScene.ui;

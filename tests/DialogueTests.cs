@@ -218,6 +218,25 @@ public class DialogueTests : GameTest {
     }
 
     [Fact]
+    public void AStartTDPromptPutOnACharacterAsksItsConversationWhichStartsTowerDefenceAndPutsItAway() {
+        DialogueScene.Boot("Area1_Level1", Level);
+        DialogueScene.StartLevel();
+        Hero clu = TdLevel.Hero(0f);
+        DialogController.S.TryPlaySequence("HeroSpawn(BART, Focus_Start, Guide, LEFT); AddStartTDTrigger(Guide, Tutorial/StartTD)@0.1");
+        Engine.RunFrames(20);
+        TriggeredStartTD prompt = HeroManager.S.GetHero("Guide").GetComponentInChildren<TriggeredStartTD>();
+        clu.heroTrigger.SendMessage("OnTriggerEnter2D", prompt.GetComponent<Collider2D>());
+
+        Pad.Press(InputManager.S.triggerAction);
+        Assert.Equal("Kobo ready! Here they come!", DialogueScene.ui.dialogue.npcSubtitle.line.text);
+        Engine.RunFrames(30);
+        DialogueScene.Confirm();
+        Engine.RunFrames(2);
+        Assert.True(DialogueScene.enemyLevel.isTowerDefenseStarted);
+        Assert.False(prompt.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void SequencesRunTheProjectsCommandsByNameAtTheirTimesAndEnd() {
         DialogueScene.Boot("Area1_Level1", Level);
         DialogueScene.StartLevel();

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>J7: the switch inputs hand player 1 from one hero to the other; the toggle gathers followers.
@@ -63,5 +64,36 @@ public class HeroSwitchTests : GameTest {
         Engine.RunFrames(60);
         Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
         Assert.Equal(HeroWorld.Clu, GameManager.S.GetPlayerInfo(0).currHero);
+    }
+
+    // A level that takes the party from the save walks it in and hands over control; from 1-2 on,
+    // where KOBOData unlocks him, Kobo comes along as the companion at player 1's hero.
+    [Theory]
+    [InlineData(0, false)]
+    [InlineData(1, true)]
+    public void ALevelThatPicksThePartyFromTheSaveWalksItInWithKoboFromLevelOneTwo(int levelIndex, bool kobo) {
+        LevelScene.Boot();
+        AreaLevelID id = new AreaLevelID(0, levelIndex);
+        SceneManager.RegisterScene("Area1_Level" + (levelIndex + 1), () => {
+            LevelScene.SetUp();
+            LevelManager.S.automaticHeroSelection = true;
+            LevelManager.S.GetComponentInChildren<Level>().charactersWalkIn = true;
+            LevelScene.DamageManagerObject();
+            GameObject ground = new GameObject("Ground");
+            ground.layer = Layers.Ground;
+            ground.AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
+        });
+        Engine.RunFrames(2);
+        DataManager data = DataManager.Instance;
+        data.ResetToInitialData(0);
+        data.currentGameData.nextLevel = new AreaLevelID(0, 1);     // 1-1 beaten, as the caravan's map replays it or goes on
+        GameManager.S.LoadNextLevelFromCaravan(id, data.areaLevelData.GetLevelDataFromAreaLevelID(id));
+        Engine.RunFrames(240);
+
+        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+        Assert.Equal(new[] { HeroTypes.CLU, HeroTypes.BART }, HeroManager.S.heroes.ConvertAll(h => h.GetHeroType()));
+        KoboCompanion companion = Object.FindObjectOfType<KoboCompanion>();
+        Assert.Equal(kobo, companion != null);
+        if (kobo) Assert.True(Vector3.Distance(companion.transform.position, HeroWorld.Clu.transform.position) < 2f);
     }
 }
