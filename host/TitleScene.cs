@@ -789,7 +789,7 @@ public static class TitleScene {
         ui.equippedColor = Color.green;
         ui.lockedIconColor = Locked;
         ui.highlightColorP1 = Selected;
-        HeroTypes[] heroes = { HeroTypes.CLU, HeroTypes.BART, HeroTypes.KOBO };
+        HeroTypes[] heroes = { HeroTypes.CLU, HeroTypes.BART };
         for (int h = 0; h < heroes.Length; h++) {
             GameObject panelGO = Child(heroes[h] + "Panel", go.transform);
             panelGO.transform.localPosition = new Vector3(5 * (h % 2), -2 * (h / 2), 0);
