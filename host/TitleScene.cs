@@ -998,8 +998,7 @@ public static class TitleScene {
         Child("RightSprite", go.transform, typeof(SpriteRenderer));
         Add<AfterImage>(go).sourceSprite = go.GetComponent<SpriteRenderer>();
         RiflePrefab(go.transform, prefabs);
-        HeroClu clu = HeroComponent<HeroClu>(go, HeroTypes.CLU);
-        clu.defaultAbilities.Add(ScriptableObject.CreateInstance<DashAbility>());
+        HeroComponent<HeroClu>(go, HeroTypes.CLU);   // his dash comes with the Dash skill
         return go;
     }
 

@@ -3,8 +3,8 @@ using Xunit;
 
 /// <summary>
 /// The level scene of LevelScene played with two heroes of the title scene's HeroManager, Clu
-/// (rifle, dash) and Bart (grenade hammer, guard, pick-up), standing on a ground strip. Booted
-/// from the title scene and loaded the way a chosen level is.
+/// (rifle, and dash: the save has his Dash skill) and Bart (grenade hammer, guard, pick-up), standing
+/// on a ground strip. Booted from the title scene and loaded the way a chosen level is.
 /// </summary>
 public static class HeroWorld {
     public static Hero Clu { get { return HeroManager.S.GetHero(HeroTypes.CLU); } }
@@ -18,7 +18,7 @@ public static class HeroWorld {
             GameObject ground = new GameObject("Ground");
             ground.layer = Layers.Ground;
             ground.AddComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
-        });
+        }, game => game.unlockedSkills.Add(6));   // Dash
     }
 
 }
