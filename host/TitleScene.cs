@@ -89,7 +89,9 @@ public static class TitleScene {
 
         PoolManager pool = Add<PoolManager>(Child("PoolManager", go.transform));
         pool.skipPlayerPhaseTrigger = Child("SkipPlayerPhaseTrigger", prefabs);
-        Add<SkipPlayerPhaseTrigger>(pool.skipPlayerPhaseTrigger);
+        Add<SkipPlayerPhaseTrigger>(pool.skipPlayerPhaseTrigger).conversationID = 40;   // TD/SkipPlayerPhase: yes or no
+        pool.enemyArrowIndicator = Child("EnemyArrow", prefabs, typeof(SpriteRenderer));
+        Add<EnemyIndicator>(pool.enemyArrowIndicator).arrowRender = pool.enemyArrowIndicator.GetComponent<SpriteRenderer>();
         pool.inputHintPrefab = Child("InputHint", prefabs, typeof(SpriteRenderer));
         Add<ButtonGUIControl>(pool.inputHintPrefab).buttonSprite = pool.inputHintPrefab.GetComponent<SpriteRenderer>();
         pool.battleTextPrefab = Child("BattleText", prefabs, typeof(TextMesh), typeof(MeshRenderer), typeof(Rigidbody2D));
@@ -208,7 +210,21 @@ public static class TitleScene {
             mm.resourceSprites.Add(new MenuManager.ResourceInfo { type = type, textColor = Color.white });
         }
         mm.enemyLevelUIPrefab = EnemyLevelUIPrefab(prefabs);
+        mm.chipPrefab1 = ChipPrefab(prefabs, "Chip1", 1);
+        mm.chipPrefab10 = ChipPrefab(prefabs, "Chip10", 10);
+        mm.chipPrefab25 = ChipPrefab(prefabs, "Chip25", 25);
         mm.outScreenMenuPoint = Child("OutScreenMenuPoint", go.transform).transform;
+        return go;
+    }
+
+    /// <summary>A chip pickup worth amount, dropped bouncing (the skip offer pays with them).</summary>
+    static GameObject ChipPrefab(Transform prefabs, string name, int amount) {
+        GameObject go = Child(name, prefabs, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(SpriteRenderer));
+        go.layer = Layers.Resource;
+        Resource chip = Add<Resource>(go);
+        chip.resource = ResourceTypes.Chip;
+        chip.resourceAmount = amount;
+        chip.whatIsGround = Layers.GroundMask;
         return go;
     }
 

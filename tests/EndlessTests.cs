@@ -13,19 +13,7 @@ using Xunit;
 static class EndlessScene {
     public static void Boot() {
         LevelScene.Boot();
-        UnityEngine.Object.DestroyImmediate(HeroManager.S.gameObject);
-        GameObject hm = new GameObject("HeroManager");
-        hm.SetActive(false);
-        HeroManager heroes = hm.AddComponent<HeroManager>();
-        heroes.npcInfos = new List<HeroManager.NpcInfo>();
-        heroes.koboVisibilityRanges = new List<VisibilityRange>();
         TdLevel.Prefabs();
-        HeroManager.HeroPrefabInfo bart = Hero<HeroBart>(HeroTypes.BART);
-        HeroBart bartHero = bart.heroPrefab.GetComponent<HeroBart>();
-        bartHero.blockCollider = TdLevel.Part("Block", bart.heroPrefab, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
-        bartHero.blockStunCollider = TdLevel.Part("BlockStun", bart.heroPrefab, typeof(BoxCollider2D)).GetComponent<BoxCollider2D>();
-        heroes.heroPrefabs = new[] { Hero<HeroClu>(HeroTypes.CLU), bart };
-        hm.SetActive(true);
         MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.Leaderboard, menuPrefab = Leaderboard() });
         SceneManager.RegisterScene(TitleScene.EndlessScene, () => {
             LevelScene.SetUp();
@@ -37,14 +25,6 @@ static class EndlessScene {
                 level.playerPhaseTime = 5f;     // longer than the level's intro
             });
         });
-    }
-
-    static HeroManager.HeroPrefabInfo Hero<T>(HeroTypes type) where T : Hero {
-        GameObject go = TdLevel.Prefab(type.ToString(), typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer), typeof(Animator));
-        go.tag = "Player";
-        TdLevel.Part("RightSprite", go, typeof(SpriteRenderer));
-        go.AddComponent<T>().thisHeroType = type;
-        return new HeroManager.HeroPrefabInfo { heroType = type, heroPrefab = go, heroData = Resources.Load<HeroData>("Data/Heroes/" + type + "Data") };
     }
 
     static Text Label(string name, GameObject parent) { return TdLevel.Part(name, parent, typeof(Text)).GetComponent<Text>(); }

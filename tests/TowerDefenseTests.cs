@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -39,43 +40,9 @@ static class TdLevel {
         return level;
     }
 
-    /// <summary>
-    /// The prefabs a TD level uses: the enemy level HUD, the HUD's tower hearts, the pools' spawn
-    /// arrow, skip offer (with its confirmation), chips, button hint and damage text, and the soldier
-    /// as both enemies of burst 1.
-    /// </summary>
+    /// <summary>The level's own prefabs: the soldier as both enemies of burst 1 (the HUD, pools and chips are the title scene's).</summary>
     public static void Prefabs() {
         prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
-        GameObject ui = Prefab("EnemyLevelUI", typeof(Canvas));
-        EnemyLevelUI elui = ui.AddComponent<EnemyLevelUI>();
-        elui.enemyIndicator = Part("EnemyIndicator", ui, typeof(TextMesh));
-        elui.timeBar = Part("TimeBar", ui, typeof(Image));
-        elui.countdownBar = elui.timeBar.AddComponent<ProgressBar>();
-        elui.countdownBar.barImage = elui.timeBar.GetComponent<Image>();
-        elui.countdownBar.fillImage = Part("Fill", elui.timeBar, typeof(Image)).GetComponent<Image>();
-        elui.countdownBar.fillTransform = elui.countdownBar.fillImage.transform;
-        elui.waveLabel = Part("Wave", ui, typeof(Text)).GetComponent<Text>();
-        elui.waveLabelTextID = "HUD/Wave";
-        elui.waveLabelCountdownTextID = "HUD/WaveCountdown";
-        elui.enemyPhase = Part("EnemyPhase", ui, typeof(GUIFlash));
-        elui.playerPhase = Part("PlayerPhase", ui, typeof(GUIFlash));
-        MenuManager.S.enemyLevelUIPrefab = ui;
-        TowerHealthUI tower = MenuManager.S.hudCanvasPrefab.GetComponentInChildren<TowerHealthUI>(true);
-        tower.towerHeartsParent = tower.transform;
-        tower.towerHealthHeart0 = Part("Heart", tower.gameObject, typeof(RectTransform), typeof(Image)).GetComponent<Image>();
-        tower.towerHealthPortrait = Part("Portrait", tower.gameObject, typeof(Image)).GetComponent<Image>();
-
-        PoolManager pool = PoolManager.S;
-        pool.enemyArrowIndicator = Prefab("EnemyArrow", typeof(SpriteRenderer));
-        pool.enemyArrowIndicator.AddComponent<EnemyIndicator>().arrowRender = pool.enemyArrowIndicator.GetComponent<SpriteRenderer>();
-        SkipPlayerPhaseTrigger skip = pool.skipPlayerPhaseTrigger.GetComponent<SkipPlayerPhaseTrigger>();
-        skip.conversationID = 900;
-        skip.dialogueDatabase = YesNo(900, "Skip ahead for [var=item_cost] chips?");
-        MenuManager.S.chipPrefab1 = Prefab("Chip1", typeof(Rigidbody2D));
-        pool.inputHintPrefab = Prefab("InputHint", typeof(Image));
-        pool.inputHintPrefab.AddComponent<ButtonGUIControl>().buttonImage = pool.inputHintPrefab.GetComponent<Image>();
-        pool.battleTextPrefab = Prefab("BattleText", typeof(TextMesh), typeof(MeshRenderer), typeof(Rigidbody2D));
-        pool.battleTextPrefab.GetComponent<MeshRenderer>().material = new Material((Shader)null);
         GameObject soldier = Soldier();
         BurstEnemies(soldier, soldier);
     }
@@ -262,7 +229,7 @@ public class TowerDefenseTests : GameTest {
         Assert.True(level.IsInPlayerPhase());   // paused while asked
         TdLevel.Answer(true);
         Assert.Equal(1, level.waveIndex);
-        Assert.Equal(2, Array.FindAll(UnityEngine.Object.FindObjectsOfType<Rigidbody2D>(), b => b.name.StartsWith("Chip1")).Length);
+        Assert.Equal(2, Array.FindAll(UnityEngine.Object.FindObjectsOfType<Rigidbody2D>(), b => b.name == "Chip1").Length);
         Engine.RunFrames(70);
         TdLevel.KillAll();
         Engine.RunFrames(5);
@@ -369,6 +336,26 @@ public class TowerDefenseRuleTests : GameTest {
         Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
         Engine.RunFrames(30);
         Assert.True(level.GetPlayerPhaseTimeRemaining() < 2f);
+    }
+
+    [Fact]
+    public void TheSkipOfferPaysTheTimeLeftInTheBiggestChipsFirst() {
+        TdLevel.Boot<EnemyLevel>(TDModes.TIMED, 1, l => l.playerPhaseTime = 37f);
+        TdLevel.Base(-10f);
+        Hero hero = TdLevel.Hero(0f);
+        Engine.RunFrames(2);
+        EnemyLevelManager.S.StartTowerDefense(0);
+        Engine.RunFrames(1);
+
+        SkipPlayerPhaseTrigger skip = UnityEngine.Object.FindObjectOfType<SkipPlayerPhaseTrigger>();
+        skip.HeroTriggerIn(hero);
+        Pad.Press(InputManager.S.triggerAction);
+        Assert.Equal("Skip ahead for 37 chips?", DialogueScene.ui.dialogue.npcSubtitle.line.text);
+        Engine.RunFrames(30);
+        TdLevel.Answer(true);
+        Resource[] chips = UnityEngine.Object.FindObjectsOfType<Resource>();
+        Assert.Equal(new[] { "Chip1", "Chip1", "Chip10", "Chip25" }, Array.ConvertAll(chips, c => c.name).OrderBy(n => n));   // 25 + 10 + 1 + 1
+        Assert.Equal(37, chips.Sum(c => c.resourceAmount));
     }
 
     [Theory]
