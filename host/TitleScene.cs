@@ -205,6 +205,7 @@ public static class TitleScene {
         mm.menuInfos.Add(Menu(MenuType.ControllerDisconnected, ControllerDisconnectedPrefab(prefabs)));
         mm.menuInfos.Add(Menu(MenuType.WorldMap, WorldMapPrefab(prefabs)));
         mm.menuInfos.Add(Menu(MenuType.Equipment, EquipmentPrefab(prefabs)));
+        mm.menuInfos.Add(Menu(MenuType.Leaderboard, LeaderboardPrefab(prefabs)));
         mm.pauseMenus.AddRange(new[] { MenuType.Settings, MenuType.Equipment, MenuType.SaveLoadMenu });
         foreach (ResourceTypes type in Enum.GetValues(typeof(ResourceTypes))) {
             mm.resourceSprites.Add(new MenuManager.ResourceInfo { type = type, textColor = Color.white });
@@ -881,6 +882,18 @@ public static class TitleScene {
         }
         data.worldMapPrefab = go;
         return data.worldMapPrefab;
+    }
+
+    /// <summary>The endless mode's leaderboard: the run's title and the table's columns.</summary>
+    static GameObject LeaderboardPrefab(Transform prefabs) {
+        GameObject go = Child("Leaderboard", prefabs, typeof(Canvas));
+        EndlessLeaderboardUI board = Add<EndlessLeaderboardUI>(go);
+        board.scoreText = Label("Score", go.transform, "");
+        board.rankColumnText = Label("Ranks", go.transform, "");
+        board.nameColumnText = Label("Names", go.transform, "");
+        board.scoreColumnText = Label("Scores", go.transform, "");
+        board.waveColumnText = Label("Waves", go.transform, "");
+        return go;
     }
 
     /// <summary>The tower-defence HUD: the enemy count, the wave's time bar and label, the phase banners.</summary>

@@ -7,14 +7,13 @@ using Xunit;
 
 /// <summary>
 /// The endless scene reached from the title: LevelScene's title boot with Clu and Bart as the
-/// party, the TD prefabs and the leaderboard menu; the scene holds LevelScene's level, an endless
+/// party and the TD level's enemy; the scene holds LevelScene's level, an endless
 /// TD level and its EndlessModeManager, which offers rewards every second wave.
 /// </summary>
 static class EndlessScene {
     public static void Boot() {
         LevelScene.Boot();
         TdLevel.Prefabs();
-        MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.Leaderboard, menuPrefab = Leaderboard() });
         SceneManager.RegisterScene(TitleScene.EndlessScene, () => {
             LevelScene.SetUp();
             LevelManager.S.selectedHero = new[] { HeroTypes.CLU, HeroTypes.BART };
@@ -45,18 +44,6 @@ static class EndlessScene {
         window.itemCard0.itemName = Label("Name", template);
         window.itemCard0.rewardType = Label("Type", template);
         window.itemCard0.rewardDescription = Label("Unlock", template);
-        return go;
-    }
-
-    public static GameObject Leaderboard() {
-        GameObject go = TdLevel.Prefab("Leaderboard", typeof(Canvas));
-        EndlessLeaderboardUI board = go.AddComponent<EndlessLeaderboardUI>();
-        board.scoreText = Label("Score", go);
-        board.rankColumnText = Label("Ranks", go);
-        board.nameColumnText = Label("Names", go);
-        board.scoreColumnText = Label("Scores", go);
-        board.waveColumnText = Label("Waves", go);
-        board.numScoresToDisplay = 3;
         return go;
     }
 }
@@ -114,27 +101,29 @@ public class EndlessTests : GameTest {
         Pad.Push(InputActionID.Move, 1f);
         Pad.Push(InputActionID.MoveVertical, -1f);  // the second: Z
         Pad.Press(InputActionID.UISubmit);
-        Assert.Equal("ZED,900,9\nBZA,200,2\nKAT,100,1\n", PlayerPrefs.GetString(EndlessLeaderboardUI.kScorePrefs));
+        Assert.Equal("ZED,900,9\nBZA,200,2\nKAT,100,1\nMOE,50,1\n", PlayerPrefs.GetString(EndlessLeaderboardUI.kScorePrefs));
     }
 
-    /// <summary>A run of 2 or 4 waves (100 points each) against a full table of three.</summary>
+    static readonly string Moes = string.Concat(System.Linq.Enumerable.Repeat("MOE,200,2\n", 7));
+
+    /// <summary>A run of 2 or 4 waves (100 points each) against a full table of ten.</summary>
     [Theory]
     [InlineData(2, "ZED,900,9\nKAT,300,3\nMOE,200,2\n", "")]                  // as low as the last: not entered
     [InlineData(4, "ZED,900,9\nAAA,400,4\nKAT,300,3\n", "New High Score!")]   // the last drops out
     public void ARunEntersAFullLeaderboardOnlyAboveItsLowestScore(int waves, string saved, string title) {
+        saved += Moes;
         Program.RegisterScenes();
         TitleScene.SetUp();
         UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<TitleScreen>().gameObject);
         TdLevel.prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
-        MenuManager.S.menuInfos.Add(new MenuManager.MenuInfo { menuType = MenuType.Leaderboard, menuPrefab = EndlessScene.Leaderboard() });
-        PlayerPrefs.SetString(EndlessLeaderboardUI.kScorePrefs, "ZED,900,9\nKAT,300,3\nMOE,200,2\n");
+        PlayerPrefs.SetString(EndlessLeaderboardUI.kScorePrefs, "ZED,900,9\nKAT,300,3\nMOE,200,2\n" + Moes);
         Engine.RunFrames(2);
         Singleton<MetricsManager>.Instance.metricSet.wavesCompleted = waves;
         GameManager.S.EndGame(null, false);
         MenuManager.S.OpenMenu(MenuType.Leaderboard);
         EndlessLeaderboardUI board = MenuManager.S.currentMenuGO.GetComponent<EndlessLeaderboardUI>();
         Assert.Equal(title, board.scoreText.text);
-        Assert.Equal(title == "" ? 4 : 3, board.nameColumnText.text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);   // "You" below the table
+        Assert.Equal(title == "" ? 11 : 10, board.nameColumnText.text.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length);   // "You" below the table
         Engine.RunFrames(2);
         Pad.Press(InputActionID.UICancel);      // back to the title
         Assert.Equal(saved, PlayerPrefs.GetString(EndlessLeaderboardUI.kScorePrefs));
