@@ -26,6 +26,7 @@ public static class TitleScene {
         GameObject prefabs = Root("Prefabs");
         UnityEngine.Object.DontDestroyOnLoad(prefabs);
         WeaponPrefabs(prefabs.transform);   // before the weapon data that name them load
+        ItemPrefabs(prefabs.transform);     // before the skill data that name them load
 
         // Woken in this order: DialogController keeps HeroManager.S from its Awake.
         List<GameObject> roots = new List<GameObject>();
@@ -130,6 +131,9 @@ public static class TitleScene {
         }
         dc.availableLanguages.Add(new LanguageInfo { languageCode = "en", displayName = "English" });
         dc.availableLanguages.Add(new LanguageInfo { languageCode = "jp", displayName = "日本語" });
+        dc.languageFontGroups.Add(new LanguageFontGroup { languageFonts = new List<LanguageFontPair> {   // the text font, one a language
+            new LanguageFontPair { languageCode = "en", font = new Font { name = "Sans" } },
+            new LanguageFontPair { languageCode = "jp", font = new Font { name = "SansJP" } } } });
         return go;
     }
 
@@ -1154,6 +1158,90 @@ public static class TitleScene {
         weapon.ammoPrefab = field;
         weapon.chargeAttackField = Child(name + "Shield", prefabs, typeof(BoxCollider2D));
         return weapon.gameObject;
+    }
+
+    // Buildable items ---------------------------------------------------------------------------
+
+    /// <summary>The buildable items' prefabs, served at the resource paths that the skill data name.</summary>
+    static void ItemPrefabs(Transform prefabs) {
+        Resources.Register("Prefabs/Items/Turret", TurretPrefab(prefabs, "Turret", 20, 5, 0f));
+        Resources.Register("Prefabs/Items/SpikeTrap", SpikeTrapPrefab(prefabs));
+        Resources.Register("Prefabs/Items/Block", BlockPrefab(prefabs));
+        Resources.Register("Prefabs/Items/SpikeTurret", TurretPrefab(prefabs, "SpikeTurret", 30, 4, 0f, 20f, -20f));
+        Resources.Register("Prefabs/Items/HealFlower", HealFlowerPrefab(prefabs));
+    }
+
+    /// <summary>A placed item's body: it falls and stands on the ground, and its building has health.</summary>
+    static GameObject ItemBody(string name, Transform prefabs, int layer, int hp) {
+        GameObject go = Child(name, prefabs, typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer));
+        go.layer = layer;
+        go.GetComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null);   // a sprite's default material
+        Health health = Add<Health>(go);
+        health.maxHP = hp;
+        Add<DestructibleBuilding>(go).health = health;
+        return go;
+    }
+
+    /// <summary>A turret that shoots what comes into the view field in front of it, a shot a barrel (each at its angle).</summary>
+    static GameObject TurretPrefab(Transform prefabs, string name, int hp, int damage, params float[] barrelAngles) {
+        GameObject go = ItemBody(name, prefabs, Layers.Building, hp);
+        Turret turret = Add<Turret>(go);
+        turret.anim = Add<Animator>(go);
+        GameObject bullet = Child(name + "Bullet", prefabs, typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        bullet.layer = Layers.PlayerWeapon;
+        bullet.GetComponent<BoxCollider2D>().isTrigger = true;
+        Add<Projectile>(bullet);
+        DestructibleWeapon shot = Add<DestructibleWeapon>(bullet);
+        shot.attackDamage = damage;
+        shot.destroyWhenHit = true;
+        turret.weaponbullet = bullet;
+        foreach (float angle in barrelAngles) turret.fireInfos.Add(new Turret.FireInfo { fireAngle = angle, fireSpeed = 10f });
+        GameObject view = Child("ViewField", go.transform, typeof(BoxCollider2D));
+        view.transform.localPosition = new Vector3(3f, 0f, 0f);
+        view.GetComponent<BoxCollider2D>().size = new Vector2(5f, 2f);
+        turret.viewField = Add<ViewField>(view);
+        turret.viewField.whatIsTarget = 1 << Layers.Enemy;
+        return go;
+    }
+
+    /// <summary>A trap whose spikes hurt the enemies that walk over it.</summary>
+    static GameObject SpikeTrapPrefab(Transform prefabs) {
+        GameObject go = ItemBody("SpikeTrap", prefabs, Layers.Trap, 20);
+        Add<Trap>(go);
+        GameObject spikes = Child("Spikes", go.transform, typeof(BoxCollider2D));
+        spikes.layer = Layers.PlayerWeapon;
+        spikes.GetComponent<BoxCollider2D>().isTrigger = true;
+        DestructibleWeapon damage = Add<DestructibleWeapon>(spikes);
+        damage.attackDamage = 2;
+        damage.isDestroyByGround = false;                           // they stay out on the ground
+        return go;
+    }
+
+    /// <summary>A wall that holds enemies back until they break it.</summary>
+    static GameObject BlockPrefab(Transform prefabs) {
+        GameObject go = ItemBody("Block", prefabs, Layers.Building, 40);
+        Add<Block>(go);
+        return go;
+    }
+
+    /// <summary>A flower whose area, turned on once it is built, heals the buildings and heroes in it.</summary>
+    static GameObject HealFlowerPrefab(Transform prefabs) {
+        GameObject go = ItemBody("HealFlower", prefabs, Layers.Building, 15);
+        HealBlock flower = Add<HealBlock>(go);
+        GameObject area = Child("HealArea", go.transform, typeof(CircleCollider2D), typeof(SpriteRenderer));
+        CircleCollider2D circle = area.GetComponent<CircleCollider2D>();
+        circle.isTrigger = true;
+        circle.radius = 2f;
+        circle.enabled = false;
+        flower.slowTrigger = circle;
+        flower.slowSprite = area.GetComponent<SpriteRenderer>();
+        flower.slowSprite.enabled = false;
+        HealBlockTrigger heal = Add<HealBlockTrigger>(area);
+        heal.healCollider = circle;
+        heal.healAmount = 1;
+        heal.healStamina = 1f;
+        heal.healRate = 1f;
+        return go;
     }
 
     /// <summary>Four choices around the hero: up, right, down, left.</summary>

@@ -6,15 +6,9 @@ public class BuildingTests : GameTest {
     const short SpikeTrapID = 2;   // Data/Heroes/Skills/SpikeTrap.json: one of Clu's items, costs 8 chips
     const short TurretID = 1, SpikeTurretID = 4;   // a turret (10 chips) and a spike trap fuse into a spike turret
 
-    static GameObject TrapPrefab() {
-        GameObject go = CombatWorld.Prefab("SpikeTrap", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(SpriteRenderer));
-        go.layer = Layers.Building;
-        go.GetComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null);   // a sprite's default material
-        Health health = Add<Health>(go);
-        health.maxHP = 20;
-        Add<DestructibleBuilding>(go).health = health;
-        Add<Trap>(go);
-        return go;
+    /// <summary>The prefab the item's skill data name (the title scene's).</summary>
+    static GameObject ItemPrefab(short skillID) {
+        return ((PlaceItemSkill)InventoryManager.GetSkillIDToDataMap()[skillID]).GetPrefab();
     }
 
     static Hero HeroOnGround() {
@@ -32,8 +26,6 @@ public class BuildingTests : GameTest {
     /// <summary>Clu, with the spike trap unlocked and the given chips, opens the item menu and takes the trap to the build area.</summary>
     static Hero TakeTrapToBuildArea(int chips, out Rewired.Player player, params short[] alsoUnlocked) {
         CombatWorld.Build();
-        PlaceItemSkill trap = (PlaceItemSkill)InventoryManager.GetSkillIDToDataMap()[SpikeTrapID];
-        trap.itemPrefab = TrapPrefab();
         DataManager.Instance.currentGameData.unlockedSkills.Add(SpikeTrapID);
         DataManager.Instance.currentGameData.unlockedSkills.AddRange(alsoUnlocked);
         HeroManager.S.UpdateFusionRecipes();
@@ -82,11 +74,8 @@ public class BuildingTests : GameTest {
     public void AnItemBuiltOntoAPlacedItemItFusesWithBecomesTheFusionResult() {
         Rewired.Player player;
         Hero hero = TakeTrapToBuildArea(12, out player, TurretID, SpikeTurretID);
-        PlaceItemSkill spikeTurret = (PlaceItemSkill)InventoryManager.GetSkillIDToDataMap()[SpikeTurretID];
-        spikeTurret.itemPrefab = TrapPrefab();
-        spikeTurret.itemPrefab.name = "SpikeTurret";
         // A turret placed (by Bart) on the previewed tile.
-        GameObject turret = Object.Instantiate(TrapPrefab(), Object.FindObjectOfType<HeroBuildArea>().GetItemPosition(), Quaternion.identity);
+        GameObject turret = Object.Instantiate(ItemPrefab(TurretID), Object.FindObjectOfType<HeroBuildArea>().GetItemPosition(), Quaternion.identity);
         turret.GetComponent<Buildable>().Initialize(hero, TurretID, 1);
         Engine.RunFrames(1);
 
@@ -143,7 +132,7 @@ public class BuildingTests : GameTest {
         CombatWorld.Build();
         Hero hero = CombatWorld.Hero(Vector2.zero);
         Engine.RunFrames(1);
-        GameObject trap = Object.Instantiate(TrapPrefab());
+        GameObject trap = Object.Instantiate(ItemPrefab(SpikeTrapID));
         trap.GetComponent<Buildable>().Initialize(hero, SpikeTrapID, 1);
         Engine.RunFrames(1);
         DestructibleBuilding building = trap.GetComponent<DestructibleBuilding>();
@@ -181,27 +170,10 @@ public class BuildingTests : GameTest {
     public void APlacedTurretFiresAtAnEnemyInFrontAndItsBulletHurtsIt() {
         CombatWorld.Build();
         Hero hero = CombatWorld.Hero(new Vector2(-5f, 0f));
-        GameObject bullet = CombatWorld.Prefab("Bullet", typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(BoxCollider2D));
-        bullet.layer = Layers.PlayerWeapon;
-        Add<Projectile>(bullet);
-        Add<DestructibleWeapon>(bullet).attackDamage = 5;
-        GameObject prefab = CombatWorld.Prefab("Turret", typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(Animator));
-        prefab.layer = Layers.Building;
-        Add<Health>(prefab).maxHP = 20;
-        Add<DestructibleBuilding>(prefab).health = prefab.GetComponent<Health>();
-        Turret turret = Add<Turret>(prefab);
-        turret.anim = prefab.GetComponent<Animator>();
-        turret.weaponbullet = bullet;
-        turret.fireInfos.Add(new Turret.FireInfo { fireSpeed = 10f });
-        GameObject view = Child("ViewField", prefab.transform, typeof(BoxCollider2D));
-        view.transform.localPosition = new Vector3(3f, 0f, 0f);
-        view.GetComponent<BoxCollider2D>().size = new Vector2(5f, 2f);
-        turret.viewField = Add<ViewField>(view);
-        turret.viewField.whatIsTarget = 1 << Layers.Enemy;
         Engine.RunFrames(1);
 
-        GameObject placed = Object.Instantiate(prefab, Vector3.zero, Quaternion.identity);
-        placed.GetComponent<Buildable>().Initialize(hero, 1, 1);    // as Hero.BuildItem places it
+        GameObject placed = Object.Instantiate(ItemPrefab(TurretID), Vector3.zero, Quaternion.identity);
+        placed.GetComponent<Buildable>().Initialize(hero, TurretID, 1);    // as Hero.BuildItem places it
         placed.GetComponent<Buildable>().SetState(BuildableState.GHOST);
         Engine.RunFrames(60);
         Assert.Null(Object.FindObjectOfType<Projectile>());        // nothing in sight yet

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -63,29 +61,18 @@ public class LocalizationTests : GameTest {
         Assert.Equal("en", DialogController.S.GetLanguage());
     }
 
-    /// <summary>The dialogue manager prefab with one font group (English, Japanese fonts).</summary>
+    /// <summary>The title scene's dialogue manager, with its font group (English, Japanese fonts).</summary>
     [Theory]
     [InlineData("jp", "Sans", "SansJP")]
     [InlineData("fr", "SansJP", "Sans")]     // a language with no font in the group: the group's first
     [InlineData("jp", "Pixel", "Pixel")]     // a font in no group stays
     public void TextFontFollowsTheLanguageWithinItsGroup(string language, string font, string expected) {
-        Dictionary<string, Font> fonts = new Dictionary<string, Font>();
-        foreach (string name in new[] { "Sans", "SansJP", "Pixel" }) fonts[name] = new Font { name = name };
-        GameObject prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
-        GameObject canvas = new GameObject("DialogueCanvas");
-        canvas.transform.SetParent(prefabs.transform);
-        canvas.AddComponent<AegisDialogueUI>().wordBubbleImages.Add(canvas.AddComponent<Image>());
-        GameObject go = new GameObject("Dialogue Manager");
-        go.SetActive(false);
-        go.AddComponent<DialogueSystemController>().displaySettings.localizationSettings.language = language;
-        DialogController dc = go.AddComponent<DialogController>();
-        dc.canvasPrefab = canvas;
-        dc.actorNameTextIDs = new List<DialogController.ActorNameTextID>();
-        dc.languageFontGroups = new List<LanguageFontGroup> { new LanguageFontGroup { languageFonts = new List<LanguageFontPair> {
-            new LanguageFontPair { languageCode = "en", font = fonts["Sans"] },
-            new LanguageFontPair { languageCode = "jp", font = fonts["SansJP"] } } } };
-        go.SetActive(true);
-        Assert.Same(fonts[expected], dc.GetFontForText(fonts[font]));
+        TitleScene.SetUp();
+        Engine.RunFrames(2);
+        DialogController dc = DialogController.S;
+        Font pixel = new Font { name = "Pixel" };
+        System.Func<string, Font> named = n => n == "Pixel" ? pixel : dc.languageFontGroups[0].languageFonts.Find(p => p.font.name == n).font;
+        dc.SetLanguage(language);
+        Assert.Same(named(expected), dc.GetFontForText(named(font)));
     }
 }
