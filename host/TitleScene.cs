@@ -1036,17 +1036,23 @@ public static class TitleScene {
     }
 
     static GameObject BulletPrefab(Transform prefabs) {
-        GameObject go = Child("Bullet", prefabs, typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(BoxCollider2D));
-        go.layer = Layers.PlayerWeapon;
-        go.GetComponent<BoxCollider2D>().isTrigger = true;
-        Add<Projectile>(go);
-        DestructibleWeaponCluRifle damage = Add<DestructibleWeaponCluRifle>(go);
-        damage.attackDamage = 3;
+        DestructibleWeaponCluRifle damage = Ammo<DestructibleWeaponCluRifle>("Bullet", prefabs, 3);
         damage.fullChargeDamage = 6;
         damage.damageRangePercentage = 0;
         damage.critChance = 0;
         damage.destroyWhenHit = true;
-        return go;
+        return damage.gameObject;
+    }
+
+    /// <summary>A shot: a trigger body on the heroes' weapon layer that flies as a Projectile and does damage of type T.</summary>
+    static T Ammo<T>(string name, Transform prefabs, int damage) where T : DestructibleWeapon {
+        GameObject go = Child(name, prefabs, typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        go.layer = Layers.PlayerWeapon;
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        Add<Projectile>(go);
+        T weapon = Add<T>(go);
+        weapon.attackDamage = damage;
+        return weapon;
     }
 
     static GameObject BartPrefab(Transform prefabs) {
@@ -1131,12 +1137,8 @@ public static class TitleScene {
         bow.normalFireRate = 0.3f;
         bow.staminaAttackCost = 0.5f;
         bow.fullChargeTime = 1f;
-        GameObject arrowGO = Child(name + "Arrow", prefabs, typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(BoxCollider2D));
-        arrowGO.layer = Layers.PlayerWeapon;
-        arrowGO.GetComponent<BoxCollider2D>().isTrigger = true;
-        Add<Projectile>(arrowGO);
-        DestructibleWeaponCluBow arrow = Add<DestructibleWeaponCluBow>(arrowGO);
-        arrow.attackDamage = damage;
+        DestructibleWeaponCluBow arrow = Ammo<DestructibleWeaponCluBow>(name + "Arrow", prefabs, damage);
+        GameObject arrowGO = arrow.gameObject;
         arrow.damageRangePercentage = 0;
         arrow.critChance = 0;
         arrow.whatIsGround = Layers.GroundMask;
@@ -1215,14 +1217,9 @@ public static class TitleScene {
         GameObject go = ItemBody(name, prefabs, Layers.Building, hp);
         Turret turret = Add<Turret>(go);
         turret.anim = Add<Animator>(go);
-        GameObject bullet = Child(name + "Bullet", prefabs, typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(BoxCollider2D));
-        bullet.layer = Layers.PlayerWeapon;
-        bullet.GetComponent<BoxCollider2D>().isTrigger = true;
-        Add<Projectile>(bullet);
-        DestructibleWeapon shot = Add<DestructibleWeapon>(bullet);
-        shot.attackDamage = damage;
+        DestructibleWeapon shot = Ammo<DestructibleWeapon>(name + "Bullet", prefabs, damage);
         shot.destroyWhenHit = true;
-        turret.weaponbullet = bullet;
+        turret.weaponbullet = shot.gameObject;
         foreach (float angle in barrelAngles) turret.fireInfos.Add(new Turret.FireInfo { fireAngle = angle, fireSpeed = 10f });
         GameObject view = Child("ViewField", go.transform, typeof(BoxCollider2D));
         view.transform.localPosition = new Vector3(3f, 0f, 0f);
