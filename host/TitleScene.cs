@@ -1151,7 +1151,7 @@ public static class TitleScene {
         return bow.gameObject;
     }
 
-    /// <summary>Bart's hammer, under parent: a swing through his weapon trigger, and a charged swing throws a grenade.</summary>
+    /// <summary>Bart's hammer, under parent: a swing through his weapon trigger hits and repairs, and a charged swing throws a grenade.</summary>
     static GameObject WrenchPrefab(Transform parent, Transform prefabs, string name, int damage, int blastDamage) {
         GameObject go = Child(name, parent);
         go.layer = Layers.PlayerWeapon;
@@ -1168,6 +1168,8 @@ public static class TitleScene {
         hammer.destructible.attackDamage = damage;
         hammer.destructible.damageRangePercentage = 0;
         hammer.destructible.isDestroyByGround = false;             // a mace stays out through the swing
+        hammer.healTrigger = Add<HealTrigger>(Child("Repair", go.transform));   // the swing repairs buildings and traps it hits
+        hammer.healTrigger.healAmount = 3;
         return go;
     }
 

@@ -154,16 +154,22 @@ public class BuildingTests : GameTest {
     }
 
     [Fact]
-    public void AHealTriggerRepairsADamagedBuilding() {
-        DestructibleBuilding building = PlacedTrap(15);
-        HealTrigger heal = Add<HealTrigger>(new GameObject("HammerHeal"));
-        heal.healAmount = 3;
+    public void BartsSwingRepairsADamagedTrapItHits() {
+        HeroWorld.Play(false);
+        HeroBart bart = (HeroBart)HeroWorld.Bart;
+        HeroWorld.Clu.SwitchCharacter(Directions.RIGHT);
+        GameObject trap = Object.Instantiate(ItemPrefab(SpikeTrapID), bart.transform.position + new Vector3(1f, 0f, 0f), Quaternion.identity);
+        trap.GetComponent<Buildable>().Initialize(HeroWorld.Clu, SpikeTrapID, 1);
+        Engine.RunFrames(2);
+        DestructibleBuilding building = trap.GetComponent<DestructibleBuilding>();
+        building.SetCurrentHP(15);
+
+        Pad.Tap(InputActionID.Attack);                          // aim, then swing on release
+        bart.weaponTrigger.gameObject.SetActive(true);          // the swing clip's hit frame
         Engine.RunFrames(1);
 
-        heal.TryIncreaseHealth(building.GetComponent<Collider2D>());
-
         Assert.Equal(18, building.health.currHP);
-        Assert.True(building.GetComponent<Buildable>().IsRepairable());
+        Assert.True(trap.GetComponent<Buildable>().IsRepairable());
     }
 
     [Fact]
