@@ -22,6 +22,7 @@ public static class TitleScene {
 
     /// <summary>The scene's set-up (registered with SceneManager by Program).</summary>
     public static void SetUp() {
+        Layers.Init();   // a scene file holds its objects' layers as the project's numbers: read them before any prefab is built
         // Assets (prefabs) are not scene objects: they sit under an inactive holder that stays loaded.
         GameObject prefabs = Root("Prefabs");
         UnityEngine.Object.DontDestroyOnLoad(prefabs);
