@@ -69,6 +69,11 @@ public static class TitleScene {
         input.player1TextID = "Input/Player1";
         input.player2TextID = "Input/Player2";
         MusicManager music = Add<MusicManager>(go);
+        foreach (FieldInfo f in typeof(MusicManager).GetFields()) {   // the interface sounds (sfx_cursorUpLeft: event:/ui/cursor_up_left) and the jingles
+            string name = System.Text.RegularExpressions.Regex.Replace(f.Name, "([a-z])([A-Z])", "$1_$2").ToLowerInvariant();
+            if (f.Name.StartsWith("sfx_")) f.SetValue(music, "event:/ui/" + name.Substring(4));
+            if (f.Name.StartsWith("music_")) f.SetValue(music, "event:/music/mus_" + name.Substring(6).Replace("_", ""));
+        }
         music.itemLandingImpacts.Add(new ItemLandingSFX { itemSize = ImpactAttackSize.Medium });   // the landing sounds
         music.attackImpacts.Add(new ImpactAttackSFX { attackType = ImpactAttackType.Bullet });   // the heroes' weapons' hit sounds
         Add<PlatformManager>(go);
@@ -273,7 +278,7 @@ public static class TitleScene {
         return go;
     }
 
-    /// <summary>A DLC entry per hero skin, each sold on the store (placeholder app ids), none offline.</summary>
+    /// <summary>A DLC entry per hero skin, sold on the store (placeholder app ids); the Kobo skin ships with the game (offline).</summary>
     static GameObject DLCManagerObject() {
         GameObject go = Root("DLCManager");
         DLCManager dlc = Add<DLCManager>(go);
@@ -287,6 +292,10 @@ public static class TitleScene {
             info.assetInfos = new List<DLCManager.DLCAssetInfo> { asset };
             info.nameTextID = "Actor/" + heroes[i];
             info.steamAppId = (uint)(900001 + i);
+            if (heroes[i] == HeroTypes.KOBO) {
+                info.isAvailableOffline = true;
+                asset.offlineAsset = new AnimatorOverrideController { name = asset.assetName };   // blank skin art
+            }
             dlc.dlcInfos.Add(info);
         }
         return go;
@@ -898,6 +907,7 @@ public static class TitleScene {
         board.nameColumnText = Label("Names", go.transform, "");
         board.scoreColumnText = Label("Scores", go.transform, "");
         board.waveColumnText = Label("Waves", go.transform, "");
+        board.highlightColor = Selected;   // the new row and the name's cursor
         return go;
     }
 

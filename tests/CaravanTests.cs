@@ -27,6 +27,10 @@ public static class CaravanScene {
         TriggeredOpenMenu map = ShopWorld.Triggered<TriggeredOpenMenu>("WorldMapTable");
         map.menuType = MenuType.WorldMap;
         map.gameObject.SetActive(true);
+        TriggeredDumbKobo kobo = ShopWorld.Triggered<TriggeredDumbKobo>("DumbKobo");
+        kobo.conversationID = 41;   // Kobo/Menu
+        kobo.hallOfBuildersLevelKey = AreaLevelData.BonusLevelKey.HallOfBuilders;
+        kobo.gameObject.SetActive(true);
     }
 
     static VisibilityRange Range(AreaLevelID show, AreaLevelID hide) {

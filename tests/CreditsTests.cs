@@ -129,23 +129,11 @@ public class CreditsTests : GameTest {
 
     [Fact]
     public void DumbKoboSendsThePlayerToTheMinigameInTheHallOfBuilders() {
-        LevelScene.Play();
+        CaravanScene.Play();
         int built = SceneManager.sceneCountInBuildSettings;
         SceneManager.RegisterScene(MinigameScene.Name, MinigameScene.SetUp);
         Assert.Equal(built, SceneManager.sceneCountInBuildSettings);   // the program's build list holds it
-        DialogueDatabase db = ScriptableObject.CreateInstance<DialogueDatabase>();
-        Conversation talk = new Conversation { id = 41, Title = "Kobo/Menu" };
-        talk.dialogueEntries.Add(RelicTests.Entry(0, 0, "", null, 1));
-        talk.dialogueEntries.Add(RelicTests.Entry(1, 10, "What'll it be?", null, 2, 3));
-        talk.dialogueEntries.Add(RelicTests.Entry(2, 6, "Hall of Builders", "Variable[\"response\"] = \"HallOfBuilders\""));
-        talk.dialogueEntries.Add(RelicTests.Entry(3, 6, "Relics", "Variable[\"response\"] = \"RelicViewer\""));
-        db.conversations.Add(talk);
-        DialogController.S.TryAddDatabase(db);
-        TriggeredDumbKobo kobo = ShopWorld.Triggered<TriggeredDumbKobo>("DumbKobo");
-        kobo.conversationID = 41;
-        kobo.hallOfBuildersLevelKey = AreaLevelData.BonusLevelKey.HallOfBuilders;
-        kobo.gameObject.SetActive(true);
-        Engine.RunFrames(1);
+        TriggeredDumbKobo kobo = GameObject.Find("DumbKobo").GetComponent<TriggeredDumbKobo>();
 
         ShopWorld.Use(kobo);
         Engine.RunFrames(60);

@@ -64,17 +64,23 @@ public class DlcTests : GameTest {
     }
 
     [Fact]
-    public void WithoutTheInstallEverySkinIsLockedAndCluKeepsHisLook() {
+    public void WithoutTheInstallTheSoldSkinsAreLockedAndOnlyTheOfflineKoboSkinIsWorn() {
         DLCManager dlc = Boot();
         Animator clu = Npc(HeroTypes.CLU);
+        Animator kobo = Npc(HeroTypes.KOBO);
         SettingsPanelDLC panel = OpenDlcPanel();
-        Assert.All(panel.GetComponentsInChildren<SettingsButton>(), b => Assert.Equal(panel.openStoreTextID, b.descriptionTextID));
+        SettingsButton[] buttons = panel.GetComponentsInChildren<SettingsButton>();
+        Assert.Equal(panel.openStoreTextID, buttons[1].descriptionTextID);
+        Assert.NotEqual(panel.openStoreTextID, buttons[2].descriptionTextID);
         Title.Press(InputActionID.Move);
         Title.Press(InputActionID.UISubmit);                   // not owned: the store is asked for instead
-        Assert.Equal(3, dlc.dlcInfos.Count);
-        Assert.Empty(dlc.availableDLCs);
+        Assert.Equal(new[] { 2 }, dlc.availableDLCs);          // the Kobo skin ships with the game
         Assert.Empty(DataManager.Instance.playerData.enabledDLCs);
         Assert.Null(clu.runtimeAnimatorController);
+        Title.Press(InputActionID.Move);
+        Title.Press(InputActionID.UISubmit);                   // the Kobo skin: its offline asset, no bundle
+        Assert.Same(dlc.dlcInfos[2].assetInfos[0].offlineAsset, kobo.runtimeAnimatorController);
+        Assert.Equal(new[] { 2 }, DataManager.Instance.playerData.enabledDLCs);
     }
 
     [Fact]
@@ -90,7 +96,7 @@ public class DlcTests : GameTest {
         Animator clu = Npc(HeroTypes.CLU);
         Engine.RunFrames(2);
 
-        Assert.Equal(new[] { 1 }, dlc.availableDLCs);
+        Assert.Equal(new[] { 1, 2 }, dlc.availableDLCs);       // and the offline Kobo skin
         Assert.Null(bart.runtimeAnimatorController);
         Assert.Same(skin, clu.runtimeAnimatorController);
     }

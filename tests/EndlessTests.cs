@@ -97,6 +97,7 @@ public class EndlessTests : GameTest {
         Engine.RunFrames(130);                  // the curtain falls, then the leaderboard
         EndlessLeaderboardUI board = MenuManager.S.currentMenuGO.GetComponent<EndlessLeaderboardUI>();
         Assert.Equal("New High Score!", board.scoreText.text);
+        Assert.Contains("<color=#FFEB04>2\n</color>", board.rankColumnText.text);   // the new row in the highlight
         Pad.Push(InputActionID.MoveVertical, 1f);   // the first letter: B
         Pad.Push(InputActionID.Move, 1f);
         Pad.Push(InputActionID.MoveVertical, -1f);  // the second: Z

@@ -1,3 +1,4 @@
+using FMODUnity;
 using UnityEngine;
 using Xunit;
 
@@ -11,8 +12,10 @@ public class PauseMenuTests : GameTest {
         Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);
         Assert.Equal(0f, Time.timeScale);
         Assert.True(MenuManager.S.topBar.leftShoulder.activeSelf);   // the LB/RB tab hints
+        Assert.Contains(RuntimeManager.Instances, i => i.Path == "event:/ui/pause");
 
         Pad.Press(InputActionID.UILeftTrigger);                  // LB from the first tab wraps to the last
+        Assert.Contains(RuntimeManager.Instances, i => i.Path == "event:/ui/tab_left");
         Assert.NotNull(MenuManager.S.currentMenuGO.GetComponent<MenuLoadGame>());
         Pad.Press(InputActionID.UIRightTrigger);
         GameObject settings = MenuManager.S.currentMenuGO;
