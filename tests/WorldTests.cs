@@ -53,15 +53,9 @@ public class WorldTests : GameTest {
         button.activeObjects = new ActiveObject[] { door };
         button.bindSwitches = new InteractiveSwitch[0];
         button.isOneTimeSwitch = true;
-        GameObject shot = new GameObject("Shot");
-        shot.SetActive(false);
-        shot.layer = Layers.PlayerWeapon;
-        shot.AddComponent<CircleCollider2D>().isTrigger = true;
-        shot.AddComponent<DestructibleWeapon>().collidableSubobjects = new CollisionRelay[0];
-        shot.SetActive(true);
         Engine.RunFrames(1);
-
-        shot.SendMessage("OnTriggerEnter2D", swCollider);   // the hero's shot hits the switch
+        Pad.Tap(InputActionID.Attack);                       // Clu's shot
+        Object.FindObjectOfType<Projectile>().SendMessage("OnTriggerEnter2D", swCollider);   // hits the switch
         Assert.False(swCollider.enabled);
         Engine.RunFrames(5);
         Assert.Equal(0f, Time.timeScale);                    // the camera pans to the door
