@@ -19,6 +19,7 @@ public static class TitleScene {
     static readonly Color Selected = Color.yellow;
     static readonly Color Unselected = Color.white;
     static readonly Color Locked = Color.gray;
+    static readonly Font Sans = new Font { name = "Sans" };   // the text font asset: the labels carry it
 
     /// <summary>The scene's set-up (registered with SceneManager by Program).</summary>
     public static void SetUp() {
@@ -135,7 +136,7 @@ public static class TitleScene {
         dc.availableLanguages.Add(new LanguageInfo { languageCode = "en", displayName = "English" });
         dc.availableLanguages.Add(new LanguageInfo { languageCode = "jp", displayName = "日本語" });
         dc.languageFontGroups.Add(new LanguageFontGroup { languageFonts = new List<LanguageFontPair> {   // the text font, one a language
-            new LanguageFontPair { languageCode = "en", font = new Font { name = "Sans" } },
+            new LanguageFontPair { languageCode = "en", font = Sans },
             new LanguageFontPair { languageCode = "jp", font = new Font { name = "SansJP" } } } });
         return go;
     }
@@ -1308,6 +1309,7 @@ public static class TitleScene {
     public static Text Label(string name, Transform parent, string text) {
         Text label = Add<Text>(Child(name, parent));
         label.text = text;
+        label.font = Sans;
         return label;
     }
 

@@ -120,14 +120,16 @@ public class GUIDisplayManager : MonoBehaviour
 	public void ShowNoResourceAlert(ResourceTypes resourceType)
 	{
 		MenuManager menuManager = MenuManager.S;
+		// A menu that holds the bottom bar keeps its hints: only the counter flashes.
+		bool fade = !menuManager.isMenuOpen && !menuManager.IsShopActive();
 		if (resourceType == ResourceTypes.Chip)
 		{
-			menuManager.FadeInOutChipUI();
+			if (fade) menuManager.FadeInOutChipUI();
 			menuManager.GetBottomBarUI().FlashChip(noResourceAlertDuration);
 		}
 		else if (resourceType == ResourceTypes.RP)
 		{
-			menuManager.FadeInOutRpUI();
+			if (fade) menuManager.FadeInOutRpUI();
 			menuManager.GetBottomBarUI().FlashRP(noResourceAlertDuration);
 		}
 		else

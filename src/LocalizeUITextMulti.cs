@@ -35,6 +35,7 @@ public class LocalizeUITextMulti : MonoBehaviour
         {
             if (entry.text == null) continue;
             if (string.IsNullOrEmpty(entry.fieldName)) entry.fieldName = entry.text.text;
+            entry.text.font = DialogController.S.GetFontForText(entry.text.font);
             if (table.ContainsField(entry.fieldName)) entry.text.text = table[entry.fieldName];
         }
     }

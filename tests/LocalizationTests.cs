@@ -13,7 +13,7 @@ public class LocalizationTests : GameTest {
     }
 
     [Fact]
-    public void LanguageChosenInTheSettingsRelocalizesTheMenusAndIsKeptForTheNextStart() {
+    public void LanguageChosenInTheSettingsRelocalizesTheMenusAndTheirFontAndIsKeptForTheNextStart() {
         TitleScene.SetUp();
         SettingsUI settings = SettingsTests.OpenFromTitle();
         Assert.Equal("Story", Label("Story").text);
@@ -25,6 +25,12 @@ public class LocalizationTests : GameTest {
         Assert.Equal("jp", DialogController.S.GetLanguage());
         Assert.Equal("ストーリー", Label("Story").text);
         Assert.Equal("設定", Label("Settings").text);
+        Assert.Equal("SansJP", Label("Story").font.name);
+        SettingsTests.Up();                               // English again: the Sans font back
+        Pad.Press(InputActionID.UISubmit);
+        Assert.Equal("Sans", Label("Story").font.name);
+        Pad.Down();
+        Pad.Press(InputActionID.UISubmit);
         Pad.Press(InputActionID.UICancel);
         Assert.Equal("サウンド", settings.transform.Find("MainPanel/Buttons/Audio/Label").GetComponent<Text>().text);
         Pad.Press(InputActionID.UICancel);

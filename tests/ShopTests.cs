@@ -101,6 +101,8 @@ public class ShopTests : GameTest {
         Assert.Equal(line, ShopWorld.Line());
         Assert.Equal(chips, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
         Assert.Equal(owned, DataManager.Instance.currentGameData.unlockedWeapons.Contains(2));
+        Engine.RunFrames(150);                                   // past the counter's flash
+        Assert.EndsWith("Select Return Back Escape", ShopWorld.Hints());   // the shop keeps its hints
     }
 
     [Fact]

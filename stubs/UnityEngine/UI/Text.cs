@@ -4,6 +4,7 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text = "";
+        public Font font;
         public HorizontalWrapMode horizontalOverflow;
     }
 }
