@@ -90,8 +90,7 @@ public static class TitleScene {
         data.insaneDifficultyTextID = "Difficulty/Insane";
 
         PoolManager pool = Add<PoolManager>(Child("PoolManager", go.transform));
-        pool.skipPlayerPhaseTrigger = Child("SkipPlayerPhaseTrigger", prefabs);
-        Add<SkipPlayerPhaseTrigger>(pool.skipPlayerPhaseTrigger).conversationID = 40;   // TD/SkipPlayerPhase: yes or no
+        pool.skipPlayerPhaseTrigger = SkipPlayerPhasePrefab(prefabs);
         pool.enemyArrowIndicator = Child("EnemyArrow", prefabs, typeof(SpriteRenderer));
         Add<EnemyIndicator>(pool.enemyArrowIndicator).arrowRender = pool.enemyArrowIndicator.GetComponent<SpriteRenderer>();
         pool.inputHintPrefab = Child("InputHint", prefabs, typeof(SpriteRenderer));
@@ -170,6 +169,18 @@ public static class TitleScene {
         return go;
     }
 
+    /// <summary>The offer at a tower base to skip the rest of the player phase, used like the start-TD prompt.</summary>
+    static GameObject SkipPlayerPhasePrefab(Transform prefabs) {
+        GameObject go = Child("SkipPlayerPhaseTrigger", prefabs, typeof(BoxCollider2D));
+        go.tag = "HeroTrigger";
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        go.GetComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
+        SkipPlayerPhaseTrigger skip = Add<SkipPlayerPhaseTrigger>(go);
+        skip.conversationID = 40;   // TD/SkipPlayerPhase: yes or no
+        skip.spriteAnchor = Child("HintAnchor", go.transform).transform;
+        return go;
+    }
+
     static GameObject DialogueCanvas(Transform prefabs) {
         GameObject go = Child("DialogueCanvas", prefabs, typeof(Canvas));
         GameObject ui = Child("DialogueUI", go.transform);
@@ -189,6 +200,8 @@ public static class TitleScene {
         dialogueUI.alertText.gameObject.SetActive(false);
         dialogueUI.emphasisColors.Add(Color.yellow);
         dialogueUI.bottomBarDisplayOptions = Add<BottomBarDisplayOptions>(ui);
+        dialogueUI.bottomBarDisplayOptions.rightAlignedOptions.Add(new BottomBarDisplayOption("Menu/Continue", InputActionID.Confirm));
+        dialogueUI.bottomBarDisplayOptions.rightAlignedOptions.Add(new BottomBarDisplayOption("Menu/Skip", InputActionID.Pause));
         dialogueUI.bottomBarDisplayOptions.enabled = false;   // the dialogue UI shows its hints while a line waits
         return go;
     }
@@ -399,12 +412,15 @@ public static class TitleScene {
         HeroGUI health = top.playerHealth = Add<HeroGUI>(Child("PlayerHealth", topGO.transform));
         health.heartsParent = health.transform;
         health.heart0 = Child("Heart", health.transform, typeof(RectTransform), typeof(Image));
+        for (int i = 0; i < 5; i++) health.GUIHeartType[i] = new Sprite { name = "Heart" + (4 - i) + "/4" };   // full to empty, a quarter a step
         health.portraitBg = Add<Image>(Child("PortraitBg", health.transform, typeof(RectTransform)));
         health.portrait = Add<Image>(Child("Portrait", health.portraitBg.transform));
         health.portraitLabel = Label("Label", health.portraitBg.transform, "");
         TowerHealthUI tower = top.towerHealth = Add<TowerHealthUI>(Child("TowerHealth", topGO.transform));
         tower.towerHeartsParent = tower.transform;
         tower.towerHealthHeart0 = Add<Image>(Child("Heart", tower.transform, typeof(RectTransform)));
+        tower.towerHealthHeart0.sprite = new Sprite { name = "TowerHeart" };   // the full heart
+        tower.emptyHeartSprite = new Sprite { name = "TowerHeartEmpty" };
         tower.towerHealthPortrait = Add<Image>(Child("Portrait", tower.transform));
         top.resourcesPanel = Child("Resources", topGO.transform);
         top.resourceUI = Counter(Child("ResourceUI", top.resourcesPanel.transform), ResourceTypes.Mana);

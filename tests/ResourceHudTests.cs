@@ -94,10 +94,7 @@ public class ResourceHudTests : GameTest {
 
     [Fact]
     public void HeartsShowTheSharedHealthAndABoughtHeartUpgradeAddsAHeartAndRefills() {
-        TriggeredShop shop = ShopWorld.Play(0, () => {
-            HeroGUI hearts = MenuManager.S.hudCanvasPrefab.GetComponentInChildren<HeroGUI>(true);   // the HUD prefab's heart sprites, full to empty
-            for (int i = 0; i < 5; i++) hearts.GUIHeartType[i] = new Sprite { name = "Heart" + (4 - i) + "/4" };
-        });
+        TriggeredShop shop = ShopWorld.Play(0);                       // the HUD prefab holds the heart sprites, full to empty
         shop.shopID = 2;                                              // the upgrades stall
         DataManager.Instance.SetResourceAmount(ResourceTypes.RP, 50);
         HeroManager.S.AddSharedHealth(ShopWorld.Clu, -5);             // 12 - 5: one full heart, one at 3/4, one empty

@@ -378,3 +378,40 @@ public class TowerDefenseRuleTests : GameTest {
         Assert.Equal(yes, prompt.IsControlledByHero());
     }
 }
+
+/// <summary>The title scene's skip offer, dialogue bottom bar and tower hearts, met as the player meets them.</summary>
+public class TowerDefenseHudTests : GameTest {
+    [Fact]
+    public void WalkingToTheBaseInThePlayerPhaseOffersTheSkipWithTheBottomBarsOptions() {
+        TDTrigger start = null;
+        TdLevel.Play<EnemyLevel>(TDModes.TIMED, 1, l => {
+            l.playerPhaseTime = 10f;
+            TdLevel.Base(-10f);
+            start = new GameObject("TDTrigger", typeof(BoxCollider2D)).AddComponent<TDTrigger>();
+        });
+        Engine.RunFrames(180);                                        // the level's name fades in and out before play
+        Hero clu = ShopWorld.Clu;
+        start.SendMessage("OnTriggerEnter2D", clu.GetComponent<Collider2D>());
+        Engine.RunFrames(2);
+
+        clu.transform.position = new Vector3(-10f, 0f, 0f);          // at the base, where the offer stands
+        Collider2D offer = UnityEngine.Object.FindObjectOfType<SkipPlayerPhaseTrigger>().GetComponent<Collider2D>();
+        clu.heroTrigger.SendMessage("OnTriggerEnter2D", offer);
+        Pad.Press(InputManager.S.triggerAction);
+        Assert.StartsWith("Skip ahead for ", ShopWorld.Line());
+        Assert.Equal("Continue Return Skip", ShopWorld.Hints());      // Skip names the pause button, unbound on the keyboard
+    }
+
+    [Fact]
+    public void ABaseHitShowsTheLostTowerHeartEmptyBesideTheFullOne() {
+        TdLevel.Boot<EnemyLevel>(TDModes.TRIGGER, 1);
+        TowerDefenseBase tdBase = TdLevel.Base(-10f);
+        Engine.RunFrames(60);
+        EnemyLevelManager.S.StartTowerDefense(0);
+        Engine.RunFrames(2);
+        tdBase.SendMessage("OnTriggerEnter2D", TdLevel.Enemies()[0].GetComponent<Collider2D>());
+        Engine.RunFrames(70);                                         // the lost heart has faded
+        Image[] hearts = Array.FindAll(MenuManager.S.topBar.towerHealth.GetComponentsInChildren<Image>(), i => i.name.StartsWith("Heart"));
+        Assert.Equal(new[] { "TowerHeart", "TowerHeartEmpty" }, Array.ConvertAll(hearts, i => i.sprite.name));
+    }
+}
