@@ -28,6 +28,7 @@ public static class TitleScene {
         UnityEngine.Object.DontDestroyOnLoad(prefabs);
         WeaponPrefabs(prefabs.transform);   // before the weapon data that name them load
         ItemPrefabs(prefabs.transform);     // before the skill data that name them load
+        EnemyPrefabs(prefabs.transform);    // before the wave data that name them load
 
         // Woken in this order: DialogController keeps HeroManager.S from its Awake.
         List<GameObject> roots = new List<GameObject>();
@@ -1284,6 +1285,53 @@ public static class TitleScene {
             menu.choices.Add(choice);
         }
         return go;
+    }
+
+    // Enemies ---------------------------------------------------------------------------------
+
+    /// <summary>The wave enemies' prefabs, served at the resource paths that the bursts of the wave data name.</summary>
+    static void EnemyPrefabs(Transform prefabs) {
+        Resources.Register("Prefabs/Enemies/SpearSoldier", SpearSoldierPrefab(prefabs));
+        Resources.Register("Prefabs/Enemies/Bat", BatPrefab(prefabs));
+    }
+
+    /// <summary>An enemy's body on the Enemy layer: its health, the destructible the heroes' hits land on, and its species T.</summary>
+    static T EnemyBody<T>(string name, Transform prefabs, int hp) where T : Enemy {
+        GameObject go = Child(name, prefabs, typeof(Rigidbody2D), typeof(Animator), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        go.layer = Layers.Enemy;
+        go.tag = Tag.Enemy;
+        Health health = Add<Health>(go);
+        health.maxHP = hp;
+        Add<DestructibleEnemy>(go).health = health;
+        return Add<T>(go);
+    }
+
+    /// <summary>A view field at offset from the enemy, seeing the heroes and their buildings.</summary>
+    static ViewField EnemyView(string name, Transform enemy, Vector2 offset, Vector2 size) {
+        GameObject go = Child(name, enemy, typeof(BoxCollider2D));
+        go.transform.localPosition = offset;
+        go.GetComponent<BoxCollider2D>().size = size;
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        ViewField view = Add<ViewField>(go);
+        view.whatIsTarget = (1 << Layers.Player) | (1 << Layers.Building);
+        return view;
+    }
+
+    /// <summary>The ground bursts' spear soldier: it walks on its foot and attacks what comes into view in front; turns to what it sees behind.</summary>
+    static GameObject SpearSoldierPrefab(Transform prefabs) {
+        EnemySoldierSpear1 soldier = EnemyBody<EnemySoldierSpear1>("SpearSoldier", prefabs, 3);
+        Child("Foot", soldier.transform, typeof(CircleCollider2D)).transform.localPosition = new Vector3(0f, -0.5f, 0f);
+        soldier.frontViewField = EnemyView("FrontView", soldier.transform, new Vector2(1.5f, 0f), new Vector2(2f, 2f));
+        soldier.rearViewField = EnemyView("RearView", soldier.transform, new Vector2(-2f, 0f), new Vector2(3f, 2f));
+        return soldier.gameObject;
+    }
+
+    /// <summary>The flying bursts' bat: spawned awake, it flies on and chases the closest target in front of it.</summary>
+    static GameObject BatPrefab(Transform prefabs) {
+        EnemyFollowingBat bat = EnemyBody<EnemyFollowingBat>("Bat", prefabs, 2);
+        bat.frontViewField = EnemyView("FrontView", bat.transform, new Vector2(3f, 0f), new Vector2(6f, 6f));
+        bat.diveViewField = EnemyView("DiveView", bat.transform, new Vector2(0f, -3f), new Vector2(2f, 6f));
+        return bat.gameObject;
     }
 
     // Building blocks (the tests build their scenes' objects with them too) ---------------------

@@ -30,8 +30,7 @@ public class BossTests : GameTest {
         EnemyLevelSpiderBoss level = TdLevel.Boot<EnemyLevelSpiderBoss>(TDModes.TRIGGER, 1, l => {
             l.hidePoint = new GameObject("HidePoint").transform;
             l.hidePoint.position = new Vector3(0f, -6f, 0f);
-            GameObject soldier = TdLevel.Soldier();
-            TdLevel.BurstEnemies(SpiderBoss(soldier), soldier);
+            TdLevel.BurstEnemies(SpiderBoss(TdLevel.Soldier()));
         });
         Engine.RunFrames(2);
         EnemyLevelManager.S.StartTowerDefense(0);
@@ -140,9 +139,7 @@ public class BossTests : GameTest {
             ground.layer = Layers.Ground;
             ground.transform.position = new Vector3(0f, -1f, 0f);
             ground.GetComponent<BoxCollider2D>().size = new Vector2(60f, 1f);
-            GameObject minion = TdLevel.Soldier();
-            minion.name = "Minion";
-            TdLevel.BurstEnemies(RolyPolyBoss(minion), TdLevel.Soldier());
+            TdLevel.BurstEnemies(RolyPolyBoss(TdLevel.Soldier()));
         });
         Engine.RunFrames(2);
         EnemyLevelManager.S.StartTowerDefense(0);
@@ -165,7 +162,7 @@ public class BossTests : GameTest {
             boss.SendMessage("FinishAttack");
             Engine.RunFrames(65);               // the cooldown, then again while the hero is in sight
         }
-        Enemy[] minions = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Enemy>(), e => e.name.StartsWith("Minion"));
+        Enemy[] minions = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Enemy>(), e => e.name.EndsWith("(Clone)"));   // a wave's spawns take the prefab's name
         Assert.Equal(2, minions.Length);
         Assert.True(minions[0].isSpawnedForTD);
         Assert.Equal(Directions.LEFT, minions[1].direction);
@@ -210,11 +207,9 @@ public class BossTests : GameTest {
     public void TheAegisBossUnlocksAttacksAsWavesStartThenIsFoughtInSurvivalUntilBeaten() {
         AegisBossController boss = null;
         EnemyLevelAegisBoss level = TdLevel.Play<EnemyLevelAegisBoss>(TDModes.TRIGGER, 3, l => {
-            GameObject glub = TdLevel.Soldier();
-            glub.name = "GlubGlub";
             l.tdOnlyTiles = TdLevel.Part("TDTiles", l.gameObject);
             l.survivalOnlyTiles = TdLevel.Part("SurvivalTiles", l.gameObject);
-            l.aegisBossControl = boss = AegisBoss(l.gameObject, glub);
+            l.aegisBossControl = boss = AegisBoss(l.gameObject, TdLevel.Soldier());
         });
         EnemyLevelManager.S.StartTowerDefense(0);
         Assert.True(level.tdOnlyTiles.activeSelf);
@@ -230,7 +225,7 @@ public class BossTests : GameTest {
         Assert.True(boss.eyeLaserLeft.activeSelf);      // unlocked by wave 1
         Engine.RunFrames(30);                           // wave 2 unlocked the glub volley: it lands at Clu and a glub hatches
         Vector3 clu = HeroManager.S.heroes[0].transform.position;
-        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Enemy>(), e => e.name.StartsWith("GlubGlub") && e.transform.position == clu);
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Enemy>(), e => e.transform.position == clu);
 
         Engine.RunFrames(40);
         TdLevel.KillAll();

@@ -12,7 +12,7 @@ public class CutsceneTests : GameTest {
     static CutsceneController cutscene;
 
     /// <summary>The Cutscene_Intro scene: an animated cutscene whose animator starts on its first shot.</summary>
-    static void IntroScene() {
+    internal static void IntroScene() {
         GameObject go = new GameObject("Cutscene");
         go.SetActive(false);
         cutscene = go.AddComponent<CutsceneController>();

@@ -18,6 +18,7 @@ public abstract class GameTest : IDisposable {
         GameManager.isShuttingDown = false;   // a new run of the program starts with its statics fresh
         InventoryManager.ResetMaps();         // the item maps hold the last run's assets (and their prefabs)
         InventoryManager.ResetEquippableWeapons();
+        typeof(WaveSpawnerData).GetField("_waveSpawnerData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);   // the wave data hold the last run's enemy prefabs
         foreach (System.Reflection.FieldInfo f in typeof(Layers).GetFields()) f.SetValue(null, Activator.CreateInstance(f.FieldType));   // layers 0 until read
     }
 

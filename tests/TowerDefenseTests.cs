@@ -40,11 +40,9 @@ static class TdLevel {
         return level;
     }
 
-    /// <summary>The level's own prefabs: the soldier as both enemies of burst 1 (the HUD, pools and chips are the title scene's).</summary>
+    /// <summary>The title scene's prefab holder, where the level's own prefabs go (the enemies, HUD, pools and chips are the title scene's).</summary>
     public static void Prefabs() {
         prefabs = MenuManager.S.loadingScreenPrefab.transform.parent;
-        GameObject soldier = Soldier();
-        BurstEnemies(soldier, soldier);
     }
 
     /// <summary>
@@ -93,10 +91,10 @@ static class TdLevel {
         return level;
     }
 
-    /// <summary>Sets the prefabs of burst 1's enemies (the data asset has none: a prefab cannot come from Resources).</summary>
+    /// <summary>Puts a level's own enemies (a boss) in place of the first of burst 1's.</summary>
     public static void BurstEnemies(params GameObject[] enemies) {
         List<BurstData.EnemySpawnInfo> slots = WaveSpawnerData.GetReference().bursts.Find(b => b.id == 1).enemies;
-        for (int i = 0; i < slots.Count; i++) slots[i].enemyPrefab = enemies[i];
+        for (int i = 0; i < enemies.Length; i++) slots[i].enemyPrefab = enemies[i];
     }
 
     public static GameObject Prefab(string name, params Type[] types) {
@@ -139,20 +137,8 @@ static class TdLevel {
         return go;
     }
 
-    /// <summary>A spear soldier as its prefab holds it: body, health, destructible and foot.</summary>
-    public static GameObject Soldier() {
-        GameObject go = Prefab("Soldier", typeof(Rigidbody2D), typeof(Animator), typeof(SpriteRenderer), typeof(BoxCollider2D));
-        go.layer = Layers.Enemy;
-        go.tag = "Enemy";
-        go.AddComponent<Health>().maxHP = 3;
-        DestructibleEnemy destructible = go.AddComponent<DestructibleEnemy>();
-        destructible.health = go.GetComponent<Health>();
-        destructible.collidableSubobjects = new CollisionRelay[0];
-        destructible.bodyCollisions = new List<CollisionRelay>();
-        Part("Foot", go, typeof(CircleCollider2D));
-        go.AddComponent<EnemySoldierSpear1>().stickBodies = new Transform[0];
-        return go;
-    }
+    /// <summary>The program's spear soldier, which the ground bursts name.</summary>
+    public static GameObject Soldier() { return Resources.Load<GameObject>("Prefabs/Enemies/SpearSoldier"); }
 
     /// <summary>A tower base at x, woken as the scene wakes it.</summary>
     public static TowerDefenseBase Base(float x) {
@@ -234,6 +220,38 @@ public class TowerDefenseTests : GameTest {
         TdLevel.KillAll();
         Engine.RunFrames(5);
         Assert.Equal(EndGameType.Win, GameManager.S.GetEndGameResult());
+    }
+
+    [Fact]
+    public void ANewGamePlaysLevel1_1WhoseFirstWaveBringsTheProgramsSoldierThatClusShotKills() {
+        AreaLevelData.LevelData first = Title.Boot().areaLevelData.areaDatas[0].levelDatas[0];
+        TdLevel.Prefabs();
+        SceneManager.RegisterScene(first.preLevelCutscenes[0].sceneName, CutsceneTests.IntroScene);
+        SceneManager.RegisterScene(first.levelName, () => {
+            LevelScene.SetUp();
+            TdLevel.Level<EnemyLevel>(TDModes.TIMED, 1, null);
+            new GameObject("TDTrigger", typeof(BoxCollider2D)).AddComponent<TDTrigger>();
+        });
+        Title.OpenStory();
+        for (int i = 0; i < 4; i++) Title.Press(InputActionID.UISubmit);   // the empty slot, yes, one player, Normal: the intro
+        Engine.RunFrames(30);
+        Pad.Tap(InputActionID.Pause);                                       // skipped from its pause menu
+        Pad.Down();
+        DialogueScene.Confirm();
+        Engine.RunFrames(300);
+        Assert.Equal(first.levelName, SceneManager.GetActiveScene().name);
+
+        Hero clu = HeroManager.S.heroes[0];
+        UnityEngine.Object.FindObjectOfType<TDTrigger>().SendMessage("OnTriggerEnter2D", clu.GetComponent<Collider2D>());
+        Engine.RunFrames(125);                                              // the player phase: then wave 0's first enemy
+        Enemy soldier = Assert.Single(TdLevel.Enemies());
+        Assert.Equal("SpearSoldier", soldier.name);
+        Assert.Equal(TdLevel.SpawnX, soldier.transform.position.x);
+        Pad.P1.SetButton((int)InputActionID.Attack, true);                 // a charged shot
+        Engine.RunFrames(100);
+        Pad.Tap(InputActionID.Attack);
+        UnityEngine.Object.FindObjectOfType<Projectile>().SendMessage("OnTriggerEnter2D", soldier.bodyCollider);
+        Assert.True(soldier.isDead);
     }
 }
 
