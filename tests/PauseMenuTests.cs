@@ -26,6 +26,19 @@ public class PauseMenuTests : GameTest {
         Assert.Equal(1f, Time.timeScale);
     }
 
+    /// <summary>Down to the popup's Settings and into them; their Cancel brings the popup back. Returns the settings.</summary>
+    static GameObject SettingsAndBack(GameObject popup) {
+        Pad.Down();
+        Pad.Press(InputActionID.UISubmit);
+        GameObject settings = MenuManager.S.GetMenuGO(MenuType.Settings);
+        Assert.True(settings.activeSelf);
+        Assert.False(popup.activeSelf);
+        Pad.Press(InputActionID.UICancel);
+        Assert.False(settings.activeSelf);
+        Assert.True(popup.activeSelf);
+        return settings;
+    }
+
     [Fact]
     public void CoOpPopupOpensTheSettingsAndComesBackWhenTheyClose() {
         TitleScene.SetUp();
@@ -36,16 +49,25 @@ public class PauseMenuTests : GameTest {
         Pad.Press(InputActionID.UISubmit);                       // yes: the co-op popup
         GameObject popup = MenuManager.S.GetMenuGO(MenuType.CoOpPopup);
         Assert.True(popup.activeSelf);
-
-        Pad.Down();                                          // down to Settings
-        Pad.Press(InputActionID.UISubmit);
-        GameObject settings = MenuManager.S.GetMenuGO(MenuType.Settings);
-        Assert.True(settings.activeSelf);
-        Assert.False(popup.activeSelf);
-        Pad.Press(InputActionID.UICancel);
-        Assert.False(settings.activeSelf);
-        Assert.True(popup.activeSelf);
+        SettingsAndBack(popup);
         Pad.Press(InputActionID.UISubmit);                       // continue: on to the difficulty popup
         Assert.True(MenuManager.S.GetMenuGO(MenuType.DifficultyPopup).activeSelf);
+    }
+
+    [Fact]
+    public void TheDisconnectedPopupsSettingsCloseBackToItAndStartPausesAfterIt() {
+        LevelScene.Play();
+        Pad.Press(InputActionID.Start);                          // paused once and resumed
+        Pad.Press(InputActionID.UICancel);
+        Rewired.Joystick pad = Rewired.ReInput.ConnectJoystick("Gamepad");   // player 2 plugs in
+        Engine.RunFrames(2);
+        Rewired.ReInput.DisconnectJoystick(pad.id);                 // and unplugs: the popup
+        GameObject settings = SettingsAndBack(MenuManager.S.GetMenuGO(MenuType.ControllerDisconnected));
+        Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);
+        Pad.Press(InputActionID.UISubmit);                       // continue in single player mode
+        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+        Pad.Press(InputActionID.Start);
+        Assert.Same(settings, MenuManager.S.currentMenuGO);
+        Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);
     }
 }

@@ -110,7 +110,7 @@ public class SettingsTests : GameTest {
     }
 
     [Fact]
-    public void EveryPanelOpensFromThePauseMenuAndTheDifficultyChosenThereIsSavedToTheSlot() {
+    public void EveryPanelOpensFromThePauseMenuAndEachDifficultyChosenThereIsSavedToTheSlot() {
         LevelScene.Play();
         Pad.Press(InputActionID.Start);                     // the pause menu opens on its settings tab
         SettingsUI ui = MenuManager.S.currentMenuGO.GetComponent<SettingsUI>();
@@ -131,5 +131,9 @@ public class SettingsTests : GameTest {
         Assert.Equal(DifficultyMode.Hard, DataManager.Instance.currentGameData.gameDifficulty);
         Assert.Equal(DifficultyMode.Hard, DataManager.Instance.savedGames[0].gameDifficulty);
         Assert.True(ui.defaultPanel.gameObject.activeSelf);
+        Pad.Press(InputActionID.UISubmit);                  // Difficulty again: the popup opens each time
+        Pad.Down();                                         // Hard -> Insane
+        Pad.Press(InputActionID.UISubmit);
+        Assert.Equal(DifficultyMode.Insane, DataManager.Instance.savedGames[0].gameDifficulty);
     }
 }

@@ -198,15 +198,18 @@ namespace UnityEngine {
             return false;
         }
 
+        /// <summary>As Unity: a behaviour enabled (or its object activated) during a pass joins the next pass.</summary>
         static void Broadcast(string message) {
+            List<Behaviour> pass = new List<Behaviour>();
             foreach (GameObject go in s_objects.ToArray()) {
                 if (go.m_destroyed || !go.activeInHierarchy) continue;
-                foreach (Component c in go.m_components.ToArray()) {
+                foreach (Component c in go.m_components) {
                     Behaviour b = c as Behaviour;
-                    if (b == null || !b.m_enabled || b.m_destroyed || !s_started.Contains(b)) continue;
-                    if (!go.activeInHierarchy) break;
-                    Call(b, message);
+                    if (b != null && b.m_enabled && !b.m_destroyed && s_started.Contains(b)) pass.Add(b);
                 }
+            }
+            foreach (Behaviour b in pass) {
+                if (b.m_enabled && !b.m_destroyed && b.m_gameObject.activeInHierarchy) Call(b, message);
             }
         }
 
