@@ -200,6 +200,8 @@ public class TowerDefenseTests : GameTest {
         Assert.True(enemies[0].isDead);
         Engine.RunFrames(60);
         Assert.Single(TdLevel.Enemies());
+        Image[] hearts = Array.FindAll(MenuManager.S.topBar.towerHealth.GetComponentsInChildren<Image>(), i => i.name.StartsWith("Heart"));
+        Assert.Equal(new[] { "TowerHeart", "TowerHeartEmpty" }, hearts.Take(2).Select(i => i.sprite.name));   // the lost heart, empty (its copy fades above it)
         TdLevel.KillAll();
         Engine.RunFrames(5);
         Assert.True(level.IsInPlayerPhase());
@@ -208,9 +210,10 @@ public class TowerDefenseTests : GameTest {
         // The skip offer at the base: 2 s left are worth 2 chips; yes drops them and starts wave 1.
         SkipPlayerPhaseTrigger skip = UnityEngine.Object.FindObjectOfType<SkipPlayerPhaseTrigger>();
         Assert.Equal(-10f, skip.transform.position.x);
-        skip.HeroTriggerIn(hero);
+        hero.heroTrigger.SendMessage("OnTriggerEnter2D", skip.GetComponent<Collider2D>());   // the hero walks up to it
         Pad.Press(InputManager.S.triggerAction);
         Assert.Equal("Skip ahead for 2 chips?", DialogueScene.ui.dialogue.npcSubtitle.line.text);
+        Assert.Equal("Continue Return Skip", ShopWorld.Hints());   // Skip names the pause button, unbound on the keyboard
         Engine.RunFrames(30);
         Assert.True(level.IsInPlayerPhase());   // paused while asked
         TdLevel.Answer(true);
@@ -366,7 +369,7 @@ public class TowerDefenseRuleTests : GameTest {
         Engine.RunFrames(1);
 
         SkipPlayerPhaseTrigger skip = UnityEngine.Object.FindObjectOfType<SkipPlayerPhaseTrigger>();
-        skip.HeroTriggerIn(hero);
+        hero.heroTrigger.SendMessage("OnTriggerEnter2D", skip.GetComponent<Collider2D>());
         Pad.Press(InputManager.S.triggerAction);
         Assert.Equal("Skip ahead for 37 chips?", DialogueScene.ui.dialogue.npcSubtitle.line.text);
         Engine.RunFrames(30);
@@ -397,39 +400,3 @@ public class TowerDefenseRuleTests : GameTest {
     }
 }
 
-/// <summary>The title scene's skip offer, dialogue bottom bar and tower hearts, met as the player meets them.</summary>
-public class TowerDefenseHudTests : GameTest {
-    [Fact]
-    public void WalkingToTheBaseInThePlayerPhaseOffersTheSkipWithTheBottomBarsOptions() {
-        TDTrigger start = null;
-        TdLevel.Play<EnemyLevel>(TDModes.TIMED, 1, l => {
-            l.playerPhaseTime = 10f;
-            TdLevel.Base(-10f);
-            start = new GameObject("TDTrigger", typeof(BoxCollider2D)).AddComponent<TDTrigger>();
-        });
-        Engine.RunFrames(180);                                        // the level's name fades in and out before play
-        Hero clu = ShopWorld.Clu;
-        start.SendMessage("OnTriggerEnter2D", clu.GetComponent<Collider2D>());
-        Engine.RunFrames(2);
-
-        clu.transform.position = new Vector3(-10f, 0f, 0f);          // at the base, where the offer stands
-        Collider2D offer = UnityEngine.Object.FindObjectOfType<SkipPlayerPhaseTrigger>().GetComponent<Collider2D>();
-        clu.heroTrigger.SendMessage("OnTriggerEnter2D", offer);
-        Pad.Press(InputManager.S.triggerAction);
-        Assert.StartsWith("Skip ahead for ", ShopWorld.Line());
-        Assert.Equal("Continue Return Skip", ShopWorld.Hints());      // Skip names the pause button, unbound on the keyboard
-    }
-
-    [Fact]
-    public void ABaseHitShowsTheLostTowerHeartEmptyBesideTheFullOne() {
-        TdLevel.Boot<EnemyLevel>(TDModes.TRIGGER, 1);
-        TowerDefenseBase tdBase = TdLevel.Base(-10f);
-        Engine.RunFrames(60);
-        EnemyLevelManager.S.StartTowerDefense(0);
-        Engine.RunFrames(2);
-        tdBase.SendMessage("OnTriggerEnter2D", TdLevel.Enemies()[0].GetComponent<Collider2D>());
-        Engine.RunFrames(70);                                         // the lost heart has faded
-        Image[] hearts = Array.FindAll(MenuManager.S.topBar.towerHealth.GetComponentsInChildren<Image>(), i => i.name.StartsWith("Heart"));
-        Assert.Equal(new[] { "TowerHeart", "TowerHeartEmpty" }, Array.ConvertAll(hearts, i => i.sprite.name));
-    }
-}
