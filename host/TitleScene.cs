@@ -97,7 +97,9 @@ public static class TitleScene {
         data.insaneDifficultyTextID = "Difficulty/Insane";
 
         PoolManager pool = Add<PoolManager>(Child("PoolManager", go.transform));
-        pool.skipPlayerPhaseTrigger = SkipPlayerPhasePrefab(prefabs);
+        SkipPlayerPhaseTrigger skip = HeroTriggerPrefab<SkipPlayerPhaseTrigger>("SkipPlayerPhaseTrigger", prefabs);   // the offer at a tower base to skip the player phase
+        skip.conversationID = 40;   // TD/SkipPlayerPhase: yes or no
+        pool.skipPlayerPhaseTrigger = skip.gameObject;
         pool.enemyArrowIndicator = Child("EnemyArrow", prefabs, typeof(SpriteRenderer));
         Add<EnemyIndicator>(pool.enemyArrowIndicator).arrowRender = pool.enemyArrowIndicator.GetComponent<SpriteRenderer>();
         pool.inputHintPrefab = Child("InputHint", prefabs, typeof(SpriteRenderer));
@@ -119,7 +121,7 @@ public static class TitleScene {
         DialogController dc = Add<DialogController>(dialogue);
         dc.canvasPrefab = DialogueCanvas(prefabs);
         dc.EmotePrefab = EmotePrefab(prefabs);
-        dc.startTDPrefab = StartTDPrefab(prefabs);
+        dc.startTDPrefab = HeroTriggerPrefab<TriggeredStartTD>("StartTDTrigger", prefabs).gameObject;   // the prompt a conversation puts on a character
         dc.confirmTextID = "Menu/Confirm";
         dc.cancelTextID = "Menu/Cancel";
         dc.switchTextID = "Menu/Switch";
@@ -166,26 +168,15 @@ public static class TitleScene {
         return go;
     }
 
-    /// <summary>The prompt a conversation puts on a character to start tower defence.</summary>
-    static GameObject StartTDPrefab(Transform prefabs) {
-        GameObject go = Child("StartTDTrigger", prefabs, typeof(BoxCollider2D));
+    /// <summary>A thing a hero walks up to and uses with the trigger button (the start-TD prompt, the skip offer): its trigger box and button hint.</summary>
+    static T HeroTriggerPrefab<T>(string name, Transform prefabs) where T : TriggeredObject {
+        GameObject go = Child(name, prefabs, typeof(BoxCollider2D));
         go.tag = "HeroTrigger";
         go.GetComponent<BoxCollider2D>().isTrigger = true;
         go.GetComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
-        Add<TriggeredStartTD>(go).spriteAnchor = Child("HintAnchor", go.transform).transform;
-        return go;
-    }
-
-    /// <summary>The offer at a tower base to skip the rest of the player phase, used like the start-TD prompt.</summary>
-    static GameObject SkipPlayerPhasePrefab(Transform prefabs) {
-        GameObject go = Child("SkipPlayerPhaseTrigger", prefabs, typeof(BoxCollider2D));
-        go.tag = "HeroTrigger";
-        go.GetComponent<BoxCollider2D>().isTrigger = true;
-        go.GetComponent<BoxCollider2D>().size = new Vector2(2f, 2f);
-        SkipPlayerPhaseTrigger skip = Add<SkipPlayerPhaseTrigger>(go);
-        skip.conversationID = 40;   // TD/SkipPlayerPhase: yes or no
-        skip.spriteAnchor = Child("HintAnchor", go.transform).transform;
-        return go;
+        T triggered = Add<T>(go);
+        triggered.spriteAnchor = Child("HintAnchor", go.transform).transform;
+        return triggered;
     }
 
     static GameObject DialogueCanvas(Transform prefabs) {
