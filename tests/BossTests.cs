@@ -225,7 +225,7 @@ public class BossTests : GameTest {
         Assert.True(boss.eyeLaserLeft.activeSelf);      // unlocked by wave 1
         Engine.RunFrames(30);                           // wave 2 unlocked the glub volley: it lands at Clu and a glub hatches
         Vector3 clu = HeroManager.S.heroes[0].transform.position;
-        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Enemy>(), e => e.transform.position == clu);
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Enemy>(), e => e.name == "SpearSoldier(Clone)" && e.transform.position == clu);   // hatched from the glub volley, not spawned by a wave
 
         Engine.RunFrames(40);
         TdLevel.KillAll();

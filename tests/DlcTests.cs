@@ -74,6 +74,7 @@ public class DlcTests : GameTest {
         Assert.NotEqual(panel.openStoreTextID, buttons[2].descriptionTextID);
         Title.Press(InputActionID.Move);
         Title.Press(InputActionID.UISubmit);                   // not owned: the store is asked for instead
+        Assert.Equal(3, dlc.dlcInfos.Count);
         Assert.Equal(new[] { 2 }, dlc.availableDLCs);          // the Kobo skin ships with the game
         Assert.Empty(DataManager.Instance.playerData.enabledDLCs);
         Assert.Null(clu.runtimeAnimatorController);
