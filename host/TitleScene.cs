@@ -222,6 +222,7 @@ public static class TitleScene {
         mm.menuInfos.Add(Menu(MenuType.WorldMap, WorldMapPrefab(prefabs)));
         mm.menuInfos.Add(Menu(MenuType.Equipment, EquipmentPrefab(prefabs)));
         mm.menuInfos.Add(Menu(MenuType.Leaderboard, LeaderboardPrefab(prefabs)));
+        mm.menuInfos.Add(Menu(MenuType.RelicViewer, RelicViewerPrefab(prefabs)));
         mm.pauseMenus.AddRange(new[] { MenuType.Settings, MenuType.Equipment, MenuType.SaveLoadMenu });
         foreach (ResourceTypes type in Enum.GetValues(typeof(ResourceTypes))) {
             mm.resourceSprites.Add(new MenuManager.ResourceInfo { type = type, textColor = Color.white });
@@ -803,6 +804,7 @@ public static class TitleScene {
         ui.freeTextID = "Shop/Free";
         ui.soldTextID = "Shop/Sold";
         ui.lockedTextID = "Shop/Locked";
+        ui.textHighlightColor = Selected;   // the item's name and cost in the shopkeeper's lines
         return go;
     }
 
@@ -917,6 +919,15 @@ public static class TitleScene {
         board.scoreColumnText = Label("Scores", go.transform, "");
         board.waveColumnText = Label("Waves", go.transform, "");
         board.highlightColor = Selected;   // the new row and the name's cursor
+        return go;
+    }
+
+    /// <summary>The relic viewer Dumb Kobo opens: the found relics' names and descriptions, and their count.</summary>
+    static GameObject RelicViewerPrefab(Transform prefabs) {
+        GameObject go = Child("RelicViewer", prefabs, typeof(Canvas));
+        RelicViewerUI ui = Add<RelicViewerUI>(go);
+        ui.relicsText = Label("Relics", go.transform, "");
+        ui.progressText = Label("Progress", go.transform, "");
         return go;
     }
 

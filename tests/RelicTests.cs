@@ -99,4 +99,33 @@ public class RelicTests : GameTest {
         Assert.Null(GameObject.Find("TrialKnight"));   // the Knight's Trial is beaten
         Assert.NotNull(GameObject.Find("TimeRift"));   // the Time Rift is still offered
     }
+
+    [Fact]
+    public void DumbKoboShowsTheFoundRelicsAndCancelGoesBackToPlay() {
+        CaravanScene.Play();
+        DataManager.Instance.currentGameData.OnRelicCollected(GearID);
+        TriggeredDumbKobo kobo = GameObject.Find("DumbKobo").GetComponent<TriggeredDumbKobo>();
+
+        ShopWorld.Use(kobo);
+        Engine.RunFrames(60);
+        Pad.Tap(InputManager.S.confirmActionID);   // the answers
+        Engine.RunFrames(60);
+        Pad.Down();                                // "The relics"
+        Pad.Tap(InputManager.S.confirmActionID);
+        Engine.RunFrames(60);
+        Pad.Tap(InputManager.S.confirmActionID);   // the conversation ends
+        Engine.RunFrames(60);
+        RelicViewerUI viewer = MenuManager.S.currentMenuGO.GetComponent<RelicViewerUI>();
+        Assert.Equal("Gear\nA gear from an old machine.\n", viewer.relicsText.text.Replace("\r", ""));   // not the Lantern, still unfound
+        Assert.Equal("Relics 1/4", viewer.progressText.text);
+
+        Pad.Tap(InputActionID.UICancel);
+        Engine.RunFrames(30);
+        Assert.False(viewer.gameObject.activeSelf);
+        Assert.False(MenuManager.S.isMenuOpen);
+        Pad.P1.SetAxis((int)InputActionID.Move, 1f);   // the hero runs on
+        Engine.RunFrames(2);
+        Assert.Equal(ShopWorld.Clu.runSpeed, ShopWorld.Clu.rigidBody2D.velocity.x);
+        Pad.P1.SetAxis((int)InputActionID.Move, 0f);
+    }
 }

@@ -79,6 +79,7 @@ public class ShopTests : GameTest {
         Assert.Equal("Select Return Back Escape", ShopWorld.Hints());   // the bottom bar's hints, with their keys
         Pad.Push(InputActionID.Move, 1f);                        // the Heavy Wrench, next to the turret upgrade
         Pad.Tap(InputActionID.UISubmit);        // asks to confirm
+        Assert.Equal("<color=#FFEB04>Heavy Wrench</color> for <color=#FFEB04>40 chips</color>? Press again to buy.", ShopWorld.Line());   // name and cost in the highlight
         Pad.Tap(InputActionID.UISubmit);        // buys
         Assert.Equal(10, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
         Assert.Contains((short)2, DataManager.Instance.currentGameData.unlockedWeapons);
