@@ -78,6 +78,14 @@ public static class LevelScene {
     public static DamageManager DamageManagerObject(Action<DamageManager> fill = null) {
         GameObject go = new GameObject("DamageManager");
         go.SetActive(false);
+        DamageManager damage = AddDamageManager(go);
+        if (fill != null) fill(damage);
+        go.SetActive(true);
+        return damage;
+    }
+
+    /// <summary>The DamageManager on go: the four status effects and the enemies' health bar prefab.</summary>
+    public static DamageManager AddDamageManager(GameObject go) {
         DamageManager damage = go.AddComponent<DamageManager>();
         damage.fireEffectParams = new FireStatusEffect { element = DamageElements.FIRE, triggerTag = "Fire" };
         damage.iceEffectParams = new BaseStatusEffect { element = DamageElements.ICE, triggerTag = "Ice" };
@@ -92,8 +100,6 @@ public static class LevelScene {
         progress.fillTransform = progress.fillSprite.transform;
         progress.fillTransform.SetParent(bar.transform, false);
         damage.enemyHealthBarPrefab = bar;
-        if (fill != null) fill(damage);
-        go.SetActive(true);
         return damage;
     }
 

@@ -55,20 +55,10 @@ static class TdLevel {
         GameObject go = new GameObject("Level");
         go.SetActive(false);
         if (RoomManager.S == null) go.AddComponent<RoomManager>();
-        DamageManager damage = go.AddComponent<DamageManager>();
-        damage.fireEffectParams = new FireStatusEffect { element = DamageElements.FIRE, triggerTag = "Fire" };
-        damage.iceEffectParams = new BaseStatusEffect { element = DamageElements.ICE, triggerTag = "Ice" };
-        damage.slowEffectParams = new SlowStatusEffect { element = DamageElements.SLOW, triggerTag = "Slow" };
-        damage.poisonEffectParams = new BaseStatusEffect { element = DamageElements.POISON, triggerTag = "Poison" };
-        damage.equipmentColorTintMappings = new List<EquipmentColor.TintMapping>();
+        DamageManager damage = LevelScene.AddDamageManager(go);
         damage.vignettePrefab = Prefab("Vignette");
         Part("Image", damage.vignettePrefab, typeof(Image));
         damage.offscreenIndicatorPrefab = HeroManager.S.offscreenIndicatorPrefab;   // the same prefab as the heroes' edge arrows
-        damage.enemyHealthBarPrefab = Prefab("HealthBar", typeof(SpriteRenderer));
-        ProgressBar bar = damage.enemyHealthBarPrefab.AddComponent<ProgressBar>();
-        bar.barSprite = damage.enemyHealthBarPrefab.GetComponent<SpriteRenderer>();
-        bar.fillSprite = Part("Fill", damage.enemyHealthBarPrefab, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
-        bar.fillTransform = bar.fillSprite.transform;
         GameObject room = Part("Room", go, typeof(BoxCollider2D));
         room.AddComponent<Room>().cameraBounds = room.GetComponent<BoxCollider2D>();
         room.GetComponent<BoxCollider2D>().size = new Vector2(40f, 20f);
