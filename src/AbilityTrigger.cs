@@ -60,6 +60,13 @@ public class ResourceMagnetAbility : BaseHeroAbility
 		_hero.subAbilityInputDownEvent -= OnSubAbilityInputDown;
 		_hero.subAbilityInputUpEvent -= OnSubAbilityInputUp;
 
+		if (checkRadiusCoroutine != null)
+		{
+			_hero.StopCoroutine(checkRadiusCoroutine);
+			checkRadiusCoroutine = null;
+		}
+		SetAuraActive(false);
+
 		if (auraFxGO != null) { Destroy(auraFxGO); }
 
 		if(_channeledResources != null) { _channeledResources.Clear(); }
