@@ -267,7 +267,7 @@ public class ActiveDoorControl : ActiveObject
     protected virtual void OpenDoor()
     {
         // Repeated opens during a move or after opening are ignored.
-        if (isOpenDoor || doorStatus == DoorState.Opening)
+        if ((isOpenDoor && transform.localPosition == openPosition) || doorStatus == DoorState.Opening)
             return;
 
         if (doorScript != null)
@@ -310,7 +310,7 @@ public class ActiveDoorControl : ActiveObject
         
         if (fadeDoor)
         {
-            gameObject.GetComponent<Collider2D>().enabled = false;
+            gameObject.GetComponent<Collider2D>().enabled = true;
             LeanTween.color(gameObject, Color.white, 1);
         }
         else
@@ -332,7 +332,13 @@ public class ActiveDoorControl : ActiveObject
     public void StopMoving()
     {
         SetState(DoorState.NotMoving);
-        if (_movingCoroutine != null) StopCoroutine(_movingCoroutine);
+        if (_movingCoroutine != null)
+        {
+            StopCoroutine(_movingCoroutine);
+            _movingCoroutine = null;
+            if (GameManager.S.currentGameStatus == GameStatuses.IN_GAME)
+                Time.timeScale = 1f;
+        }
     }
 
     /// <summary>
