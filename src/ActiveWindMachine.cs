@@ -137,7 +137,7 @@ public class ActiveWindMachine : ActiveObject
             }
             else if (machineType == MachineTypes.SWITCH_TURNBASED) //Reverse
             {
-                if (!isStartwithMachineOn)
+                if (!isCurrentMachineOn)
                 {
                     MachineOn();
                 }
@@ -171,7 +171,7 @@ public class ActiveWindMachine : ActiveObject
             {
                 MachineOn();
             }
-            else if(isCurrentMachineOn)
+            else if(!isStartwithMachineOn && isCurrentMachineOn)
             {
                 MachineOff();
             }
