@@ -127,7 +127,7 @@ public class AnimatedGrass : MonoBehaviour {
 
     void Update() {
         // renderer is offscreen, don't bother applying any effects
-        if (!spriteRenderer.isVisible) {
+        if (spriteRenderer != null && !spriteRenderer.isVisible) {
             return;
         }
 
