@@ -75,6 +75,7 @@ public class Buildable : MonoBehaviour
         }
 
         _originalLayer = gameObject.layer;
+        _freezePosX = transform.localPosition.x;
     }
 
     protected virtual void Start()
