@@ -931,7 +931,7 @@ public class CameraManager : MonoBehaviour
         var heroes = HeroManager.S.heroes;
         if (heroes.Count >= 2)
         {
-            heroMiddlePoint.SetPoints(heroes[0].transform, heroes[1].transform);
+            heroMiddlePoint.SetPoints(cameraPois[0] != null ? cameraPois[0] : heroes[0].transform, cameraPois[1] != null ? cameraPois[1] : heroes[1].transform);
             heroMiddlePoint.enabled = true;
         }
     }
