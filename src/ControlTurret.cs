@@ -60,8 +60,8 @@ public class ControlTurret : MonoBehaviour
 		StartCoroutine("FadeoutStamina");
 		TriggeredObject damager = gameObject.GetComponentInChildren <TriggeredObject>();
 		// Facing comes from the sign of the x scale, so a turret must be mirrored with a negative
-		// x scale to shoot left. A scale between 0 and 1 also counts as left.
-		if( transform.localScale.x >= 1 )
+		// x scale to shoot left. A scale of zero also counts as left.
+		if( transform.localScale.x > 0 )
 		{
 			weaponDirection = Directions.RIGHT;
 			// Assumes a TriggeredObject exists in the children; without one this line throws.
