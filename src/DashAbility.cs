@@ -104,13 +104,16 @@ public class DashAbility : BaseHeroAbility {
 
     IEnumerator ResetDashMovement() {
         var dashDirection = (int)_hero.direction;
-        // Only a backward dash (negative x) looks at the stick; holding a direction flips the hero
-        // and dashes opposite the stick, so pushing right gives dashDirection -1.
+        // Only a backward dash (negative x) looks at the stick; holding a direction turns the hero
+        // to face away from the stick, so pushing right gives dashDirection -1.
         if (dashVelocity.x < 0) {
             var xAxis = InputManager.S.GetPlayerAxis(_hero.playerIndex).x;
             if (Mathf.Abs(xAxis) > InputManager.S.heroInputThresholdX) {
-                _hero.Flip();
-                dashDirection = -(int)Mathf.Sign(xAxis);
+                var stickDirection = -(int)Mathf.Sign(xAxis);
+                if (stickDirection != dashDirection) {
+                    _hero.Flip();
+                    dashDirection = stickDirection;
+                }
             }
         }
 
