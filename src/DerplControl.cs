@@ -363,10 +363,12 @@ public class DerplControl : MonoBehaviour
             // Holding jump keeps vertical speed at jumpSpeed for jumpDuration. Hover then holds it
             // at levitateAccel for hoverTime. With defaults that is at most 1.4 + 1.2 = 2.6 s of
             // lift.
+            isAccelJump = true;
             _hoverCoroutine = StartCoroutine(HoverCoroutine(this.jumpDuration)); // hero can hover after jump a while
         }
-        else if (!grounded) // start levitate
+        else if (!grounded && !isAccelJump) // start levitate
         {
+            isAccelJump = true;
             _hoverCoroutine = StartCoroutine(HoverCoroutine());
         }
     }
@@ -575,7 +577,7 @@ public class DerplControl : MonoBehaviour
         }
 
         // use this to rectify position after level transition
-        _freezePosX = _transform.position.x;
+        _freezePosX = _transform.localPosition.x;
 
         rigidBody2D.constraints |= RigidbodyConstraints2D.FreezePositionX;
 
