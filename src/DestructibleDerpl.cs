@@ -137,9 +137,10 @@ public class DestructibleDerpl : DestructibleHealth {
 
         dmgTaken = collisionDestruct.GetDamage(); //get the damage > it will return with buffing damage already
 
-        // Instant death applies max HP, then the same hit's normal damage is applied again below.
+        // Instant death applies max HP and ends the hit here.
         if(collisionDestruct.isInstantDeath) {
             TakeDamage(health.maxHP);
+            return;
         }
         if (dmgTaken > 0 || collisionDestruct.isInstantDeath) {
             //getting knocked back
