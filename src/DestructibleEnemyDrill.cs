@@ -53,6 +53,11 @@ public class DestructibleEnemyDrill : DestructibleWeapon
         if (destructibleHealth != null && !drillObstacles.Contains(destructibleHealth))
         {
             drillObstacles.Add(destructibleHealth);
+            if (_drillCoroutine == null)
+            {
+                _drillCoroutine = StartCoroutine(DrillCoroutine());
+                drillEnemy.StopMovement();
+            }
         }
     }
 
