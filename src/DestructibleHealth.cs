@@ -81,7 +81,11 @@ public class DestructibleHealth : Destructible {
     /// </summary>
     public void GotDestroy()
     {
-        // Deals max HP as damage; this is skipped while invincible, so it does not always kill.
+        // Deals max HP as damage; the temporary post-hit invincibility is lifted first so it still kills.
+        if (_invincibleCoroutine != null)
+        {
+            _isInvincible = false;
+        }
         TakeDamage(health.maxHP);
     }
 
