@@ -385,6 +385,7 @@ public class DestructibleHero : DestructibleHealth
 		while(_slowWeaponDestructible != null || _slowFieldDestructibles.Count > 0)
 		{
 			yield return null;
+			_slowFieldDestructibles.RemoveAll(sf => sf == null || !sf.gameObject.activeInHierarchy);
 		}
 		hero.ResetRunSpeed();
 		hero.ResetJumpSpeed();
