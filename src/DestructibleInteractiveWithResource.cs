@@ -63,6 +63,8 @@ public class DestructibleInteractiveWithResource : DestructibleInteractive {
 		}
 
 		isDie = false;
+
+		objectTrigger.enabled = true;
 	}
 	
 }
