@@ -17,6 +17,8 @@ public class DestructibleWeaponPetrify : DestructibleWeaponEquipment
         if (colObj.layer == Layers.Enemy)
         {
             DestructibleEnemy destructibleEnemy = Destructible.TryGetDestructible(colObj) as DestructibleEnemy;
+            if (destructibleEnemy == null)
+                return;
 
             //Just do a simple hit effect
             PlayHitEffect(1.0f);
