@@ -97,10 +97,12 @@ public class DoorCollideCheck : MonoBehaviour
 	{
 	    if (((1 << coll.gameObject.layer) & checkLayer) != 0)
 		{
-	        // Exits while the door rests are not recorded, so an obstacle can stay listed after it
-	        // leaves.
-	        if (doorStatus == DoorState.NotMoving)
+	        // A listed obstacle is dropped on exit even while the door rests, so it does not stay listed
+	        // after it leaves.
+	        bool wasListed = closePathObstacle.Remove(coll.gameObject) | openPathObstacle.Remove(coll.gameObject);
+	        if (doorStatus == DoorState.NotMoving && !wasListed)
                 return;
+			if (coll.contacts.Length > 0)
 			switch (moveDirection)
 			{
 			case DoorSwitchDirections.DOWN:
