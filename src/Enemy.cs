@@ -335,6 +335,10 @@ public class Enemy : MonoBehaviour, IWindEffect, IBubbleEffect, ITornadoEffect
     {
         // Clear the GameObject list of heroes because we're turning around
         targets.Clear();
+        foreach (Hero hero in _targetedHeroes) {
+            if (hero != null) hero.faintEvent -= OnHeroFaint;
+        }
+        _targetedHeroes.Clear();
         if (frontViewField != null) frontViewField.targets.Clear();
         if (rearViewField != null) rearViewField.targets.Clear();
 
@@ -580,6 +584,7 @@ public class Enemy : MonoBehaviour, IWindEffect, IBubbleEffect, ITornadoEffect
         }
         else
         {
+            isMovementOverride = true;
             rigidBody2D.velocity = force;
             Invoke("ResetVars", responseTime);
         }
@@ -649,7 +654,11 @@ public class Enemy : MonoBehaviour, IWindEffect, IBubbleEffect, ITornadoEffect
         // Coroutines cannot start on an inactive object, so destruction is skipped when the enemy
         // is already inactive.
         if (gameObject.activeInHierarchy) {
-            StartCoroutine(Destructible.DoDestroy(destructible.rootTransform));
+            if (destructible != null) {
+                StartCoroutine(Destructible.DoDestroy(destructible.rootTransform));
+            } else {
+                Destroy(gameObject);
+            }
         }
     }
 
