@@ -156,7 +156,7 @@ public class EnemyBeastSandWorm : Enemy
         }
 
         // Speed up when chasing.
-        speedH = Mathf.Min(originSpeed + senseViewField.targets.Count * changeSpeedRate, chaseSpeed);
+        speedH = resting ? restSpeedH : Mathf.Min(originSpeed + senseViewField.targets.Count * changeSpeedRate, chaseSpeed);
     }
 
     /// <summary>
