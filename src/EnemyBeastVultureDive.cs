@@ -207,13 +207,14 @@ public class EnemyBeastVultureDive : Enemy
             case VultureState.Caw:
             cawTimeCounter += Time.deltaTime;
             // Once the caw time is up this keeps running while in Caw; cawTimeCounter is set to 0
-            // only before the next dive.
+            // when the caw ends.
             if (cawTimeCounter > cawTime)
             {
                 if (attackTarget == null)
                 {
                     // Go Back
                     HoverBack();
+                    cawTimeCounter = 0;
                 }
                 else if (isDiveReturn)
                 {
