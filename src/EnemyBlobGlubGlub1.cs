@@ -93,9 +93,9 @@ public class EnemyBlobGlubGlub1 : EnemyGround {
             rigidBody2D.velocity = v;
         }
 
-        // A jump cuts the digest short. FinishDigest resets the counter through ResetVars, so this
+        // A jump cuts the digest short by filling the counter. FinishDigest resets the counter through ResetVars, so this
         // runs only once per digest.
-        if (digestTimeCounter >= digestTime || isJump)
+        if (isDigest && digestTimeCounter >= digestTime)
         {
             if (digestBuilding != null)
             {
@@ -107,6 +107,10 @@ public class EnemyBlobGlubGlub1 : EnemyGround {
             }
 
             FinishDigest();
+            if (isJump)
+            {
+                isMovementOverride = true;
+            }
         }
 
         if (isDigest)
@@ -254,6 +258,10 @@ public class EnemyBlobGlubGlub1 : EnemyGround {
     public void Jump(Vector2 force)
     {
         anim.SetBool("Jump", true);
+        if (isDigest)
+        {
+            digestTimeCounter = digestTime;
+        }
         isJump = true;
         isMovementOverride = true;
         rigidBody2D.velocity = force;
