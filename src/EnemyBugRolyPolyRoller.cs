@@ -57,11 +57,12 @@ public class EnemyBugRolyPolyRoller : EnemyGround
 	{
 		_currentSpeedRate = rate;
 
-		// Charging and Cooldown leave speedH as it is before the rate is applied, so the rate
-		// multiplies the current speed again.
+		// Charging and Cooldown use the walking speed as the base before the rate is applied.
 		switch (_state)
 		{
 			case EnemyState.Walking:
+			case EnemyState.Charging:
+			case EnemyState.Cooldown:
 				speedH = originSpeed;
 				break;
 			case EnemyState.Rolling:
