@@ -105,6 +105,7 @@ public class EnemyBugSpiderVerticle : Enemy {
 
             if(fracJourney >= 1f) {
                 ReachTarget();
+                yield break;
             }
         }
     }
