@@ -29,8 +29,8 @@ public class EnemyCentipede : EnemyFlying {
     protected override void Start() {
         base.Start();
         StopEnemy();
-        // NameToLayer yields a layer index, not a mask; the result is cast straight to LayerMask.
-        this.unattackableLayer = (LayerMask)LayerMask.NameToLayer("Nothing");
+        // An empty mask leaves no layer unattackable.
+        this.unattackableLayer = (LayerMask)0;
         DoAttack();
     }
 
