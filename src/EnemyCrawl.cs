@@ -327,7 +327,8 @@ public class EnemyCrawl : EnemyGround, IViewField
     protected virtual void EnemyDrop()
     {
         // Stops any unfinished turn so it cannot keep moving the body after the drop.
-        StopCoroutine(_rotateCoroutine);
+        if (_rotateCoroutine != null)
+            StopCoroutine(_rotateCoroutine);
 
         isRotating = false;
         justRotate = false;
