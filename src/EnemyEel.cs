@@ -84,17 +84,17 @@ public class EnemyEel : EnemyFlying
 
     protected override void CheckHitObject(Collision2D collision)
     {
-        if (_prevColliders.Contains(collision.collider))
-            return;
-
         // Colliders are only remembered within one frame, so the same collider is handled once per
         // frame and again in a later frame.
         if (_lastCollisionFrame != Time.frameCount)
         {
             _prevColliders.Clear();
-            _prevColliders.Add(collision.collider);
         }
         _lastCollisionFrame = Time.frameCount;
+
+        if (_prevColliders.Contains(collision.collider))
+            return;
+        _prevColliders.Add(collision.collider);
 
         if (!isRandomMove)
         {
@@ -185,7 +185,7 @@ public class EnemyEel : EnemyFlying
             boundNormal = Vector2.up;
         }
 
-        if (boundNormal != Vector2.zero)
+        if (boundNormal != Vector2.zero && Vector2.Dot(moveDirection, boundNormal) < 0f)
         {
             UpdateMoveDirection(boundNormal);
             if (moveDirection.x * (int)direction < 0)
