@@ -25,6 +25,7 @@ public class EnemyGiantCentipede : EnemyFlying, IViewField {
     protected float AirRotateAngle;
     protected float AirRotateAngleOrignal;
     float AirRotateAngleCount;
+    float AirExtraAngle;
 
     protected bool isExtraAngle;
 
@@ -193,10 +194,11 @@ public class EnemyGiantCentipede : EnemyFlying, IViewField {
                     extraAngle = Vector2.Angle(target_direction, moveDirection);
                 }
             }
+            AirExtraAngle = extraAngle;
         }
 
         // Finishing the extra turn ends this leg.
-        if (isExtraAngle &&  Mathf.Abs(AirRotateAngleCount) >= 360 + extraAngle) {
+        if (isExtraAngle &&  Mathf.Abs(AirRotateAngleCount) >= 360 + AirExtraAngle) {
             isExtraAngle = false;
             AirRotateAngleCount = 0;
             isTurning = false;
