@@ -386,7 +386,9 @@ public class EnemyMechGiantPebble : EnemyGround {
 			yield return new WaitForSeconds(throwEnemyCDTime - timeElapsed);
 		}
 
-		throwEnemyViewField.enabled = true;
+		if (throwEnemyViewField != null) {
+			throwEnemyViewField.enabled = true;
+		}
 		_resetCoroutine = null;
 	}
 
