@@ -98,7 +98,7 @@ public class EnemyMillipede : EnemyCrawl {
 
         base.GroundCheck();
 
-        if (!isRotating && wasOnDiagonal != isOnDiagonalPlatform) {
+        if (hasBodyParts && !isRotating && wasOnDiagonal != isOnDiagonalPlatform) {
             Vector3 currentPosition = transform.position;
             AddKeyPointAt(currentPosition, currentPosition);
         }
@@ -107,8 +107,10 @@ public class EnemyMillipede : EnemyCrawl {
     public override void Land() {
         base.Land();
 
-        Vector3 currentPosition = transform.position;
-        AddKeyPointAt(currentPosition, currentPosition);
+        if (hasBodyParts) {
+            Vector3 currentPosition = transform.position;
+            AddKeyPointAt(currentPosition, currentPosition);
+        }
     }
 
     /// <summary>
@@ -229,7 +231,7 @@ public class EnemyMillipede : EnemyCrawl {
     }
 
     protected override void OnFinishRotating(bool isCorner) {
-        if (!isCorner) { // we changed direction on ground only
+        if (!isCorner && hasBodyParts) { // we changed direction on ground only
             Vector3 currentPosition = transform.position;
             AddKeyPointAt(currentPosition, currentPosition);
         }
