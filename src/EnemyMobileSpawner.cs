@@ -103,7 +103,7 @@ public class EnemyMobileSpawner : EnemyGround
 
         // Spawning goes on as long as any target is in view; when the cap is reached it only waits
         // and clears out destroyed enemies.
-        while (frontViewField.targets.Count > 0)
+        while (_state == EnemyState.Spawning && frontViewField.targets.Count > 0)
         {
             if (_spawnedEnemies.Count < maxSpawnedEnemies)
             {
@@ -112,6 +112,8 @@ public class EnemyMobileSpawner : EnemyGround
 
                 foregroundSprite.SetActive(true);
                 yield return new WaitForSeconds(spawningDuration);
+                if (_state != EnemyState.Spawning)
+                    yield break;
 
                 GameObject enemyGO = GameObject.Instantiate(enemySpawnPrefab, enemySpawnAnchor.position, Quaternion.identity);
                 _spawnedEnemies.Add(enemyGO);
@@ -132,6 +134,8 @@ public class EnemyMobileSpawner : EnemyGround
             _spawnedEnemies.RemoveAll(enemy => { return enemy == null; });
         }
 
+        if (_state != EnemyState.Spawning)
+            yield break;
         _state = EnemyState.Walking;
         if (anim != null)
             anim.SetBool(kAnimParam_Idle, false);
@@ -141,8 +145,8 @@ public class EnemyMobileSpawner : EnemyGround
     protected override void SeeFrontTargetIn(GameObject target)
     {
         // A coroutine is already running while in the Spawning state, so seeing another target
-        // does not start a second one.
-        if (_state != EnemyState.Spawning)
+        // does not start a second one; a dying vehicle does not start one either.
+        if (_state == EnemyState.Walking)
             StartCoroutine(SpawningCoroutine());
     }
 
