@@ -25,6 +25,7 @@ public class EnemySoldierMedic1 : EnemyGround, IViewField {
     IEnumerator CheckEnemyHealth() {
         isCheckEnemyHealth = true;
         while (!isAttacking && targets.Count != 0) {
+            enemyList.RemoveAll(e => e == null);
             for (int i = 0; i < enemyList.Count; i++) {
                 if(enemyList[i].IsGetDamage()) {
                     Attack();
@@ -101,6 +102,11 @@ public class EnemySoldierMedic1 : EnemyGround, IViewField {
 
     public void SeeTargetOut(int viewFieldNum, GameObject target) {
         TryRemoveTarget(target);
+        // A polling ViewField reports its exit with a null target.
+        var destructible = target != null ? Destructible.TryGetDestructible(target) as DestructibleEnemy : null;
+        if (destructible != null) {
+            enemyList.Remove(destructible);
+        }
         // Losing the last target mid-heal aborts it; canHeal stays true, so no cooldown is
         // started.
         if (isAttacking && targets.Count == 0) {
