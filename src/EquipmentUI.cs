@@ -120,8 +120,8 @@ public class EquipmentUI : MonoBehaviour
         // Two panels per row. Example: 3 active heroes give 2 rows.
         numRows = Mathf.CeilToInt(numActivePanels / 2.0f);
 
-        // Rows are created only once, so the row count is fixed by the heroes present the first
-        // time the menu opens.
+        // Rows are rebuilt each time the menu opens, so the row count follows the heroes present now.
+        _allCardsByRow.Clear();
         if (_allCardsByRow.Count == 0)
         {
             for (int i = 0; i < numRows; i++)
