@@ -16,6 +16,8 @@ public class GameDataSlotUI : MonoBehaviour
     public Transform heartsParent;
 
     private bool _isEmpty;
+    private bool _backdropColorCaptured;
+    private Color _backdropColorDefault;
 
     public bool isEmpty
     {
@@ -83,6 +85,12 @@ public class GameDataSlotUI : MonoBehaviour
 
     public void SetSelected(MenuLoadGame menu, bool isSelected)
     {
+        if (!_backdropColorCaptured)
+        {
+            _backdropColorDefault = cardBackdrop.color;
+            _backdropColorCaptured = true;
+        }
+
         if (isSelected)
         {
             panel.color = menu.panelColorHighlight;
@@ -96,6 +104,7 @@ public class GameDataSlotUI : MonoBehaviour
         {
             panel.color = menu.panelColorDefault;
             cardBackdrop.sprite = menu.cardSpriteDefault;
+            cardBackdrop.color = _backdropColorDefault;
             cardIcon.color = menu.iconColorDefault;
 
             titleLabel.color = menu.textColorDefault;
