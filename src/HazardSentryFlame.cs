@@ -81,8 +81,8 @@ public class HazardSentryFlame : ActiveObject
 		if(currentTriggerSwitch > 0)
 			currentTriggerSwitch--;
 		
-		// Any deactivation while the count is at or below switchNumber stops the flame.
-		if(currentTriggerSwitch <= switchNumber)
+		// Any deactivation that leaves the count below switchNumber stops the flame.
+		if(currentTriggerSwitch < switchNumber)
 		{
 			FinishFire();
 		}
