@@ -66,7 +66,7 @@ public class HazardSentryLaser : ActiveObject
 
 		// Switch-driven lasers wait for ActiveTrigger; the others start by themselves after
 		// startDelay.
-		if(machineType == MachineTypes.WHILE_IN_RANGE || machineType == MachineTypes.TIME_BASED)
+		if(machineType == MachineTypes.WHILE_IN_RANGE || machineType == MachineTypes.TIME_BASED || machineType == MachineTypes.ALWAYS)
 			TryStartFire(startDelay);
 	}
 
@@ -122,7 +122,7 @@ public class HazardSentryLaser : ActiveObject
 	
 	private void TryFinishFire()
     {
-		if(!isFire)
+		if(!isFire && _fireCoroutine == null)
 			return;
 
 		// Only the interval loop is stopped here; its handle is cleared so the next trigger can
