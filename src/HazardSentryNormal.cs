@@ -97,9 +97,10 @@ public class HazardSentryNormal : ActiveObject {
         ++currentTriggerSwitch;
         if (currentTriggerSwitch >= switchNumber) {
             FireProjectile();
-            // The immediate shot plus a repeat starting at delay 0 fires twice on the first frame;
-            // each call past the threshold adds another repeating invoke.
-            InvokeRepeating("FireProjectile", 0, fireInterval);
+            // The immediate shot is followed by a single repeat one interval later, replacing any
+            // earlier repeating invoke.
+            CancelInvoke("FireProjectile");
+            InvokeRepeating("FireProjectile", fireInterval, fireInterval);
         }
     }
 
