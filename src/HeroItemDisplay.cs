@@ -23,6 +23,10 @@ public class HeroItemDisplay : MonoBehaviour
 	{
 		// Reset is also called by Unity when the component is added or reset in the editor, before
 		// Awake has run there, so the renderer fields may still be unset.
+		if (itemRenderer == null || banRenderer == null || selectedRenderer == null)
+		{
+			Awake();
+		}
 		SetSprite(null);
 		SetBan(false);
         SetSelected(false);
