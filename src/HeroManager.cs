@@ -1021,7 +1021,7 @@ public class HeroManager : MonoBehaviour {
 			nameToNpcMap.Remove(npcName);
 		}
 
-		if (npcType != HeroTypes.NONE && _typeToNpcMap.ContainsKey(npcType)) {
+		if (npcType != HeroTypes.NONE && _typeToNpcMap.ContainsKey(npcType) && _typeToNpcMap[npcType] == npc) {
 			_typeToNpcMap.Remove(npcType);
 		}
 	}
