@@ -283,18 +283,18 @@ public class HeroSelectingMenu : MonoBehaviour {
 
 		// Vertical input wins: a diagonal is tried first, then the straight slot; empty slots are
 		// skipped and the selection stays as it was.
-		if (axis.y > 0.0f) {
-			if (axis.x > 0 && skillSlotMap[MenuSlot.UpRight] != null) {
+		if (verticalMoved && axis.y > 0.0f) {
+			if (horizontalMoved && axis.x > 0 && skillSlotMap[MenuSlot.UpRight] != null) {
 				selectedSlot = MenuSlot.UpRight;
-			} else if (axis.x < 0 && skillSlotMap[MenuSlot.UpLeft] != null) {
+			} else if (horizontalMoved && axis.x < 0 && skillSlotMap[MenuSlot.UpLeft] != null) {
 				selectedSlot = MenuSlot.UpLeft;
 			} else if (skillSlotMap[MenuSlot.Up] != null) {
 				selectedSlot = MenuSlot.Up;
 			}
-		} else if (axis.y < 0) {
-			if (axis.x > 0 && skillSlotMap[MenuSlot.DownRight] != null) {
+		} else if (verticalMoved && axis.y < 0) {
+			if (horizontalMoved && axis.x > 0 && skillSlotMap[MenuSlot.DownRight] != null) {
 				selectedSlot = MenuSlot.DownRight;
-			} else if (axis.x < 0 && skillSlotMap[MenuSlot.DownLeft] != null) {
+			} else if (horizontalMoved && axis.x < 0 && skillSlotMap[MenuSlot.DownLeft] != null) {
 				selectedSlot = MenuSlot.DownLeft;
 			} else if (skillSlotMap[MenuSlot.Down] != null) {
 				selectedSlot = MenuSlot.Down;
