@@ -21,9 +21,12 @@ public class HeroWeaponBoomerangShuriken : HeroWeaponProjectile, IEquipmentwithA
 	}
 
 	public override void Fire(float curCharge, bool sweetSpot) {
+		// Remove any missing shurikens from the list
+		_activeShurikens.RemoveAll(s => s == null);
+
 		// On manual recall, or with too many shurikens out, call them all back
 		//		and refund the stamina
-		if (manualRecall || _activeShurikens.Count > maxActiveShurikens) {
+		if ((manualRecall && _activeShurikens.Count > 0) || _activeShurikens.Count > maxActiveShurikens) {
 			Attack();
 			controlHero.FinishAim();
 			controlHero.stamina.IncreaseStamina(staminaAttackCost);		// Refund stamina
@@ -35,9 +38,6 @@ public class HeroWeaponBoomerangShuriken : HeroWeaponProjectile, IEquipmentwithA
 		// Store parameters for the fire animation event
 		this.curCharge = curCharge;
 		this.sweetSpot = sweetSpot;
-
-		// Remove any missing shurikens from the list
-		_activeShurikens.RemoveAll(s => s == null);
 
 		// Fade out the oldest shuriken when at the limit
 		if (_activeShurikens.Count >= maxActiveShurikens) {
@@ -102,7 +102,9 @@ public class HeroWeaponBoomerangShuriken : HeroWeaponProjectile, IEquipmentwithA
 	/// </summary>
 	public void Attack() {
 		foreach (ProjectileBoomerang_Lerp projectile in _activeShurikens) {
-			projectile.FlyBack();
+			if (projectile != null) {
+				projectile.FlyBack();
+			}
 		}
 	}
 
