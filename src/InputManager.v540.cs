@@ -1131,8 +1131,8 @@ public class InputManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Hands the joystick to players that have no joystick, and records each assignment. Returns
-    /// the last player given it, or null if every player already had a pad.
+    /// Hands the joystick to the first player that has no joystick, and records the assignment.
+    /// Returns that player, or null if every player already had a pad.
     /// </summary>
     private Player AssignJoystickToNextOpenPlayer(Joystick joystick) {
         Player next = null;
@@ -1149,6 +1149,7 @@ public class InputManager : MonoBehaviour {
             }
             Debug.Log(joystick.name + " assigned to " + player.name+" by InputManager");
             next = player;
+            break;
         }
         return next;
     }

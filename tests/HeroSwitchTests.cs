@@ -58,8 +58,10 @@ public class HeroSwitchTests : GameTest {
     public void APluggedInPadBringsInPlayerTwoAndUnpluggingItShowsAPopupWhoseChoiceResumesPlay() {
         HeroWorld.Play(true);
         Hero clu = HeroWorld.Clu, bart = HeroWorld.Bart;
+        Rewired.ReInput.ConnectJoystick("Gamepad");                   // the first pad goes to player 1
         Rewired.Joystick pad = Rewired.ReInput.ConnectJoystick("Gamepad");
         Engine.RunFrames(2);
+        Assert.Equal(2, InputManager.S.playerCount);
         Rewired.Player p2 = Rewired.ReInput.players.GetPlayer(1);
         p2.SetAxis((int)InputActionID.Move, 1f);
         Engine.RunFrames(2);

@@ -62,6 +62,7 @@ public class PauseMenuTests : GameTest {
         LevelScene.Play();
         Pad.Press(InputActionID.Start);                          // paused once and resumed
         Pad.Press(InputActionID.UICancel);
+        Rewired.ReInput.ConnectJoystick("Gamepad");                 // player 1 takes the first pad
         Rewired.Joystick pad = Rewired.ReInput.ConnectJoystick("Gamepad");   // player 2 plugs in
         Engine.RunFrames(2);
         Rewired.ReInput.DisconnectJoystick(pad.id);                 // and unplugs: the popup
