@@ -22,5 +22,7 @@ public class InteractiveFallingObject : DestructibleInteractive
         // Moves it to the world origin and back to kinematic, ready to be placed again.
         transform.position = new Vector2(0, 0);
         GetComponent<Rigidbody2D>().isKinematic = true;
+        GetComponent<Rigidbody2D>().velocity = Vector2.zero;
+        GetComponent<Rigidbody2D>().angularVelocity = 0f;
     }
 }
