@@ -84,7 +84,10 @@ public class InteractiveSpiderWebVertical : Interactive, ISpiderWeb
         else if (other.gameObject.CompareTag("Grenade"))
         {
             // Grenades stick in the web instead of falling through it.
-            other.gameObject.GetComponent<Rigidbody2D>().isKinematic = true;
+            Rigidbody2D grenadeBody = other.gameObject.GetComponent<Rigidbody2D>();
+            grenadeBody.isKinematic = true;
+            grenadeBody.velocity = Vector2.zero;
+            grenadeBody.angularVelocity = 0f;
         }
     }
 
