@@ -10,6 +10,7 @@ public class InteractiveTorchSwitch : InteractiveTorch
     public float reactivateTime;
     public ActiveObject[] activeObjects;
     protected Collider2D interactiveCollider;
+    private bool targetsTriggered;
 
     [FMODUnity.EventRef]
     public string sfx_switchActive = "event:/prop/button_press";
@@ -33,6 +34,7 @@ public class InteractiveTorchSwitch : InteractiveTorch
 
     protected virtual void ActiveTargetObjects()
     {
+        targetsTriggered = true;
         foreach (ActiveObject activeObject in activeObjects)
         {
             activeObject.ActiveTrigger();
@@ -49,7 +51,7 @@ public class InteractiveTorchSwitch : InteractiveTorch
         }
         else
         {
-            Reactivate();
+            // Reactivated when the fire is extinguished.
         }
     }
 
@@ -63,9 +65,17 @@ public class InteractiveTorchSwitch : InteractiveTorch
     public override void FireExtinguish()
     {
         base.FireExtinguish();
-        foreach (ActiveObject activeObject in activeObjects)
+        if (targetsTriggered)
         {
-            activeObject.DeactiveTrigger();
+            targetsTriggered = false;
+            foreach (ActiveObject activeObject in activeObjects)
+            {
+                activeObject.DeactiveTrigger();
+            }
+        }
+        if (!isOneTimeSwitch && !isTimeBaseSwitch)
+        {
+            Reactivate();
         }
     }
 }
