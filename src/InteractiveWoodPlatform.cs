@@ -288,5 +288,8 @@ public class InteractiveWoodPlatform : DestructibleInteractive
             if (wood != null && wood != this)
                 wood.CatchFire();
         }
+
+        // allow spreading again once this platform revives
+        spreadFireToAdjacent = true;
     }
 }
