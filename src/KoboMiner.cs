@@ -5,6 +5,7 @@ public class KoboMiner : KoboNormal
 {
     protected DestructibleInteractiveWithResource _targetResource;
     public float miningInterval = 5f;
+    private Coroutine _miningRoutine;
 
     protected void OnTriggerEnter2D(Collider2D other)
     {
@@ -20,7 +21,11 @@ public class KoboMiner : KoboNormal
         {
             _targetResource = resource;
             StopMovement();
-            StartCoroutine(MineResource());
+            if(_miningRoutine != null)
+            {
+                StopCoroutine(_miningRoutine);
+            }
+            _miningRoutine = StartCoroutine(MineResource());
         }
     }
 
