@@ -660,6 +660,14 @@ public class KoboNormal : MonoBehaviour, IWindEffect, IBubbleEffect
         {
             koboShadow.enabled = false;
         }
+        if (windFields.Count > 0)
+        {
+            SliderJoint2D sj = GetComponent<SliderJoint2D>();
+            if (sj != null)
+            {
+                sj.enabled = true;
+            }
+        }
         windFields.Clear();// avoid conflict among multi bubbles&windfields
         StopMovement();
     }
