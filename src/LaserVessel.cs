@@ -10,6 +10,7 @@ public class LaserVessel : MonoBehaviour {
 
     private bool isCharging;
     private bool isFullCharge;
+    private bool isPlatformActive;
     private float curCharge;
 
     public float fullChargeTime = 3.0f;//charge full time
@@ -42,12 +43,20 @@ public class LaserVessel : MonoBehaviour {
     }
 
     private void ActivePlatform() {
+        if (isPlatformActive) {
+            return;
+        }
+        isPlatformActive = true;
         foreach (ActiveObject script in platforms) {
             script.ActiveTrigger();
         }
     }
 
     private void DeactivePlatform() {
+        if (!isPlatformActive) {
+            return;
+        }
+        isPlatformActive = false;
         foreach (ActiveObject script in platforms) {
             script.DeactiveTrigger();
         }
@@ -97,7 +106,7 @@ public class LaserVessel : MonoBehaviour {
             chargeBar.localScale = new Vector3(0.16f, (curCharge / fullChargeTime) * 0.75f, 1.0f);
             yield return null;
         }
-        // Platforms are deactivated only after the charge reaches zero, even if they were never
+        // Platforms are deactivated only after the charge reaches zero, and only if they were
         // activated.
         DeactivePlatform();
     }
