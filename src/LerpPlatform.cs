@@ -30,7 +30,7 @@ public class LerpPlatform : MonoBehaviour {
         while (fracJourney < 1) {
             // Translate by the difference, which amounts to setting the world position to the lerp
             // point.
-            transform.Translate(Vector3.Lerp(moveStartPoint, moveEndPoint, fracJourney) - transform.position);
+            transform.Translate(Vector3.Lerp(moveStartPoint, moveEndPoint, fracJourney) - transform.position, Space.World);
             distCovered = (Time.time - startTime) * movingSpeed;
             fracJourney = distCovered / journeyLength;
             if (fracJourney >= 1) {
