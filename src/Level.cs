@@ -260,7 +260,7 @@ public class Level : MonoBehaviour {
                         ", actual: "+count
                     );
                     bool[] areaObjectLog2 = new bool[count];
-                    areaObjectLog.CopyTo(areaObjectLog2, 0);
+                    Array.Copy(areaObjectLog, areaObjectLog2, Math.Min(areaObjectLog.Length, count));
                     areaObjectLog = areaObjectLog2;
                     levelSaveData.areaObjectLog = areaObjectLog2;
                 }
