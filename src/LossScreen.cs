@@ -44,6 +44,7 @@ public class LossScreen : MonoBehaviour
             return;
         }
         _currentButtonIdx = 0;
+        _isClosing = false;
         InitButtons();
         UpdateButtons();
 
