@@ -206,7 +206,8 @@ public class MenuInventoryHeroHelper {
         button.data = data;
         if (data != null) {
             button.spriteRender.sprite = data.sprite;
-            bool hideHighlight = true;
+            // A skill already placed in a skill slot is dimmed, and the rest stay white.
+            bool hideHighlight = inventoryUI.skillButtons.Any(b => b.data == data);
             button.spriteRender.color = hideHighlight ? MenuInventory.kGreyoutColor : Color.white;
         } else {
             button.spriteRender.sprite = null;
