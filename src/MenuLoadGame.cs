@@ -184,6 +184,7 @@ public class MenuLoadGame : MonoBehaviour
         _optionPanelIndex = -1;
 
         UpdateDifficultyPanel();
+        _selectedPanelPos = GetNewPosition(Vector2.zero);
         UpdateGameData();
         UpdateSelectedHighlight();
         UpdateDescription();
@@ -560,6 +561,7 @@ public class MenuLoadGame : MonoBehaviour
 
     void OnNewGameDifficultySelected(DifficultyMode difficulty)
     {
+        _startNewGameState = StartNewGameState.None;
         Close();
         Singleton<MetricsManager>.Instance.OnStartGame(true, difficulty);
 
