@@ -284,11 +284,11 @@ public class MenuManager : MonoBehaviour {
 	/// <param name="menuType">Menu type.</param>
 	public void OpenMenu(MenuType menuType) {
 		var menuInfo = GetMenuInfo(menuType);
-		OpenMenu(menuInfo.GetInstance());
-
+		// Hidden first, so a pause menu's top bar set up by OpenMenu stays shown.
 		if (_topBar != null) {
 			_topBar.SetVisible(false);
 		}
+		OpenMenu(menuInfo.GetInstance());
 	}
 
 	/// <summary>
@@ -500,7 +500,7 @@ public class MenuManager : MonoBehaviour {
 					menuCanvas.sortingOrder = nextOrder;
 					nextOrder++;
 				} else {
-					nextOrder = menuCanvas.sortingOrder;
+					nextOrder = menuCanvas.sortingOrder + 1;
 				}
 			}
 		}
@@ -510,7 +510,7 @@ public class MenuManager : MonoBehaviour {
 				dialogueCanvas.sortingOrder = nextOrder;
 				nextOrder++;
 			} else {
-				nextOrder = dialogueCanvas.sortingOrder;
+				nextOrder = dialogueCanvas.sortingOrder + 1;
 			}
 		}
 		if(_hudCanvas != null && _hudCanvas.sortingOrder < nextOrder) {
