@@ -84,6 +84,8 @@ public class Movement : MonoBehaviour {
 		if (animator != null) {
 			animator.SetFloat(kAnimParam_Speed, 0f);
 		}
+		// Deactivation stops running coroutines, so the handle no longer refers to a live one.
+		_followCoroutine = null;
 	}
 
 
