@@ -133,10 +133,14 @@ public class MovingPlatform : ActiveObject {
             return;
         }
 
-        // The stopped handle is not cleared, so callers checking isMoving still see a move running
-        // until OnReachedTarget restarts one.
+        // The stopped handle is cleared and its sound stopped, so callers checking isMoving see the
+        // platform as idle unless OnReachedTarget starts a new move.
         if(_moveCoroutine != null) {
             StopCoroutine(_moveCoroutine);
+            _moveCoroutine = null;
+            if (movingSound != null) {
+                movingSound.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+            }
         }
 
         _currIndex = index;
@@ -257,13 +261,13 @@ public class MovingPlatform : ActiveObject {
         // The handle is cleared before OnReachedTarget, because that may start the next move and
         // set a new handle.
         _moveCoroutine = null;
-        OnReachedTarget();
 
-        // Stopped after OnReachedTarget, so a chained move that restarted the sound has it stopped
-        // as well.
+        // Stopped before OnReachedTarget, so a chained move that restarts the sound keeps it
+        // playing.
         if (movingSound != null) {
             movingSound.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
         }
+        OnReachedTarget();
     }
      
     //主动触发
@@ -279,9 +283,13 @@ public class MovingPlatform : ActiveObject {
             }
             else if(!isMoving) {
                 MoveToNextPoint();
+                _targetIndex = _currIndex;
             }
             else {
                 _targetIndex += (int)direction;
+                if (isRotate) {
+                    _targetIndex = (_targetIndex + numMovingPoints) % numMovingPoints;
+                }
             }
         }
     }
@@ -301,6 +309,7 @@ public class MovingPlatform : ActiveObject {
         bool isMoving = _moveCoroutine != null;
         if (!isMoving && currentTriggerSwitch >= switchNumber) {
             MoveToNextPoint();
+            _targetIndex = _currIndex;
         }
     }
 
