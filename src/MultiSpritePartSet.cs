@@ -30,7 +30,7 @@ public class MultiSpritePartSet : MonoBehaviour
         {
             partSpriteInfos = new List<PartSpriteInfo>();
         }
-        int numSpritesRenders = buildingParts.Length;
+        int numSpritesRenders = Mathf.Min(buildingParts.Length, partSets.Length);
 
         int totalSprites = 0;
 
@@ -40,8 +40,7 @@ public class MultiSpritePartSet : MonoBehaviour
             partSpriteInfo.spriteRenderer = buildingParts[i];
             partSpriteInfos.Add(partSpriteInfo);
 
-            // Renderers past the end of partSets get no sprite list, and AssignHealthPercents then
-            // throws on their null list.
+            // Renderers past the end of partSets are not added, since they would have no sprite list.
             if (i < partSets.Length)
             {
                 partSpriteInfo.partSprites = new List<PartSpriteHealth>();
