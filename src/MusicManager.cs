@@ -360,6 +360,8 @@ public class MusicManager : MonoBehaviour {
 		EventDescription eventDescription = RuntimeManager.GetEventDescription(eventPathGUID);
 		EventInstance shot;
 		eventDescription.createInstance(out shot);
+		// 3D shots keep this volume; SetEventPosition fades 2D ones by distance.
+		shot.setVolume(sfxVolume);
 		SetEventPosition(shot, position);
 		if (parameters != null) {
 			foreach (KeyValuePair<string, float> param in parameters) {
