@@ -214,12 +214,14 @@ public class OffscreenIndicator : MonoBehaviour
                 {
                     camClosestPoint.y = camMinPtOffset.y;
                     camClosestPoint.x = camClosestPoint.y * camPointDiff.x / camPointDiff.y;
+                    camPointDiff = camClosestPoint;
                     _side = Directions.DOWN;
                 }
                 else if (camPointDiff.y > camMaxPtOffset.y)
                 {
                     camClosestPoint.y = camMaxPtOffset.y;
                     camClosestPoint.x = camClosestPoint.y * camPointDiff.x / camPointDiff.y;
+                    camPointDiff = camClosestPoint;
                     _side = Directions.UP;
                 }
 
