@@ -219,11 +219,12 @@ public class PlatformSteam : PlatformBase {
     }
 
     public override void DeleteFile(string fileName) {
-        // With cloud saves on, only the cloud copy is deleted; a local file written by an earlier
-        // fallback stays in place.
+        // With cloud saves on, the cloud copy is deleted along with any local file written by an
+        // earlier fallback.
         if (_cloudSavesEnabled && fileName != "inputPrefs.data") {
             bool result = SteamRemoteStorage.FileDelete(fileName);
             Debug.Log("SteamRemoteStorage.FileDelete(" + fileName + ") result: " + result);
+            base.DeleteFile(fileName);
         } else {
             base.DeleteFile(fileName);
         }
