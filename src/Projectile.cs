@@ -115,6 +115,9 @@ public class Projectile : MonoBehaviour {
 		if (rotateBullet) {
 			Transform _transform = transform;
 			if(fireToward == Directions.RIGHT){
+				Vector3 tempScale = _transform.localScale;
+				tempScale.x = Mathf.Abs(tempScale.x);
+				_transform.localScale = tempScale;
 				_transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, fireAngle));
 			} else {
 				Vector3 tempScale = _transform.localScale;
