@@ -32,7 +32,7 @@ public class ProjectileRocket : Projectile, IViewField {
 		speed = projectileSpeed;
 		
 		float angleInRadians = bulletAngle * Mathf.Deg2Rad;
-		vectorSpeed = new Vector2(projectileSpeed * (int)toward * Mathf.Cos(angleInRadians), projectileSpeed * Mathf.Sin(angleInRadians));
+		vectorSpeed = new Vector2(projectileSpeed * (int)toward, 0f);
 		if (fireToward == Directions.RIGHT) {
 			transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, fireAngle));
 		} else if (fireToward == Directions.LEFT) {
