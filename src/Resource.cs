@@ -209,6 +209,7 @@ public class Resource : MonoBehaviour, IBubbleEffect
 			// Deactivated before the reset so OnDisable unregisters it.
 			rootGO.SetActive (false);
 			resourceUsed = false;
+			isGrounded = false;
 			sprite.color = Color.white;
             if (_rigidbody != null)
 			{
