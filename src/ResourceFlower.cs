@@ -60,7 +60,7 @@ public class ResourceFlower : FlowerBase {
 				StartSpawn();
 			}
 
-			if (willFadeOut == true)
+			else if (willFadeOut == true)
             {
 				StartCoroutine(StartFadeOut());
 			}
@@ -139,6 +139,10 @@ public class ResourceFlower : FlowerBase {
 		if (resourceMgr != null)
 		{
 			resourceMgr.ResourceGone(this);
+		}
+		else
+		{
+			StartSpawn();
 		}
 	}
 }
