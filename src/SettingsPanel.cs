@@ -195,9 +195,8 @@ public class SettingsPanel : MonoBehaviour {
 				}
 			}
 
-			// Integer division drops a partial last row: 7 buttons in rows of 3 gives 2 rows, and
-			// the seventh button cannot be reached by wrapping.
-			_settingButtonRows = selectableButtons / _settingButtonCols;
+			// A partial last row is counted: 7 buttons in rows of 3 gives 3 rows.
+			_settingButtonRows = (selectableButtons + _settingButtonCols - 1) / _settingButtonCols;
 
 			// make sure this SettingsButton is selected when you return
 			// to the window, so the visual cursor matches what logically
@@ -304,7 +303,7 @@ public class SettingsPanel : MonoBehaviour {
 			}
 			int maxVisibleCols = _settingButtonCols - 1;
 			// Scroll left/right if newX is no longer within the bounds.
-			if (newPos.x > maxVisibleCols) {
+			if (newPos.x > _scrollColOffset + maxVisibleCols) {
 				// Moving right past the visible edge scrolls so the new column becomes the last
 				// visible one.
 				SetScrollOffset((int)newPos.x - maxVisibleCols);
