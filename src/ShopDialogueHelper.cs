@@ -130,7 +130,7 @@ public class ShopDialogueHelper
 
         // Follows only the first outgoing link of each entry, e.g. 5 -> 12 -> 13 gives variations
         // [5, 12, 13].
-        while (entry.outgoingLinks.Count > 0)
+        while (entry != null && entry.outgoingLinks.Count > 0)
         {
             int linkID = entry.outgoingLinks[0].destinationDialogueID;
             
