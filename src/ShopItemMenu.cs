@@ -113,8 +113,14 @@ public class ShopItemMenu : MonoBehaviour
         }
 
         // Item index maps to the column as index / numRows and the row as index % numRows, e.g.
-        // index 5 with 2 rows is (2, 1). This ignores startColOffset.
-        Vector2 tutorialItemPos = new Vector2(Mathf.FloorToInt(shopItemIndex / numRows), shopItemIndex % numRows);
+        // index 5 with 2 rows is (2, 1). The grid scrolls so that this column is visible.
+        int itemCol = shopItemIndex / numRows;
+        if (itemCol < startColOffset || itemCol >= startColOffset + numCols)
+        {
+            startColOffset = Mathf.Max(0, itemCol - numCols + 1);
+            AssignShopItemsToCards();
+        }
+        Vector2 tutorialItemPos = new Vector2(itemCol - startColOffset, shopItemIndex % numRows);
 
         ShopItem shopItem = _shopItems[shopItemIndex];
 
