@@ -81,6 +81,8 @@ public class SnowflyBubble : MonoBehaviour, IWindEffect, ITornadoEffect, IViewFi
   }
   void OnDisable() {
     windFields.Clear();
+    _windFieldCoroutine = null;
+    _tweakCoroutine = null;
 
     // Pooled bubbles get their state cleared for reuse; this is skipped during shutdown or level
     // loading.
