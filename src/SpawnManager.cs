@@ -241,19 +241,28 @@ public class SpawnManager : MonoBehaviour
             if (currRequiredBurstIndex < numRequiredBursts)
             {
                 OverrideWaveBurstInfo waveBurst = overrideWave.requiredBursts[currRequiredBurstIndex];
+                if (waveBurst._currUseCount >= waveBurst._targetUseCount)
+                {
+                    currRequiredBurstIndex++;
+                    continue;
+                }
                 burst = waveBurst._data;
                 waveBurst._currUseCount++;
 
                 waveLog.AppendFormat("\nAssigning <color=magenta>required burst '{0}'</color>, currCount {1}, targetCount {2} (min {3}, max {4})", burst.displayName, waveBurst._currUseCount, waveBurst._targetUseCount, waveBurst.minSpawn, waveBurst.maxSpawn);
 
                 // If we've reached the target, increase index by 1 to move on to the next burst in requiredBursts
-                if (waveBurst._currUseCount == waveBurst._targetUseCount)
+                if (waveBurst._currUseCount >= waveBurst._targetUseCount)
                 {
                     currRequiredBurstIndex++;
                 }
             }
             else
             {
+                if (eligibleBursts.Count == 0)
+                {
+                    break;
+                }
                 assignedIndex = Random.Range(0, eligibleBursts.Count);
                 burst = eligibleBursts[assignedIndex];
             }
@@ -477,8 +486,8 @@ public class SpawnManager : MonoBehaviour
     /// <returns></returns>
     List<BurstData> GetOverrideBursts(List<short> overrideBurstList)
     {
-        // Unlike GetEligibleBursts, results are not checked for null data or non-positive
-        // difficulty.
+        // Like GetEligibleBursts, entries with null data are skipped and a non-positive
+        // difficulty defaults to 1.
         var publicBurstData = WaveSpawnerData.GetReference().bursts;
 
         var results = new List<BurstData>();
@@ -486,6 +495,18 @@ public class SpawnManager : MonoBehaviour
         {
             // Find BurstData by its ID and store in list
             var burst = publicBurstData.Find(b => b.id == burstID);
+            if (burst == null)
+            {
+                Debug.Log("<color=red>null burst data</color>, id " + burstID);
+                continue;
+            }
+
+            if (burst.difficulty <= 0)
+            {
+                Debug.LogWarning("Burst '" + burst.displayName + "' difficulty is <= 0; defaulting to 1");
+                burst.difficulty = 1;
+            }
+
             results.Add(burst);
         }
 
@@ -514,7 +535,7 @@ public class SpawnManager : MonoBehaviour
 
         // Each stacked burst takes one spawn point out of the list, so there is at most one stack
         // per remaining point.
-        while (overlapDifficulty < burstDifficultyMin && eligibleOverlapSpawnPts.Count > 0)
+        while (overlapDifficulty < burstDifficultyMin && eligibleOverlapSpawnPts.Count > 0 && eligibleBursts.Count > 0)
         {
             // Select a random burst to stack
             int assignedIndex = Random.Range(0, eligibleBursts.Count);
