@@ -82,6 +82,8 @@ public class SubtitleUI : MonoBehaviour
             // before alpha reaches exactly 1.
             timeElapsed += Time.deltaTime;
         }
+        headerColor.a = 1f;
+        objectiveHeader.color = headerColor;
         objectiveText.gameObject.SetActive(true);
         timeElapsed = 0f;
         while (timeElapsed < objectiveFadeDuration)
@@ -91,6 +93,8 @@ public class SubtitleUI : MonoBehaviour
             yield return null;
             timeElapsed += Time.deltaTime;
         }
+        textColor.a = 1f;
+        objectiveText.color = textColor;
         // Uses scaled time here, unlike the tutorial text hide, which uses real time.
         yield return new WaitForSeconds(objectiveVisibleDuration);
         
