@@ -348,12 +348,12 @@ public class Turret: Buildable, IWindEffect, IBubbleEffect, ISpeedPlatform {
 		windFields.Add(enterWindField);
 		Vector2 originalVelocity = rigidBody2D.velocity;
 		CheckWindField();
-		// Frees X only if entering a horizontal wind actually changed the velocity. Note that ^
-		// toggles the flag rather than clearing it.
+		// Frees X only if entering a horizontal wind actually changed the velocity. The flag is
+		// cleared, so it stays off when it was already off.
 		if(rigidBody2D.velocity != originalVelocity){
 			if(enterWindField.windDirection == Directions.RIGHT || enterWindField.windDirection == Directions.LEFT){
 				if(rigidBody2D.velocity != originalVelocity)
-					rigidBody2D.constraints ^= RigidbodyConstraints2D.FreezePositionX;
+					rigidBody2D.constraints &= ~RigidbodyConstraints2D.FreezePositionX;
 			}
 			StartCoroutine(TweakPosition(enterWindField));
 		}
