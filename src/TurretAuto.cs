@@ -28,7 +28,7 @@ public class TurretAuto : Turret {
         if(_fireGroupCoroutine != null) return;
 
         lastFireTime = Time.time;
-        _fireGroupCoroutine = StartCoroutine(FireBulletGroup());
+        if(bulletPerShot > 0) _fireGroupCoroutine = StartCoroutine(FireBulletGroup());
 
         OnWeaponFire();
     }
