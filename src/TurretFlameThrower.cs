@@ -62,7 +62,9 @@ public class TurretFlameThrower: Turret {
 	private void FinishFire() {
 		isFire = false;
 
-        sfxFireEvent.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+        if(sfxFireEvent != null) {
+            sfxFireEvent.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+        }
 
 		flameThrowerControl.DeactiveTrigger();
 
