@@ -74,7 +74,7 @@ public class TurretKoboStealth: MonoBehaviour {
 			// A broken turret counts as stealthed, so it also stops firing, and it uses the broken
 			// material.
 			targetMaterial = Singleton<DamageManager>.Instance.brokenItemMaterial;
-		} else if(stealthViewField.targets.Count > 0) {
+		} else if(stealthViewField != null && stealthViewField.targets.Count > 0) {
 			enableStealth = true;
 			color = stealthColor;
         }
