@@ -126,11 +126,11 @@ public class TutorialTriggerUI : MonoBehaviour
                 int player = info.hero.playerIndex;
                 if (player == 0 && _currentTutorialP1 == tutorialTrigger)
                 {
-                    _currentTutorialP1 = null;
+                    _currentTutorialP1 = ShowLastQueuedTutorial(queue, info.hero);
                 }
                 else if (player == 1 && _currentTutorialP2 == tutorialTrigger)
                 {
-                    _currentTutorialP2 = null;
+                    _currentTutorialP2 = ShowLastQueuedTutorial(queue, info.hero);
                 }
             }
 
@@ -202,6 +202,25 @@ public class TutorialTriggerUI : MonoBehaviour
                 _currentTutorialP2 = null;
             }
         }
+    }
+
+    private TutorialTrigger ShowLastQueuedTutorial(List<TutorialTrigger> queue, Hero hero)
+    {
+        if (queue.Count == 0 || !hero.IsControlledByPlayer())
+        {
+            return null;
+        }
+
+        TutorialTrigger next = queue[queue.Count - 1];
+        if (GameManager.S.currentGameStatus == GameStatuses.IN_GAME)
+        {
+            next.SetAlpha(1f);
+        }
+
+        UpdateAnchorPosition();
+        UpdateTutorialWidth(next);
+        UpdateTutorialPosition(next);
+        return next;
     }
 
     /// <summary>
