@@ -24,8 +24,8 @@ public class VanishPlatform : ActiveObject
     {
         anim = GetComponent<Animator>();
 
-        // Starting vanished plays the vanish animation; the collider itself is only disabled when
-        // TurnOffPlatform runs.
+        // Starting vanished plays the vanish animation; the collider itself is disabled when
+        // TurnOffPlatform runs, or at once for NONE.
         if (isStartwithVanish)
         {
             PlatformOff();
@@ -36,12 +36,20 @@ public class VanishPlatform : ActiveObject
             {
                 PlatformOn();
             }
+            else if (machineType == MachineTypes.TIME_BASED)
+            {
+                Invoke("PlatformOff", activeTime);
+            }
         }
 
         // NONE keeps only the startup state: the component removes itself, so no later triggers
         // reach it.
         if(machineType == MachineTypes.NONE)
         {
+            if (isStartwithVanish)
+            {
+                vanishCollider.enabled = false;
+            }
             Destroy(this);
         }
     }
@@ -119,6 +127,10 @@ public class VanishPlatform : ActiveObject
                 {
                     PlatformOff();
                 }
+                if (isCurrentVanish)
+                {
+                    vanishCollider.enabled = false;
+                }
                 // SWITCH_ONETIME toggles once and then removes this component, so later releases
                 // do nothing.
                 Destroy(this);
@@ -133,9 +145,9 @@ public class VanishPlatform : ActiveObject
         {
             return;
         }
-        // Any release that drops the count below switchNumber toggles the platform back from its
-        // current state.
-        if (switchNumber > currentTriggerSwitch)
+        // A release that drops the count from switchNumber to just below it toggles the platform
+        // back from its current state.
+        if (currentTriggerSwitch == switchNumber - 1)
         {
             if(!isStartwithVanish && isCurrentVanish)
             {
