@@ -74,8 +74,11 @@ public class WeightActiveSwitch : SinkSwitch
                     buttonCollider.bounds.max, results, 1 << removeObj.layer);
                 // If the same collider still overlaps the button, the exit came from another part
                 // of the switch, so it is kept.
-                if (numOverlaps > 0 && results[0] == collider)
-                    return;
+                for (int i = 0; i < numOverlaps; i++)
+                {
+                    if (results[i] == collider)
+                        return;
+                }
             }
             
             interactiveObjects.Remove(removeObj);
@@ -85,8 +88,9 @@ public class WeightActiveSwitch : SinkSwitch
                 hero.ResetSinkSwitch();
             }
 
-            // The last occupant leaving releases a reusable switch at once.
-            if (!isOneTimeSwitch && interactiveObjects.Count == 0 && isBeenTriggered)
+            // The last occupant leaving releases a reusable switch at once, unless the release
+            // coroutine is still pending and will release it itself.
+            if (!isOneTimeSwitch && interactiveObjects.Count == 0 && isBeenTriggered && _reactivateCoroutine == null)
                 Reactivate();
         }
     }
