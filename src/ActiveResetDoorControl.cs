@@ -13,7 +13,7 @@ public class ActiveResetDoorControl : ActiveDoorControl
     protected override void OpenDoor()
 	{
 		// Repeats the base guard so the activate sound plays only when an open actually begins.
-		if (isOpenDoor || doorStatus == DoorState.Opening)
+		if ((isOpenDoor && transform.localPosition == openPosition) || doorStatus == DoorState.Opening)
 			return;
 				
 		base.OpenDoor();
