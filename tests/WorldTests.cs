@@ -115,6 +115,58 @@ public class WorldTests : GameTest {
         Assert.Equal(new Vector3(-8, 3, 0), gate.transform.position);
     }
 
+    // A heavy boulder in the path stops an opening door; once it has gone the door opens the rest of the way.
+    [Fact]
+    public void ADoorStoppedByABoulderOpensOnWhenTheBoulderLeaves() {
+        LevelScene.Play();
+        ActiveDoorControl gate = Door("Gate", new Vector3(-8, 0, 0));
+        gate.focusCamera = false;
+        DoorCollideCheck check = Child("Check", gate.transform).AddComponent<DoorCollideCheck>();
+        check.checkLayer = 1 << Layers.Building;
+        WeightActiveSwitch plate = Plate("Plate", new Vector3(20, 0, 0), Layers.Building, gate);
+        Collider2D crate = Crate(plate.transform.position), boulder = Crate(new Vector3(-8, 4, 0));
+        boulder.gameObject.AddComponent<Rigidbody2D>().mass = 200;
+        Engine.RunFrames(1);
+
+        plate.SendMessage("OnTriggerEnter2D", crate);
+        Engine.RunFrames(10);
+        check.SendMessage("OnCollisionEnter2D", new Collision2D(boulder, gate.GetComponent<Collider2D>(),
+            new ContactPoint2D(new Vector2(-8, 3), Vector2.down, boulder, gate.GetComponent<Collider2D>())));
+        Engine.RunFrames(60);
+        Assert.True(gate.transform.position.y < 3);
+        check.SendMessage("OnCollisionExit2D", new Collision2D(boulder, gate.GetComponent<Collider2D>()));   // an exit has no contacts
+        Engine.RunFrames(60);
+        Assert.Equal(new Vector3(-8, 3, 0), gate.transform.position);
+    }
+
+    // A turn-based wind machine, on at the start, goes off at one press of its plate and on again at the next.
+    [Fact]
+    public void TurnBasedWindMachineTurnsOnAndOffAtEachPressOfItsPlate() {
+        LevelScene.Play();
+        GameObject go = new GameObject("WindMachine");
+        go.SetActive(false);
+        WindField field = Child("WindField", go.transform, typeof(BoxCollider2D)).AddComponent<WindField>();
+        field.fieldStart = new GameObject("Start").transform;
+        field.fieldEnd = new GameObject("End").transform;
+        field.blockingTags = new List<string>();
+        ActiveWindMachine machine = go.AddComponent<ActiveWindMachine>();
+        machine.windfield = field;
+        machine.machineType = MachineTypes.SWITCH_TURNBASED;
+        go.SetActive(true);
+        WeightActiveSwitch plate = Plate("Plate", new Vector3(20, 0, 0), Layers.Building, machine);
+        Collider2D crate = Crate(plate.transform.position);
+        Engine.RunFrames(1);
+        foreach (bool on in new[] { false, true, false }) {
+            crate.transform.position = plate.transform.position;
+            plate.SendMessage("OnTriggerEnter2D", crate);
+            Engine.RunFrames(30);
+            Assert.Equal(on, field.fieldTrigger.enabled);
+            crate.transform.position = new Vector3(0, 20, 0);
+            plate.SendMessage("OnTriggerExit2D", crate);
+            Engine.RunFrames(30);
+        }
+    }
+
     // A mushroom bounces what lands on it up, and what hits its side away, by the contact's place.
     [Theory]
     [InlineData(0f, 0.5f, 0f, 20f)]      // on the cap
