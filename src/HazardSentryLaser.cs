@@ -95,8 +95,9 @@ public class HazardSentryLaser : ActiveObject
 		if(currentTriggerSwitch > 0)
 			currentTriggerSwitch--;
 
-		// Any deactivation at or below switchNumber stops the beam and hides the portal copy.
-		if(currentTriggerSwitch <= switchNumber)
+		// A deactivation that leaves the count below switchNumber stops the beam; any deactivation
+		// hides the portal copy.
+		if(currentTriggerSwitch < switchNumber)
 			TryFinishFire();
 
 		if(_portalLaser != null)

@@ -108,9 +108,8 @@ public class HazardSentryNormal : ActiveObject {
         if (currentTriggerSwitch > 0) {
             --currentTriggerSwitch;
         }
-        // Fire stops while the count is at or below switchNumber, so any single deactivation after
-        // reaching the threshold cancels it.
-        if (currentTriggerSwitch <= switchNumber) {
+        // Fire stops once the count drops below switchNumber.
+        if (currentTriggerSwitch < switchNumber) {
             CancelInvoke("FireProjectile");
         }
     }
