@@ -42,7 +42,7 @@ public class EnemyGiantCentipede : EnemyFlying, IViewField {
 	protected override void Start() {
         base.Start();
         StopEnemy();
-        unattackableLayer = LayerMask.NameToLayer("Nothing");
+        unattackableLayer = 0;
     }
 
     /// <summary>
