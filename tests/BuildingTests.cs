@@ -11,11 +11,11 @@ public class BuildingTests : GameTest {
         return ((PlaceItemSkill)InventoryManager.GetSkillIDToDataMap()[skillID]).GetPrefab();
     }
 
-    static Hero HeroOnGround() {
+    static Hero HeroOnGround(int prefab = 0) {
         GameObject ground = new GameObject("Ground", typeof(BoxCollider2D));
         ground.layer = Layers.Ground;
         ground.GetComponent<BoxCollider2D>().size = new Vector2(40f, 1f);
-        return CombatWorld.Hero(new Vector2(0f, 1f));
+        return CombatWorld.Hero(new Vector2(0f, 1f), prefab);
     }
 
     static void Press(Rewired.Player player, InputActionID action, bool pressed) {
@@ -125,6 +125,20 @@ public class BuildingTests : GameTest {
         Assert.Null(GameObject.Find("SpikeTrap(Clone)"));
         Assert.Equal(5, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
         Assert.Equal(PlayerStatus.ITEM_BUILDING, hero.getStatus());
+    }
+
+    [Fact]
+    public void AStickPushedRightWithASlightTiltPicksTheRightSlot() {
+        CombatWorld.Build();
+        DataManager.Instance.currentGameData.unlockedSkills.Add(3);   // Bart's block, in the right slot beside his turret
+        HeroOnGround(1);                                          // Bart
+        Engine.RunFrames(2);
+        Rewired.Player player = Rewired.ReInput.players.GetPlayer(0);
+        Press(player, InputActionID.Build, true);                 // opens the item menu
+        player.SetAxis((int)InputActionID.Move, 1f);
+        player.SetAxis((int)InputActionID.MoveVertical, 0.1f);    // within the dead zone
+        Engine.RunFrames(2);
+        Assert.Equal("Block", Object.FindObjectOfType<HeroSelectingMenu>().itemNameText.text);
     }
 
     /// <summary>A spike trap Clu has placed, standing built, with the given health.</summary>

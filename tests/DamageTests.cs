@@ -33,9 +33,9 @@ static class CombatWorld {
         Engine.RunFrames(1);
     }
 
-    /// <summary>Player 1's Clu, spawned from HeroManager's prefab as the level spawns it.</summary>
-    public static Hero Hero(Vector2 position) {
-        Hero hero = UnityEngine.Object.Instantiate(HeroManager.S.heroPrefabs[0].heroPrefab, position, Quaternion.identity).GetComponent<Hero>();
+    /// <summary>Player 1's Clu (or the hero of another prefab), spawned from HeroManager's prefab as the level spawns it.</summary>
+    public static Hero Hero(Vector2 position, int prefab = 0) {
+        Hero hero = UnityEngine.Object.Instantiate(HeroManager.S.heroPrefabs[prefab].heroPrefab, position, Quaternion.identity).GetComponent<Hero>();
         hero.SetPlayerIndex(0);
         hero.SetFocusCamera(CameraManager.S.cameraMain);
         return hero;

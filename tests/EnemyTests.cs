@@ -78,6 +78,7 @@ public class EnemyTests : GameTest {
             s.maxSpawnedEnemies = 2;
             s.spawningDuration = 0.5f;
             s.delayBetweenSpawning = 0.5f;
+            s.deathExplosionPrefab = CombatWorld.Prefab("Explosion");
         });
         Engine.RunFrames(30);
         Assert.Empty(Object.FindObjectsOfType<EnemySoldierSpear1>());
@@ -87,5 +88,10 @@ public class EnemyTests : GameTest {
 
         Assert.Equal(2, Object.FindObjectsOfType<EnemySoldierSpear1>().Length);
         Assert.True(spawner.isStopMovement);
+
+        Object.Destroy(Object.FindObjectsOfType<EnemySoldierSpear1>()[0].gameObject);   // a slot frees up
+        spawner.destructible.TakeDamage(30);                   // as its explosions start
+        Engine.RunFrames(80);
+        Assert.Single(Object.FindObjectsOfType<EnemySoldierSpear1>());   // a dying spawner spawns no more
     }
 }
