@@ -34,11 +34,13 @@ public class ProjectileRocket : Projectile, IViewField {
 		float angleInRadians = bulletAngle * Mathf.Deg2Rad;
 		vectorSpeed = new Vector2(projectileSpeed * (int)toward, 0f);
 		if (fireToward == Directions.RIGHT) {
+			Vector3 scaler = transform.localScale;
+			scaler.x = Mathf.Abs(scaler.x);
+			transform.localScale = scaler;
 			transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, fireAngle));
 		} else if (fireToward == Directions.LEFT) {
 			Vector3 scaler = transform.localScale;
-			// Flips unconditionally, so a reused instance fired left twice ends up unflipped.
-			scaler.x *= -1f;
+			scaler.x = -Mathf.Abs(scaler.x);
 			transform.localScale = scaler;
 			transform.rotation = Quaternion.Euler(new Vector3(0f, 0f, -fireAngle));
 		}
