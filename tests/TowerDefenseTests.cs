@@ -294,6 +294,21 @@ public class TowerDefenseRuleTests : GameTest {
     }
 
     [Fact]
+    public void AnOverrideWaveOfRequiredBurstsOnlyBringsThemAll() {
+        TdLevel.Boot<EnemyLevel>(TDModes.TRIGGER, 1, l => {
+            SpawnManager sm = l.GetComponent<SpawnManager>();
+            sm.baseWaveDifficulty = 3f;         // more than the required bursts make
+            sm.overrideWaves.Add(new SpawnManager.OverrideWave { waveIndex = 0, burstList = new List<short>(),
+                requiredBursts = new List<OverrideWaveBurstInfo> { new OverrideWaveBurstInfo { burstID = 1, minSpawn = 2, maxSpawn = 2 } },
+                spawnPoints = new List<SpawnPoint> { l.GetComponentInChildren<SpawnPoint>(true) } });
+        });
+        Engine.RunFrames(2);
+        EnemyLevelManager.S.StartTowerDefense(0);
+        Engine.RunFrames(300);                  // burst 1 twice: soldiers at 0, 1, 3 and 4 s
+        Assert.Equal(4, TdLevel.Enemies().Count);
+    }
+
+    [Fact]
     public void ACinematicCuedForAWavesEndShowsItsObjectBeforeThePlayerPhase() {
         EnemyLevel level = TdLevel.Boot<EnemyLevel>(TDModes.TIMED, 2);
         GameObject gate = new GameObject("Gate");

@@ -167,6 +167,22 @@ public class WorldTests : GameTest {
         }
     }
 
+    [Fact]
+    public void AOneTimeSwitchLeavesItsVanishedPlatformPassable() {
+        LevelScene.Play();
+        GameObject go = new GameObject("VanishPlatform", typeof(Animator));
+        VanishPlatform platform = go.AddComponent<VanishPlatform>();
+        platform.vanishCollider = go.AddComponent<BoxCollider2D>();
+        platform.machineType = MachineTypes.SWITCH_ONETIME;
+        WeightActiveSwitch plate = Plate("PlateA", new Vector3(20, 0, 0), Layers.Building, platform);
+        Collider2D crate = Crate(plate.transform.position);
+        Engine.RunFrames(1);
+        plate.SendMessage("OnTriggerEnter2D", crate);
+        Engine.RunFrames(30);
+        go.SendMessage("TurnOffPlatform", SendMessageOptions.DontRequireReceiver);   // the vanish animation's end
+        Assert.False(platform.vanishCollider.enabled);
+    }
+
     // A mushroom bounces what lands on it up, and what hits its side away, by the contact's place.
     [Theory]
     [InlineData(0f, 0.5f, 0f, 20f)]      // on the cap
