@@ -878,6 +878,12 @@ public class Enemy : MonoBehaviour, IWindEffect, IBubbleEffect, ITornadoEffect
         }
         // Wind fields are forgotten on entering a bubble, so later exits from those fields are
         // no-ops.
+        if (windFields.Count > 0) {
+            SliderJoint2D sliderJoint2D = GetComponent<SliderJoint2D>();
+            if (sliderJoint2D != null) {
+                sliderJoint2D.enabled = true;
+            }
+        }
         windFields.Clear();
         StopMovement();
     }
