@@ -58,7 +58,10 @@ public class SpiderWebWeaponTrigger : MonoBehaviour, ISpiderWeb {
 
         } else if (other.gameObject.CompareTag("Grenade")) {
             // Assumes every Grenade-tagged object has a Rigidbody2D.
-            other.gameObject.GetComponent<Rigidbody2D>().isKinematic = true;
+            Rigidbody2D grenadeBody = other.gameObject.GetComponent<Rigidbody2D>();
+            grenadeBody.isKinematic = true;
+            grenadeBody.velocity = Vector2.zero;
+            grenadeBody.angularVelocity = 0f;
         }
     }
 
