@@ -95,7 +95,7 @@ public class EnemyBugSpiderVerticle : Enemy {
         while(fracJourney < 1) {
             UpdateSpiderLine();
 
-            transform.Translate(Vector3.Lerp(moveStartPoint, moveEndPoint, fracJourney) - transform.position);
+            transform.Translate(Vector3.Lerp(moveStartPoint, moveEndPoint, fracJourney) - transform.position, Space.World);
             yield return null;
 
             distCovered = (Time.time - startTime) * speedH;

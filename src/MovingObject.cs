@@ -48,7 +48,7 @@ public class MovingObject : MonoBehaviour {
 
 		// Translate moves by the offset needed to land on the lerped point, so the object ends up
 		// at that point.
-		transform.Translate(Vector3.Lerp(moveStartPoint, moveEndPoint, fracJourney) - transform.position);
+		transform.Translate(Vector3.Lerp(moveStartPoint, moveEndPoint, fracJourney) - transform.position, Space.World);
 	
 		// Lerp clamps t to 1, so any overshoot at the end of a leg is lost.
 		if (fracJourney >= 1.0f) {
