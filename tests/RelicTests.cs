@@ -34,6 +34,22 @@ public class RelicTests : GameTest {
         Assert.Contains(GearID, DataManager.Instance.currentGameData.collectedRelics);
     }
 
+    [Fact]
+    public void AnAreaLevelStartsFromASaveThatLoggedMoreOneTimeObjectsThanItHas() {
+        LevelScene.Boot();
+        SceneManager.RegisterScene("Area1_Level1", LevelScene.Scene(AddRelic));
+        Engine.RunFrames(2);
+        DataManager data = DataManager.Instance;
+        data.ResetToInitialData(0);
+        AreaLevelID id = new AreaLevelID(0, 0);
+        data.currentGameData.nextLevel = new AreaLevelID(0, 1);     // 1-1 beaten: replayed without its intro
+        data.currentGameData.GetLevelSaveData(id).areaObjectLog = new[] { false, true };   // the level once had two
+        GameManager.S.LoadNextLevelFromCaravan(id, data.areaLevelData.GetLevelDataFromAreaLevelID(id));
+        Engine.RunFrames(240);
+        Assert.Equal(1, LevelManager.S.level.totalScrapCount);
+        Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+    }
+
     public static DialogueEntry Entry(int id, int actor, string text, string script, params int[] links) {
         DialogueEntry e = new DialogueEntry { id = id, ActorID = actor, ConversantID = actor == 6 ? 10 : 6, DialogueText = text, Sequence = "", userScript = script };
         foreach (int link in links) e.outgoingLinks.Add(new Link { destinationDialogueID = link });

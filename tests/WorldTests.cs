@@ -183,6 +183,26 @@ public class WorldTests : GameTest {
         Assert.False(platform.vanishCollider.enabled);
     }
 
+    [Fact]
+    public void PressureSwitchSendsItsPlatformToTheNextPointWhereItStays() {
+        LevelScene.Play();
+        GameObject platform = new GameObject("Platform");
+        platform.SetActive(false);
+        MovingPlatform moving = platform.AddComponent<MovingPlatform>();
+        moving.movingPoints = new[] { Child("Bottom", null).transform, Child("Top", null).transform };
+        moving.movingPoints[1].position = new Vector3(0, 6, 0);
+        moving.movingSpeed = 6f;
+        moving.isRotate = false;
+        moving.machineType = MachineTypes.SWITCH_BASE;
+        platform.SetActive(true);
+        WeightActiveSwitch plate = Plate("Plate", new Vector3(20, 0, 0), Layers.Building, moving);
+        Collider2D crate = Crate(plate.transform.position);
+        Engine.RunFrames(1);
+        plate.SendMessage("OnTriggerEnter2D", crate);
+        Engine.RunFrames(150);
+        Assert.Equal(new Vector3(0, 6, 0), platform.transform.position);   // up, and not back down
+    }
+
     // A mushroom bounces what lands on it up, and what hits its side away, by the contact's place.
     [Theory]
     [InlineData(0f, 0.5f, 0f, 20f)]      // on the cap
