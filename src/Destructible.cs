@@ -251,8 +251,8 @@ public class Destructible : MonoBehaviour {
                 GameObject go = poolManager.TryPlayPooledEffect(poolManager.fxShield, targetTransform.position, shieldTime);
                 if (go != null) {
                     // The shield effect uses a 3D Rigidbody and rises at 8 units per second.
-                    var rb2dShield = go.GetComponent<Rigidbody>() as Rigidbody;
-                    rb2dShield.velocity = new Vector3(0f, 8f, 0f);
+                    var shieldBody = go.GetComponent<Rigidbody>();
+                    shieldBody.velocity = new Vector3(0f, 8f, 0f);
                 }
             }
         }

@@ -14,17 +14,17 @@ public class DestructibleInteractiveResourceMine : DestructibleInteractiveWithRe
 			return;
 		}
 
-        DestructibleWeapon temp = dd as DestructibleWeapon;
-        if (temp != null && temp.oneHitResourceMines)
+        DestructibleWeapon weapon = dd as DestructibleWeapon;
+        if (weapon != null && weapon.oneHitResourceMines)
 		{
-			bool isOneHitKill = temp.isInstantDeath;
+			bool wasInstantDeath = weapon.isInstantDeath;
 			// The weapon's instant death flag is forced on only for this call and restored
 			// afterwards, so the weapon is unchanged elsewhere.
-			temp.isInstantDeath = true;
+			weapon.isInstantDeath = true;
 			
 			base.GotTriggerin (dd);
 			
-			temp.isInstantDeath = isOneHitKill;
+			weapon.isInstantDeath = wasInstantDeath;
 		}
 		else
 		{

@@ -31,17 +31,17 @@ public class EnemyRangedHoming : EnemyGround, IViewField {
 		isAttacking = true;
 		isStopMovement = true;
         // Fires horizontally toward the target's side, and to the right when there is no target.
-        Directions virection = Directions.RIGHT;
+        Directions fireDirection = Directions.RIGHT;
         GameObject target = GetClosestTarget();
         if (target != null)
         {
             if(transform.position.x>target.transform.position.x)
-                virection = Directions.LEFT;
+                fireDirection = Directions.LEFT;
         }
 		bullet = (GameObject)Instantiate(ammoPrefab, fireAnchor.position, Quaternion.identity);
 		var Proj = bullet.GetComponent<Projectile>();
-        Debug.Log(virection);
-        Proj.SetBullet(virection, 10, bulletSpeed);
+        Debug.Log(fireDirection);
+        Proj.SetBullet(fireDirection, 10, bulletSpeed);
         Proj.SetExistTime(bulletExistTime);
         AddProjectileFireParticle ();
         Invoke("backToNormal", fireRate);

@@ -723,8 +723,8 @@ public class GameManager : MonoBehaviour
     public void PopGameState()
     {
         // An unmatched pop falls back to IN_GAME, which also sets timeScale back to 1.
-        GameStatuses tmp = _gameStateStack.Count > 0 ? _gameStateStack.Pop() : GameStatuses.IN_GAME;
-        SetGameState(tmp);
+        GameStatuses previousState = _gameStateStack.Count > 0 ? _gameStateStack.Pop() : GameStatuses.IN_GAME;
+        SetGameState(previousState);
     }
 
 

@@ -41,11 +41,11 @@ public class HeroWeaponFireHammer : HeroWeapon
         for(int t=0; t<num; ++t)
         {
             yield return new WaitForSeconds(0.1f);
-            GameObject tmpShield = Instantiate(firePillar);
+            GameObject pillar = Instantiate(firePillar);
             // Pillars step one unit outward from the firing position, starting at offset 1, along
             // the facing direction.
-            tmpShield.transform.position = loc + new Vector3(dir * offset, 0.0f, 0.0f);
-            Destroy(tmpShield, pillarExistTime);
+            pillar.transform.position = loc + new Vector3(dir * offset, 0.0f, 0.0f);
+            Destroy(pillar, pillarExistTime);
             ++offset;
         }
     }

@@ -75,8 +75,8 @@ public class HeroWeaponPortal : HeroWeaponProjectile
         {
             if(bullet != null)
             {
-                GameObject get = Instantiate(pointA, bullet.transform.position, Quaternion.identity);
-                portals.Add(get);
+                GameObject portalA = Instantiate(pointA, bullet.transform.position, Quaternion.identity);
+                portals.Add(portalA);
                 halfActive = true;
                 // A lone end A expires after portalDuration unless the second end arrives first.
                 Invoke("ResetPortal", portalDuration);
@@ -89,12 +89,12 @@ public class HeroWeaponPortal : HeroWeaponProjectile
                 portalActive = true;
                 // The set is spawned at end A's position, and its child PortalB is then moved to
                 // the bullet, so portals[0] must still be end A here.
-                GameObject get = Instantiate(PortalSet, portals[0].transform.position, Quaternion.identity);
-                GameObject get1 = get.transform.Find("PortalB").gameObject;
-                get1.transform.position = bullet.transform.position;
-                portals.Add(get);
-                GameObject get2 = Instantiate(pointB, bullet.transform.position, Quaternion.identity);
-                portals.Add(get2);
+                GameObject portalSet = Instantiate(PortalSet, portals[0].transform.position, Quaternion.identity);
+                GameObject portalB = portalSet.transform.Find("PortalB").gameObject;
+                portalB.transform.position = bullet.transform.position;
+                portals.Add(portalSet);
+                GameObject portalEndB = Instantiate(pointB, bullet.transform.position, Quaternion.identity);
+                portals.Add(portalEndB);
                 CancelInvoke("ResetPortal");
                 // The timer restarts from zero, giving the full pair its own portalDuration.
                 Invoke("ResetPortal", portalDuration);
@@ -107,8 +107,8 @@ public class HeroWeaponPortal : HeroWeaponProjectile
             ResetPortal();
             if(bullet != null)
             {
-                GameObject get = Instantiate(pointA, bullet.transform.position, Quaternion.identity);
-                portals.Add(get);
+                GameObject portalA = Instantiate(pointA, bullet.transform.position, Quaternion.identity);
+                portals.Add(portalA);
                 halfActive = true;
             }
         }
@@ -121,9 +121,9 @@ public class HeroWeaponPortal : HeroWeaponProjectile
         CancelInvoke("ResetPortal");
         if(portals.Count != 0)
         {
-            foreach (GameObject get in portals)
+            foreach (GameObject portal in portals)
             {
-                Destroy(get);
+                Destroy(portal);
             }
             portals.Clear();
         }

@@ -20,12 +20,12 @@ public class LaserVessel : MonoBehaviour {
     private List<Collider2D> currentLaserCollider = new List<Collider2D>();
 
     private void OnTriggerEnter2D(Collider2D coll) {
-        GameObject temp = coll.gameObject;
+        GameObject other = coll.gameObject;
         // Layer bit test: shifts 1 by the object's layer and masks it against checkLayer, so only
         // layers ticked in the mask count.
-        if ((1 << temp.layer & checkLayer.value) != 0) {
-            DestructibleDamage tempDes = Destructible.TryGetDestructible(temp) as DestructibleDamage;
-            if (tempDes.weaponType != WeaponTypes.LASER) {
+        if ((1 << other.layer & checkLayer.value) != 0) {
+            DestructibleDamage destructible = Destructible.TryGetDestructible(other) as DestructibleDamage;
+            if (destructible.weaponType != WeaponTypes.LASER) {
                 return;
             }
             // Each laser collider is counted once, however many times it re-enters.

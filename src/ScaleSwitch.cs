@@ -10,7 +10,7 @@ public class ScaleSwitch : SinkSwitch
     public int requiredNumber;
     protected int currentNumber;
 
-    // TweenLibrary ID used for interpolation
+    // LeanTween id of the running interpolation
     private int _tweenID = -1;
 
     /// <summary>

@@ -84,16 +84,16 @@ public class SnowflyBubble2 : SnowflyBubble {
     // Unlike the base, there is no once-only guard here; every hit runs the release again.
     isGetDamaged = true;
     anim.SetTrigger("GetHit");
-    foreach (GameObject bird in carryObjects) {
-      LeanTween.cancel(bird);
-      bird.transform.parent = null;
-      Collider2D[] colliders = bird.GetComponents<Collider2D>();
+    foreach (GameObject carried in carryObjects) {
+      LeanTween.cancel(carried);
+      carried.transform.parent = null;
+      Collider2D[] colliders = carried.GetComponents<Collider2D>();
       foreach (Collider2D c in colliders) {
         c.enabled = true;
       }
-      bird.GetComponent<IBubbleEffect>().ExitBubble();
-      bird.GetComponent<Rigidbody2D>().isKinematic = false;
-      Buildable buildable = bird.GetComponent<Buildable>();
+      carried.GetComponent<IBubbleEffect>().ExitBubble();
+      carried.GetComponent<Rigidbody2D>().isKinematic = false;
+      Buildable buildable = carried.GetComponent<Buildable>();
       if (buildable != null) {
         buildable.enabled = true;
         buildable.SetParent(null);
