@@ -165,8 +165,8 @@ public class AegisBossLaserControl : MonoBehaviour
     }
 
     /// <summary>
-    /// Records a flat stretch hit by the beam: a jump in height larger than kMinFireTrailWidth, or
-    /// losing the hit, ends the stretch, or restarts it if it is still narrower than that minimum.
+    /// Records a flat stretch hit by the beam: a jump in height larger than kMaxFireTrailHeight, or
+    /// losing the hit, ends the stretch, or restarts it if it is still narrower than kMinFireTrailWidth.
     /// </summary>
     void UpdateFireTrail()
     {
@@ -189,7 +189,7 @@ public class AegisBossLaserControl : MonoBehaviour
             {
                 var verticalDiff = Mathf.Abs(hitResult.point.y - _fireTrailPos0.y);
 
-                if (verticalDiff > kMinFireTrailWidth)
+                if (verticalDiff > kMaxFireTrailHeight)
                 {
                     if (_currFireTrailWidth < kMinFireTrailWidth)
                     {

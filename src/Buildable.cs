@@ -114,7 +114,7 @@ public class Buildable : MonoBehaviour
 
         // skillID 0 marks composite sub-items and unset items, so no placed-item count is returned
         // for them.
-        if (heroOwner != null && skillID != 0) {
+        if (heroOwner != null && skillID != InventoryItem.noID) {
             heroOwner.DecrementPlacedItem(skillID);     // decrements 'cost' count and unlock placeItem skill
         }
     }
@@ -202,7 +202,7 @@ public class Buildable : MonoBehaviour
             // Registration happens at most once, on the first operable state; later Broken and
             // Built changes keep it.
             if (!_isRegistered) {
-                if (skillID == 0) {
+                if (skillID == InventoryItem.noID) {
                     Debug.LogWarning($"{name}: skillID not set, item will not be recyclable/fusable");
                 } else {
                     DestructWaitingList.S.RegisterObject(gameObject);
@@ -306,7 +306,7 @@ public class Buildable : MonoBehaviour
 
     public List<ItemCost> GetRefundCosts()
     {
-        if (skillID == 0) {
+        if (skillID == InventoryItem.noID) {
             Debug.LogWarning($"{name}: skillID not set, item does not have a recycling refund");
             return null;
         }

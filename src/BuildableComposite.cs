@@ -57,7 +57,7 @@ public class BuildableComposite : Buildable
 
         // Unlike the base class, the composite registers only when Built, not when Broken.
         if (!_isRegistered && _state == BuildableState.Built) {
-            if (skillID == 0) {
+            if (skillID == InventoryItem.noID) {
                 Debug.LogWarning($"{name}: skillID not set, item will not be recyclable/fusable");
             } else {
                 DestructWaitingList.S.RegisterObject(gameObject);

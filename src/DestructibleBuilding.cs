@@ -349,7 +349,7 @@ public class DestructibleBuilding : DestructibleHealth {
                 isDie = false;
                 // Gives back the placed-item slot taken by CheckWhenDestroy, so the owner's count
                 // is balanced once per destroy and repair cycle.
-                if (isDestroying && _skillID != 0) {
+                if (isDestroying && _skillID != InventoryItem.noID) {
                     isDestroying = false;
                     belongedHero.IncrementPlacedItem(_skillID);
                 }
@@ -476,7 +476,7 @@ public class DestructibleBuilding : DestructibleHealth {
         // and never while upgrading.
         if (belongedHero != null && !isUpgrading && !isDestroying) {
             isDestroying = true;
-            if (_skillID != 0) {
+            if (_skillID != InventoryItem.noID) {
                 belongedHero.DecrementPlacedItem(_skillID);
             }
         }

@@ -433,7 +433,7 @@ public class EndlessRewardUI : MonoBehaviour
             short prereqWeaponID = weaponData.upgradesFrom;
             // An upgradesFrom of 0 means the weapon has no prerequisite. Otherwise the weapon it
             // upgrades from must already be unlocked for this hero.
-            if (prereqWeaponID == 0 || unlockedWeaponIDs.Contains(prereqWeaponID))
+            if (prereqWeaponID == InventoryItem.noID || unlockedWeaponIDs.Contains(prereqWeaponID))
             {
                 unlockable.Add(weaponItem);
             }

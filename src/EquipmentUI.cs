@@ -118,7 +118,7 @@ public class EquipmentUI : MonoBehaviour
         }
 
         // Two panels per row. Example: 3 active heroes give 2 rows.
-        numRows = Mathf.CeilToInt(numActivePanels / 2.0f);
+        numRows = Mathf.CeilToInt(numActivePanels / (float)kMaxPanelCols);
 
         // Rows are rebuilt each time the menu opens, so the row count follows the heroes present now.
         _allCardsByRow.Clear();
@@ -160,7 +160,7 @@ public class EquipmentUI : MonoBehaviour
                 {
                     // Panels are paired in list order: the first two active panels go to row 0 and
                     // the next two to row 1.
-                    int rowCol = Mathf.FloorToInt(numActiveColumns / 2.0f);
+                    int rowCol = Mathf.FloorToInt(numActiveColumns / (float)kMaxPanelCols);
                     _allCardsByRow[rowCol].AddRange(panel.GetCards());
                     ++numActiveColumns;
                 }

@@ -136,7 +136,7 @@ public class MenuLoadGame : MonoBehaviour
             _slotScrollOffset = slotsPastEdge;
             saveSlotIndex -= slotsPastEdge;
         }
-        _selectedPanelPos = new Vector2(0, saveSlotIndex);
+        _selectedPanelPos = new Vector2(kSaveSlotColumn, saveSlotIndex);
         // -1 means no slot is awaiting confirmation.
         _slotToConfirm = -1;
         
@@ -334,7 +334,7 @@ public class MenuLoadGame : MonoBehaviour
                     _optionPanelIndex = (int)optionIndex;
                     // Only the column changes, so the cursor stays on the same row in the slot
                     // column. Erase and Copy then choose a target slot.
-                    _selectedPanelPos.x = 0.0f;
+                    _selectedPanelPos.x = kSaveSlotColumn;
 
                     // Show the slots to pick for the chosen option
                     UpdateGameData();

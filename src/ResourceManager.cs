@@ -393,7 +393,7 @@ public class ResourceManager : Singleton<ResourceManager>
 
             foreach (var skillID in playerUnlockedSkills) {
                 // Skill ID 0 is treated as an empty slot and logged instead of looked up.
-                if (skillID == 0) {
+                if (skillID == InventoryItem.noID) {
                     builder.AppendFormat("\n<color=yellow>{0}: HeroData.unlockedSkills contains blank entry</color>",
                         hero.name);
                     continue;

@@ -24,7 +24,7 @@ public class ResourceScrap : Resource {
 
                 DataManager dataManager = DataManager.Instance;
                 // A relicID of 0 records no relic, but the progress text is still shown.
-                if (relicID != 0) {
+                if (relicID != Relic.noID) {
                     dataManager.currentGameData.OnRelicCollected( relicID );
                     dataManager.SetTmpData();
                 }

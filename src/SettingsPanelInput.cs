@@ -237,8 +237,8 @@ public class SettingsPanelInput : SettingsPanel
 
 	void OnActionAssigned(ControllerMap map)
 	{
-		// Only maps in category 1 are forwarded as UI map changes.
-		if(map.categoryId == 1)
+		// Only maps in the UI category are forwarded as UI map changes.
+		if(map.categoryId == InputManager.kCategoryUI)
 		{
 			InputManager.S.OnUIMapChanged(map);
 		}

@@ -43,7 +43,7 @@ public class ShopSkill : ShopItem
 		if(Application.isPlaying)
 		{
 		#endif
-			if(_cachedItemData == null && skillID != 0)
+			if(_cachedItemData == null && skillID != InventoryItem.noID)
 			{
 				_cachedItemData = InventoryManager.GetSkillIDToDataMap()[skillID];
 			}

@@ -42,7 +42,7 @@ public class ShopWeapon : ShopItem
 		if(Application.isPlaying)
 		{
 		#endif
-			if(_cachedItemData == null && weaponID != 0)
+			if(_cachedItemData == null && weaponID != InventoryItem.noID)
 			{
 				_cachedItemData = InventoryManager.GetItemIDToDataMap()[weaponID];
 			}

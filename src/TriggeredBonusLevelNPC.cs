@@ -43,7 +43,7 @@ public class TriggeredBonusLevelNPC : TriggeredObject
 		}
 		short requiredWeaponID = _bonusLevelData.requiredWeaponID;
 		// A weapon ID of 0 means no weapon is required.
-		if (requiredWeaponID != 0 && !currentGameData.unlockedWeapons.Contains(requiredWeaponID))
+		if (requiredWeaponID != InventoryItem.noID && !currentGameData.unlockedWeapons.Contains(requiredWeaponID))
 		{
 			Debug.Log(name + ": player does not have required weapon with ID " + requiredWeaponID);
 			base.gameObject.SetActive(false);
