@@ -196,7 +196,6 @@ public class AegisBossController : MonoBehaviour
     {
         // Cycles heroes in turn; an empty hero list would make this modulo divide by zero.
         targetNumber = (targetNumber + 1) % heroList.Count;
-        Transform target = heroList[targetNumber].transform;
-        return target;
+        return heroList[targetNumber].transform;
     }
 }

@@ -47,7 +47,7 @@ public class BartHammerTornado : MonoBehaviour {
 			// For a left swing the x offset is mirrored, e.g. an offset x of 2 becomes -2.
 			tornadoPoint.x *= -1;
 		}
-		GameObject tornadoObject = (GameObject)Instantiate(
+		GameObject tornadoObject = Instantiate(
 				tornado,
 				tornadoPos + tornadoPoint,
 				Quaternion.identity

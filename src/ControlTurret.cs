@@ -321,7 +321,7 @@ public class ControlTurret : MonoBehaviour
 	{
 		if( fireParticleNormal != null)
 		{
-			GameObject fireParticle = (GameObject)Instantiate(fireParticleNormal,transform.position, Quaternion.identity);
+			GameObject fireParticle = Instantiate(fireParticleNormal,transform.position, Quaternion.identity);
 			// Parented to the anchor so the flash follows the barrel's rotation. It is destroyed
 			// after 0.3 seconds.
 			fireParticle.transform.parent = fireAnchor;

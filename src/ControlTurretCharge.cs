@@ -52,7 +52,7 @@ public class ControlTurretCharge : ControlTurret
 	{
 		if( fireParticleNormal != null)
 		{
-			GameObject fireParticle = (GameObject)Instantiate(fireParticleNormal,transform.position, Quaternion.identity);
+			GameObject fireParticle = Instantiate(fireParticleNormal,transform.position, Quaternion.identity);
 			// Same single flash as the base version; fireAnchor2 is not used here.
 			fireParticle.transform.parent = fireAnchor;
 			fireParticle.transform.localPosition = fireParticleOffset;

@@ -58,14 +58,14 @@ public class ControlTurretRifle : ControlTurret
 	{
 		if( fireParticleNormal != null)
 		{
-			GameObject fireParticle = (GameObject)Instantiate(fireParticleNormal,transform.position, Quaternion.identity);
+			GameObject fireParticle = Instantiate(fireParticleNormal,transform.position, Quaternion.identity);
 			fireParticle.transform.parent = fireAnchor;
 			fireParticle.transform.localPosition = fireParticleOffset;
 			fireParticle.transform.localEulerAngles = Vector3.zero;
 			fireParticle.transform.localScale = Vector3.one;
 			Destroy( fireParticle, 0.3f );
 
-			fireParticle = (GameObject)Instantiate(fireParticleNormal,transform.position, Quaternion.identity);
+			fireParticle = Instantiate(fireParticleNormal,transform.position, Quaternion.identity);
 			fireParticle.transform.parent = fireAnchor2;
 			fireParticle.transform.localPosition = fireParticleOffset;
 			fireParticle.transform.localEulerAngles = Vector3.zero;

@@ -107,7 +107,7 @@ public class CutsceneViewer : MonoBehaviour
         if (scene.name != _activeSceneName)
             return;
 
-        _currController = FindObjectOfType<CutsceneController>() as CutsceneController;
+        _currController = FindObjectOfType<CutsceneController>();
         if (_currController != null)
         {
             _isPlaying = true;

@@ -503,8 +503,7 @@ public class DataManager : MonoBehaviour
 	public HeroSaveData GetHeroSaveData(HeroTypes heroType)
 	{
 		var heros = currentGameData.heroSaveDatas;
-		HeroSaveData result = heros.Find(h => h.heroType == heroType);
-		return result;
+		return heros.Find(h => h.heroType == heroType);
 	}
 
 	public int GetResourceAmount(ResourceTypes resourceType)

@@ -455,7 +455,7 @@ public class DestructibleBuilding : DestructibleHealth {
         if (connectedAura != null) {
             return false;
         }
-        connectedAura = ((GameObject)Instantiate(newAura)).GetComponent<Aura>();
+        connectedAura = Instantiate(newAura).GetComponent<Aura>();
         connectedAura.transform.parent = transform;
         connectedAura.transform.localPosition = Vector3.zero;
         connectedAura.SetAura(this);

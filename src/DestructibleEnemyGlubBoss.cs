@@ -43,7 +43,7 @@ public class DestructibleEnemyGlubBoss : DestructibleEnemy
 
             if (isTransfertoResource)
             {
-                spawnResource = (GameObject)Instantiate(transferObject, transform.position, Quaternion.identity);
+                spawnResource = Instantiate(transferObject, transform.position, Quaternion.identity);
                 spawnResource.GetComponent<Rigidbody2D>().velocity = bounceForce;
             }
 

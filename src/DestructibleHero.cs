@@ -257,7 +257,7 @@ public class DestructibleHero : DestructibleHealth
 				damageEffectCoroutine = RoutineAttackEffect(fireEffect.heroDamage, fireEffect.damageFrequency);
 				damageEffectEndTime = Time.time + fireEffect.duration;
 
-				damageEffectParticle = (GameObject)Instantiate(fireEffect.targetFxPrefab, transform.position, Quaternion.identity);
+				damageEffectParticle = Instantiate(fireEffect.targetFxPrefab, transform.position, Quaternion.identity);
 				damageEffectParticle.transform.parent = transform;
 				StartCoroutine(damageEffectCoroutine);
 
@@ -282,7 +282,7 @@ public class DestructibleHero : DestructibleHealth
 				}
 				currentDamageEffect = new DamageEffect(newDamageElement);
 				damageEffectCoroutine = WaitThenClearDamageEffect(poisonEffect.duration);
-				damageEffectParticle = (GameObject)Instantiate(poisonEffect.targetFxPrefab, transform.position, Quaternion.identity);
+				damageEffectParticle = Instantiate(poisonEffect.targetFxPrefab, transform.position, Quaternion.identity);
 				damageEffectParticle.transform.parent = transform;
 
 				StartCoroutine(damageEffectCoroutine);
@@ -320,7 +320,7 @@ public class DestructibleHero : DestructibleHealth
 				hero.StopMovement(false, false, false);
 				hero.SetAnimatorSpeed(0f);
 
-				damageEffectParticle = (GameObject)Instantiate(iceEffect.targetFxPrefab, transform.position, Quaternion.identity);
+				damageEffectParticle = Instantiate(iceEffect.targetFxPrefab, transform.position, Quaternion.identity);
 				damageEffectParticle.transform.parent = transform;
 			}
 			// The ice sound plays even when the freeze roll fails, unlike fire and poison.

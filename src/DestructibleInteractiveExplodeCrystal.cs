@@ -12,8 +12,7 @@ public class DestructibleInteractiveExplodeCrystal : DestructibleInteractive, II
     {
         if (health.currHP <= 0 && !isDie)
         {
-            InteractiveEnergyCrystal temp = GetComponent<InteractiveEnergyCrystal>();
-            temp.ExternalInteractive();
+            GetComponent<InteractiveEnergyCrystal>().ExternalInteractive();
         }
     }
 }

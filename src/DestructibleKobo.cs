@@ -177,7 +177,7 @@ public class DestructibleKobo : DestructibleHealth
 					damageEffectEndTime = Time.time + fireEffect.duration;
 					if (fireEffect.targetFxPrefab != null)
 					{
-						damageEffectParticle = (GameObject)Instantiate(fireEffect.targetFxPrefab, transform.position, Quaternion.identity);
+						damageEffectParticle = Instantiate(fireEffect.targetFxPrefab, transform.position, Quaternion.identity);
 						damageEffectParticle.transform.parent = transform;
 					}
 					StartCoroutine(damageEffectCoroutine);
@@ -204,7 +204,7 @@ public class DestructibleKobo : DestructibleHealth
 					damageEffectEndTime = Time.time + poisonEffect.duration;
 					if (poisonEffect.targetFxPrefab != null)
 					{
-						damageEffectParticle = (GameObject)Instantiate(poisonEffect.targetFxPrefab, transform.position, Quaternion.identity);
+						damageEffectParticle = Instantiate(poisonEffect.targetFxPrefab, transform.position, Quaternion.identity);
 						damageEffectParticle.transform.parent = transform;
 					}
 					
@@ -239,7 +239,7 @@ public class DestructibleKobo : DestructibleHealth
 
 				if (iceEffect.targetFxPrefab != null)
 				{
-					damageEffectParticle = (GameObject)Instantiate(iceEffect.targetFxPrefab, transform.position, Quaternion.identity);
+					damageEffectParticle = Instantiate(iceEffect.targetFxPrefab, transform.position, Quaternion.identity);
 					damageEffectParticle.transform.parent = transform;
 				}
 			}

@@ -139,7 +139,7 @@ public class DialogController : MonoBehaviour
             return;
         }
         gameManager = GameManager.S;
-        GameObject go = (GameObject)Instantiate(canvasPrefab);
+        GameObject go = Instantiate(canvasPrefab);
         go.name = canvasPrefab.name;
         go.transform.SetParent(this.transform, false);
         _canvas = go.GetComponent<Canvas>();
@@ -484,7 +484,7 @@ public class DialogController : MonoBehaviour
         Transform targetStartTrigger = go.transform.Find(startTargetName);
         if (targetStartTrigger == null)
         {
-            GameObject newTarget = (GameObject)Instantiate(startTDPrefab);
+            GameObject newTarget = Instantiate(startTDPrefab);
             newTarget.name = startTargetName;
             targetStartTrigger = newTarget.transform;
             targetStartTrigger.SetParent(go.transform, false);
@@ -661,7 +661,7 @@ public class DialogController : MonoBehaviour
     public void HeroEmote(string a_strHero, EmoteObject.EmoteType a_emoteType)
     {
         Hero hero = heroManager.GetHero(a_strHero);
-        GameObject go = (GameObject)Instantiate(EmotePrefab);
+        GameObject go = Instantiate(EmotePrefab);
         hero.AttachEmote(go);
         go.GetComponent<EmoteObject>().PlayAnim(a_emoteType);
     }

@@ -34,7 +34,7 @@ public class EnemyFlyShootProjectile : EnemyFlying, IViewField {
 
 		if(targets.Count>0)
 		{
-			var bullet = (GameObject)Instantiate(weaponProjectil, firePoint.position, Quaternion.identity);
+			var bullet = Instantiate(weaponProjectil, firePoint.position, Quaternion.identity);
 			// The int cast of direction is used as a sign, mirroring the bullet sprite to the
 			// facing side.
 			bullet.transform.localScale *= (int)direction;

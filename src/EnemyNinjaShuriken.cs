@@ -36,7 +36,7 @@ public class EnemyNinjaShuriken : EnemyThiefSword {
 
     protected void Fire() {
         for (int i = 0; i < 3; i++) {
-            GameObject bullet = (GameObject)Instantiate(shuriken, transform.position, Quaternion.identity);
+            GameObject bullet = Instantiate(shuriken, transform.position, Quaternion.identity);
 
             Projectile projectile = bullet.GetComponent<Projectile>();
             float angle = 0;

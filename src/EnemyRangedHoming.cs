@@ -38,7 +38,7 @@ public class EnemyRangedHoming : EnemyGround, IViewField {
             if(transform.position.x>target.transform.position.x)
                 fireDirection = Directions.LEFT;
         }
-		bullet = (GameObject)Instantiate(ammoPrefab, fireAnchor.position, Quaternion.identity);
+		bullet = Instantiate(ammoPrefab, fireAnchor.position, Quaternion.identity);
 		var Proj = bullet.GetComponent<Projectile>();
         Debug.Log(fireDirection);
         Proj.SetBullet(fireDirection, 10, bulletSpeed);
@@ -49,7 +49,7 @@ public class EnemyRangedHoming : EnemyGround, IViewField {
 
     protected void AddProjectileFireParticle() {
         if (fireParticleNormal != null) {
-            GameObject smoke = (GameObject)GameObject.Instantiate(fireParticleNormal, fireAnchor.position, Quaternion.identity);
+            GameObject smoke = GameObject.Instantiate(fireParticleNormal, fireAnchor.position, Quaternion.identity);
             // The smoke is set 0.8 left of the anchor whatever the facing, and destroyed after 0.3
             // s.
             Vector3 newPosition = new Vector3(fireAnchor.position.x - 0.8f, fireAnchor.position.y, 0.0f);

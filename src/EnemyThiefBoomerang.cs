@@ -137,7 +137,7 @@ public class EnemyThiefBoomerang : EnemyGround {
     }
 
     public virtual void Fire() {
-        GameObject bullet = (GameObject)Instantiate(projectilePrefab, fireAnchor.position, Quaternion.identity);
+        GameObject bullet = Instantiate(projectilePrefab, fireAnchor.position, Quaternion.identity);
         ProjectileBoomerang boomerang = bullet.GetComponent<ProjectileBoomerang>();
         boomerang.SetWeaponOwner(gameObject);
 

@@ -14,7 +14,7 @@ public class EnemyThiefGunner : EnemyThiefBoomerang {
     }    
 
     public override void Fire() {
-        GameObject bullet = (GameObject)Instantiate(projectilePrefab, fireAnchor.position, Quaternion.identity);
+        GameObject bullet = Instantiate(projectilePrefab, fireAnchor.position, Quaternion.identity);
         Projectile projectile = bullet.GetComponent<Projectile>();
 
         // While backing up the shot goes opposite to the facing direction.

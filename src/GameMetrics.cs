@@ -13,8 +13,7 @@ public class GameMetrics {
 	/// Every field is an int, so a shallow copy gives a fully independent snapshot.
 	/// </summary>
 	public GameMetrics Clone() {
-		var clone = (GameMetrics)MemberwiseClone();
-		return clone;
+		return (GameMetrics)MemberwiseClone();
 	}
 
 }

@@ -40,7 +40,7 @@ public class HazardSentryBow : MonoBehaviour, IViewField
 	private void Fire()
 	{
 		anim.SetTrigger("Fire");
-		GameObject go = (GameObject)Instantiate(projectile, transform.position, Quaternion.identity);
+		GameObject go = Instantiate(projectile, transform.position, Quaternion.identity);
 
 		// The bolt inherits the sentry's Z rotation, so it flies along the sentry's local right.
 		fireAngle = transform.eulerAngles.z;

@@ -67,7 +67,7 @@ public class HazardSentryNormal : ActiveObject {
             fireAngle = transform.eulerAngles.z;
         }
 
-        var obj = (GameObject)Instantiate(projectile, fireAnchor.position, Quaternion.identity);
+        var obj = Instantiate(projectile, fireAnchor.position, Quaternion.identity);
 
         var projectile2d = obj.GetComponent<Projectile>();
         projectile2d.SetBullet(direction, fireAngle, bulletSpeed);

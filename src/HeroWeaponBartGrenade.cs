@@ -31,7 +31,7 @@ public class HeroWeaponBartGrenade : HeroWeaponBartHammer {
 		}     
 
 
-		GameObject newGrenade = (GameObject)Instantiate(grenadePrefab, transform.position + g_pos, Quaternion.identity);
+		GameObject newGrenade = Instantiate(grenadePrefab, transform.position + g_pos, Quaternion.identity);
 		// Linear speed blend: at half charge with speeds 10 and 20, the speed is 15; charge beyond
 		// full extrapolates past fullchargeGrenadeSpeed.
 		float speed = grenadeSpeed + (fullchargeGrenadeSpeed - grenadeSpeed) * (curCharge / (fullChargeTime));

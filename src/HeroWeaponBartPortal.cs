@@ -45,25 +45,25 @@ public class HeroWeaponBartPortal : HeroWeapon {
 		// Places the portal one unit ahead of the weapon, on the side the hero faces.
 		offsetPos  = new Vector3(this.transform.position.x+(int)bartHero.direction, this.transform.position.y);
 		if (!portalActive&&!halfActive){
-			GameObject pointA_spawn = (GameObject)Instantiate(pointA, offsetPos, Quaternion.identity);
+			GameObject pointA_spawn = Instantiate(pointA, offsetPos, Quaternion.identity);
 			portals.Add(pointA_spawn);
 			halfActive=true;
 		}else if (halfActive&&!portalActive){
 			portalActive=true;
 			// Set spawns at A; its child "PortalB" is then moved to the new point.
-			GameObject Spawned_B_Portal = (GameObject)Instantiate(PortalSet, portals[0].transform.position, Quaternion.identity);
+			GameObject Spawned_B_Portal = Instantiate(PortalSet, portals[0].transform.position, Quaternion.identity);
 			GameObject portalBspawn = Spawned_B_Portal.transform.Find("PortalB").gameObject;
 			portalBspawn.transform.position = offsetPos;
 			portals.Add(Spawned_B_Portal);
 
-			GameObject pointB_spawn = (GameObject)Instantiate(pointB, offsetPos, Quaternion.identity);
+			GameObject pointB_spawn = Instantiate(pointB, offsetPos, Quaternion.identity);
 			portals.Add(pointB_spawn);
 
 			// Expires the full portal pair after portalDuration seconds unless reset sooner.
 			Invoke("ResetPortal",portalDuration);
 		}else if (portalActive){
 			ResetPortal();
-			GameObject pointA_spawn = (GameObject)Instantiate(pointA, offsetPos, Quaternion.identity);
+			GameObject pointA_spawn = Instantiate(pointA, offsetPos, Quaternion.identity);
 			portals.Add(pointA_spawn);
 			halfActive=true;
 		}

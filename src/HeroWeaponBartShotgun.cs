@@ -21,7 +21,7 @@ public class HeroWeaponBartShotgun : HeroWeapon {
 		if (curCharge >= fullChargeTime)
 		{
 			// Shield appears only at full charge and stays for shieldExistTime.
-			GameObject bartGunShield = (GameObject)Instantiate(chargeAttackField);
+			GameObject bartGunShield = Instantiate(chargeAttackField);
 			bartGunShield.transform.position = transform.position + new Vector3((int)controlHero.direction, 0.0f, 0.0f);
 			Destroy(bartGunShield,shieldExistTime);
 		}

@@ -38,7 +38,7 @@ public class InteractiveSpiderWebVertical : Interactive, ISpiderWeb
             musicManager.PlayShot(sfx_webCatch, transform.position);
 
             newWebParticle =
-                (GameObject) Instantiate(webParticle, other.transform.position, Quaternion.identity);
+                Instantiate(webParticle, other.transform.position, Quaternion.identity);
             // Parenting to the caught object makes the blob move with it.
             newWebParticle.transform.parent = other.transform;
 
@@ -68,7 +68,7 @@ public class InteractiveSpiderWebVertical : Interactive, ISpiderWeb
             DestructibleHero destructibleHero = other.gameObject.GetComponent<DestructibleHero>();
 
             newWebParticle =
-                (GameObject) Instantiate(webParticle, other.transform.position, Quaternion.identity);
+                Instantiate(webParticle, other.transform.position, Quaternion.identity);
             newWebParticle.transform.parent = other.transform;
 
             destructibleHero.EnterSpiderWeb(newWebParticle, stuckTime, this);

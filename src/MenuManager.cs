@@ -170,8 +170,7 @@ public class MenuManager : MonoBehaviour {
 	public MenuInfo GetPauseMenuInfoWithOffset(int offset) {
 		int index = GetCurrPauseMenuIndexWithOffset(offset);
 		var menuType = pauseMenus[index];
-		var nextMenuInfo = GetMenuInfo(menuType);
-		return nextMenuInfo;
+		return GetMenuInfo(menuType);
 	}
 
 	public void TransitionToMenuWithOffset(int offset) {

@@ -58,7 +58,7 @@ public class RouletteBlock : MonoBehaviour {
         // The prefab spawned is the one whose sprite is showing.
         var prefab = itemPrefabs[_itemIndex];
         var pos = itemRenderer.transform.position;
-        var itemGo = (GameObject)Instantiate(prefab, pos, Quaternion.identity);
+        var itemGo = Instantiate(prefab, pos, Quaternion.identity);
         var force = new Vector2(
             Random.Range(bounceForceMin.x, bounceForceMax.x),
             Random.Range(bounceForceMin.y, bounceForceMax.y));
