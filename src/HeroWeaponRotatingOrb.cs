@@ -258,7 +258,7 @@ public class HeroWeaponRotatingOrb : HeroWeaponProjectile
             {
                 orbTransform.SetParent(null, true);
 
-                // After #20726, Back to the firing hand
+                // Back to the firing hand
                 Vector3 startPos = orbTransform.position;
                 Transform fireAnchor = (controlHero is HeroBart) ? (controlHero as HeroBart).weaponTrigger.transform : controlHero.fireAnchor;
                 float dist2Anchor = (fireAnchor.position - startPos).magnitude;

@@ -58,7 +58,7 @@ public class HeroWeaponShovelBlade : HeroWeaponBartHammer
         {
             // A charge of zero makes the base hammer use its light, uncharged damage.
             if (controlHero.isDownAttack)
-                curCharge = 0f; // #20736: Down attack should deal lightDamage only
+                curCharge = 0f; // Down attack should deal lightDamage only
             base.Fire(curCharge, sweetSpot);
         }
     #endregion

@@ -156,7 +156,7 @@ public class HeroesItemData : MonoBehaviour
         Hero hero = HeroManager.S.GetHero(heroType);
         if (heroType == HeroTypes.BART) {
             bartSelectedItems[slotNum] = itemNum;
-            // #18230 Update should be called after itemNum is updated
+            // Update should be called after itemNum is updated
             hero.UpdateSelectedItem(slotNum);
         }
         else if (heroType == HeroTypes.CLU) {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J12: a boss level runs its boss through its states as its waves bring it in; the Glub and roly-poly bosses' attacks.</summary>
+/// <summary>A boss level runs its boss through its states as its waves bring it in; the Glub and roly-poly bosses' attacks.</summary>
 public class BossTests : GameTest {
     /// <summary>The spider boss prefab: animator, two weak points, the egg it hatches and where.</summary>
     static GameObject SpiderBoss(GameObject egg) {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>J27: the level's camera follows the hero and stays inside the room it registered.</summary>
+/// <summary>The level's camera follows the hero and stays inside the room it registered.</summary>
 public class CameraTests : GameTest {
     // The level's room laid out wider than the view: it spans x -10..70, y -5..25; at z -20 the 16:9
     // view is 41.1 x 23.1 units, so the camera's centre is held to x 10.53..49.47, y 6.55..13.45.

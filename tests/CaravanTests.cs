@@ -64,7 +64,7 @@ public static class CaravanScene {
     }
 }
 
-/// <summary>J19: the caravan hub, its world map and its save.</summary>
+/// <summary>The caravan hub, its world map and its save.</summary>
 public class CaravanTests : GameTest {
     static WorldMapOverlay Map() { return MenuManager.S.GetMenuGO(MenuType.WorldMap).GetComponent<WorldMapOverlay>(); }
     static void Confirm() { Pad.Tap(InputActionID.UISubmit); }

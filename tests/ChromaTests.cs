@@ -2,7 +2,7 @@ using ChromaSDK;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J28: Razer Chroma lighting through RazerChromaManager, the Play* components and the SDK stand-in.</summary>
+/// <summary>Razer Chroma lighting through RazerChromaManager, the Play* components and the SDK stand-in.</summary>
 public class ChromaTests : GameTest {
     const string Keyboard = "RazerChroma/RazerGreen_Keyboard.chroma";
 

@@ -101,7 +101,7 @@ public static class MinigameScene {
     }
 }
 
-/// <summary>J21: the end of the game: credits, the run summary, and the backer minigame.</summary>
+/// <summary>The end of the game: credits, the run summary, and the backer minigame.</summary>
 public class CreditsTests : GameTest {
     [Fact]
     public void CreditsRollThenTheRunSummaryWaitsForConfirmAndReturnsToTheTitle() {

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// J18: animated cutscenes play, wait for confirm between shots and can be skipped from their pause
+/// Animated cutscenes play, wait for confirm between shots and can be skipped from their pause
 /// menu; conversation cutscenes (levels, and clips played inside a conversation).
 /// </summary>
 public class CutsceneTests : GameTest {

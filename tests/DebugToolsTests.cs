@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J30: the debug tools run their OnGUI against the GUI stand-in.</summary>
+/// <summary>The debug tools run their OnGUI against the GUI stand-in.</summary>
 public class DebugToolsTests : GameTest {
     [Fact]
     public void TestRoomSpawnsTheEnemyChosenInItsListAndAnotherAreaStartsAtItsFirst() {

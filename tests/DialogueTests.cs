@@ -76,7 +76,7 @@ static class DialogueScene {
     public static void Confirm() { Pad.Tap(InputManager.S.confirmActionID); }
 }
 
-/// <summary>J17: conversations started by their triggers, shown in the dialogue UI, running their sequences.</summary>
+/// <summary>Conversations started by their triggers, shown in the dialogue UI, running their sequences.</summary>
 public class DialogueTests : GameTest {
     [Fact]
     public void TriggeredConversationShowsItsLinesRunsItsCommandsAndHandsTheGameBack() {

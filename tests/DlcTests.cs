@@ -4,7 +4,7 @@ using Steamworks;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J26: the title scene's DLC entries (a Bart, a Clu and a Kobo skin, sold on Steam) are available when owned; their skins come from their asset bundles and HeroManager puts the enabled, available ones on the characters.</summary>
+/// <summary>The title scene's DLC entries (a Bart, a Clu and a Kobo skin, sold on Steam) are available when owned; their skins come from their asset bundles and HeroManager puts the enabled, available ones on the characters.</summary>
 public class DlcTests : GameTest {
     /// <summary>Starts the program.</summary>
     static DLCManager Boot() {

@@ -48,7 +48,7 @@ static class EndlessScene {
     }
 }
 
-/// <summary>J20: endless mode from the title's Endless option to the leaderboard.</summary>
+/// <summary>Endless mode from the title's Endless option to the leaderboard.</summary>
 public class EndlessTests : GameTest {
     static void ClearWave() {
         TdLevel.KillAll();

@@ -23,7 +23,7 @@ public static class HeroWorld {
 
 }
 
-/// <summary>J6: hero control from Rewired through InputManager and GameManager.TranslateMessage.</summary>
+/// <summary>Hero control from Rewired through InputManager and GameManager.TranslateMessage.</summary>
 public class HeroControlTests : GameTest {
     [Fact]
     public void InputMovesJumpsFiresAndDashesAndAFaintedHeroIsRevivedByItsPartner() {

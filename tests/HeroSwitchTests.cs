@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>J7: the switch inputs hand player 1 from one hero to the other; the toggle gathers followers;
+/// <summary>The switch inputs hand player 1 from one hero to the other; the toggle gathers followers;
 /// a plugged-in pad brings in player 2.</summary>
 public class HeroSwitchTests : GameTest {
     [Fact]
@@ -69,7 +69,7 @@ public class HeroSwitchTests : GameTest {
         Assert.Equal(0f, clu.rigidBody2D.velocity.x);
         p2.SetAxis((int)InputActionID.Move, 0f);
 
-        Rewired.ReInput.DisconnectJoystick(pad.id);                   // J4: the disconnected popup pauses
+        Rewired.ReInput.DisconnectJoystick(pad.id);                   // the disconnected popup pauses
         GameObject popup = MenuManager.S.GetMenuGO(MenuType.ControllerDisconnected);
         Assert.True(popup.activeSelf);
         Assert.Equal(GameStatuses.MENU, GameManager.S.currentGameStatus);

@@ -8,7 +8,7 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J29: Leadboard talks to the score service through WWW; the service is a plain HTTP listener on 127.0.0.1.</summary>
+/// <summary>Leadboard talks to the score service through WWW; the service is a plain HTTP listener on 127.0.0.1.</summary>
 public class LeaderboardTests : GameTest {
     [Fact]
     public void SentScoresComeBackAsTheBestScoresHighestFirst() {

@@ -143,7 +143,7 @@ public static class Pad {
     }
 }
 
-/// <summary>J5: level flow from the title scene through a level scene, its checkpoints and its end screens.</summary>
+/// <summary>Level flow from the title scene through a level scene, its checkpoints and its end screens.</summary>
 public class LevelFlowTests : GameTest {
     static Collider2D HeroCollider() { return HeroManager.S.heroes[0].GetComponent<Collider2D>(); }
 

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J25: the language choice relocalizes the menus' texts and is kept in the player data.</summary>
+/// <summary>The language choice relocalizes the menus' texts and is kept in the player data.</summary>
 public class LocalizationTests : GameTest {
     static Text Label(string name) {
         return Object.FindObjectOfType<TitleScreen>().options.Find(o => o.label.name == name).label;

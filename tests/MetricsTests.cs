@@ -4,7 +4,7 @@ using Steamworks;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J23: trophies and stats go from MetricsManager through PlatformManager to the platform in use, PlatformSteam.</summary>
+/// <summary>Trophies and stats go from MetricsManager through PlatformManager to the platform in use, PlatformSteam.</summary>
 public class MetricsTests : GameTest {
     /// <summary>The title scene's trophies, or the given ones in their place.</summary>
     static MetricsManager Boot(params TrophyRequirement[] trophies) {

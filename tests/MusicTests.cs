@@ -3,7 +3,7 @@ using FMODUnity;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J24: music and sound through MusicManager and the FMOD stand-in, from the title scene.</summary>
+/// <summary>Music and sound through MusicManager and the FMOD stand-in, from the title scene.</summary>
 public class MusicTests : GameTest {
     static EventInstance Instance(string path) {
         return RuntimeManager.Instances.FindLast(i => i.Path == path);

@@ -2,7 +2,7 @@ using FMODUnity;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J4: the pause menu and its tabs, opened by Start in a level (the level scene of LevelFlowTests).</summary>
+/// <summary>The pause menu and its tabs, opened by Start in a level (the level scene of LevelFlowTests).</summary>
 public class PauseMenuTests : GameTest {
     [Fact]
     public void StartOpensPauseMenuTabsMoveWithShouldersAndCancelResumes() {

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>J22: bonus levels offered by their NPC, and relic scraps laid in levels as one-time objects.</summary>
+/// <summary>Bonus levels offered by their NPC, and relic scraps laid in levels as one-time objects.</summary>
 public class RelicTests : GameTest {
     const short GearID = 1;   // Resources/Data/RelicData.json
 

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 using Xunit;
 using static TitleScene;
 
-/// <summary>J14: resources picked up in a level reach the wallet and the HUD.</summary>
+/// <summary>Resources picked up in a level reach the wallet and the HUD.</summary>
 public class ResourceHudTests : GameTest {
     static string Count(ResourceTypes type) {
         foreach (ResourceUI ui in MenuManager.S.topBar.GetComponentsInChildren<ResourceUI>(true)) {

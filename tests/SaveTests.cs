@@ -37,7 +37,7 @@ static class Title {
     }
 }
 
-/// <summary>J2: save slots, through DataManager and the title's save slots menu; a restart is a new start of the program over the same save folder.</summary>
+/// <summary>Save slots, through DataManager and the title's save slots menu; a restart is a new start of the program over the same save folder.</summary>
 public class SaveTests : GameTest {
     [Fact]
     public void ANewGameSavedToASlotIsReadBackFromDiskByAFreshDataManager() {

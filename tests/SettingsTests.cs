@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J3: the settings menu of the title scene changes settings and stores them in the player data. Its
+/// The settings menu of the title scene changes settings and stores them in the player data. Its
 /// first panel holds two rows: Audio, Game, Screen over Controls, Language, DLC, then Difficulty
 /// (in a game only).
 /// </summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 3: the shared rules (DirectionUtil; DifficultyMode's order in LevelFlowTests) through the code that uses them.</summary>
+/// <summary>The shared rules (DirectionUtil; DifficultyMode's order in LevelFlowTests) through the code that uses them.</summary>
 public class SharedTypesTests : GameTest {
     // DirectionUtil.GetDirection and GetUnitVector as a wind machine reads its turn: z + 90 is the
     // angle it blows along, any whole turn of 90 counts (270 + 90 = 360 is right), others blow nothing.

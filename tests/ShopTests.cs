@@ -68,7 +68,7 @@ public static class ShopWorld {
     }
 }
 
-/// <summary>J16: buying from the shop through the shopkeeper and the shop menu.</summary>
+/// <summary>Buying from the shop through the shopkeeper and the shop menu.</summary>
 public class ShopTests : GameTest {
     [Fact]
     public void ShopkeeperSellsTheSelectedItemForChips() {

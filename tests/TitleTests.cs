@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J1: the host's own title scene, driven through typed input commands.</summary>
+/// <summary>The host's own title scene, driven through typed input commands.</summary>
 public class TitleTests : GameTest {
     static string Type(params string[] commands) {
         StringWriter output = new StringWriter();

@@ -161,7 +161,7 @@ static class TdLevel {
     }
 }
 
-/// <summary>J13: tower defence from its trigger to the win; the rules its runs rest on.</summary>
+/// <summary>Tower defence from its trigger to the win; the rules its runs rest on.</summary>
 public class TowerDefenseTests : GameTest {
     [Fact]
     public void TriggerStartsTimedWavesAtTheirSpawnPointBaseHitsCostHealthSkipAndWin() {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>J8: the attack input fires the equipped weapons: Clu's rifle (bullets from the pool), Bart's
+/// <summary>The attack input fires the equipped weapons: Clu's rifle (bullets from the pool), Bart's
 /// hammer (its swing trigger) and grenade hammer (a bomb with a fuse).</summary>
 public class WeaponTests : GameTest {
     static EnemySoldierSpear1 s_enemy;

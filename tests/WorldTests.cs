@@ -4,7 +4,7 @@ using Xunit;
 using static TitleScene;
 
 /// <summary>
-/// J15: switches, doors and pressure switches laid in a running level (LevelFlowTests' LevelScene),
+/// Switches, doors and pressure switches laid in a running level (LevelFlowTests' LevelScene),
 /// built as their prefabs are; the engine's part is played by calling the trigger callbacks.
 /// </summary>
 public class WorldTests : GameTest {
