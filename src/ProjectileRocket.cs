@@ -31,7 +31,6 @@ public class ProjectileRocket : Projectile, IViewField {
 		bulletAngle = fireAngle;
 		speed = projectileSpeed;
 		
-		float angleInRadians = bulletAngle * Mathf.Deg2Rad;
 		vectorSpeed = new Vector2(projectileSpeed * (int)toward, 0f);
 		if (fireToward == Directions.RIGHT) {
 			Vector3 scaler = transform.localScale;
