@@ -41,6 +41,14 @@ public class WorldTests : GameTest {
 
     static Collider2D HeroCollider() { return HeroManager.S.heroes[0].GetComponent<Collider2D>(); }
 
+    /// <summary>A pressure plate for the target, with a crate set down on it after a frame.</summary>
+    static void CrateOnPlate(ActiveObject target) {
+        WeightActiveSwitch plate = Plate("Plate", new Vector3(20, 0, 0), Layers.Building, target);
+        Collider2D crate = Crate(plate.transform.position);
+        Engine.RunFrames(1);
+        plate.SendMessage("OnTriggerEnter2D", crate);
+    }
+
     [Fact]
     public void SwitchOpensItsDoorAndPressureSwitchActivatesItsTarget() {
         LevelScene.Play();
@@ -123,12 +131,9 @@ public class WorldTests : GameTest {
         gate.focusCamera = false;
         DoorCollideCheck check = Child("Check", gate.transform).AddComponent<DoorCollideCheck>();
         check.checkLayer = 1 << Layers.Building;
-        WeightActiveSwitch plate = Plate("Plate", new Vector3(20, 0, 0), Layers.Building, gate);
-        Collider2D crate = Crate(plate.transform.position), boulder = Crate(new Vector3(-8, 4, 0));
+        Collider2D boulder = Crate(new Vector3(-8, 4, 0));
         boulder.gameObject.AddComponent<Rigidbody2D>().mass = 200;
-        Engine.RunFrames(1);
-
-        plate.SendMessage("OnTriggerEnter2D", crate);
+        CrateOnPlate(gate);
         Engine.RunFrames(10);
         check.SendMessage("OnCollisionEnter2D", new Collision2D(boulder, gate.GetComponent<Collider2D>(),
             new ContactPoint2D(new Vector2(-8, 3), Vector2.down, boulder, gate.GetComponent<Collider2D>())));
@@ -174,10 +179,7 @@ public class WorldTests : GameTest {
         VanishPlatform platform = go.AddComponent<VanishPlatform>();
         platform.vanishCollider = go.AddComponent<BoxCollider2D>();
         platform.machineType = MachineTypes.SWITCH_ONETIME;
-        WeightActiveSwitch plate = Plate("PlateA", new Vector3(20, 0, 0), Layers.Building, platform);
-        Collider2D crate = Crate(plate.transform.position);
-        Engine.RunFrames(1);
-        plate.SendMessage("OnTriggerEnter2D", crate);
+        CrateOnPlate(platform);
         Engine.RunFrames(30);
         go.SendMessage("TurnOffPlatform", SendMessageOptions.DontRequireReceiver);   // the vanish animation's end
         Assert.False(platform.vanishCollider.enabled);
@@ -195,10 +197,7 @@ public class WorldTests : GameTest {
         moving.isRotate = false;
         moving.machineType = MachineTypes.SWITCH_BASE;
         platform.SetActive(true);
-        WeightActiveSwitch plate = Plate("Plate", new Vector3(20, 0, 0), Layers.Building, moving);
-        Collider2D crate = Crate(plate.transform.position);
-        Engine.RunFrames(1);
-        plate.SendMessage("OnTriggerEnter2D", crate);
+        CrateOnPlate(moving);
         Engine.RunFrames(150);
         Assert.Equal(new Vector3(0, 6, 0), platform.transform.position);   // up, and not back down
     }
