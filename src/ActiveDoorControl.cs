@@ -264,10 +264,19 @@ public class ActiveDoorControl : ActiveObject
         }
     }
 
+    /// <summary>
+    /// True while the door opens or stands fully open; a door stopped short of open is not, so it
+    /// can resume.
+    /// </summary>
+    protected bool IsOpenOrOpening()
+    {
+        return (isOpenDoor && transform.localPosition == openPosition) || doorStatus == DoorState.Opening;
+    }
+
     protected virtual void OpenDoor()
     {
         // Repeated opens during a move or after opening are ignored.
-        if ((isOpenDoor && transform.localPosition == openPosition) || doorStatus == DoorState.Opening)
+        if (IsOpenOrOpening())
             return;
 
         if (doorScript != null)

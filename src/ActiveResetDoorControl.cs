@@ -12,8 +12,8 @@ public class ActiveResetDoorControl : ActiveDoorControl
 
     protected override void OpenDoor()
 	{
-		// Repeats the base guard so the activate sound plays only when an open actually begins.
-		if ((isOpenDoor && transform.localPosition == openPosition) || doorStatus == DoorState.Opening)
+		// Checks the base guard first, so the activate sound plays only when an open actually begins.
+		if (IsOpenOrOpening())
 			return;
 				
 		base.OpenDoor();
