@@ -122,12 +122,9 @@ public class EquipmentUI : MonoBehaviour
 
         // Rows are rebuilt each time the menu opens, so the row count follows the heroes present now.
         _allCardsByRow.Clear();
-        if (_allCardsByRow.Count == 0)
+        for (int i = 0; i < numRows; i++)
         {
-            for (int i = 0; i < numRows; i++)
-            {
-                _allCardsByRow.Add(new List<EquipmentCard>());
-            }
+            _allCardsByRow.Add(new List<EquipmentCard>());
         }
 
         if (firstUnlockedPanel == null)
