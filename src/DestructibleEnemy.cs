@@ -158,9 +158,8 @@ public class DestructibleEnemy:DestructibleDamage
 			}
 			
 			EnemyLevelManager enemyLevelManager = EnemyLevelManager.S;
-			if(enemyLevelManager != null && enemyLevelManager.enemyLevel != null){
-				// This reads currentEnemy before the null check below, so the metrics branch needs
-				// an Enemy present.
+			if(enemyLevelManager != null && enemyLevelManager.enemyLevel != null && currentEnemy != null){
+				// Only a destructible with an Enemy counts toward the defeat metrics.
 				if(currentEnemy.isSpawnedForTD){
 					Singleton<MetricsManager>.Instance.metricSet.tdEnemiesDefeated++;
 				} else {
@@ -856,7 +855,7 @@ public class DestructibleEnemy:DestructibleDamage
 					ClearAllDamageElementsExcept(newDamageElement);
 				}
 				// The freeze is applied again on every ice hit, even one that only refreshes an
-				// active status. Unlike fire and poison, the ice end time is not extended.
+				// active status. Unlike fire, the ice end time is not extended.
 				currentEnemy.SetSlidable(true);
 				currentEnemy.StopMovement(false);
 				currentEnemy.SetAnimatorSpeed(0.0f);
@@ -928,12 +927,13 @@ public class DestructibleEnemy:DestructibleDamage
 			
 			//only check attack effect for fire
 			FireStatusEffect fireStatusEffect = statusEffect as FireStatusEffect;
-			// Only fire deals damage over time. Poison has no coroutine here, so the particle is
-			// its only visible effect, and it lasts until another effect clears it.
+			// Only fire deals damage over time. Poison is cleared once its duration has passed.
 			if(fireStatusEffect != null){
 				applicableElementInfo.coroutine = RoutineAttackEffect(newDamageElement, fireStatusEffect.damage, fireStatusEffect.damageFrequency);
-				StartCoroutine(applicableElementInfo.coroutine);
+			} else {
+				applicableElementInfo.coroutine = WaitThenClearElementDamage(statusEffect.duration, newDamageElement);
 			}
+			StartCoroutine(applicableElementInfo.coroutine);
 		} else {
 			//Extend the duration of the attack effect if a new one was triggered beforehand
 			if (newEndTime > applicableElementInfo.endTime) {

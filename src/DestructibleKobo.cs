@@ -231,6 +231,7 @@ public class DestructibleKobo : DestructibleHealth
 				// routine starts.
 				damageEffectCoroutine = Frozen(iceEffect.duration);
 				StartCoroutine(damageEffectCoroutine);
+				damageEffectEndTime = Time.time + iceEffect.duration;
 				currentDamageEffect = new DamageEffect(newDamageElement);
 
 				kobo.SetSlidable(true);

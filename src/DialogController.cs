@@ -253,9 +253,8 @@ public class DialogController : MonoBehaviour
 
     public void RegisterPreConversationSetup(PreConversationSetup setup)
     {
-        // Only the first intro conversation starts its setup sequence at once; any other setup, or
-        // one for a conversation already played or with dialogues disabled, is stored and runs
-        // later from TryStartConversation.
+        // Every setup is stored and runs from TryStartConversation; only the first intro
+        // conversation's setup also starts at once.
         int index = _introConversations.FindIndex(ctp => ctp.conversationID == setup.conversationID);
         // Index 0 is the intro conversation PlayIntroConversations starts first, so its setup
         // starts early to be ready by the time EnableConversationTriggers waits on isReady.
@@ -263,10 +262,7 @@ public class DialogController : MonoBehaviour
         {
             StartCoroutine(setup.PreConversationSequence());
         }
-        else
-        {
-            _preConversationSetups.Add(setup);
-        }
+        _preConversationSetups.Add(setup);
     }
 
     /// <summary>

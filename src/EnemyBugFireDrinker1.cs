@@ -43,6 +43,7 @@ public class EnemyBugFireDrinker1 : Enemy , IViewField
 		base.Start ();
 		maxX = transform.position.x + hoverRadius;
 		minX = transform.position.x - hoverRadius;
+		originY = transform.position.y;
 	}
 	protected override void UpdateEnemyMovement()
 	{
@@ -145,7 +146,7 @@ public class EnemyBugFireDrinker1 : Enemy , IViewField
 	protected void ReturnHover()
 	{
 		previousPoint = transform.position;
-		// originY is stored only when a fire dive starts; before that it keeps its default.
+		// originY is the hover height from Start, stored again when a fire dive starts.
 		targetPoint = new Vector3( transform.position.x , originY , 0);
 		currentState = FireDrinkerState.Fly;
 		// The climb back is a straight line; the arc is restored on arrival.

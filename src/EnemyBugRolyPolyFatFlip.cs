@@ -77,14 +77,14 @@ public class EnemyBugRolyPolyFatFlip : EnemyGround {
 
 	void DoFlip(){
 		if (!freezeFlip) {
+			// originDir is the facing before the flip; FlipBack turns the enemy back to it unless
+			// something has already done so.
+			originDir = direction;
 			Flip ();
 			rearViewField.enabled = false;
 			freezeFlip = true;
 			// Flip back
 			if (FlipBackTime > 0f) {
-				// originDir is the facing after the flip; FlipBack flips again only if something
-				// has changed it since.
-				originDir = direction;
 				Invoke ("FlipBack", FlipBackTime);
 			}
 			// The rear field stays off until the flip back and the response time have both passed.

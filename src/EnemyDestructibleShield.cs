@@ -38,13 +38,19 @@ public class EnemyDestructibleShield : DestructibleEnemy
 
 	public override void GotTriggerin(DestructibleDamage collisionDestruct)
 	{
-		base.GotTriggerin(collisionDestruct);
-
 		var projShield = collisionDestruct.rootTransform.GetComponentInChildren<Projectile>();
+		int projDamage = collisionDestruct.GetDamage();
 
 		if (projShield != null) {
-			// Hits from projectiles still trigger the base handling but deal no damage.
+			// Hits from projectiles still trigger the base handling but deal no damage; the
+			// projectile gets its damage back afterwards.
 			collisionDestruct.SetDamage(0);
+		}
+
+		base.GotTriggerin(collisionDestruct);
+
+		if (projShield != null) {
+			collisionDestruct.SetDamage(projDamage);
 		}
 	}
 

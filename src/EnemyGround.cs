@@ -586,12 +586,12 @@ public class EnemyGround : Enemy
         if (setting)
         {
             isCheckFall = false;
-            // Enemy layer lets the foot collide; IgnoreCollider turns its collisions off.
-            foot.layer = Layers.Enemy;
+            // IgnoreCollider turns the foot's collisions off; the Enemy layer lets it collide again.
+            foot.layer = Layers.IgnoreCollider;
         }
         else
         {
-            foot.layer = Layers.IgnoreCollider;
+            foot.layer = Layers.Enemy;
         }
     }
     #endregion

@@ -261,12 +261,9 @@ public class EnemyHopping : EnemyGround
         isCheckingFall = true;
 
         _currJumpForceDuration = forceDuration;
-        // With zero duration the velocity is applied once, since the timed loop would never apply
-        // it.
-        if (forceDuration == 0)
-        {
-            rigidBody2D.velocity = _jumpVelocity;
-        }
+        // The velocity is applied at once, so the fall check sees the enemy rise; the timed loop
+        // then holds it for the force duration.
+        rigidBody2D.velocity = _jumpVelocity;
 
         if (setJumpLandTriggers)
         {

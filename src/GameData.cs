@@ -135,9 +135,8 @@ public class GameData
         unlockedShopItems = new List<short>(sourceData.unlockedShopItems);
         purchasedShopItems = new List<short>(sourceData.purchasedShopItems);
         collectedRelics = new List<short>(sourceData.collectedRelics);
-        // Only the list is new here; the ItemSkillData entries are the same objects as in the
-        // source, so changing a level through one save changes both.
-        upgradedItems = new List<ItemSkillData>(sourceData.upgradedItems);
+        // Each entry is copied too, so changing a level through one save leaves the other alone.
+        upgradedItems = sourceData.upgradedItems.ConvertAll(item => new ItemSkillData { skillID = item.skillID, level = item.level });
         // unlockedCaravanConversations has no initializer either and must be non-null in the
         // source.
         unlockedCaravanConversations = new List<int>(sourceData.unlockedCaravanConversations);

@@ -70,8 +70,9 @@ public class InteractiveSwitch : Interactive
         }
         else
         {
-            // With no delay the release follows at once, giving a momentary pulse to targets.
-            Reactivate();
+            // With no delay the release follows on the next frame, giving a momentary pulse to
+            // targets after the bound switches have been pressed too.
+            Invoke("Reactivate", 0f);
         }
     }
 

@@ -44,6 +44,7 @@ public class ResourceFlowerFadeinType : FlowerBase
         flowerSpriteRender.color = Color.white;
         // The trigger only turns on after the fade-in finishes, so the player cannot collect a
         // half-visible flower.
+        resourceAmount = 1;
         resourceTrigger.enabled = true;
         SetFxEnabled(true);
         if (willFadeOut)

@@ -258,7 +258,7 @@ public class WindField : MonoBehaviour
         Vector3 endPos = fieldEnd.position;
 
         // if we have a blocker object, shorten the wind field to the distance to the boulder
-        if (_boulderCollider != null)
+        if (isBlockedByBoulder && _boulderCollider != null)
         {
             // The end stops at the blocker's near face, relative to the wind's direction.
             if (windDirection == Directions.LEFT)
