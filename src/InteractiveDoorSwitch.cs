@@ -44,7 +44,8 @@ public class InteractiveDoorSwitch : InteractiveSwitch
 		}
 		else
 		{
-			Reactivate();
+			// Released on the next frame, after DoInteractive has pressed the bound switches too.
+			Invoke("Reactivate", 0f);
 		}
 	}
 	

@@ -67,7 +67,8 @@ public class InteractiveFloatingSwitch : InteractiveSwitch
 		}
 		else
 		{
-			Reactivate();
+			// Released on the next frame, after DoInteractive has pressed the bound switches too.
+			Invoke("Reactivate", 0f);
 		}
 	}
 	
