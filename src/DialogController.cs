@@ -253,8 +253,8 @@ public class DialogController : MonoBehaviour
 
     public void RegisterPreConversationSetup(PreConversationSetup setup)
     {
-        // Every setup is stored and runs from TryStartConversation; only the first intro
-        // conversation's setup also starts at once.
+        // Every setup is stored; the first intro conversation's setup starts at once and is waited
+        // on in EnableConversationTriggers, any other runs later from TryStartConversation.
         int index = _introConversations.FindIndex(ctp => ctp.conversationID == setup.conversationID);
         // Index 0 is the intro conversation PlayIntroConversations starts first, so its setup
         // starts early to be ready by the time EnableConversationTriggers waits on isReady.
@@ -949,11 +949,13 @@ public class DialogController : MonoBehaviour
                 yield return new WaitForSeconds(introConversationDelay);
             }
             // Waits for the first intro conversation's setup, if any, so the coroutine does not
-            // begin while that setup's pre-conversation sequence is still running.
+            // begin while that setup's pre-conversation sequence is still running. Having run, it
+            // is dropped, so TryStartConversation does not run it a second time.
             PreConversationSetup nextSetup = _preConversationSetups.Find(s => s.conversationID == _introConversations[0].conversationID);
             if (nextSetup != null)
             {
                 while (!nextSetup.isReady) yield return null;
+                _preConversationSetups.Remove(nextSetup);
             }
 			_introConvoCoroutine = StartCoroutine(PlayIntroConversations());
         }

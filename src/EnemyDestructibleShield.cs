@@ -38,19 +38,13 @@ public class EnemyDestructibleShield : DestructibleEnemy
 
 	public override void GotTriggerin(DestructibleDamage collisionDestruct)
 	{
-		var projShield = collisionDestruct.rootTransform.GetComponentInChildren<Projectile>();
-		int projDamage = collisionDestruct.GetDamage();
-
-		if (projShield != null) {
-			// Hits from projectiles still trigger the base handling but deal no damage; the
-			// projectile gets its damage back afterwards.
-			collisionDestruct.SetDamage(0);
-		}
-
 		base.GotTriggerin(collisionDestruct);
 
+		var projShield = collisionDestruct.rootTransform.GetComponentInChildren<Projectile>();
+
 		if (projShield != null) {
-			collisionDestruct.SetDamage(projDamage);
+			// The shield takes a projectile's hit, which ends there: the shot deals no more damage.
+			collisionDestruct.SetDamage(0);
 		}
 	}
 

@@ -512,6 +512,8 @@ public class ResourceManager : Singleton<ResourceManager>
 
     IEnumerator SpawnExplorationResources()
     {
+        yield return SpawnResourcesOnStart();
+
         // Wait for everything to be set up
         while (CameraManager.S == null || GameManager.S == null) {
             yield return null;
@@ -520,9 +522,6 @@ public class ResourceManager : Singleton<ResourceManager>
         while (p1Info.currHero == null) {
             yield return null;
         }
-
-        // The start spawns are sorted by distance to player 1's hero, so they wait for it too.
-        yield return SpawnResourcesOnStart();
 
         // Goes through resource types one at a time and restarts the enumerator each frame once it
         // reaches the end.

@@ -63,7 +63,10 @@ public class ResourceHudTests : GameTest {
         }
     }
 
-    /// <summary>The level's resource manager and a mana flower near the start that grows a stage a second.</summary>
+    /// <summary>
+    /// The level's resource manager, a mana flower near the start that grows a stage a second and
+    /// one beside it that fades in over a second.
+    /// </summary>
     static void FlowerField() {
         GameObject managers = new GameObject("LevelManagers");
         managers.AddComponent<ResourceManager>().resourceAnchor = managers.transform;
@@ -77,6 +80,15 @@ public class ResourceHudTests : GameTest {
         flower.spawnTime = 3f;
         flower.resourceTrigger = go.GetComponent<CircleCollider2D>();
         go.SetActive(true);
+        GameObject fading = new GameObject("FadeInManaFlower", typeof(SpriteRenderer), typeof(CircleCollider2D));
+        fading.SetActive(false);
+        fading.transform.SetParent(managers.transform);
+        fading.transform.position = new Vector3(4, 1, 0);
+        ResourceFlowerFadeinType fadeIn = fading.AddComponent<ResourceFlowerFadeinType>();
+        fadeIn.resourceType = ResourceTypes.Mana;
+        fadeIn.stateSprites = new Sprite[1];
+        fadeIn.resourceTrigger = fading.GetComponent<CircleCollider2D>();
+        fading.SetActive(true);
     }
 
     [Fact]
@@ -90,6 +102,13 @@ public class ResourceHudTests : GameTest {
         Assert.Equal(2, DataManager.Instance.GetResourceAmount(ResourceTypes.Mana));
         Assert.Equal("2", Count(ResourceTypes.Mana));
         Assert.False(flower.resourceTrigger.enabled);
+
+        ResourceFlowerFadeinType fadeIn = Object.FindObjectOfType<ResourceFlowerFadeinType>();
+        Assert.True(fadeIn.resourceTrigger.enabled);                  // fully faded in
+        fadeIn.SendMessage("OnTriggerEnter2D", HeroManager.S.heroes[0].GetComponent<Collider2D>());
+        Assert.Equal(3, DataManager.Instance.GetResourceAmount(ResourceTypes.Mana));
+        Assert.Equal("3", Count(ResourceTypes.Mana));
+        Assert.False(fadeIn.resourceTrigger.enabled);
     }
 
     [Fact]

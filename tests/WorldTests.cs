@@ -94,6 +94,29 @@ public class WorldTests : GameTest {
         Engine.RunFrames(60);
         Assert.False(weight.isBeenTriggered);
         Assert.Equal(new Vector3(-8, 0, 0), gate.transform.position);
+
+        // A wind switch that springs back at once presses the switch bound to it too, which opens
+        // its one-time door; the wind it started stops again as it springs back.
+        ActiveDoorControl bound = Door("BoundDoor", new Vector3(-12, 0, 0));
+        bound.focusCamera = false;
+        bound.isOneTimeDoor = true;
+        InteractiveSwitch other = new GameObject("BoundSwitch", typeof(BoxCollider2D)).AddComponent<InteractiveSwitch>();
+        other.activeObjects = new ActiveObject[] { bound };
+        other.bindSwitches = new InteractiveSwitch[0];
+        GameObject fan = new GameObject("WindSwitch");
+        BoxCollider2D fanCollider = fan.AddComponent<BoxCollider2D>();
+        InteractiveWindSwitch windSwitch = fan.AddComponent<InteractiveWindSwitch>();
+        windSwitch.interactiveLayer = 1 << Layers.PlayerWeapon;
+        windSwitch.activeObjects = new ActiveObject[0];
+        windSwitch.bindSwitches = new[] { other };
+        windSwitch.windAnim = new GameObject("Wind", typeof(Animator)).GetComponent<Animator>();
+        Engine.RunFrames(1);
+        Pad.Tap(InputActionID.Attack);
+        Object.FindObjectOfType<Projectile>().SendMessage("OnTriggerEnter2D", fanCollider);
+        Engine.RunFrames(60);
+        Assert.Equal(new Vector3(-12, 3, 0), bound.transform.position);
+        Assert.True(fanCollider.enabled);
+        Assert.False(windSwitch.windAnim.GetBool("Active"));
     }
 
     [Fact]
@@ -268,6 +291,36 @@ public class WorldTests : GameTest {
         Assert.False(hero.rigidBody2D.isKinematic);
         Engine.RunFrames(10);
         Assert.True(go == null);
+    }
+
+    /// <summary>
+    /// A boulder rolled into a wind field cuts the wind short at its face; once the boulder's
+    /// collider goes off the wind blows its full length again.
+    /// </summary>
+    [Fact]
+    public void WindCutShortByABoulderBlowsItsFullLengthAgainOnceTheBoulderIsGone() {
+        LevelScene.Play();
+        GameObject windGO = new GameObject("WindField");
+        BoxCollider2D area = windGO.AddComponent<BoxCollider2D>();
+        area.isTrigger = true;
+        area.offset = new Vector2(10, 0);
+        area.size = new Vector2(20, 4);                     // blows right from x 0 to 20
+        WindField wind = windGO.AddComponent<WindField>();
+        wind.windDirection = Directions.RIGHT;
+        wind.fieldStart = Child("Start", windGO.transform).transform;
+        wind.fieldEnd = Child("End", windGO.transform).transform;
+        wind.blockingTags = new List<string> { Tag.Boulder };
+        Collider2D boulder = Crate(new Vector3(12, 0, 0));
+        boulder.tag = Tag.Boulder;
+        Engine.RunFrames(1);
+        Assert.Equal(20f, wind.fieldEnd.position.x);
+
+        windGO.SendMessage("OnTriggerEnter2D", boulder);
+        Engine.RunFrames(2);
+        Assert.Equal(11.5f, wind.fieldEnd.position.x);     // the boulder's near face
+        boulder.enabled = false;
+        Engine.RunFrames(2);
+        Assert.Equal(20f, wind.fieldEnd.position.x);
     }
 
     // A patrolling kobo walks on and turns round where its front probe finds no more ground.
