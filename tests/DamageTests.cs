@@ -165,6 +165,37 @@ public class DamageTests : GameTest {
         Assert.False(enemy.destructible.IsDamageElementActive(DamageElements.FIRE));
     }
 
+    /// <summary>
+    /// A poisoned enemy takes every hit as a critical one (the top of the damage times the crit
+    /// multiplier); the poison wears off after its duration, and later hits are plain again.
+    /// </summary>
+    [Fact]
+    public void APoisonedEnemyTakesCriticalHitsUntilThePoisonWearsOff() {
+        CombatWorld.Build();
+        DamageManager damage = Singleton<DamageManager>.Instance;
+        damage.poisonEffectParams.duration = 2f;
+        damage.critMultiplier = 1.5f;
+        EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(Vector2.zero, 50);
+        DestructibleWeapon dart = Sword(DamageElements.POISON);
+        DestructibleWeapon sword = Sword(DamageElements.NONE);
+        foreach (DestructibleWeapon weapon in new[] { dart, sword }) {
+            weapon.damageRangePercentage = 0;
+            weapon.critChance = 0;
+        }
+        Engine.RunFrames(10);
+
+        dart.SendMessage("OnTriggerEnter2D", enemy.bodyCollider);
+        Assert.Equal(38, enemy.destructible.GetHP());       // 8 * 1.5: the poison is on before the damage
+        Assert.True(enemy.destructible.IsDamageElementActive(DamageElements.POISON));
+        Engine.RunFrames(60);
+        sword.SendMessage("OnTriggerEnter2D", enemy.bodyCollider);
+        Assert.Equal(26, enemy.destructible.GetHP());       // still poisoned: critical
+        Engine.RunFrames(70);                                // past the 2 s of poison
+        Assert.False(enemy.destructible.IsDamageElementActive(DamageElements.POISON));
+        sword.SendMessage("OnTriggerEnter2D", enemy.bodyCollider);
+        Assert.Equal(18, enemy.destructible.GetHP());       // a plain 8
+    }
+
     [Fact]
     public void AStunningHitBleedsAndPutsThePoolsStarsOverTheEnemyUntilTheStunEnds() {
         CombatWorld.Build();
@@ -224,5 +255,71 @@ public class DamageTests : GameTest {
 
         Assert.Equal(30, near.destructible.GetHP());
         Assert.Equal(50, far.destructible.GetHP());
+    }
+
+    /// <summary>
+    /// A destructible with no Enemy of its own (a totem on the enemy layer) that a tornado's damage
+    /// finishes in a tower-defence level dies as any enemy does: it is destroyed.
+    /// </summary>
+    [Fact]
+    public void ADestructibleWithoutAnEnemyDiesInATowerDefenceLevel() {
+        TdLevel.Boot<EnemyLevel>(TDModes.TRIGGER, 1);
+        Engine.RunFrames(2);
+        GameObject totem = Root("Totem", typeof(Rigidbody2D), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        totem.layer = Layers.Enemy;
+        DestructibleEnemy destructible = Add<DestructibleEnemy>(totem);
+        destructible.health = Add<Health>(totem);
+        destructible.health.maxHP = 3;
+        totem.SetActive(true);
+        GameObject go = Root("Tornado", typeof(Rigidbody2D), typeof(BoxCollider2D));
+        TornadoField tornado = Add<TornadoField>(go);
+        tornado.rootGameObject = go;
+        tornado.CarryObjectLayer = 1 << Layers.Enemy;
+        tornado.damage = 3;                                   // as Bart's hammer sets it
+        go.SetActive(true);
+        Engine.RunFrames(2);
+
+        tornado.SendMessage("OnTriggerEnter2D", totem.GetComponent<Collider2D>());
+        Assert.Equal(0, destructible.GetHP());
+        Engine.RunFrames(2);
+        Assert.True(totem == null);
+    }
+
+    /// <summary>
+    /// An enemy's icy touch freezes a kobo for the ice's duration; a second touch while frozen
+    /// starts the freeze over, so the kobo stays frozen until its duration from the second touch.
+    /// </summary>
+    [Fact]
+    public void ASecondIcyTouchKeepsAKoboFrozenForTheFullDurationFromIt() {
+        CombatWorld.Build();
+        Singleton<DamageManager>.Instance.iceEffectParams.duration = 1f;
+        EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(new Vector2(1f, 0f), 50, e => {
+            DestructibleEnemy body = e.GetComponent<DestructibleEnemy>();
+            body.attackDamage = 1;
+            body.damageElement = DamageElements.ICE;
+        });
+        GameObject go = Root("Kobo", typeof(Rigidbody2D), typeof(Animator), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        Child("GroundRightCheck", Child("GroundCheck", go.transform).transform);
+        KoboNormal kobo = Add<KoboNormal>(go);
+        DestructibleKobo destructible = Add<DestructibleKobo>(go);
+        destructible.health = Add<Health>(go);
+        destructible.health.maxHP = 20;
+        go.SetActive(true);
+        Engine.RunFrames(10);
+        Collision2D touch = new Collision2D(enemy.bodyCollider, go.GetComponent<Collider2D>());
+        Animator animator = go.GetComponent<Animator>();
+
+        go.SendMessage("OnCollisionEnter2D", touch);
+        Assert.True(kobo.isStopMovement);
+        Assert.Equal(0f, animator.speed);
+        Engine.RunFrames(30);
+        go.SendMessage("OnCollisionEnter2D", touch);
+        Assert.Equal(18, destructible.health.currHP);
+        Engine.RunFrames(42);                                // 1.2 s after the first touch
+        Assert.True(kobo.isStopMovement);
+        Assert.Equal(0f, animator.speed);
+        Engine.RunFrames(30);                                // 1.2 s after the second
+        Assert.False(kobo.isStopMovement);
+        Assert.Equal(1f, animator.speed);
     }
 }

@@ -200,6 +200,39 @@ public class DialogueTests : GameTest {
         Assert.False(DialogController.S.IsConversationActive());
     }
 
+    /// <summary>
+    /// A level opening on a conversation its setup stages: the conversation waits behind the
+    /// curtain until the setup has put the hero at its mark, and the setup runs only once.
+    /// </summary>
+    [Fact]
+    public void AStagedIntroConversationStartsOnceTheHeroStandsAtTheMark() {
+        LevelScene.Boot();
+        SceneManager.RegisterScene(LevelScene.Name, LevelScene.Scene(() => {
+            GameObject anchor = Root("DialogueAnchor");
+            Add<LevelDialogueManager>(anchor);
+            ConversationTriggerPlus trigger = Add<ConversationTriggerPlus>(Child("ConversationTrigger", Child("ConversationTriggers", anchor.transform).transform, typeof(BoxCollider2D)));
+            trigger.conversationID = 20;
+            trigger.trigger = DialogueTriggerEvent.OnStart;
+            PreConversationSetup setup = Add<PreConversationSetup>(Child("Staging", anchor.transform));
+            setup.conversationID = 20;
+            Transform mark = Child("CluMark", anchor.transform).transform;
+            mark.position = new Vector3(6, 1, 0);
+            setup.characterSetups.Add(new PreConversationSetup.CharacterSetup { type = HeroTypes.CLU, anchor = mark });
+            setup.postConvoSequencerCommands = "AddRP(5)";
+            anchor.SetActive(true);
+        }));
+        Engine.RunFrames(2);
+        LevelScene.StartLevel();
+        for (int i = 0; i < 600 && !DialogController.S.IsConversationActive(); i++) Engine.RunFrames(1);
+        Assert.True(DialogController.S.IsConversationActive());
+        Assert.Equal(new Vector3(6, 1, 0), HeroManager.S.GetHero(HeroTypes.CLU).transform.position);
+        int rp = DataManager.Instance.GetResourceAmount(ResourceTypes.RP);
+        for (int i = 0; i < 3; i++) { Engine.RunFrames(40); DialogueScene.Confirm(); }
+        Engine.RunFrames(2);
+        Assert.False(DialogController.S.IsConversationActive());
+        Assert.Equal(rp + 5, DataManager.Instance.GetResourceAmount(ResourceTypes.RP));   // the setup ran once: one post sequence
+    }
+
     [Theory]
     [InlineData(HeroTypes.NONE, true, true)]
     [InlineData(HeroTypes.NONE, false, false)]      // not on the Player layer

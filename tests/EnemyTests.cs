@@ -17,6 +17,27 @@ public class EnemyTests : GameTest {
         Assert.True(enemy.isStopMovement);
     }
 
+    /// <summary>
+    /// A roly-poly approached from behind curls round to face the hero, and once its flip-back
+    /// time is up it turns back the way it faced before.
+    /// </summary>
+    [Fact]
+    public void ARolyPolyApproachedFromBehindTurnsRoundAndLaterBack() {
+        CombatWorld.Build();
+        EnemyBugRolyPolyFatFlip rolyPoly = CombatWorld.Enemy<EnemyBugRolyPolyFatFlip>(Vector2.zero, 10, r => {
+            r.FlipBackTime = 1f;
+            r.FlipResponeTime = 1f;
+        });
+        CombatWorld.Hero(new Vector2(-3f, 0f));
+
+        Engine.RunFrames(6);
+        Assert.Equal(Directions.LEFT, rolyPoly.direction);
+
+        Engine.RunFrames(60);
+        Assert.Equal(Directions.RIGHT, rolyPoly.direction);
+        Assert.True(rolyPoly.transform.localScale.x > 0);
+    }
+
     [Theory]
     [InlineData(false, true)]
     [InlineData(true, false)]
@@ -53,6 +74,101 @@ public class EnemyTests : GameTest {
         enemy.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(wallCollider, enemy.bodyCollider, contact));
 
         Assert.Equal(facing, enemy.direction);
+    }
+
+    /// <summary>The ground under an enemy's foot, and the contact that lands the foot on it.</summary>
+    static void Land(EnemyGround enemy) {
+        GameObject ground = new GameObject("Ground", typeof(BoxCollider2D));
+        ground.layer = Layers.Ground;
+        ground.transform.position = enemy.transform.position + new Vector3(0f, -1f, 0f);
+        ground.GetComponent<BoxCollider2D>().size = new Vector2(20f, 1f);
+        Collider2D groundCollider = ground.GetComponent<Collider2D>(), foot = enemy.foot.GetComponent<Collider2D>();
+        foot.SendMessage("OnCollisionEnter2D", new Collision2D(groundCollider, foot, new ContactPoint2D(foot.bounds.center + Vector3.down * foot.bounds.extents.y, Vector2.up, groundCollider, foot)));
+        Engine.RunFrames(2);
+    }
+
+    /// <summary>
+    /// A mushroom bounces a falling enemy up: its foot passes through platforms while it rises,
+    /// collides again once it falls, and it lands and walks on.
+    /// </summary>
+    [Fact]
+    public void AnEnemyBouncedUpByAMushroomRisesThroughPlatformsAndLandsAgain() {
+        CombatWorld.Build();
+        EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(Vector2.zero, 10);
+        GameObject mushroom = new GameObject("Mushroom", typeof(BoxCollider2D));
+        mushroom.transform.position = new Vector3(0f, -1f, 0f);
+        MushroomBounce bounce = TitleScene.Add<MushroomBounce>(mushroom);
+        bounce.mushroom = mushroom.transform;
+        bounce.bounceCollider = mushroom.GetComponent<Collider2D>();
+        bounce.bounceLayer = 1 << Layers.Enemy;
+        Engine.RunFrames(2);
+
+        mushroom.SendMessage("OnCollisionEnter2D", new Collision2D(enemy.bodyCollider, bounce.bounceCollider, new ContactPoint2D(new Vector2(0f, -0.5f), Vector2.down, enemy.bodyCollider, bounce.bounceCollider)));
+        Engine.RunFrames(2);
+        Assert.Equal(20f, enemy._rigidbody.velocity.y);
+        Assert.Equal(Layers.IgnoreCollider, enemy.foot.layer);
+
+        enemy._rigidbody.velocity = new Vector2(0f, -1f);    // gravity turns it round at the top
+        Engine.RunFrames(2);
+        Assert.Equal(Layers.Enemy, enemy.foot.layer);
+        Land(enemy);
+        Assert.True(enemy.grounded);
+        Assert.Equal(enemy.speedH, enemy._rigidbody.velocity.x, 3);   // walking again
+    }
+
+    /// <summary>
+    /// A hopping enemy springs up as its hop starts and keeps passing through platforms while it
+    /// rises; once it falls its foot collides again.
+    /// </summary>
+    [Fact]
+    public void AHoppingEnemyRisesThroughPlatformsUntilItFalls() {
+        CombatWorld.Build();
+        EnemyHopping hopper = CombatWorld.Enemy<EnemyHopping>(Vector2.zero, 10, h => {
+            h.hoppingTime = 0.5f;
+            h.hopForceDuration = 0.5f;
+        });
+        Engine.RunFrames(2);
+        Land(hopper);
+        Assert.True(hopper.grounded);
+
+        Engine.RunFrames(36);                 // its half-second wait is up and it hops
+        Assert.Equal(hopper.speedJump, hopper._rigidbody.velocity.y);
+        Assert.Equal(Layers.IgnoreCollider, hopper.foot.layer);
+
+        Engine.RunFrames(30);
+        hopper._rigidbody.velocity = new Vector2(0f, -1f);   // gravity turns it round at the top
+        Engine.RunFrames(2);
+        Assert.Equal(Layers.Enemy, hopper.foot.layer);
+    }
+
+    /// <summary>
+    /// A fire drinker that has never dived, caught in a tornado, climbs back to the height it
+    /// hovered at once the tornado has passed.
+    /// </summary>
+    [Fact]
+    public void AFireDrinkerLeftByATornadoFliesBackToItsHoverHeight() {
+        CombatWorld.Build();
+        GameObject go = TitleScene.Root("FireDrinker", typeof(Rigidbody2D), typeof(Animator), typeof(SpriteRenderer), typeof(BoxCollider2D));
+        go.layer = Layers.Enemy;
+        go.transform.position = new Vector3(0f, 5f, 0f);
+        EnemyBugFireDrinker1 drinker = TitleScene.Add<EnemyBugFireDrinker1>(go);
+        drinker.viewfield = TitleScene.Child("ViewField", go.transform, typeof(BoxCollider2D)).GetComponent<Collider2D>();
+        go.SetActive(true);
+        GameObject tornadoGO = TitleScene.Root("Tornado", typeof(Rigidbody2D), typeof(CircleCollider2D));
+        TornadoField tornado = TitleScene.Add<TornadoField>(tornadoGO);
+        tornado.rootGameObject = tornadoGO;
+        tornadoGO.SetActive(true);
+        Engine.RunFrames(2);
+
+        tornado.SendMessage("OnTriggerEnter2D", drinker.bodyCollider);
+        Engine.RunFrames(30);
+        Assert.True(drinker.isInTornado);
+        tornado.SendMessage("OnTriggerExit2D", drinker.bodyCollider);
+        Engine.RunFrames(180);
+
+        Assert.False(drinker.isInTornado);
+        Assert.Equal(5f, drinker.transform.position.y, 3);
+        Assert.False(drinker.isMovementOverride);     // hovering again
     }
 
     [Fact]

@@ -150,6 +150,30 @@ public class SaveTests : GameTest {
         Assert.Equal(41, data.savedGames[0].heroSaveDatas.Find(h => h.heroType == HeroTypes.BART).equippedWeapon);
     }
 
+    /// <summary>A retry from a checkpoint puts a skill back at the level it had there, taking back an upgrade bought since, as it gives back the chips.</summary>
+    [Fact]
+    public void RetryingFromACheckpointTakesBackAShopUpgradeBoughtAfterIt() {
+        TriggeredShop shop = ShopWorld.Play(100);
+        void BuyTurretUpgrade() {                                   // the Workshop's first item
+            ShopWorld.Enter(shop);
+            Pad.Tap(InputActionID.UISubmit);                        // its description
+            Pad.Tap(InputActionID.UISubmit);                        // asks to confirm
+            Pad.Tap(InputActionID.UISubmit);                        // buys
+            Pad.Tap(InputActionID.UICancel);                        // leaves the shop
+            Engine.RunFrames(60);
+        }
+        BuyTurretUpgrade();                                         // level 2, for 20 chips
+        GameObject.Find("SavePoint1").SendMessage("OnTriggerEnter2D", ShopWorld.Clu.GetComponent<Collider2D>());
+        BuyTurretUpgrade();                                         // level 3, for 25 chips
+        Assert.Equal(3, DataManager.Instance.currentGameData.upgradedItems.Find(i => i.skillID == 1).level);
+        GameManager.S.EndGame("Base destroyed");
+        Engine.RunFrames(180);
+        Pad.Press(InputActionID.UISubmit);                          // the loss screen's Retry
+        Engine.RunFrames(120);
+        Assert.Equal(80, DataManager.Instance.GetResourceAmount(ResourceTypes.Chip));
+        Assert.Equal(2, DataManager.Instance.currentGameData.upgradedItems.Find(i => i.skillID == 1).level);
+    }
+
     [Fact]
     public void PlayTimeCountsFromTheLoadSoRepeatedSavesDoNotAddItTwice() {
         DataManager data = Title.Boot();
