@@ -248,23 +248,29 @@ public class WorldTests : GameTest {
         Assert.Equal(new Vector2(vx, vy), hero.rigidBody2D.velocity);
     }
 
+    /// <summary>A wind field blowing right from x 0 to 20, cut short by objects with the given tags.</summary>
+    static WindField WindBlowingRight(params string[] blockingTags) {
+        GameObject windGO = new GameObject("WindField");
+        BoxCollider2D area = windGO.AddComponent<BoxCollider2D>();
+        area.isTrigger = true;
+        area.offset = new Vector2(10, 0);
+        area.size = new Vector2(20, 4);
+        WindField wind = windGO.AddComponent<WindField>();
+        wind.windDirection = Directions.RIGHT;
+        wind.fieldStart = Child("Start", windGO.transform).transform;
+        wind.fieldEnd = Child("End", windGO.transform).transform;
+        wind.blockingTags = new List<string>(blockingTags);
+        return wind;
+    }
+
     // A bubble takes the hero in, drifts with a wind field (its speed plus the wind's force there)
     // and lets the hero go when it pops on the ground.
     [Fact]
     public void BubbleCarriesTheHeroWithTheWindAndDropsItWhereItPops() {
         LevelScene.Play();
         Hero hero = HeroManager.S.heroes[0];
-        GameObject windGO = new GameObject("WindField");
-        BoxCollider2D area = windGO.AddComponent<BoxCollider2D>();
-        area.isTrigger = true;
-        area.offset = new Vector2(10, 0);
-        area.size = new Vector2(20, 4);                     // blows right from x 0 to 20
-        WindField wind = windGO.AddComponent<WindField>();
-        wind.windDirection = Directions.RIGHT;
+        WindField wind = WindBlowingRight();
         wind.maxWindForce = new Vector2(10, 0);
-        wind.fieldStart = Child("Start", windGO.transform).transform;
-        wind.fieldEnd = Child("End", windGO.transform).transform;
-        wind.blockingTags = new List<string>();
         GameObject go = new GameObject("Bubble", typeof(Rigidbody2D));
         go.SetActive(false);
         go.transform.position = hero.transform.position = new Vector3(5, 1, 0);
@@ -280,7 +286,7 @@ public class WorldTests : GameTest {
         go.SendMessage("OnTriggerEnter2D", HeroCollider());
         Assert.Same(go.transform, hero.transform.parent);
         Assert.True(hero.rigidBody2D.isKinematic);
-        windGO.SendMessage("OnTriggerEnter2D", body);
+        wind.SendMessage("OnTriggerEnter2D", body);
         Engine.RunFrames(2);
         Assert.Equal(new Vector2(7.5f + 2.5f, 0), go.GetComponent<Rigidbody2D>().velocity);   // 3/4 of the force at x 5
 
@@ -300,22 +306,13 @@ public class WorldTests : GameTest {
     [Fact]
     public void WindCutShortByABoulderBlowsItsFullLengthAgainOnceTheBoulderIsGone() {
         LevelScene.Play();
-        GameObject windGO = new GameObject("WindField");
-        BoxCollider2D area = windGO.AddComponent<BoxCollider2D>();
-        area.isTrigger = true;
-        area.offset = new Vector2(10, 0);
-        area.size = new Vector2(20, 4);                     // blows right from x 0 to 20
-        WindField wind = windGO.AddComponent<WindField>();
-        wind.windDirection = Directions.RIGHT;
-        wind.fieldStart = Child("Start", windGO.transform).transform;
-        wind.fieldEnd = Child("End", windGO.transform).transform;
-        wind.blockingTags = new List<string> { Tag.Boulder };
+        WindField wind = WindBlowingRight(Tag.Boulder);
         Collider2D boulder = Crate(new Vector3(12, 0, 0));
         boulder.tag = Tag.Boulder;
         Engine.RunFrames(1);
         Assert.Equal(20f, wind.fieldEnd.position.x);
 
-        windGO.SendMessage("OnTriggerEnter2D", boulder);
+        wind.SendMessage("OnTriggerEnter2D", boulder);
         Engine.RunFrames(2);
         Assert.Equal(11.5f, wind.fieldEnd.position.x);     // the boulder's near face
         boulder.enabled = false;
