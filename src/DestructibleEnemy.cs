@@ -434,13 +434,13 @@ public class DestructibleEnemy:DestructibleDamage
 
 	protected override void ShowDamageText()
 	{
-		if(entitySprite.isVisible){
+		if(entitySprite == null || entitySprite.isVisible){
 			base.ShowDamageText();
 		}
 	}
 	protected void ShowEquipmentColorDamageText(EquipmentColor damageEquipColor, bool isMatch)
 	{
-		if(!entitySprite.isVisible){ return; }
+		if(entitySprite != null && !entitySprite.isVisible){ return; }
 		
 		DamageManager damageMgr = Singleton<DamageManager>.Instance;
 		int textSize = criticalHit ? 

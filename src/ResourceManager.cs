@@ -141,7 +141,7 @@ public class ResourceManager : Singleton<ResourceManager>
         }
 
         // Only start exploration spawners if we are not already in TD
-        if (_tdSpawnCoroutine == null) {
+        if (enemyLevel == null || !enemyLevel.isTowerDefenseStarted) {
             _explorationSpawnCoroutine = StartCoroutine(SpawnExplorationResources());
         }
         GameManager.S.exitLevelEvent += OnExitLevel;
@@ -490,7 +490,7 @@ public class ResourceManager : Singleton<ResourceManager>
             }
         }
 
-        foreach (var pair in _allExplorationSpawners) {
+        foreach (var pair in new Dictionary<ResourceTypes, List<FlowerBase>>(_allExplorationSpawners)) {
             var spawnerList = pair.Value;
             var activeList = _activeExplorationSpawners[ pair.Key ];
 
@@ -523,13 +523,13 @@ public class ResourceManager : Singleton<ResourceManager>
             yield return null;
         }
 
-        // Goes through resource types one at a time and restarts the enumerator each frame once it
-        // reaches the end.
-        var it = _allExplorationSpawners.GetEnumerator();
+        // Goes through a copy of the resource types one at a time, so a type that registers meanwhile
+        // joins on the next round, and takes a new copy each frame once it reaches the end.
+        var it = new Dictionary<ResourceTypes, List<FlowerBase>>(_allExplorationSpawners).GetEnumerator();
         while (this.enabled) {
             if (!it.MoveNext()) {
                 yield return null;
-                it = _allExplorationSpawners.GetEnumerator();
+                it = new Dictionary<ResourceTypes, List<FlowerBase>>(_allExplorationSpawners).GetEnumerator();
                 continue;
             }
 

@@ -126,6 +126,20 @@ public class DamageTests : GameTest {
         Assert.Equal(hurt, enemy.destructible.IsDamageElementActive(DamageElements.FIRE));
     }
 
+    [Fact]
+    public void AnEnemyDrawnWithoutASpriteTakesTheHitAndShowsItsDamage() {
+        CombatWorld.Build();
+        EnemySoldierSpear1 enemy = CombatWorld.Enemy<EnemySoldierSpear1>(Vector2.zero, 50, e => UnityEngine.Object.DestroyImmediate(e.GetComponent<SpriteRenderer>()));
+        DestructibleWeapon sword = Sword(DamageElements.NONE);
+        sword.damageRangePercentage = 0;
+        Engine.RunFrames(10);
+
+        sword.SendMessage("OnTriggerEnter2D", enemy.bodyCollider);
+
+        Assert.Equal(42, enemy.destructible.GetHP());
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<TextMesh>(), t => t.text == "8");
+    }
+
     [Theory]
     [InlineData(0, false, false, 42)]     // 8 damage
     [InlineData(50, false, false, 46)]    // armour takes half

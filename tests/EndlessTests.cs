@@ -23,6 +23,8 @@ static class EndlessScene {
                 endless.rewardPhaseWaveFrequency = 2;
                 level.playerPhaseTime = 5f;     // longer than the level's intro
             });
+            new GameObject("LevelManagers").AddComponent<ResourceManager>();
+            ResourceHudTests.FadeInFlower(ResourceTypes.Mana, 3f, null, false);   // an exploration flower beside the start
         });
     }
 
@@ -73,6 +75,7 @@ public class EndlessTests : GameTest {
 
         Engine.RunFrames(305);
         Assert.Equal(GameStatuses.IN_GAME, GameManager.S.currentGameStatus);
+        Assert.False(UnityEngine.Object.FindObjectOfType<ResourceFlowerFadeinType>().resourceTrigger.enabled);   // exploration flowers stay down in TD
         ClearWave();                            // wave 0 ends: a reward phase
         EndlessRewardUI window = UnityEngine.Object.FindObjectOfType<EndlessRewardUI>();
         List<string> cards = new List<string>();

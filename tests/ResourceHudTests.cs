@@ -80,15 +80,42 @@ public class ResourceHudTests : GameTest {
         flower.spawnTime = 3f;
         flower.resourceTrigger = go.GetComponent<CircleCollider2D>();
         go.SetActive(true);
-        GameObject fading = new GameObject("FadeInManaFlower", typeof(SpriteRenderer), typeof(CircleCollider2D));
+        FadeInFlower(ResourceTypes.Mana, 4f, managers.transform);
+    }
+
+    /// <summary>A flower at x under parent that fades in over a second; one at the scene's root is an exploration flower.</summary>
+    internal static ResourceFlowerFadeinType FadeInFlower(ResourceTypes type, float x, Transform parent, bool spawnAtStart = true) {
+        GameObject fading = new GameObject("FadeIn" + type + "Flower", typeof(SpriteRenderer), typeof(CircleCollider2D));
         fading.SetActive(false);
-        fading.transform.SetParent(managers.transform);
-        fading.transform.position = new Vector3(4, 1, 0);
+        fading.transform.SetParent(parent);
+        fading.transform.position = new Vector3(x, 1, 0);
         ResourceFlowerFadeinType fadeIn = fading.AddComponent<ResourceFlowerFadeinType>();
-        fadeIn.resourceType = ResourceTypes.Mana;
+        fadeIn.resourceType = type;
         fadeIn.stateSprites = new Sprite[1];
         fadeIn.resourceTrigger = fading.GetComponent<CircleCollider2D>();
+        fadeIn.isSpawnAtStart = spawnAtStart;
         fading.SetActive(true);
+        return fadeIn;
+    }
+
+    /// <summary>
+    /// Exploration flowers come up one kind after another while in view, a kind first seen
+    /// mid-level (its part of the level switched on later) too.
+    /// </summary>
+    [Fact]
+    public void ExplorationFlowersInViewFadeInKindAfterKindEvenAKindSwitchedOnMidLevel() {
+        ResourceFlowerFadeinType mana = null, chip = null;
+        LevelScene.Play(() => {
+            new GameObject("LevelManagers").AddComponent<ResourceManager>();
+            mana = FadeInFlower(ResourceTypes.Mana, 3f, null, false);
+            chip = FadeInFlower(ResourceTypes.Chip, 5f, null, false);
+            chip.gameObject.SetActive(false);
+        });
+        Assert.True(mana.resourceTrigger.enabled);
+        chip.gameObject.SetActive(true);
+        Engine.RunFrames(120);
+        Assert.True(chip.resourceTrigger.enabled);
+        Assert.True(mana.resourceTrigger.enabled);
     }
 
     [Fact]
