@@ -8,7 +8,8 @@ using Xunit;
 /// <summary>
 /// The endless scene reached from the title: LevelScene's title boot with Clu and Bart as the
 /// party and the TD level's enemy; the scene holds LevelScene's level, an endless
-/// TD level and its EndlessModeManager, which offers rewards every second wave.
+/// TD level and its EndlessModeManager, which offers rewards every second wave, and the level's
+/// ResourceManager with one exploration flower.
 /// </summary>
 static class EndlessScene {
     public static void Boot() {
